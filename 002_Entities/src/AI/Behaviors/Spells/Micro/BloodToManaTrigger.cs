@@ -1,0 +1,72 @@
+using AI.Behaviors.Spells;
+using AI.Behaviors.Triggers;
+using AI.Control.Items.CorpseExplosive;
+using AI.Control.Items.Greatness;
+using AI.Control.Items.TimeManipulator;
+using AI.Control.Items.UrnOfShadows;
+using AI.Control.Items.WeightStone;
+using AI.Control.Movements.Micro;
+using AI.Modifiers;
+using Entities.Components;
+using Entities.Components.Bars;
+using Entities.Components.Control;
+using Entities.Components.Stats;
+using Entities.Dwellings.Behavior;
+using Fow;
+using System;
+using System.Ext;
+using System.Linq;
+using Abilities;
+using Abilities.Items;
+using Abilities.Response;
+using Abilities.Spells;
+using Modifiers;
+using Services;
+using UnityEngine;
+using Utils;
+
+namespace AI.Behaviors.Spells.Micro {
+	/// <summary>
+	/// Consumes the oldest unclaimed corpse in range, but only when at least the restored amount of
+	/// energy is missing and the modifier is not already active.
+	/// </summary>
+	public class BloodToManaTrigger : ABehaviorTrigger {
+
+		public BloodToManaTrigger ( Commanded commanded, ABehavior behavior ) : base ( commanded, behavior ) { }
+
+		protected override TriggerResponse OnCheckTrigger () {
+			if ( !GetBehavior ().IsCooledDown () || !GetBehavior ().HasRequisites () ) return CreateResponse ();
+
+			var range = ( ( BloodToManaBehavior ) GetBehavior () ).Range;
+			var modifier = ( ( BloodToManaBehavior ) GetBehavior () ).ModifierConfig;
+			var restoreEnergy = ( ( UnitModifierConfig ) modifier ).GetRestoreEnergyAmount ();
+
+			var myEnergy = Commanded.GetComponent<Energized> ();
+			// Skipped when the full restore would overflow, so the energy is never wasted.
+			if ( myEnergy.MissingEnergy < restoreEnergy ) {
+				return CreateResponse ();
+			}
+
+			var mod = Commanded.GetComponent<Modifiable> ();
+			if ( mod != null && mod.HasModifier ( modifier.name ) ) {
+				return CreateResponse ();
+			}
+
+			var cols = Physics2D.OverlapCircleAll ( Commanded.transform.position, range, 1 << LayerMaskUtils.CorpseLayer () );
+			// Every collider on the corpse layer is assumed to have a Corpse component; a missing
+			// one would throw on IsNotClaimed. The lowest InitTime is picked first.
+			var corpse = (from c in ( from x in cols select x.GetComponent<Corpse> () ) where c.IsNotClaimed orderby c.InitTime select c).FirstOrDefault();
+			if ( corpse != null ) {
+				var param = new ParameterBag {
+					Corpse = corpse
+				};
+
+				if (GetBehavior().ValidateAction(param)) {
+					return CreateResponse(true, param);
+				}
+			}
+
+			return CreateResponse ();
+		}
+	}
+}

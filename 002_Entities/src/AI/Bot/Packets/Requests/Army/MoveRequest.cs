@@ -1,0 +1,41 @@
+using AI.Bot.Packets.Bindings;
+using AI.Bot.Packets.Requests.Defence;
+using AI.Bot.Squads.Orders;
+using UnityEngine;
+namespace AI.Bot.Packets.Requests.Army {
+    /// <summary>
+    /// Moves a squad using the same order as Defend. It does not seal the squad and does not
+    /// unsubscribe from it.
+    /// </summary>
+    public class MoveRequest : ArmyRequest {
+        private Vector2 _position;
+
+        public MoveRequest(Bot bot, Vector2 position, int priority = 0) : base(bot, priority) {
+            _position = position;
+            bot.GetArmyAgent().PopulateSquadPrecedens();
+        }
+
+        public override void OnPerform() {
+            RequestBag.Squad.Value.Defend(_position);
+            RequestBag.Squad.Value.DoneDelegates += SquadDone;
+            RequestBag.Squad.Value.DestroyedDelegates += SquadDestroyed;
+        }
+
+        protected void SquadDone() {
+            Finish();
+        }
+
+        protected void SquadDestroyed() {
+            RequestBag.Squad.ResetPlaceholder();
+            Fail();
+        }
+
+        public override void Update() { }
+        public override bool NeedRequirees() {
+            return false;
+        }
+
+        protected override void OnFinish() { }
+        protected override void OnFail() { }
+    }
+}

@@ -1,0 +1,15 @@
+/// <summary>
+/// Values follow declaration order from 0. Unity serializes enums as ints, so reordering changes
+/// saved values.
+/// </summary>
+public enum CursorState
+{
+	Default,
+	Impossible,
+	Info,
+	Attack,
+	Chop,
+	Mine,
+	Repair,
+	Hidden
+}

@@ -1,0 +1,13 @@
+namespace Effects
+{
+    /// <summary>
+    /// How particles are pulled towards their attractor.
+    /// </summary>
+    public enum ParticleAttractorType
+    {
+        Linear,
+        Move,
+        Spherical,
+        Self
+    }
+}

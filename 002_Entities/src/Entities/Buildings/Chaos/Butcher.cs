@@ -1,0 +1,8 @@
+namespace Entities.Buildings.Chaos {
+    /// <summary>
+    /// Chaos building with no behaviour beyond Building.
+    /// </summary>
+    public class Butcher : Building {
+
+    }
+}

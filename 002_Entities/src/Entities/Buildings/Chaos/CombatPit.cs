@@ -1,0 +1,7 @@
+namespace Entities.Buildings.Chaos {
+    /// <summary>
+    /// Chaos building with no behaviour beyond Building.
+    /// </summary>
+    public class CombatPit : Building {
+    }
+}

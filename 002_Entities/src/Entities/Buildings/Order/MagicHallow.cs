@@ -1,0 +1,9 @@
+using Entities.Components.Control;
+
+namespace Entities.Buildings.Order {
+    /// <summary>
+    /// Order building with no behaviour beyond Building.
+    /// </summary>
+    public class MagicHallow : Building {
+    }
+}

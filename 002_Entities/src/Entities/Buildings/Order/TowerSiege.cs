@@ -1,0 +1,7 @@
+namespace Entities.Buildings.Order {
+    /// <summary>
+    /// Order building with no behaviour beyond Building.
+    /// </summary>
+    public class TowerSiege : Building {
+    }
+}

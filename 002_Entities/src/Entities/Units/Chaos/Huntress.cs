@@ -1,0 +1,16 @@
+using Pathfinding;
+using Pathfinding.Agents;
+using UnityEngine;
+using UnityEngine.Events;
+using Utils;
+using Entities.Units.Sea.Chaos;
+
+namespace Entities.Units.Chaos
+{
+    /// <summary>
+    /// Unit with the default ranged formation role.
+    /// </summary>
+    public class Huntress : Unit
+    {
+    }
+}

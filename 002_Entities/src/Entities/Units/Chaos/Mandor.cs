@@ -1,0 +1,9 @@
+namespace Entities.Units.Chaos
+{
+    /// <summary>
+    /// Unit with the default ranged formation role.
+    /// </summary>
+    public class Mandor : Unit
+    {
+    }
+}

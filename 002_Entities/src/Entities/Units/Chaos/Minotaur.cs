@@ -1,0 +1,18 @@
+using Entities.Units.Sea.Chaos;
+using Pathfinding;
+using Pathfinding.Agents;
+using UnityEngine;
+using UnityEngine.Events;
+using Utils;
+
+namespace Entities.Units.Chaos
+{
+
+    /// <summary>
+    /// Formation role for this unit type.
+    /// </summary>
+    public class Minotaur : Unit
+    {
+        public override FormationType FormationType => FormationType.Tank;
+    }
+}

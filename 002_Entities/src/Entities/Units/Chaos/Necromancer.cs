@@ -1,0 +1,17 @@
+using Pathfinding;
+using Pathfinding.Agents;
+using UnityEngine;
+using UnityEngine.Events;
+using Utils;
+using Entities.Units.Sea.Chaos;
+
+namespace Entities.Units.Chaos
+{
+    /// <summary>
+    /// Formation role for this unit type.
+    /// </summary>
+    public class Necromancer : Unit
+    {
+        public override FormationType FormationType => FormationType.Fragile;
+    }
+}

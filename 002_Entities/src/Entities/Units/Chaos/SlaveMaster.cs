@@ -1,0 +1,13 @@
+using Buildings.Chaos;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace Entities.Units.Chaos
+{
+    /// <summary>
+    /// Unit with the default ranged formation role.
+    /// </summary>
+    public class SlaveMaster : Unit
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Entities.Units.Chaos
+{
+    /// <summary>
+    /// Formation role for this unit type.
+    /// </summary>
+    public class Wraith : Unit
+    {
+        public override Pathfinding.Agents.FormationType FormationType => Pathfinding.Agents.FormationType.Tank;
+    }
+}

@@ -1,0 +1,12 @@
+using Entities.Components;
+
+
+namespace Entities.Units.Neutral
+{
+    /// <summary>
+    /// Neutral unit with default ranged formation.
+    /// </summary>
+    public class FireElemental : Unit
+    {
+    }
+}

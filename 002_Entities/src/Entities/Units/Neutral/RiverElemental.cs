@@ -1,0 +1,9 @@
+namespace Entities.Units.Neutral
+{
+    /// <summary>
+    /// Neutral unit with default ranged formation.
+    /// </summary>
+    public class RiverElemental : Unit
+    {
+    }
+}

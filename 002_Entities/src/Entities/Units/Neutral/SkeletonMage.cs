@@ -1,0 +1,20 @@
+using System.IO.Pipes;
+using AI.Triggers;
+using Buildings.Neutral;
+using Entities.Components;
+using Pathfinding;
+using Pathfinding.Agents;
+using UnityEngine;
+using UnityEngine.Events;
+using Utils;
+
+namespace Entities.Units.Neutral
+{
+    /// <summary>
+    /// Neutral unit with default ranged formation.
+    /// </summary>
+    public class SkeletonMage : Unit
+    {
+
+    }
+}

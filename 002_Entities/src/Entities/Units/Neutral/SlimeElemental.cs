@@ -1,0 +1,11 @@
+using Entities.Components;
+
+namespace Entities.Units.Neutral
+{
+    /// <summary>
+    /// Neutral unit with default ranged formation.
+    /// </summary>
+    public class SlimeElemental : Unit
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Entities.Units.Order
+{
+    /// <summary>
+    /// Unit with the default ranged formation role.
+    /// </summary>
+    public class ArcaneWard : Unit
+    {
+    }
+}

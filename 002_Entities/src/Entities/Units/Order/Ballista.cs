@@ -1,0 +1,18 @@
+using Pathfinding;
+using Pathfinding.Agents;
+using UnityEngine;
+using UnityEngine.Events;
+using Utils;
+using Entities.Units.Alliance;
+using static Constants.DataLogger;
+
+namespace Entities.Units.Order
+{
+    /// <summary>
+    /// Formation role for this unit type; kept behind tanks.
+    /// </summary>
+    public class Ballista : Unit
+    {
+        public override FormationType FormationType => FormationType.Fragile;
+    }
+}

@@ -1,0 +1,17 @@
+using Entities.Components;
+using Pathfinding;
+using Pathfinding.Agents;
+using UnityEngine;
+using UnityEngine.Events;
+using Utils;
+
+namespace Entities.Units.Order
+{
+    /// <summary>
+    /// Formation role for this unit type.
+    /// </summary>
+    public class Cleric : Unit
+    {
+        public override FormationType FormationType => FormationType.Fragile;
+    }
+}

@@ -1,0 +1,20 @@
+using Pathfinding;
+using Pathfinding.Agents;
+using UnityEngine;
+using UnityEngine.Events;
+using Utils;
+using Entities.Components.Attack;
+using Entities.Units.Alliance;
+using static Constants.DataLogger;
+
+namespace Entities.Units.Order
+{
+    
+    /// <summary>
+    /// Formation role for this unit type; subclasses may override.
+    /// </summary>
+    public class Dalt : Unit
+    {
+        public override FormationType FormationType => FormationType.Tank;
+    }
+}

@@ -1,0 +1,16 @@
+using Pathfinding;
+using Pathfinding.Agents;
+using UnityEngine;
+using UnityEngine.Events;
+using Utils;
+
+namespace Entities.Units.Order
+{
+    /// <summary>
+    /// Formation role for this unit type.
+    /// </summary>
+    public class Knight : Unit
+    {
+        public override FormationType FormationType => FormationType.Tank;
+    }
+}

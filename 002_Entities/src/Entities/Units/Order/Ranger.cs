@@ -1,0 +1,9 @@
+namespace Entities.Units.Order
+{
+	/// <summary>
+	/// Order unit with no behaviour beyond the base Unit.
+	/// </summary>
+	public class Ranger : Unit
+	{
+	}
+}

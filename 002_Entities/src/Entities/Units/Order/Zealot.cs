@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Entities.Units.Order
+{
+	/// <summary>
+	/// Order unit with no behaviour beyond the base Unit.
+	/// </summary>
+	public class Zealot : Unit
+	{
+	}
+}

@@ -1,0 +1,21 @@
+using AI.Bot;
+using AI.Bot.Tacticians;
+using Entities;
+using Entities.Units;
+
+namespace Level.Order
+{
+	public class Mission04GargoyleTactician : Tactician
+	{
+		protected override void Init()
+		{
+			// Attacks repeat using the 300 and 350 second values, sending 3 to the attack request.
+			PendingOrders.Add(new RepeatingBuildOrderItem("Attack", GetAttackRequest, 300f, 350f, 0f));
+		}
+
+		private AI.Bot.Packets.Request GetAttackRequest()
+		{
+			return new AI.Bot.Packets.Requests.Army.AttackRequest(base.Bot, ChoosePlayerToAttack(), 3);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace MutableContexts
+{
+    public enum ContextRelation
+    {
+        /// <summary>
+        /// Border, current or hybrid relation to a context.
+        /// </summary>
+        Border, Current, Hybrid
+    }
+}

@@ -1,0 +1,12 @@
+using Maps;
+
+namespace MutableContexts.Tiles.Dungeon {
+	/// <summary>
+	/// Sets the layer to Ground at start, overriding the serialized value.
+	/// </summary>
+	public class Carpet : Tile {
+		public void Start() {
+			Layer = Layer.Ground;
+		}
+	}
+}

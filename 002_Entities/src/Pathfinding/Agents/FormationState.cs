@@ -1,0 +1,10 @@
+namespace Pathfinding.Agents
+{
+    public enum FormationState
+    {
+        /// <summary>
+        /// Forming comes before the group moves.
+        /// </summary>
+        Idle, Forming, Moving
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker subclass with no behaviour of its own.
+/// </summary>
+public class PlaceableMutating : Placeable
+{
+}

@@ -1,0 +1,13 @@
+namespace Services
+{
+    public enum FlagType
+    {
+        /// <summary>
+        /// Task flag placed on the map for an order.
+        /// </summary>
+        ChopWood,
+        MineGold,
+        Move,
+        Repair
+    }
+}

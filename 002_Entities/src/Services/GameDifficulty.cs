@@ -1,0 +1,13 @@
+namespace Services
+{
+    /// <summary>
+    /// Collection of game difficulties.
+    /// </summary>
+    public enum GameDifficulty
+    {
+        /// <summary>
+        /// Ordered from easiest to hardest.
+        /// </summary>
+        Easy, Normal, Hard, Impossible
+    }
+}
