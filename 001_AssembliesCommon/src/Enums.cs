@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Assemblies.Common
 {
-    public class Enums
+    namespace Enums
     {
         /// <summary>
         /// Table of unit vectors for the sixteen non-None directions, keyed by direction. Instance
@@ -48,7 +48,8 @@ namespace Assemblies.Common
             /// <summary>
             /// Returns the first table vector within 12.5 degrees of the input. Neighbouring
             /// directions are 22.5 degrees apart, so their windows overlap by 2.5 degrees and
-            /// dictionary order decides ties. A zero vector returns Vector2.zero.
+            /// dictionary order decides ties. A zero vector is at angle 0 to every entry, so it
+            /// returns the first (Up); Vector2.zero is returned only if nothing matches.
             /// </summary>
             public Vector2 SnapDirection(Vector2 directionVector)
             {
