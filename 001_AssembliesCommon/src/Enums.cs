@@ -169,7 +169,8 @@ namespace Assemblies.Common
         public enum UnitNatureType
         {
             Organic,
-            Mechanical
+            Mechanical,
+            Demon
         }
     }
 

@@ -1,8 +1,6 @@
 using Assemblies.Common.Enums;
-using Assemblies.Common.Structures;
 using Configuration;
 using Entities.Components;
-using Entities.Systems;
 using UnityEngine;
 using UnityEngine.Serialization;
 
@@ -16,7 +14,7 @@ using UnityEngine.Serialization;
         private string _playerName;
 
         [SerializeField] [FormerlySerializedAs("Race")]
-        private Race _race = Race.Byzantine;
+        private Race _race = Race.Order;
 
         [SerializeField] [FormerlySerializedAs("Active")]
         private bool _active;

@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Abilities;
-using AOT;
 using Configuration.Product;
-using CryingSnow.FastOutlines;
 using Entities;
 using Entities.Components;
 using Entities.Components.Attack;
 using Entities.Elements;
-using Entities.UnitBehaviors.Components.Attack;
 using Fow;
-using GolemBot;
 using JetBrains.Annotations;
 using Placeables;
 using Placeables.Components;
@@ -216,7 +212,7 @@ public class CursorControl : MonoBehaviour, ICursorOperator
 		// Over the bottom panel or in fog, no raycast is made and the sprite is picked from the
 		// default state.
 		if (Input.mousePosition.y < UI.UIOverlay.Default.GetBottomPanelHeight() ||
-		    FogOfWar.Default.IsInFog(position))
+		    FogOfWar.Default.IsInFog(position, 100, 0))
 		{
 			_updateSprite();
 			return;

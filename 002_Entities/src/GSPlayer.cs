@@ -16,7 +16,7 @@ using Object = System.Object;
 /// </summary>
 public class GSPlayer : APlayer
 {
-    public Race Race = Race.Human;
+    public Race Race = Race.Order;
     [SerializeField] private InGameResources _resources;
 
     [SerializeField] public int InitialGoldAmount;
@@ -171,5 +171,27 @@ public class GSPlayer : APlayer
     {
         _resources[EResourceType.Gold] = gold;
         _resources[EResourceType.Wood] = wood;
+    }
+
+    // The turn-based prototype keeps no relation table: a player owns its own loyals and is
+    // hostile to every other player.
+    public override Relation EvaluateRelationship(ILoyal loyal)
+    {
+        return loyal != null && ReferenceEquals(loyal.GetPlayer(), this) ? Relation.Owned : Relation.Enemy;
+    }
+
+    public override bool IsOwnedOrAlly(IPlayer player)
+    {
+        return ReferenceEquals(player, this);
+    }
+
+    public override bool IsAlly(IPlayer player)
+    {
+        return false;
+    }
+
+    public override bool IsHostile(IPlayer player)
+    {
+        return player != null && !ReferenceEquals(player, this);
     }
 }

@@ -96,7 +96,7 @@ public class MarkerPool : MonoBehaviour
         {
             transform.position = position;
             _spriteRenderer.color = color;
-            _animPlayer.SetClip(_animationClip);
+            _animPlayer.SetClip(_animationClip, false);
             _spriteRenderer.enabled = true;
 
             enabled = true;

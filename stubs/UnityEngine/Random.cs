@@ -33,5 +33,47 @@ namespace UnityEngine
                 return new Vector2(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius);
             }
         }
+
+        /// <summary>A uniformly distributed point inside the unit sphere.</summary>
+        public static Vector3 insideUnitSphere
+        {
+            get
+            {
+                var direction = onUnitSphere;
+                return direction * (float)System.Math.Pow(value, 1.0 / 3.0);
+            }
+        }
+
+        /// <summary>A uniformly distributed point on the unit sphere.</summary>
+        public static Vector3 onUnitSphere
+        {
+            get
+            {
+                var z = Range(-1f, 1f);
+                var angle = value * Mathf.PI * 2f;
+                var radius = Mathf.Sqrt(1f - z * z);
+                return new Vector3(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius, z);
+            }
+        }
+
+        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
+
+        public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
+        public static Color ColorHSV(float hueMin, float hueMax) => ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f);
+        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax) =>
+            ColorHSV(hueMin, hueMax, saturationMin, saturationMax, 0f, 1f, 1f, 1f);
+        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax) =>
+            ColorHSV(hueMin, hueMax, saturationMin, saturationMax, valueMin, valueMax, 1f, 1f);
+
+        /// <summary>A colour from a random hue, saturation, value and alpha, each within its range.</summary>
+        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
+        {
+            var hue = Mathf.Lerp(hueMin, hueMax, value);
+            var saturation = Mathf.Lerp(saturationMin, saturationMax, value);
+            var brightness = Mathf.Lerp(valueMin, valueMax, value);
+            var color = Color.HSVToRGB(hue, saturation, brightness, true);
+            color.a = Mathf.Lerp(alphaMin, alphaMax, value);
+            return color;
+        }
     }
 }

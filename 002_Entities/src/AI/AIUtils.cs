@@ -23,7 +23,7 @@ namespace AI
                     continue;
 
                 // Non-hostile relations and inactive entities are both excluded here.
-                if (player.EvaluateRelationship(loyal) != Relation.Hostile || !loyal.GetEntity().Active)
+                if (player.EvaluateRelationship(loyal) != Relation.Enemy || !loyal.GetEntity().Active)
                     continue;
 
                 enemies.Add(loyal);

@@ -109,7 +109,7 @@ namespace Abilities
 
             // Leaving Loop for Single falls back to the default group, so an ability left armed in
             // loop mode is not kept as the active one.
-            if (_mode == PerformMode.Loop && mode == PerformMode.Single)
+            if (_mode == PerformMode.Stack && mode == PerformMode.Single)
                 Reset();
 
             _mode = mode;
@@ -361,7 +361,7 @@ namespace Abilities
             var message = validation.Error.GetMessage();
 
             GlobalAudioSfxId? sfxId = null;
-            if (validation.Error == Error.FoodIsLow)
+            if (validation.Error == Error.InsufficientPopulation)
                 sfxId = GlobalAudioSfxId.FoodIsLow;
 
             var msg = new UIMessage(icon, tint, name, message, sfxId);

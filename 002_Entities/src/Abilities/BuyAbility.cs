@@ -140,7 +140,7 @@ namespace Abilities
             // cooldown, then resources.
             if (GetHeroic(meta) == null) return new AbilityValidation
             {
-                Error = Error.HeroNecesary,
+                Error = Error.InvalidTarget,
                 Owner = meta.Owner,
                 Ability = serializableAbility,
                 Perform = AbilityPerform.Single,
@@ -149,7 +149,7 @@ namespace Abilities
             // A full backpack reports the same error as a missing hero.
             if (GetHeroic(meta).GetComponent<Backpacker>().IsFull()) return new AbilityValidation
             {
-                Error = Error.HeroNecesary,
+                Error = Error.InvalidTarget,
                 Owner = meta.Owner,
                 Ability = serializableAbility,
                 Perform = AbilityPerform.Single,
@@ -157,7 +157,7 @@ namespace Abilities
 
             if (!IsCooledDown(meta, serializableAbility)) return new AbilityValidation
             {
-                Error = Error.AbilityIsOnCooldown,
+                Error = Error.Cooldown,
                 Owner = meta.Owner,
                 Ability = serializableAbility,
                 Perform = AbilityPerform.Single,
@@ -165,7 +165,7 @@ namespace Abilities
 
             if (!GetHeroic(meta).GetComponent<Loyal>().Player.HasEnoughResources(Product(serializableAbility).Cost)) return new AbilityValidation
             {
-                Error = Error.NotEnoughResources,
+                Error = Error.InsufficientResources,
                 Owner = meta.Owner,
                 Ability = serializableAbility,
                 Perform = AbilityPerform.Single,
@@ -173,7 +173,7 @@ namespace Abilities
 
             return new AbilityValidation
             {
-                Error = Error.OK,
+                Error = Error.None,
                 Ability = serializableAbility,
                 Perform = AbilityPerform.Single,
             };

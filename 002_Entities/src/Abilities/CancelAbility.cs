@@ -1,13 +1,10 @@
 using Abilities.Behavioral;
-using Abilities.Channeling;
 using AI;
-using AI.AbilityCaster;
 using Configuration;
 using Control;
 using Entities;
 using Entities.Components;
 using Services;
-using Services.Networking;
 using UI;
 using UnityEngine;
 

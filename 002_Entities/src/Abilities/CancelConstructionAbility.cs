@@ -4,7 +4,6 @@ using Configuration;
 using Control;
 using Entities.Buildings;
 using Entities.Components;
-using Extensions;
 using UnityEngine;
 
 namespace Abilities

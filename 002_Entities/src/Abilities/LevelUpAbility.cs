@@ -1,5 +1,4 @@
 using AI;
-using AI.AbilityCaster;
 using Configuration;
 using Entities.Components;
 using Services;

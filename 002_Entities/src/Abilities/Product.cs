@@ -78,7 +78,7 @@ namespace Abilities
         {
             var heroProduct = GetHeroProduct(meta, serializableAbility);
             // Hero icons are always taken from the Human set, whatever race the owner is.
-            return heroProduct != null ? heroProduct.IconConfig.GetIcon(Race.Human) : null;
+            return heroProduct != null ? heroProduct.IconConfig.GetIcon(Race.Order) : null;
         }
 
         public override bool CanShow(AbilityMeta meta, SerializableAbility serializableAbility)
@@ -136,19 +136,19 @@ namespace Abilities
             var heroProduct = GetHeroProduct(meta, serializableAbility);
             if (!meta.Owner.GetComponent<Loyal>().Player.HasEnoughResources(heroProduct.Cost))
             {
-                return new AbilityValidation { Error = Error.NotEnoughMoney, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
+                return new AbilityValidation { Error = Error.InsufficientResources, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
             }
             // Population fails only when strictly less than the upkeep. Free population equal to
             // the upkeep passes.
             if (meta.Owner.GetComponent<Loyal>().Player.GetAvailablePopulation() < heroProduct.Upkeep)
             {
-                return new AbilityValidation { Error = Error.NotEnoughPopulation, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
+                return new AbilityValidation { Error = Error.InsufficientPopulation, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
             }
             if (meta.Owner.GetComponent<Production>().IsQueueFull())
             {
-                return new AbilityValidation { Error = Error.ProductionQueueFull, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
+                return new AbilityValidation { Error = Error.ProductionQueueIsFull, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
             }
-            return new AbilityValidation { Error = Error.Success, Ability = serializableAbility, Perform = AbilityPerform.Single };
+            return new AbilityValidation { Error = Error.None, Ability = serializableAbility, Perform = AbilityPerform.Single };
         }
     }
 
@@ -201,7 +201,7 @@ namespace Abilities
         public override Icon GetSprite(AbilityMeta meta, SerializableAbility serializableAbility)
         {
             // Unit icons are always taken from the Human set.
-            return GetUnitProduct(serializableAbility).IconConfig.GetIcon(Race.Human);
+            return GetUnitProduct(serializableAbility).IconConfig.GetIcon(Race.Order);
         }
 
         public override bool CanShow(AbilityMeta meta, SerializableAbility serializableAbility)
@@ -246,17 +246,17 @@ namespace Abilities
         {
             if (!meta.Owner.GetComponent<Loyal>().Player.HasEnoughResources(GetUnitProduct(serializableAbility).Cost))
             {
-                return new AbilityValidation { Error = Error.NotEnoughMoney, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
+                return new AbilityValidation { Error = Error.InsufficientResources, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
             }
             if (meta.Owner.GetComponent<Loyal>().Player.GetAvailablePopulation() < GetUnitProduct(serializableAbility).Upkeep)
             {
-                return new AbilityValidation { Error = Error.NotEnoughPopulation, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
+                return new AbilityValidation { Error = Error.InsufficientPopulation, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
             }
             if (meta.Owner.GetComponent<Production>().IsQueueFull())
             {
-                return new AbilityValidation { Error = Error.ProductionQueueFull, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
+                return new AbilityValidation { Error = Error.ProductionQueueIsFull, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
             }
-            return new AbilityValidation { Error = Error.Success, Ability = serializableAbility, Perform = AbilityPerform.Single };
+            return new AbilityValidation { Error = Error.None, Ability = serializableAbility, Perform = AbilityPerform.Single };
         }
     }
 
@@ -304,7 +304,7 @@ namespace Abilities
         public override Icon GetSprite(AbilityMeta meta, SerializableAbility serializableAbility)
         {
             // Uses the owner entity's race when there is one, and falls back to Human otherwise.
-            var race = Race.Human;
+            var race = Race.Order;
             if (meta != null && meta.Owner != null && meta.Owner.GetEntity() != null)
             {
                 race = meta.Owner.GetEntity().Race;
@@ -356,13 +356,13 @@ namespace Abilities
         {
             if (!meta.Owner.GetComponent<Loyal>().Player.HasEnoughResources(GetUpgradeProduct(serializableAbility).Cost))
             {
-                return new AbilityValidation { Error = Error.NotEnoughMoney, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
+                return new AbilityValidation { Error = Error.InsufficientResources, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
             }
             if (meta.Owner.GetComponent<Production>().IsQueueFull())
             {
-                return new AbilityValidation { Error = Error.ProductionQueueFull, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
+                return new AbilityValidation { Error = Error.ProductionQueueIsFull, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.Single };
             }
-            return new AbilityValidation { Error = Error.Success, Ability = serializableAbility, Perform = AbilityPerform.Single };
+            return new AbilityValidation { Error = Error.None, Ability = serializableAbility, Perform = AbilityPerform.Single };
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Abilities
         public VoiceResponse VoiceResponse { get { return VoiceResponse.Command; } }
         public AbilityGroupable AbilityGroupable 
         { 
-            get { return IsNull() ? AbilityGroupable.NoGroup : (GetExecutor().GetAbilityGroupable(this) ?? AbilityGroupable.NoGroup); }
+            get { return IsNull() ? AbilityGroupable.Single : (GetExecutor().GetAbilityGroupable(this) ?? AbilityGroupable.Single); }
         }
         public bool RequiresInput
         {

@@ -26,7 +26,7 @@ namespace Abilities
             // The icon comes from the config given at creation. The result is null when Data1 is
             // not an IconConfig.
             IconConfig config = serializableAbility.Data1 as IconConfig;
-            return config != null ? config.GetIcon(Race.Generic) : null;
+            return config != null ? config.GetIcon(Race.Neutral) : null;
         }
 
         public override AbilityGroupable? GetAbilityGroupable(SerializableAbility serializableAbility)
@@ -59,7 +59,7 @@ namespace Abilities
         public override AbilityValidation Perform(AbilityMeta meta, Vector2 position, RaycastHit2D[] hits, int hitCount, SerializableAbility serializableAbility)
         {
             // Only owners with a Production component keep rally points. Any other owner gets
-            // Error.Unknown.
+            // Error.InvalidTarget.
             Production production = meta.Owner.GetComponent<Production>();
             if (production != null)
             {
@@ -76,7 +76,7 @@ namespace Abilities
                 // DontRequireReceiver stops Unity from logging an error when no component handles
                 // the message.
                 production.SendMessage("TaskVisualizerUpdate", SendMessageOptions.DontRequireReceiver);
-                GlobalAudio.Default.PlayGlobalAudioClip(GlobalAudioSfxId.PlacedTaskFlag);
+                GlobalAudio.Default.PlayGlobalAudioClip(GlobalAudioSfxId.PlacedTaskFlag, Race.Neutral);
                 return new AbilityValidation
                 {
                     Error = Error.None,
@@ -84,7 +84,7 @@ namespace Abilities
                     Perform = AbilityPerform.All,
                 };
             }
-            return new AbilityValidation {Error = Error.Unknown, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.All};
+            return new AbilityValidation {Error = Error.InvalidTarget, Owner = meta.Owner, Ability = serializableAbility, Perform = AbilityPerform.All};
         }
     }
 }

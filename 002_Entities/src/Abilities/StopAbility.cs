@@ -3,6 +3,7 @@ using AI.Behaviors;
 using Assemblies.Common.Enums;
 using Control;
 using Entities;
+using Entities.Components;
 using Entities.Components.Control;
 using Services;
 using UnityEngine;
@@ -10,9 +11,6 @@ using UnityEngine;
 namespace Abilities
 {
     using Utils;
-    using Utils.Attribute;
-    using Utils.Loader;
-    using Utils.Constant;
 
     [CreateAssetMenu(menuName = "Behaviors/Stop")]
     public class StopAbility : LabeledScriptableObject, IAbility

@@ -4,7 +4,6 @@ using System.Linq;
 using Assemblies.Common.Enums;
 using Maps;
 using JetBrains.Annotations;
-using MapMode.BuildMapMode;
 using UnityEngine;
 
 namespace Configuration
@@ -52,16 +51,16 @@ namespace Configuration
         }
 
         [CanBeNull]
-        public Sprite GetSprite(Race race = Race.None)
+        public Sprite GetSprite(Race race = Race.Neutral)
         {
             return GetIcon(race).Sprite;
         }
 
         [CanBeNull]
-        public Icon GetIcon(Race race = Race.None)
+        public Icon GetIcon(Race race = Race.Neutral)
         {
             // Without a loaded map the castle environment is assumed.
-            Assemblies.Common.Enums.Environment environment = Map.Default != null ? Map.Default.GroundMutableMap.EnvironmentConfig.Environment : Assemblies.Common.Enums.Environment.Castle;
+            Assemblies.Common.Enums.Environment environment = Map.Default != null ? Map.Default.GroundMutableMap.EnvironmentConfig.Environment : Assemblies.Common.Enums.Environment.None;
 
             // First throws on an empty list. The fallback is the first icon, replaced by the last
             // icon of the race when no environment matches.
@@ -98,13 +97,13 @@ namespace Configuration
         private List<IconConfig> _collection = new List<IconConfig>();
 
         [CanBeNull]
-        public Sprite GetSprite(Race race = Race.None)
+        public Sprite GetSprite(Race race = Race.Neutral)
         {
             return GetIcon(race)?.Sprite;
         }
 
         [CanBeNull]
-        public Icon GetIcon(Race race = Race.None)
+        public Icon GetIcon(Race race = Race.Neutral)
         {
             foreach (IconConfig iconCollectionConfig in _collection)
             {

@@ -15,13 +15,13 @@ namespace Control
 
     private void Awake()
     {
-      NotificationCenter.Default.AddObserver(OnSelectedUpdateNotification, SelectionManager.SelectionUpdatedNotification);
+      NotificationCenter.Default.AddObserver(OnSelectedUpdateNotification, SelectionManager.SelectionChangedNotification);
       NotificationCenter.Default.AddObserver(OnAbilityPerformedNotification, AbilityGroupManager.AbilityPerformedNotification);
     }
 
     private void OnDestroy()
     {
-      NotificationCenter.Default.RemoveObserver(OnSelectedUpdateNotification, SelectionManager.SelectionUpdatedNotification);
+      NotificationCenter.Default.RemoveObserver(OnSelectedUpdateNotification, SelectionManager.SelectionChangedNotification);
       NotificationCenter.Default.RemoveObserver(OnAbilityPerformedNotification, AbilityGroupManager.AbilityPerformedNotification);
     }
 

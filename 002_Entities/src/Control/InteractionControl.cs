@@ -18,7 +18,7 @@ namespace Control
 
     public void Start()
     {
-      NotificationCenter.Default.AddObserver(OnMinimapClickNotification, MiniMap.MinimapClickNotification);
+      NotificationCenter.Default.AddObserver(OnMinimapClickNotification, UI.BottomPanel.MiniMapPanel.MiniMap.MinimapClickNotification);
     }
 
     private void OnDestroy()
@@ -30,23 +30,23 @@ namespace Control
     {
       if (Utils.InputManager.GetKeyDown(KeyCode.LeftShift))
       {
-        NotificationCenter.Default.PostNotification(AbilityGroupManager.ChangePerformModeNotification, this, PerformMode.Stack);
+        NotificationCenter.Default.PostNotification(AbilityGroupManager.PerformModeChangeNotification, this, PerformMode.Stack);
       }
       if (Utils.InputManager.GetKeyUp(KeyCode.LeftShift))
       {
-        NotificationCenter.Default.PostNotification(AbilityGroupManager.ChangePerformModeNotification, this, PerformMode.Single);
+        NotificationCenter.Default.PostNotification(AbilityGroupManager.PerformModeChangeNotification, this, PerformMode.Single);
       }
 
       if (Utils.InputManager.GetKeyDown(KeyCode.LeftAlt) || Utils.InputManager.GetKeyUp(KeyCode.LeftAlt))
       {
-        NotificationCenter.Default.PostNotification(Selectables.Bars.BarableBase.RefreshBarVisibilityNotification);
+        NotificationCenter.Default.PostNotification(Entities.Components.Bars.BarableBase.RefreshBarVisibilityNotification);
       }
 
       // Orders use the right button in the default ability setup and the left button while a
       // non-default ability is armed.
       int mouseButton = AbilityGroupManager.Default.IsDefaultSetup() ? 1 : 0;
-      Utils.InputManager.GetMouseButtonDown(mouseButton);
-      if (Utils.InputManager.GetMouseButtonUp(mouseButton) && SelectionManager.Default.CurrentSelection.HasControl)
+      Utils.InputManager.GetMouseButtonDown(mouseButton, Utils.InputControlTaken.Game);
+      if (Utils.InputManager.GetMouseButtonUp(mouseButton, Utils.InputControlTaken.Game) && SelectionManager.Default.CurrentSelection.HasControl)
       {
         Interact(SelectionManager.Default.CurrentSelection, _camera.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 1)),
           _camera.ScreenPointToRay(Input.mousePosition));
@@ -56,7 +56,7 @@ namespace Control
       {
         // With an ability armed, a right-button release, even one taken by UI, cancels back to the
         // default setup.
-        if (Utils.InputManager.GetMouseButtonUp(1, Utils.InputControlTaken.UI) || Utils.InputManager.GetMouseButtonUp(1))
+        if (Utils.InputManager.GetMouseButtonUp(1, Utils.InputControlTaken.UI) || Utils.InputManager.GetMouseButtonUp(1, Utils.InputControlTaken.Game))
         {
           NotificationCenter.Default.PostNotification(AbilityGroupManager.ResetNotification);
         }

@@ -1,15 +1,6 @@
 using System;
-using AI.Controls.Types;
-using AI.Upgrades.Notification;
-using Configuration.Product.UnitCommands.Magic;
-using Configuration.Product.UnitCommands.Special;
 using Entities;
 using Entities.Components;
-using Entities.UnitBehaviors.Components.Attack;
-using Entities.UnitBehaviors.Components.Buff;
-using Entities.UnitBehaviors.Components.Magic;
-using Entities.UnitBehaviors.Components.Special;
-using GolemBot;
 using JetBrains.Annotations;
 using Supplies;
 using UnityEngine;

@@ -10,11 +10,8 @@ using Entities.Components.Bars;
 using Entities.Components.Control;
 using Entities.Units.Chaos;
 using Entities.Units.Order;
-using Entities.Units.Sea.Chaos;
-using Input;
 using Maps;
 using Pathfinding;
-using Sound;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -25,7 +22,6 @@ using Entities.Components.Attack;
 using Configuration;
 using Economy;
 using UI;
-using Range = Utils.Range;
 using Random = UnityEngine.Random;
 using JetBrains.Annotations;
 using Placeables;
@@ -91,7 +87,7 @@ namespace Entities
             // Type bits are added before base.Start so anything the base start triggers already
             // sees the entity's type; Heroic wins over Unit and Building.
             if (GetComponent<Components.Heroic>() != null)
-                TypeMask |= (int) EntityType.Heroic;
+                TypeMask |= (int) EntityType.Hero;
             else if(GetComponent<Entities.Units.Unit>() != null) 
                 TypeMask |= (int) EntityType.Unit;
             else if(GetComponent<Entities.Buildings.Building>() != null) 
@@ -255,7 +251,7 @@ namespace Entities
                         case GameDifficulty.Easy:
                             damage *= 0.75f;
                             break;
-                        case GameDifficulty.Standard:
+                        case GameDifficulty.Normal:
                             break;
                         case GameDifficulty.Hard:
                             damage *= 1.2f;

@@ -10,7 +10,6 @@ using Services;
 
 using UI;
 
-using UI.HUD.Mobile;
 
 using UnityEngine;
 
@@ -78,7 +77,7 @@ namespace EventManagement
 		{
 			// The Init check keeps a scene from starting twice; the observers are taken off right
 			// after for the same reason.
-			if (State != CutSceneState.Init)
+			if (State != CutSceneState.None)
 				return;
 
 			MusicControl.Default.TurnOff();

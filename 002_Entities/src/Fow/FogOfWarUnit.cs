@@ -89,7 +89,7 @@ namespace Fow
                 // Group 0 is shared by the active player, allies, or every unit when there is no
                 // PlayerManager. Without a Loyal owner, FogGroup keeps its serialized value.
                 if (loyalty.Player.Active || PlayerManager.Default == null ||
-                    PlayerManager.Default.GetRelationBetweenActiveAnd(loyalty.Player) == Relation.Allied)
+                    PlayerManager.Default.GetRelationBetweenActiveAnd(loyalty.Player) == Relation.Ally)
                 {
                     FogGroup = 0;
                 }

@@ -38,7 +38,7 @@ namespace Inventory
 
         public virtual Assemblies.Common.Enums.Error ValidateActivation() {
             if (!IsCooledDown()) {
-                return Assemblies.Common.Enums.Error.ItemNotCooled;
+                return Assemblies.Common.Enums.Error.Cooldown;
             }
             return Assemblies.Common.Enums.Error.None;
         }

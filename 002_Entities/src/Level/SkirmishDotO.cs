@@ -91,7 +91,7 @@ namespace Level
 				playerData.Player.Race = ((i < skirmishPlayers.Count) ? skirmishPlayers[i].Race : Race.Order);
 				// Aggressive related players copy this player's race and colour, so they stay
 				// matched.
-				Services.PlayerManager.Default.GetPlayersRelations(playerData.Player, Relation.Aggressive).ForEach(delegate(PlayerRelation pr)
+				Services.PlayerManager.Default.GetPlayersRelations(playerData.Player, Relation.Ally).ForEach(delegate(PlayerRelation pr)
 				{
 					pr.PlayerB.Race = playerData.Player.Race;
 				});
@@ -100,7 +100,7 @@ namespace Level
 				// Extra slots take the first configured colour not yet used by any slot; First
 				// throws if every colour is taken.
 				playerData.Player.Color = ((i < skirmishPlayers.Count) ? skirmishPlayers[i].ColorName : _colorConfig.PlayerColors.First((PlayerColor pc) => _players.All((UnitFlowData p) => p.Player.Color != pc.Name)).Name);
-				Services.PlayerManager.Default.GetPlayersRelations(playerData.Player, Relation.Aggressive).ForEach(delegate(PlayerRelation pr)
+				Services.PlayerManager.Default.GetPlayersRelations(playerData.Player, Relation.Ally).ForEach(delegate(PlayerRelation pr)
 				{
 					pr.PlayerB.Color = playerData.Player.Color;
 				});
@@ -178,7 +178,7 @@ namespace Level
 				}
 				Unit unit = victim as Unit;
 				// A unit of no race counts as a mob unless its name contains "Skeleton".
-				if (unit != null && unit.Race == Race.None && !unit.name.Contains("Skeleton"))
+				if (unit != null && unit.Race == Race.Neutral && !unit.name.Contains("Skeleton"))
 				{
 					otherResources += _killRewards.MobKillReward.Resources;
 				}
@@ -223,7 +223,7 @@ namespace Level
 						// The replacement takes the old footprint's confined position, worked out
 						// before the old building is removed.
 						Map.Default.Place(building, position, false);
-						building.GetComponent<Loyal>().SetPlayer(ownedLoyal ? player : Services.PlayerManager.Default.GetPlayersRelations(player, Aggressive).First().PlayerB);
+						building.GetComponent<Loyal>().SetPlayer(ownedLoyal ? player : Services.PlayerManager.Default.GetPlayersRelations(player, Relation.Ally).First().PlayerB);
 					}
 				}
 			}

@@ -3,6 +3,7 @@ using System.Linq;
 using AI.Bot;
 using AI.Bot.Tacticians;
 using Assemblies.Common;
+using Configuration;
 using UnityEngine;
 
 namespace MapEditor
@@ -13,8 +14,6 @@ namespace MapEditor
     using Maps;
     using Maps.Components;
     using Pathfinding;
-    using Services.Info;
-    using Services.Input;
 
     /// <summary>
     /// Builds the loaded custom map in the scene: terrain, players with their buildings and units,

@@ -1,13 +1,11 @@
 using System;
 using Services;
-using UnityEdit;
 using UnityEngine;
 
 namespace MapEditor
 {
     using Assemblies.Common;
     using Maps;
-    using Services.Input;
     using Utils;
     
     

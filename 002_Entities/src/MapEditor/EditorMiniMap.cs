@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Services.Input;
 using UI.InGame;
 using UnityEngine;
 using UnityEngine.EventSystems;

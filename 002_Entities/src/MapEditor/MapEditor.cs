@@ -10,6 +10,7 @@ using MapEditor.Components.GeneralSettingsEditor;
 using MapEditor.Components.PlayerEditor;
 using MapEditor.Components.SelectedEditor;
 using MapEditor.Components.WaypointEditor;
+using Configuration;
 using MapEditor.Configuration;
 using MapEditor.Context;
 using MapEditor.Menu;
@@ -96,7 +97,7 @@ namespace MapEditor
     /// Relative path with a trailing separator, so file names can be appended directly, as in
     /// WorkingCopySavePath.
     /// </summary>
-    public static readonly string MapEditorSavesPath = "MapEditor" + Path.DirectorySeparatorChar;
+    public static readonly string MapEditorSavesPath = "MapEditor" + System.IO.Path.DirectorySeparatorChar;
     public static readonly string WorkingCopySavePath = MapEditorSavesPath + "WorkingCopy.loriamap";
 
     public static MapEditor Default

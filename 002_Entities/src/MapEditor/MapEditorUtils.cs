@@ -70,7 +70,7 @@ namespace MapEditor
 			Entities.Buildings.Neutral.Shop shop = placeable.GetComponent<Entities.Buildings.Building>() as Entities.Buildings.Neutral.Shop;
 			if (shop != null)
 			{
-				shop.Items.AddRange(buildingData.ShopItems.Select(sid => new Configuration.Entities.ShopItem
+				shop.Items.AddRange(buildingData.ShopItems.Select(sid => new global::Configuration.Entities.ShopItem
 				{
 					Product = Services.ZallaraGameAssetProvider.Default.GetItemProductWithIdentifier(sid.Identifier),
 					CooldownTime = sid.Cooldown
@@ -137,7 +137,7 @@ namespace MapEditor
 
 			foreach (string unitID in creepCampData.Spawns)
 			{
-				Configuration.Product.UnitProduct unitProduct = Services.ZallaraGameAssetProvider.Default.GetUnitProductWithIdentifier(unitID);
+				global::Configuration.Product.UnitProduct unitProduct = Services.ZallaraGameAssetProvider.Default.GetUnitProductWithIdentifier(unitID);
 				if (unitProduct == null)
 				{
 					continue;

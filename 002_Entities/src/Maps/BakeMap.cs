@@ -35,7 +35,7 @@ namespace Maps
                 // centre regardless of what the delegate did.
                 bake.transform.position = position;
                 bake.transform.SetParent(_bakeParentGameObject.transform);
-                bake.SetData(bakeSprite.TileData);
+                bake.SetData(bakeSprite.TileData, null, false);
             }
         }
 

@@ -81,7 +81,7 @@ namespace Maps
             if (player == null) return;
             
             player.SetColor(PlayerColorName);
-            if (PlayerRace == Race.FE)
+            if (PlayerRace == Race.Chaos)
             {
                 foreach (var type in OrderBuildings)
                 {
@@ -94,7 +94,7 @@ namespace Maps
                 }
             }
 
-            if (PlayerRace == Race.ND)
+            if (PlayerRace == Race.Order)
             {
                 foreach (var type in ChaosBuildings)
                 {
@@ -110,7 +110,7 @@ namespace Maps
             // The tech tree is picked from player.Race as it stands after the color is set, not
             // from PlayerRace: an ND player gets the Order config, any other race gets the Chaos
             // config.
-            var techTreeConfig = player.Race == Race.ND ? OrderTechTreeConfig : ChaosTechTreeConfig;
+            var techTreeConfig = player.Race == Race.Order ? OrderTechTreeConfig : ChaosTechTreeConfig;
             player.SetTechTreeConfigs(new []{techTreeConfig});
         }
 

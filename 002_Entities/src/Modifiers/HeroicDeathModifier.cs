@@ -159,7 +159,7 @@ namespace Modifiers
                 if (modifiable != null)
                 {
                     // Negative modifiers are cleared from the stunned hero.
-                    modifiable.RemoveAllNegativeModifiers();
+                    modifiable.RemoveAllNegativeModifiers(false);
                 }
                 var commanded = _entity.GetComponent<Commanded>();
                 if (!commanded.IsStunned)

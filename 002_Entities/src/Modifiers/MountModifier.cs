@@ -31,7 +31,7 @@ namespace Modifiers
             }
 
             // The mount's max health is raised by the rider's max hitpoints.
-            _health = new AbsoluteRelativeFloat(healthMounted.MaxHitpoints);
+            _health = new AbsoluteRelativeFloat(healthMounted.MaxHitpoints, 0f);
 
             var healthy = modifiable.GetComponent<Healthy>();
 

@@ -65,7 +65,7 @@ namespace Modifiers
 
         public override void Update()
         {
-            var hidden = _unitHideable != null && _unitHideable.IsHidden();
+            var hidden = _unitHideable != null && _unitHideable.IsHidden(0);
             if (hidden && _bubble != null)
             {
                 Object.Destroy(_bubble);

@@ -400,7 +400,7 @@ namespace Modifiers
 
         private bool ValidateAttackLayer(AttackMethod method)
         {
-            if (AttackLayer == AttackLayer.All)
+            if (AttackLayer == AttackLayer.Any)
             {
                 return true;
             }
@@ -420,7 +420,7 @@ namespace Modifiers
 
         private bool ValidateAttackClass(AttackMethod method)
         {
-            if (AttackClass == AttackClass.All)
+            if (AttackClass == AttackClass.Any)
             {
                 return true;
             }

@@ -12,7 +12,7 @@ using EventManagement.Data;
 using EventManagement.Events;
 using EventManagement.Flows;
 using JetBrains.Annotations;
-using Level.SkirmishDotO;
+using Level;
 using Services;
 using Supplies;
 using UnityEngine;
@@ -52,7 +52,7 @@ namespace Objects {
 				}
 
 				if (ufd.UnitProduct != null) {
-					ufd.SetUnitProduct(Default.GetChaosProductReplacement(ufd.UnitProduct));
+					ufd.SetUnitProduct(SkirmishDotO.Default.GetChaosProductReplacement(ufd.UnitProduct));
 				}
 			}
 
@@ -189,7 +189,7 @@ namespace Objects {
 			return products.Where(p => p != null).ToList();
 		}
 
-		private IEnumerator ExecuteDelayed(Action action) {
+		private IEnumerator ExecuteDelayed(System.Action action) {
 			yield return new WaitForEndOfFrame();
 			action();
 		}

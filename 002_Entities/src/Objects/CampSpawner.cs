@@ -38,7 +38,7 @@ namespace Objects
         public List<UnitFlowData> Spawns { get { return _spawns; } }
 
         [SerializeField]
-        private CampSpawnerFormation _formation = CampSpawnerFormation.Line;
+        private CampSpawnerFormation _formation = CampSpawnerFormation.Square;
         public CampSpawnerFormation Formation { get { return _formation; } }
 
         [SerializeField]

@@ -21,7 +21,7 @@ namespace Objects
         public string Identifier { get { return _identifier; } }
 
         [SerializeField]
-        private Direction _direction = Direction.NONE;
+        private Direction _direction = Direction.None;
         public Direction Direction { get { return _direction; } }
 
         [SerializeField]

@@ -4,6 +4,7 @@ using UnityEngine;
 using Abilities.Response;
 using AI.Behaviors.Attack;
 using AI.Bot.Agents;
+using Assemblies.Common.Enums;
 using Configuration.Product;
 using Entities;
 using Entities.Buildings;
@@ -122,7 +123,7 @@ namespace Objects
         private List<Building> GetAllRelevantBuildings(Player player)
         {
             List<Building> result = new List<Building>(_player.GetBuildings());
-            PlayerManager.Default.GetPlayersRelations(player, Relation.Allied).ForEach(pr =>
+            PlayerManager.Default.GetPlayersRelations(player, Relation.Ally).ForEach(pr =>
             {
                 result.AddRange(pr.PlayerB.GetBuildings());
             });

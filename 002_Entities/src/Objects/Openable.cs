@@ -9,7 +9,6 @@ using JetBrains.Annotations;
 using Pathfinding;
 using Placeables;
 using Placeables.Components;
-using Premium;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
@@ -87,7 +86,7 @@ namespace Objects
 					Destroy(_lockedIconBubble);
 					_lockedIconBubble = null;
 				}
-				Sprite overheadIcon = _lockedIcon.GetSprite(Race.None);
+				Sprite overheadIcon = _lockedIcon.GetSprite(Race.Neutral);
 				if (overheadIcon != null) {
 					_lockedIconBubble = UI.UIOverlay.Default.ShowObjectIconBubble(gameObject, overheadIcon);
 					StartCoroutine(RemoveLockedIcon());

@@ -1,4 +1,5 @@
 using System.Collections;
+using Abilities.Response;
 using Animations;
 using Entities.Components;
 using Entities.Components.Control;
@@ -53,7 +54,7 @@ namespace Objects
 					if (!string.IsNullOrEmpty(_animationName)) {
 						Animated animated = unit.GetComponent<Animated>();
 						animated.SetDirectionTowards(transform.position);
-						animated.SetClip(_animationName, false, OnAnimationTrigger);
+						animated.SetClip(_animationName, false, OnAnimationTrigger, 1.0f);
 					} else {
 						OnDoSpawn();
 					}

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ES2.CSharp;
 using UnityEngine;
 
 namespace Pathfinding

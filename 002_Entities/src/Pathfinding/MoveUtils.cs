@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Placeables;
-using ServerClientCommon.Maps;
 using UnityEngine;
 
 namespace Pathfinding

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ES2.CSharp;
 using Placeables;
 using UnityEngine;
 using Utils;

@@ -125,7 +125,7 @@ public class CampaignSave : IStorable {
 			saveCount++;
 		}
 		// New profiles always begin as Tharden with no progress.
-		var saver = new CampaignSave(name, Race.Tharden, CampaignSaveFolder + string.Format("Save{0}.profile", saveCount));
+		var saver = new CampaignSave(name, Race.Order, CampaignSaveFolder + string.Format("Save{0}.profile", saveCount));
 
 		ES2.Save(saver, saver._fileName);
 	}

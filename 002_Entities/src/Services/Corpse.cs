@@ -195,7 +195,7 @@ namespace Services
 			transform.position = unit.transform.position;
 			// Only Ally corpses start unclaimed and so can be claimed later; every other kind
 			// counts as already claimed.
-			_claimed = unit.NatureType != UnitNatureType.Ally; 
+			_claimed = unit.NatureType != UnitNatureType.Organic; 
 			ProductId = unit.ID;
 			Direction = animated.GetDirection();
 			Color = loyal.GetArmyColor();
@@ -229,7 +229,7 @@ namespace Services
 				_animationPlayer.FinishClip();
 			}
 
-			_claimed = unitProduct.Prefab.GetComponent<Unit>().NatureType != UnitNatureType.Ally;
+			_claimed = unitProduct.Prefab.GetComponent<Unit>().NatureType != UnitNatureType.Organic;
 			ProductId = unitProduct.ID;
 			Direction = direction;
 			Color = color;

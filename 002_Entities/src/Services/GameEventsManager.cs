@@ -160,7 +160,7 @@ namespace Services
         private void OnBuildingConstructionEndedNotification(Notification notification)
         {
             // Only completed constructions count; any other result is ignored.
-            if ((ConstructionEndedResult) notification.UserInfo != ConstructionEndedResult.COMPLETED)
+            if ((ConstructionEndedResult) notification.UserInfo != ConstructionEndedResult.Sucessfull)
             {
                 return;
             }

@@ -154,12 +154,12 @@ namespace Services
 
         public bool IsOwnedOrAlly(Player playerA, Player playerB)
         {
-            return IsOwned(playerA, playerB) || GetRelationBetween(playerA, playerB) == Relation.Allied;
+            return IsOwned(playerA, playerB) || GetRelationBetween(playerA, playerB) == Relation.Ally;
         }
 
         public bool IsAlly(Player playerA, Player playerB)
         {
-            return GetRelationBetween(playerA, playerB) == Relation.Allied;
+            return GetRelationBetween(playerA, playerB) == Relation.Ally;
         }
 
         public bool IsOwned(Player playerA, Player playerB)
@@ -174,12 +174,12 @@ namespace Services
                 return false;
             }
 
-            return GetRelationBetween(playerA, playerB) == Relation.Hostile;
+            return GetRelationBetween(playerA, playerB) == Relation.Enemy;
         }
 
         public List<Player> GetEnemiesOfActive()
         {
-            return GetPlayersRelations(GetActive(), Relation.Hostile).Select(relation => relation.PlayerB).ToList();
+            return GetPlayersRelations(GetActive(), Relation.Enemy).Select(relation => relation.PlayerB).ToList();
         }
 
         /// <summary>

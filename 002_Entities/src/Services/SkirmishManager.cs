@@ -231,7 +231,7 @@ namespace Services
 
                     if (agentConfig == null)
                     {
-                        Debug.LogWarning("There is no skirmish agent config!");
+                        UnityEngine.Debug.LogWarning("There is no skirmish agent config!");
                     }
 
                     player.GetComponent<AI.Bot.Bot>().GetSkirmishAgent().Config = agentConfig;
@@ -336,14 +336,14 @@ namespace Services
         }
 
         /// <summary>
-        /// Rebuilds skirmish player state from a save. Entries with Race.None are empty slots and
+        /// Rebuilds skirmish player state from a save. Entries with Race.Neutral are empty slots and
         /// are skipped.
         /// </summary>
         public void SetupFromSkirmishSave(List<Serialization.SkirmishPlayerSave> skirmishPlayerSaves, string activePlayerName)
         {
             foreach (var playerSave in skirmishPlayerSaves)
             {
-                if (playerSave.PlayerRace == (int)Race.None)
+                if (playerSave.PlayerRace == (int)Race.Neutral)
                 {
                     continue;
                 }

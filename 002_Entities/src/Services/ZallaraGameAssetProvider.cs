@@ -1,17 +1,12 @@
 using System.Linq;
 using Configuration;
 using Configuration.Product;
-using Configuration.Product.Buildings;
-using Configuration.Product.Heroes;
-using Configuration.Product.Items;
-using Configuration.Product.Units;
 using Configuration.Product.Upgrades;
 using Configuration.Tiles;
 using Entities;
 using Entities.Buildings;
 using Entities.Components;
 using Entities.Components.Control;
-using Entities.Components.Health;
 using Inventory.Configs;
 using Modifiers;
 using Objects;

@@ -1,8 +1,6 @@
 using Level.Notifications;
-using Player = Player;
 using Services;
 using System.Collections;
-using UI.SkirmishLobby;
 using UnityEngine;
 using UnityEngine.Audio;
 using Utils;

@@ -33,7 +33,7 @@ namespace UI
         [UsedImplicitly]
         public void OnClickCancel()
         {
-            Services.SceneService.Default.LoadScene(this, "MainMenu", progressBar: _progressBar);
+            Services.SceneService.Default.LoadScene(this, "MainMenu", null, _progressBar);
         }
     }
 }

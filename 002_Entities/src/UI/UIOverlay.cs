@@ -22,6 +22,7 @@ using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Utils;
+using Selectable = Entities.Components.Selectable;
 
 namespace UI
 {
@@ -149,7 +150,7 @@ namespace UI
         {
             if (CustomMapContext.Default != null && CustomMapContext.Default.IsTest)
             {
-                SceneService.Default.LoadScene(this, "MapEditor");
+                SceneService.Default.LoadScene(this, "MapEditor", null);
                 return;
             }
 
@@ -484,7 +485,7 @@ namespace UI
             // Units with no owning player are shown in grey.
             var color = loyal != null && loyal.Player != null ? loyal.GetArmyColor() : Color.gray;
 
-            _cutScenePanel.ShowCutSceneDialog(text, audioClip, unit.Icon.GetIcon(Race.Human), color,
+            _cutScenePanel.ShowCutSceneDialog(text, audioClip, unit.Icon.GetIcon(Race.Order), color,
                 unit.Name);
 
             GameObject bubble = null;
@@ -579,7 +580,7 @@ namespace UI
             var loyal = unit.GetComponent<Loyal>();
             var color = loyal != null && loyal.Player != null ? loyal.GetArmyColor() : Color.gray;
 
-            middlePanel.ShowDialogDetail(text, unit.Icon.GetIcon(Race.Human), color, unit.Name);
+            middlePanel.ShowDialogDetail(text, unit.Icon.GetIcon(Race.Order), color, unit.Name);
 
             GameObject bubble = null;
             if (_unitBubblePrefab != null)

@@ -7,7 +7,6 @@ using Entities;
 using Entities.Buildings;
 using Entities.Components;
 using JetBrains.Annotations;
-using Services.UI.PlayerPanel.TechTree;
 using UnityEngine;
 
 namespace Upgrades {

@@ -23,7 +23,7 @@ namespace Utils
 		/// <summary>
 		/// Returns null when Create yields something that is not a Building.
 		/// </summary>
-		public static Building InstantinateBuilding(BuildingProduct buildingProduct) { return  buildingProduct.Create() as Building; }
+		public static Building InstantinateBuilding(BuildingProduct buildingProduct) { return  buildingProduct.Create(null) as Building; }
         /// <summary>
         /// Uses the short type name, without namespace, as the identifier.
         /// </summary>

@@ -2,7 +2,6 @@ using AI.Behaviors.Triggers;
 using AI.Control;
 using Assemblies.Common.Enums;
 using Configuration;
-using Configuration.Mod;
 using Entities.Components;
 using Entities.Elements;
 using UnityEngine;
@@ -19,9 +18,6 @@ namespace AI.Behaviors
     using Entities.Components.Control;
     using Entities.Elements;
     using UnityEngine;
-    using Utils.Common.Attributes;
-    using Utils.Constant;
-    using Utils.Extensions;
 
     public abstract class ABehavior : Workflow, IBehaviorValidator, ICooldown, IManaCost
     {

@@ -1,18 +1,14 @@
 using System;
 using System.Linq;
-using AI.Behaviors.Utils;
 using AI.Commands;
 using AI.Control;
 using Assemblies.Common;
 using Assemblies.Common.Enums;
-using Assets.Scripts.AI.DynamicLink;
 using Assets.Scripts.AI.Move;
-using Assets.Scripts.Utils;
 using UI.BottomPanel.MessagesPanel;
 using Configuration;
 using Configuration.Product;
 using Control;
-using ES2.Utils;
 using Entities;
 using Entities.Buildings;
 using Entities.Components;
@@ -83,7 +79,7 @@ namespace AI.Behaviors
                 if (loyal != null && loyal.Player != null && loyal.Player.Active)
                 {
                     NotificationCenter.Default.PostNotification("MessageContainer.ShowMessageNotification", this,
-                        CreateErrorMessage(Error.NotEnoughMinerals));
+                        CreateErrorMessage(Error.InsufficientResources));
                 }
 
                 Deactivate(DeactivationReason.Fail);
@@ -359,7 +355,7 @@ namespace AI.Behaviors
         private UIMessage CreateErrorMessage(Error error)
         {
             string name = GetEntity().Name;
-            Icon icon = GetEntity().Icon.GetIcon(Race.Min);
+            Icon icon = GetEntity().Icon.GetIcon(Race.Neutral);
             Color color = Color.gray;
             Loyal loyal = GetEntity().GetComponent<Loyal>();
             if (loyal != null)
@@ -395,7 +391,7 @@ namespace AI.Behaviors
                 GetComponent<GridConfined>().Width, onNode,
                 Map.Default).Count > 0);
             if (conflicsWithBasemap)
-                return new BehaviorValidation(Error.BuildForbidden, false);
+                return new BehaviorValidation(Error.InvalidLocation, false);
 
             // The worker's own collider is switched off during the fit test, so a worker standing
             // on the site does not block its own building. It is switched back on before any early
@@ -405,15 +401,15 @@ namespace AI.Behaviors
                 .FitsOnPosition(position, MaskExtensions.GetMask(Mask.GroundAnyWithoutBuilding), 0f);
 
             commanded.GetComponent<CircleBase>().EnableCollider();
-            if (!circleCheck) return new BehaviorValidation(Error.BuildForbidden, false);
+            if (!circleCheck) return new BehaviorValidation(Error.InvalidLocation, false);
 
             Collider2D[] nearObjects =
                 Physics2D.OverlapCircleAll(position, prototypeBuilding.GetComponent<GridConfined>().Width / 2f);
             var containsBarier = nearObjects.Any(x => x.GetComponent<BuildBarrier>() != null &&
                                                       x.GetComponent<BuildBarrier>().ContainsName(product.ID));
-            if (containsBarier) return new BehaviorValidation(Error.BuildForbidden, false);
+            if (containsBarier) return new BehaviorValidation(Error.InvalidLocation, false);
             
-            return new BehaviorValidation(Error.Ok, false);
+            return new BehaviorValidation(Error.None, false);
         }
 
         #region State Machine

@@ -4,24 +4,14 @@ using AI.Behaviors.Configs;
 using AI.Commands;
 using AI.Control;
 using Assemblies.Common.Enums;
-using Assets.Scripts.AI.Core;
-using Assets.Scripts.AI.DynamicLink;
-using Assets.Scripts.AI.PathFinding;
-using Assets.Scripts.AI.PathFinding.Interfaces;
-using Assets.Scripts.AI.PathFinding.MapProviders;
-using Assets.Scripts.Utils;
 using Configuration;
-using Configuration.Interface;
 using Configuration.Product;
-using ES2.Utils;
 using Entities;
 using Entities.Buildings;
 using Entities.Components;
 using Entities.Components.Control;
-using Entities.Enemies;
 using Maps;
 using Services;
-using SteeringBehavioursControl.Graph;
 using UnityEngine;
 using Utils;
 using AbilityMeta = Abilities.AbilityMeta;
@@ -66,7 +56,7 @@ namespace AI.Behaviors
 
         public override Icon GetSprite(AbilityMeta meta)
         {
-            return Product.IconConfig.GetIcon(Race.Min);
+            return Product.IconConfig.GetIcon(Race.Neutral);
         }
 
         public override bool CanShow(AbilityMeta meta)
@@ -96,11 +86,11 @@ namespace AI.Behaviors
             // BuildBehavior.OnStart, which may still fail.
             if (!player.HasEnoughResources(Product.Cost))
             {
-                return new AbilityValidation {Error = Error.NotEnoughMinerals, Ability = this};
+                return new AbilityValidation {Error = Error.InsufficientResources, Ability = this};
             }
 
             _buildingShadow = BuildingShadow.Create(Product);
-            return new AbilityValidation {Error = Error.Ok, Ability = this};
+            return new AbilityValidation {Error = Error.None, Ability = this};
         }
 
         public override bool CanUse(AbilityMeta meta)
@@ -117,7 +107,7 @@ namespace AI.Behaviors
                 _buildingShadow.GetComponent<GridConfined>().Size.GetSize());
             BehaviorValidation validation = BuildBehavior.ValidateBuildPosition(meta.Owner.GetComponent<Commanded>(),
                 _buildingShadow.transform.position, Product);
-            _buildingShadow.ChangeState(validation ? BuildingShadowState.Placeable : BuildingShadowState.NonPlaceable);
+            _buildingShadow.ChangeState(validation ? BuildingShadowState.Clear : BuildingShadowState.Conflict);
         }
 
         public override void Finished()
@@ -125,7 +115,7 @@ namespace AI.Behaviors
             // After a successful placement a fresh preview is created, so another building can be
             // placed straight away.
             _buildingShadow = BuildingShadow.Create(Product);
-            GlobalAudio.Default.PlayGlobalAudioClip(GlobalAudioSfxId.PlacedBuildingShadow, Race.Min);
+            GlobalAudio.Default.PlayGlobalAudioClip(GlobalAudioSfxId.PlacedBuildingShadow, Race.Neutral);
         }
 
         public override void Failed()

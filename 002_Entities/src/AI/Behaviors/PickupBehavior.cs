@@ -1,15 +1,15 @@
-using AI.Assemblies.Common.Enums;
+using Assemblies.Common.Enums;
 using AI.Behaviors.Configs;
 using AI.Behaviors.Triggers;
 using AI.Commands;
 using AI.Control;
-using AI.Entities.Components;
-using AI.Entities.Components.Control;
+using Entities.Components;
+using Entities.Components.Control;
 using AI.Move;
-using AI.Placeables.Components;
+using Placeables.Components;
 using Assets.Scripts.AI.Move;
 using UnityEngine;
-using Error = AI.Assemblies.Common.Enums.Error;
+using Error = Assemblies.Common.Enums.Error;
 
 namespace AI.Behaviors
 {
@@ -48,12 +48,12 @@ namespace AI.Behaviors
 		{
 			if (parameterBag == null || parameterBag.PickableObject == null || parameterBag.PickableObject.Ability == null)
 			{
-				return new BehaviorValidation(Error.Failed);
+				return new BehaviorValidation(Error.InvalidTarget);
 			}
 			// RequireComponent is used here, so a unit without a Backpacker cannot validate a
 			// pickup order.
 			var backpacker = RequireComponent<Backpacker>();
-			return backpacker.IsFull() ? new BehaviorValidation(Error.BackpackerFull) : new BehaviorValidation(Error.Success);
+			return backpacker.IsFull() ? new BehaviorValidation(Error.BackpackIsFull) : new BehaviorValidation(Error.None);
 		}
 
 		protected override ParameterBag PopulateParameterBag(Vector2 position, RaycastHit2D[] hits, int hitCount)

@@ -1,13 +1,13 @@
-using AI.Assemblies.Common.Enums;
+using Assemblies.Common.Enums;
 using AI.Behaviors.Triggers;
 using AI.Commands;
 using AI.Control;
-using AI.Entities;
-using AI.Entities.Buildings;
-using AI.Entities.Components;
-using AI.Entities.Components.Bars;
-using AI.Entities.Components.Control;
-using AI.Entities.Units;
+using Entities;
+using Entities.Buildings;
+using Entities.Components;
+using Entities.Components.Bars;
+using Entities.Components.Control;
+using Entities.Units;
 using AI.Move;
 using Assets.Scripts.AI.Move;
 using UnityEngine;
@@ -59,15 +59,15 @@ namespace AI.Behaviors
 		{
 			if (parameterBag == null || parameterBag.TargetObject == null)
 			{
-				return new BehaviorValidation(Error.Failed);
+				return new BehaviorValidation(Error.InvalidTarget);
 			}
 			var healthy = parameterBag.TargetObject.GetComponent<Healthy>();
 			// Targets with no Healthy component or no missing hitpoints are rejected.
 			if (healthy == null || healthy.MissingHitpoints <= 0)
 			{
-				return new BehaviorValidation(Error.Failed);
+				return new BehaviorValidation(Error.InvalidTarget);
 			}
-			return new BehaviorValidation(Error.Success);
+			return new BehaviorValidation(Error.None);
 		}
 
 		public override bool HasCooldown()
@@ -114,7 +114,7 @@ namespace AI.Behaviors
 		{
 			var player = RequireComponent<Loyal>().Player;
 			// Only units of the Player nature type qualify.
-			return unit.NatureType == UnitNatureType.Player && !player.IsHostile(unit.GetComponent<Loyal>()) && unit.GetComponent<Healthy>().MissingHitpoints > 0;
+			return unit.NatureType == UnitNatureType.Mechanical && !player.IsHostile(unit.GetComponent<Loyal>()) && unit.GetComponent<Healthy>().MissingHitpoints > 0;
 		}
 
 		private bool EnsureValidDestination()

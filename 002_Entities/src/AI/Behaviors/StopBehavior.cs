@@ -4,7 +4,6 @@ using Entities;
 using Entities.Components;
 using Entities.Components.Control;
 using UnityEngine;
-using Logger = Utils.Logger;
 
 namespace AI.Behaviors
 {
@@ -33,7 +32,7 @@ namespace AI.Behaviors
 
         public override BehaviorValidation ValidateAction(ParameterBag parameterBag)
         {
-            return new BehaviorValidation(Error.NoError);
+            return new BehaviorValidation(Error.None);
         }
 
         protected override void OnStart()

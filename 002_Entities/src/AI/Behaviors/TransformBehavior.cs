@@ -5,10 +5,8 @@ using Effects;
 using Entities;
 using Entities.Components;
 using Entities.Components.Control;
-using Entities.Components.Control.Landmarks;
 using Entities.Units;
 using UnityEngine;
-using Logger = Utils.Logger;
 
 namespace AI.Behaviors
 {
@@ -48,7 +46,7 @@ namespace AI.Behaviors
 
         public override BehaviorValidation ValidateAction(ParameterBag parameterBag)
         {
-            return new BehaviorValidation(Error.NoError);
+            return new BehaviorValidation(Error.None);
         }
 
         protected override void OnStart()

@@ -13,7 +13,6 @@ using JetBrains.Annotations;
 using Maps;
 using Maps.Components;
 using UnityEngine;
-using Logger = Debugging.Logger;
 using Random = UnityEngine.Random;
 
 namespace AI.Bot

@@ -2,7 +2,6 @@ using System;
 using Maps.Components;
 using JetBrains.Annotations;
 using UnityEngine;
-using Logger = Debugging.Logger;
 
 namespace AI.Bot
 {

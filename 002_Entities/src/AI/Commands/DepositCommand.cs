@@ -1,5 +1,5 @@
 using Entities.Components;
-using Boo.Lang;
+using System.Collections.Generic;
 using UnityEngine;
 using AI.Behaviors;
 
@@ -44,7 +44,7 @@ namespace AI.Commands
             var depository = _depository.GetComponent<Depository>();
             depository.Deposit(_collector);
 
-            Deactivate(DeactivationReason.Success);
+            Deactivate(AI.Control.DeactivationReason.Success);
         }
     }
 }

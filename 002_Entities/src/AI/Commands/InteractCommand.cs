@@ -1,9 +1,7 @@
 using UnityEngine;
 using AI.Control;
-using Input;
 using AI.Behaviors;
 using JetBrains.Annotations;
-using DI.Services;
 using Placeables.Components;
 
 namespace AI.Commands

@@ -6,7 +6,6 @@ using UnityEngine;
 using AI.Control;
 using AI.Behaviors;
 using Placeables.Components;
-using Placeables.Lines;
 
 namespace AI.Commands
 {

@@ -103,7 +103,7 @@ namespace AI.Move
 
             // A zero hug point for an air unit means none was found; it flies to the target
             // directly.
-            if (point == Vector2.zero && movable.GetComponent<Entity>().Layer == Layer.Air)
+            if (point == Vector2.zero && movable.GetComponent<Entity>().Layer == Maps.Layer.Air)
             {
                 return LastPosition; 
             }
@@ -149,7 +149,7 @@ namespace AI.Move
             {
                 return false;
             }
-            if (movable.GetComponent<Entity>().Layer == Layer.Air)
+            if (movable.GetComponent<Entity>().Layer == Maps.Layer.Air)
             {
                 return true;
             }

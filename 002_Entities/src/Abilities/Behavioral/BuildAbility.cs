@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using AI;
-using AI.AbilityCaster;
 using Abilities;
 using Abilities.Behavioral;
 using AI.Behaviors;
@@ -12,12 +11,10 @@ using Configuration.Product;
 using Entities.Buildings;
 using Entities.Buildings.Neutral;
 using Entities.Components;
-using Extensions;
 using Maps;
 using Placeables;
 using Placeables.Components;
 using UI;
-using UI.Tooltips;
 using UnityEngine;
 using Utils;
 
@@ -106,14 +103,14 @@ namespace Abilities.Behavioral
             // cannot afford the building.
             if (!player.HasEnoughResources(product.Cost)) return new AbilityValidation
             {
-                Error = Error.NotEnoughResources,
+                Error = Error.InsufficientResources,
                 Ability = serializableAbility,
             };
 
             _buildingShadow = Entities.Buildings.BuildingShadow.Create(product);
             return new AbilityValidation
             {
-                Error = Error.OK,
+                Error = Error.None,
                 Ability = serializableAbility,
             };
         }
@@ -171,7 +168,7 @@ namespace Abilities.Behavioral
             // A new outline replaces the one just handed to the behavior, so the player can place
             // another copy straight away.
             _buildingShadow = BuildingShadow.Create(GetBuildingProduct(serializableAbility));
-            GlobalAudio.Default.PlayGlobalAudioClip(GlobalAudioSfxId.PlacedBuildingShadow);
+            GlobalAudio.Default.PlayGlobalAudioClip(GlobalAudioSfxId.PlacedBuildingShadow, Race.Neutral);
         }
 
         public override void Failed(SerializableAbility serializableAbility)

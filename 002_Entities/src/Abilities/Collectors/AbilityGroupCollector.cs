@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using AI.AbilityCaster;
 using Configuration;
 using Control;
 using Entities;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AI;
-using AI.AbilityCaster;
 using AI.Behaviors;
 using AI.Behaviors.Configs;
 using AI.Behaviors.Spells;

@@ -84,7 +84,7 @@ namespace Abilities.Spells
         [SerializeField]
         protected AttackType AttackType = AttackType.Magic;
 
-        [SerializeField, FormerlySerializedAs("RadiusCoefficient"), Range(0, 1)]
+        [SerializeField, FormerlySerializedAs("RadiusCoefficient"), UnityEngine.Range(0, 1)]
         protected float RadiusDamageDegradation = 0.5f;
 
         [SerializeField]

@@ -8,7 +8,6 @@ using System;
 using JetBrains.Annotations;
 using Configuration;
 using Entities.Components.Attack.Configs;
-using Entities.Components.Attack.DamageType;
 
 
 namespace Abilities.Spells

@@ -1,6 +1,5 @@
 using AI;
 using Entities.Components;
-using Configuration.Modifier.Upgrade;
 using Services;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -8,10 +7,6 @@ using UnityEngine.Serialization;
 namespace Abilities.Switch
 {
     using Utils;
-    using Utils.Attribute;
-    using Utils.Constant;
-    using Utils.Enum;
-    using Utils.Loader;
 
     [CreateAssetMenu(menuName = "Behaviors/SwitchAbility")]
     public class SwitchAbility : LabeledScriptableObject, IAbility

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Abilities;
 using AI.Behaviors.Configs;
-using CustomDebug;
 using Entities;
 using Entities.Attributes;
 using Entities.Buildings;

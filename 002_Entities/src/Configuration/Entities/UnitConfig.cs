@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using Abilities;
-using CustomDebug;
 using Effects;
 using Entities;
 using Entities.Buildings;
 using Entities.Components;
 using Entities.Components.Bars;
-using Entities.Fighting;
+using Entities.Attributes;
 using Entities.Units;
 using Entities.Units.Chaos;
 using Entities.Units.Neutral;
@@ -61,11 +60,11 @@ namespace Configuration.Entities
             // component from the object.
             Type type = GetUnitType();
 
-            Units.Unit unit = null;
+            Unit unit = null;
 
-            if (type != null && type.IsSubclassOf(typeof(Units.Unit)))
+            if (type != null && type.IsSubclassOf(typeof(Unit)))
             {
-                unit = go.AddComponent(type) as Units.Unit;
+                unit = go.AddComponent(type) as Unit;
             }
 
             if (unit == null)
@@ -111,7 +110,7 @@ namespace Configuration.Entities
 
             if (IsSummoner)
             {
-                Summoner.AddTo(unit, assetData.TimeBarSprites);
+                Summoner.AddTo(unit, assetData.TimeBarSprites, assetData.BarBackgroundSprite);
             }
 
             if (Mount)
@@ -192,7 +191,7 @@ namespace Configuration.Entities
             return Type.GetType($"Entities.Units.{Race.ToString()}.{realType}");
         }
 
-        private static void SetupSpecials(Units.Unit unit)
+        private static void SetupSpecials(Unit unit)
         {
             if (unit is Peasant || unit is Goblin)
             {

@@ -1,20 +1,14 @@
 using System;
 using System.Linq;
-using AI.GoalDriven.Transitions;
 using Assemblies.Common.Enums;
-using Boo.Lang;
+using System.Collections.Generic;
 using Configuration.Entities;
-using Controls.PlayerControl;
 using Entities;
-using Entities.Attitudes;
-using Entities.Bars;
 using Entities.Buildings;
 using Entities.Components;
 using Entities.Components.Attack;
 using Entities.Units;
-using Graphs;
 using JetBrains.Annotations;
-using Sound;
 using UnityEngine;
 
 namespace Configuration.Product {
@@ -82,7 +76,7 @@ namespace Configuration.Product {
 			// The one-shot spawn clip plays only when the skin defines one, and other units keep
 			// their default animation.
 			if (animated != null && animated.GetClip("Spawn") != null) {
-				animated.SetClip("Spawn", isLooping: false);
+				animated.SetClip("Spawn", repeat: false);
 			}
 
 			return unit;

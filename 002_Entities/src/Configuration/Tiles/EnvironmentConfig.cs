@@ -7,6 +7,7 @@ using MutableContexts;
 using MutableContexts.Tiles;
 using UnityEngine;
 using Environment = Assemblies.Common.Enums.Environment;
+using TileData = MutableContexts.Tiles.TileData;
 
 namespace Configuration.Tiles
 {

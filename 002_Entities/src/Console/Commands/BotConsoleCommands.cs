@@ -6,7 +6,6 @@ using AI.Bot.Packets.Requests.Army;
 using Configuration.Product;
 using Dependencies;
 using Services;
-using Services.Events;
 
 namespace Console.Commands
 {

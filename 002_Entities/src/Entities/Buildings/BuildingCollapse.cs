@@ -65,7 +65,7 @@ namespace Entities.Buildings {
                 // Alpha reaches zero at two thirds of the drop limit; the Colored alpha is clamped
                 // to 0.05 so it never fully vanishes.
                 _collapsingBuilding.GetComponent<SpriteRenderer>().color = new Color(1,1,1, 1-1.5f*_downOffset/DownLimit);
-                _collapsingBuilding.GetComponent<Colored>().SetAlpha(Mathf.Clamp(1-1.5f*_downOffset/DownLimit, 0.05f, 1f));
+                _collapsingBuilding.GetComponent<Components.Colored>().SetAlpha(Mathf.Clamp(1-1.5f*_downOffset/DownLimit, 0.05f, 1f));
                     
                 yield return new WaitForFixedUpdate();
             }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Abilities;
-using AdventurersGuild;
 using Services;
 
 namespace Entities.Components

@@ -29,7 +29,7 @@ namespace Entities.Components
 
         [SerializeField] private string _group = GroupIdle;
 
-        [SerializeField] private Direction _direction = Direction.SouthEast;
+        [SerializeField] private Direction _direction = Direction.DownRight;
         /// <summary>
         /// This is set when the state or group changes, so SetClip restarts a clip even if its name
         /// matches the one playing.

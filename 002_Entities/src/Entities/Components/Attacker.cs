@@ -1,33 +1,24 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Abilities.Effects;
 using Abilities.Response;
-using Abilities.Triggers;
 using AI.Behaviors.Attack;
 using AI.Commands;
 using AI.Control;
 using AI.Move;
 using Assets.Scripts.AI.Move;
-using Assets.Scripts.UI;
 using Assemblies.Common.Enums;
 using Entities.Attributes;
 using Entities.Buildings;
 using Entities.Components.Attack;
 using Entities.Components.Attack.Configs;
-using Entities.Components.Attack.Configs.Effects;
-using Entities.Components.Effects;
-using Entities.Components.Layer;
 using Entities.Components.Control;
 using Entities.Elements;
-using Entities.Support;
 using Fow;
 using JetBrains.Annotations;
 using Placeables;
 using UnityEngine;
 using Utils;
-using Utils.Extensions;
-using Utils.Interfaces;
 using Debug = UnityEngine.Debug;
 
 namespace Entities.Components
@@ -149,7 +140,7 @@ namespace Entities.Components
         /// </summary>
         public bool Validate(Entity target) {
             foreach (var method in _attackMethods) {
-                if (method.Validate(target) == Error.Ok) {
+                if (method.Validate(target) == Error.None) {
                     return true;
                 }
             }
@@ -265,7 +256,7 @@ namespace Entities.Components
                     continue;
                 }
                 var error = method.Validate(target);
-                if(error == Error.Ok) {
+                if(error == Error.None) {
                     return method;
                 }
             }
@@ -278,7 +269,7 @@ namespace Entities.Components
                     continue;
                 }
                 var error = method.Validate(position);
-                if (error == Error.Ok) {
+                if (error == Error.None) {
                     return method;
                 }
             }
@@ -302,7 +293,7 @@ namespace Entities.Components
                 if (!IsAttackMethodActive(method)) {
                     continue;
                 }
-                if (method.Validate(target) != Error.Ok) {
+                if (method.Validate(target) != Error.None) {
                     continue;
                 }
                 if (range < method.RangeMax) {
@@ -338,7 +329,7 @@ namespace Entities.Components
             // Only allies that have been attacked are checked here.
             foreach (var alliedEntity in _alliesAround.Where(a => a.AttackedBy.Count > 0)) {
                 var processingTask = alliedEntity.GetComponent<Commanded>().GetProcessingTask();
-                var rootWorkflow = processingTask?.Behavior;
+                Workflow rootWorkflow = processingTask?.Behavior;
                 var targetsToBeAttacked= new List<Entity>();
                 // Walks down the behavior chain and stops at the first active attack behavior,
                 // hostile or not.
@@ -478,7 +469,7 @@ namespace Entities.Components
                 return;
             }
             // Neutral entities are dropped; only owned or allied ones join the ally list.
-            if(_loyal.Evaluate(entityLoyal) != Relation.Hostile) {
+            if(_loyal.Evaluate(entityLoyal) != Relation.Enemy) {
                 if (_loyal.IsOwnedOrAlly(entityLoyal)) {
                     _alliesAround.Add(sortedEntity);
                 }

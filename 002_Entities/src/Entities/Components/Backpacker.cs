@@ -5,7 +5,6 @@ using Inventory;
 using Inventory.Configs;
 using Maps;
 using Placeables.Components;
-using UI.Tutorial;
 using UnityEngine;
 using Placeables;
 

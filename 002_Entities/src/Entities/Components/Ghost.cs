@@ -5,7 +5,6 @@ using Configuration.Product;
 using Entities.Elements;
 using Entities.Units;
 using Inventory;
-using Loyalties;
 using Maps;
 using UI;
 

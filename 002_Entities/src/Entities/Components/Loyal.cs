@@ -1,4 +1,3 @@
-using Loyalties;
 using UnityEngine;
 
 namespace Entities.Components

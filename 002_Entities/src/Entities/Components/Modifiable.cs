@@ -195,7 +195,7 @@ namespace Entities.Components
                         }
                         break;
                     case ModifierAffect.Anorganic:
-                        if (unit != null && unit.NatureType != UnitNatureType.Anorganic)
+                        if (unit != null && unit.NatureType != UnitNatureType.Mechanical)
                         {
                             return false;
                         }
@@ -240,7 +240,7 @@ namespace Entities.Components
             // A reapplied once-per-identifier modifier only refreshes its timer and is not applied
             // again. A time of 0.1 or less leaves it where it is but never takes it out of the
             // expiring list.
-            if (modifier != null && addModifier.Application == ModifierApplication.OncePerIdentifier)
+            if (modifier != null && addModifier.Application == ModifierApplication.Renew)
             {
                 modifier.ExpirationTime = expiration;
                 if (modifier.ExpirationTime > 0.1f && !_expiringModifiers.Contains(modifier))

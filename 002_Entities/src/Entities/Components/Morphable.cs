@@ -39,11 +39,11 @@ namespace Entities.Components
             Form = form;
             _getForm(Form).Attach(GetEntity());
             var messageTransform = GetEntity().RenderedCollectionConfig.GetConfigByName(form);
-            var animated = GetComponent<Animations.Animated>();
+            var animated = GetComponent<Animated>();
             // The new form's clip for the current state and direction supplies the texture for the
             // dissolve transition.
             var clip = messageTransform.GetAnimationsCollection().GetClip(animated.GetState(), animated.GetClipGroup(), animated.GetDirection());
-            GetComponent<Animations.Colored>().SetTransitionTexture(clip.Frames.First().Sprite.texture);
+            GetComponent<Colored>().SetTransitionTexture(clip.Frames.First().Sprite.texture);
             StartCoroutine(PerformTransform(clip));
         }
 
@@ -51,7 +51,7 @@ namespace Entities.Components
         {
             NotificationCenter.Default.PostNotification("AbilityGroupManager.RefreshAbilitiesNotification");
             var time = 0f;
-            Animations.Colored colored = GetComponent<Animations.Colored>();
+            Colored colored = GetComponent<Colored>();
             // The cutout passes 1 at three quarters of the clip and runs 0.1 seconds past its end.
             // For a 2 second clip, 1.0 is reached at 1.5 seconds.
             while (time <= clip.Length + 0.1)
@@ -65,10 +65,10 @@ namespace Entities.Components
 
         public void Finish()
         {
-            GetComponent<Animations.Colored>().SetCutout(0);
-            GetComponent<Animations.Colored>().SetTransitionTexture(null);
-            GetComponent<Animations.Animated>().ResetClip();
-            GetComponent<Animations.Animated>().SetRenderedConfig(GetEntity().RenderedCollectionConfig.GetConfigByName(Form));
+            GetComponent<Colored>().SetCutout(0);
+            GetComponent<Colored>().SetTransitionTexture(null);
+            GetComponent<Animated>().ResetClip();
+            GetComponent<Animated>().SetRenderedConfig(GetEntity().RenderedCollectionConfig.GetConfigByName(Form));
             // IsMorphing stays true until the visual transition ends, even though stats switched
             // at once.
             gameObject.SendMessage("Morphed", Form, SendMessageOptions.DontRequireReceiver);

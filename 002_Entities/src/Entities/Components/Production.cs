@@ -199,7 +199,7 @@ namespace Entities.Components {
                     // The missing-population message shows only for active players, and only once
                     // when the task starts.
                     if (upKeep > 0 && !_player.HasPopulationCapacity(upKeep) && _player.Active) {
-                        NotificationCenter.Default.PostNotification("MessageContainer.ShowMessageNotification", this, CreateErrorMessage(_currentTask.Product, Error.LackOfPopulationLimit));
+                        NotificationCenter.Default.PostNotification("MessageContainer.ShowMessageNotification", this, CreateErrorMessage(_currentTask.Product, Error.InsufficientPopulation));
                     }
                     QueueChanged();
                 }
@@ -318,7 +318,7 @@ namespace Entities.Components {
 
         private UIMessage CreateErrorMessage(IProducable product, Error error) {
             string entityName = GetEntity().Name;
-            Icon icon = GetEntity().Icon.GetIcon(Race.Human);
+            Icon icon = GetEntity().Icon.GetIcon(Race.Order);
             UnityEngine.Color color = UnityEngine.Color.gray;
             Loyal loyal = GetEntity().GetComponent<Loyal>();
             if (loyal != null && loyal.Player != null) {

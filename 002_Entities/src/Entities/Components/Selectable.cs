@@ -14,7 +14,7 @@ namespace Entities.Components
 		Select _select = null;
 
 		[SerializeField]
-		Entities.Elements.HideAble _hideable;
+		HideAble _hideable;
 
 		bool _selected = false;
 
@@ -33,7 +33,7 @@ namespace Entities.Components
 		{
 			Selectable component = entity.gameObject.AddComponent<Selectable>();
 			component._select = Entities.Elements.Select.AddTo(component, radius, selectSprite, selectMaterial);
-			component._hideable = entity.GetComponent<Entities.Elements.HideAble>();
+			component._hideable = entity.GetComponent<HideAble>();
 			return component;
 		}
 

@@ -12,6 +12,8 @@ namespace Entities.Components
     {
         [SerializeField]
         Sprite[] _sprites;
+        [SerializeField]
+        Sprite _backgroundSprite;
 
         /// <summary>
         /// Summons remove themselves through DestroyedDelegates, so the list only holds summons
@@ -23,10 +25,11 @@ namespace Entities.Components
             get { return _summons; }
         }
 
-        public static Summoner AddTo(Entity entity, Sprite[] sprites)
+        public static Summoner AddTo(Entity entity, Sprite[] sprites, Sprite backgroundSprite)
         {
             Summoner component = entity.gameObject.AddComponent<Summoner>();
             component._sprites = sprites;
+            component._backgroundSprite = backgroundSprite;
             
             return component;
         }
@@ -49,7 +52,7 @@ namespace Entities.Components
             {
                 // An expiration of zero or less makes the summon permanent. It gets no Temporary
                 // bar and dies with the summoner.
-                Bars.Temporary.AddTo(entity, expirationTime, _sprites);
+                Bars.Temporary.AddTo(entity, expirationTime, _sprites, _backgroundSprite);
             }
 
             entity.DestroyedDelegates += SummonDestroyed;

@@ -173,7 +173,7 @@ namespace Entities.Components
         /// </summary>
         private Sprite GetVeteranSpriteForLevel(int level)
         {
-            var sprites = _veteranIcons.GetSprites(_race, Assemblies.Common.Enums.Environment.Mountain);
+            var sprites = _veteranIcons.GetSprites(_race, Assemblies.Common.Enums.Environment.None);
             if (level <= 0 || level > sprites.Count)
             {
                 return null;

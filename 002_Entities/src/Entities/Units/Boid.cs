@@ -1,4 +1,3 @@
-using AI.Micro;
 using Entities.Components;
 using Pathfinding;
 using UnityEngine;

@@ -5,8 +5,6 @@ using Abilities.Response;
 using AI.Behaviors;
 using AI.Behaviors.Triggers;
 using AI.Control;
-using AI.Micro;
-using AI.Triggers;
 using Entities.Components;
 using Entities.Components.Attack;
 using Entities.Components.Bars;

@@ -45,7 +45,7 @@ namespace EventManagement.Events
 		protected override void TriggerNow()
 		{
 			UIOverlay.Default.FlashMessage("<color=yellow>Tip:</color> " + _hint);
-			GlobalAudio.Default.PlayGlobalAudioClip(GlobalAudioSfxId.GameplayTip, Race.Title);
+			GlobalAudio.Default.PlayGlobalAudioClip(GlobalAudioSfxId.GameplayTip, Race.Neutral);
 			
 			base.TriggerNow();
 		}

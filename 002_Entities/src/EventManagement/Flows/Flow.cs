@@ -1,6 +1,4 @@
-using GameSetup;
 using JetBrains.Annotations;
-using Objectives;
 using Services;
 using UnityEngine;
 using UnityEngine.Serialization;

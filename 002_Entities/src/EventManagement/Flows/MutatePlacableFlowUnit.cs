@@ -1,5 +1,4 @@
 using Placeables.Components;
-using Placeables.Components.Mutating;
 using UnityEngine;
 
 namespace EventManagement.Flows

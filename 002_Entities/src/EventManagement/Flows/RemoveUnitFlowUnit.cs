@@ -28,7 +28,7 @@ namespace EventManagement.Flows
                     if (unit != null)
                     {
                         // Destruction is deferred by Unity until the end of the frame.
-                        Object.Destroy(unit.gameObject);
+                        UnityEngine.Object.Destroy(unit.gameObject);
                     }
                 }
             }

@@ -32,7 +32,7 @@ namespace EventManagement.Flows {
 			// The position is read before Destroy so the replacement lands where the old unit
 			// stood.
 			var position = Unit.transform.position;
-			Object.Destroy(Unit.gameObject);
+			UnityEngine.Object.Destroy(Unit.gameObject);
 
 			Unit unit;
 			if (ReplaceWith != null) {

@@ -67,7 +67,7 @@ namespace EventManagement.Flows {
 			yield return new WaitForSeconds(Expires);
 
 			if (_sightObject != null) {
-				Object.Destroy(_sightObject);
+				UnityEngine.Object.Destroy(_sightObject);
 				_sightObject = null;
 			}
 			Ended();
@@ -76,7 +76,7 @@ namespace EventManagement.Flows {
 
 		public override void Cleanup() {
 			if (_sightObject != null) {
-				Object.Destroy(_sightObject);
+				UnityEngine.Object.Destroy(_sightObject);
 				_sightObject = null;
 			}
 		}

@@ -25,7 +25,7 @@ namespace GS.GSUI
             _product = product;
             
             // Icons are always taken for the Graphi race, whatever the selected unit belongs to.
-            _image.sprite = product.IconConfig.GetSprite(Assemblies.Common.Enums.Race.Graphi);
+            _image.sprite = product.IconConfig.GetSprite(Assemblies.Common.Enums.Race.Order);
         }
 
         public void OnPointerClick(PointerEventData pointerEventData) {

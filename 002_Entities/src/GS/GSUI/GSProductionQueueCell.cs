@@ -21,7 +21,7 @@ namespace GS.GSUI
 
         public void SetProduct(GSUnitProduct product) {
             _image.enabled = true;
-            _image.sprite = product.IconConfig.GetSprite(Assemblies.Common.Enums.Race.Graphi);
+            _image.sprite = product.IconConfig.GetSprite(Assemblies.Common.Enums.Race.Order);
         }
 
         public void ResetProduct() {

@@ -1,5 +1,4 @@
 using Entities.Components;
-using Entities.Squads;
 using GS.GSUnits;
 using UnityEngine;
 using UnityEngine.UI;

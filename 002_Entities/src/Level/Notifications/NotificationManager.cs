@@ -119,7 +119,7 @@ namespace Level.Notifications
         private void OnBuildingConstructionEndedNotification(Services.Notification notification)
         {
             // Cancelled or otherwise unfinished constructions get no sound.
-            if ((ConstructionEndedResult)notification.UserInfo != ConstructionEndedResult.Completed)
+            if ((ConstructionEndedResult)notification.UserInfo != ConstructionEndedResult.Sucessfull)
             {
                 return;
             }
@@ -142,7 +142,7 @@ namespace Level.Notifications
             var unit = notification.UserInfo as Unit;
             if (unit != null)
             {
-                GlobalAudio.Default.PlayGlobalAudioClip(unit.GetComponent<Worker>() != null ? GlobalAudioSfxId.WorkerComplete : GlobalAudioSfxId.QueueComplete, _player.Race);
+                GlobalAudio.Default.PlayGlobalAudioClip(unit.GetComponent<Worker>() != null ? GlobalAudioSfxId.WorkerReady : GlobalAudioSfxId.UnitReady, _player.Race);
             }
             var upgrade = notification.UserInfo as UpgradeProduct;
             if (upgrade != null)
@@ -237,10 +237,10 @@ namespace Level.Notifications
                 switch (type)
                 {
                     case MiniMapNotificationType.BaseAttack:
-                        GlobalAudio.Default.PlayGlobalAudioClip(owned ? GlobalAudioSfxId.BaseAttacked : GlobalAudioSfxId.EnemyAttackingYourBase, _player.Race);
+                        GlobalAudio.Default.PlayGlobalAudioClip(owned ? GlobalAudioSfxId.BaseAttack : GlobalAudioSfxId.AllyBaseUnderAttack, _player.Race);
                         break;
                     case MiniMapNotificationType.UnitAttack:
-                        GlobalAudio.Default.PlayGlobalAudioClip(owned ? GlobalAudioSfxId.UnitAttacked : GlobalAudioSfxId.EnemyAttackingYourSquad, _player.Race);
+                        GlobalAudio.Default.PlayGlobalAudioClip(owned ? GlobalAudioSfxId.UnderAttack : GlobalAudioSfxId.AllyUnderAttack, _player.Race);
                         break;
                 }
                 Services.NotificationCenter.Default.PostNotification("MiniMap.MinimapMarker", this, task);

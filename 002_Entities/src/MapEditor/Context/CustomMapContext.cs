@@ -69,7 +69,7 @@ namespace MapEditor.Context
                         Squad = new Vector2(16, 16)
                     },
                     Color = "Yellow",
-                    Race = Race.Humans,
+                    Race = Race.Order,
                     Active = false,
                     PlayerName = string.Empty
                 }
@@ -84,7 +84,7 @@ namespace MapEditor.Context
                         Squad = new Vector2(16, 16)
                     },
                     Color = "None",
-                    Race = Race.Humans,
+                    Race = Race.Order,
                     Active = false,
                     PlayerName = string.Empty
                 }
@@ -99,7 +99,7 @@ namespace MapEditor.Context
                         Squad = new Vector2(16, 16)
                     },
                     Color = "Blue",
-                    Race = Race.Elfs,
+                    Race = Race.Chaos,
                     Active = true,
                     PlayerName = "1"
                 }

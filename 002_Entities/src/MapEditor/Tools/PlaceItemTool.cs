@@ -74,7 +74,7 @@ namespace MapEditor.Tools
 
 			Placeable p = Object.Instantiate(_itemConfig.ItemPrefab).GetComponent<Placeable>();
 			p.name = _itemConfig.ItemPrefab.name;
-			Map.Default.Place(p, place, forEditor: false);
+			Map.Default.Place(p, place);
 		}
 
 		private void DeleteItemOnPosition(Vector2 place)

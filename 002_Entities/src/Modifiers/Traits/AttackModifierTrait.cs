@@ -5,7 +5,6 @@ using Entities;
 using Entities.Attributes;
 using Entities.Components;
 using Entities.Components.Attack;
-using Entities.Components.Attack.Base;
 using Entities.Components.Audio;
 using JetBrains.Annotations;
 using Maps;
@@ -74,7 +73,7 @@ namespace Modifiers.Traits
 
         private bool ValidateAttackLayer(AttackMethod method)
         {
-            if (this.AttackLayer == AttackLayer.All)
+            if (this.AttackLayer == AttackLayer.Any)
             {
                 return true;
             }
@@ -94,7 +93,7 @@ namespace Modifiers.Traits
 
         private bool ValidateAttackClass(AttackMethod method)
         {
-            if (this.AttackClass == AttackClass.All)
+            if (this.AttackClass == AttackClass.Any)
             {
                 return true;
             }
@@ -204,7 +203,7 @@ namespace Modifiers.Traits
                 // Path sweeps across the attack line over twice the size, so the circle passes
                 // through the target. Column sweeps along the attack direction from the offset
                 // centre.
-                if (this.AttackAreaType == AttackAreaType.Path)
+                if (this.AttackAreaType == AttackAreaType.Cleave)
                 {
                     // With any other area type, hits stays 0 and no area damage is dealt.
                     hits = Physics2D.CircleCastNonAlloc(areaCenter, this.AttackAreaSize,
@@ -222,7 +221,7 @@ namespace Modifiers.Traits
                     // The struck entity goes through the attack method's own Validate, so it is
                     // skipped when that check fails.
                     var entity = _colliderHits[i].collider.GetComponent<Entity>();
-                    if (attackData.AttackMethod.Validate(entity) != Error.Ok)
+                    if (attackData.AttackMethod.Validate(entity) != Error.None)
                     {
                         continue;
                     }

@@ -6,7 +6,6 @@ using Entities.Components.Attack;
 using Entities.Units;
 using Fow;
 using UnityEngine;
-using Debug = Assemblies.Common.Debug;
 
 namespace Modifiers.Traits
 {

@@ -480,7 +480,7 @@ namespace Pathfinding.Agents
                     Gizmos.color = Color.white;
                 } else Gizmos.color = Color.blue;
 
-                if (ems.EMS.Fit(EntityId, (Vector2) node) != null)
+                if (ems.EMS.Fit(EntityId, (Vector2) node, Base.CollisionHardDistance()) != null)
                 {
                     Gizmos.color = Color.red;
                 }

@@ -2,7 +2,6 @@ using Abilities.Response;
 using AI;
 using AI.Behaviors.Move;
 using AI.Control;
-using AI.Targeting;
 using Entities.Components;
 using Entities.Components.Control;
 using Entities.Units;
@@ -90,7 +89,7 @@ namespace Pathfinding.Agents
                 var setTargetTask = new BehaviorTask(commanded.GetBehavior<MoveBehavior>(),
                     new ParameterBag { Position = destination });
                 _moveTaskUid = setTargetTask.Uid;
-                commanded.QueueTask(setTargetTask);
+                commanded.QueueTask(setTargetTask, true);
                 StartCoroutine(BreakMovementOnMaxRange());
             }
             else

@@ -75,7 +75,7 @@ namespace Services.Debug
             {
                 var product = productionRequest.GetProduct();
                 return product != null && product.IconConfig != null
-                    ? product.IconConfig.GetSprite(Assemblies.Common.Enums.Race.None)
+                    ? product.IconConfig.GetSprite(Assemblies.Common.Enums.Race.Neutral)
                     : null;
             }
 

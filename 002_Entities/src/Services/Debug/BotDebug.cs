@@ -175,7 +175,7 @@ namespace Services.Debug {
             if (request is ProductionRequest)
             {
                 var product = (request as ProductionRequest).GetProduct();
-                return product != null && product.IconConfig != null ? product.IconConfig.GetSprite(Race.NoRace) : null;
+                return product != null && product.IconConfig != null ? product.IconConfig.GetSprite(Race.Neutral) : null;
             }
 
             var index = request.GetIconIndex();

@@ -22,7 +22,7 @@ public class GameOverMenu : MonoBehaviour
     [UsedImplicitly]
     public void OnClickExitToMainMenu()
     {
-        Services.SceneService.Default.LoadScene(this, "MainMenu");
+        Services.SceneService.Default.LoadScene(this, "MainMenu", null);
     }
 
     [UsedImplicitly]
@@ -48,7 +48,7 @@ public class GameOverMenu : MonoBehaviour
         {
             if (_campaignsConfig.IsLastGameLevelIndex(save.LastPlayedLevel - 1))
             {
-                Services.SceneService.Default.LoadScene(this, "Credits");
+                Services.SceneService.Default.LoadScene(this, "Credits", null);
             }
             else
             {

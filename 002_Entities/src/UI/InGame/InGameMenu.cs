@@ -3,12 +3,9 @@ using Serialization;
 namespace UI.InGame
 {
 using Assemblies.Common;
-using Assemblies.Common.Extensions;
 using Configuration;
 using JetBrains.Annotations;
-using Level.GameObjects.Components;
 using Level.Objectives;
-using Level.Placement;
 using MapEditor;
 using Services;
 using UI.GameMenu;
@@ -92,7 +89,7 @@ public class InGameMenu : MonoBehaviour
         // A skirmish restart returns to MainMenu rather than reloading the map.
         if (SkirmishManager.Default != null)
         {
-            SceneService.Default.LoadScene(UIOverlay.Default, "MainMenu");
+            SceneService.Default.LoadScene(UIOverlay.Default, "MainMenu", null);
         }
         else
         {
@@ -109,7 +106,7 @@ public class InGameMenu : MonoBehaviour
 
     static void OnConfirmExitToMain()
     {
-        SceneService.Default.LoadScene(UIOverlay.Default, "MainMenu");
+        SceneService.Default.LoadScene(UIOverlay.Default, "MainMenu", null);
     }
 }
 }

@@ -3,8 +3,8 @@ namespace UI.InGame
 using System.IO;
 using System.Linq;
 using Configuration;
-using GameMenu;
-using GameMenu.Components;
+using UI.GameMenu;
+using UI.GameMenu.Components;
 using JetBrains.Annotations;
 using Serialization;
 using Services;

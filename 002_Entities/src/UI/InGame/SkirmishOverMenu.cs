@@ -1,7 +1,7 @@
 namespace UI.InGame
 {
 using Configuration;
-using Tables;
+using UI.InGame.Tables;
 using JetBrains.Annotations;
 using MapEditor.Context;
 using Services;
@@ -23,11 +23,11 @@ public class SkirmishOverMenu : MonoBehaviour
         // Test runs started from the map editor return to the editor rather than the main menu.
         if (CustomMapContext.Default != null && CustomMapContext.Default.IsTest)
         {
-            SceneService.Default.LoadScene(this, "MapEditor");
+            SceneService.Default.LoadScene(this, "MapEditor", null);
             return;
         }
 
-        SceneService.Default.LoadScene(this, "MainMenu");
+        SceneService.Default.LoadScene(this, "MainMenu", null);
     }
 
     /// <summary>

@@ -5,6 +5,7 @@ using AI.Control;
 using Assemblies.Common.Enums;
 using Entities;
 using Entities.Components;
+using Entities.Components.Control;
 using Placeables;
 using Pathfinding.Formation;
 using UnityEngine;
@@ -21,13 +22,9 @@ namespace AI.Behaviors.Attack
     using Assets.Scripts.AI.Move;
     using Entities;
     using Entities.Components;
-    using Entities.Components.Combat;
-    using Entities.Entity;
     using Placeables;
     using Pathfinding.Formation;
     using UnityEngine;
-    using Utils.Constant;
-    using Utils.Extensions;
 
     /// <summary>
     /// Walks towards a point, object or formation anchor and breaks off to attack targets found on
@@ -175,7 +172,7 @@ namespace AI.Behaviors.Attack
             // A unit cannot attack-move onto itself.
             if (parameterBag.TargetObject != null && parameterBag.TargetObject == GetComponent<Entity>())
             {
-                return new BehaviorValidation(Error.UnitNotSelectable);
+                return new BehaviorValidation(Error.InvalidTarget);
             }
 
             return new BehaviorValidation(Error.None);
@@ -206,7 +203,7 @@ namespace AI.Behaviors.Attack
 
             if (_object != null && _object.GetComponent<Selectable>())
                 MoveCommand =
-                        new MoveCommand(this, new ObjectConfig(_object, 0, MoveDestruction.Continue, Direction.North));
+                        new MoveCommand(this, new ObjectConfig(_object, 0, MoveDestruction.Continue, Direction.Up));
             else
                 MoveCommand = new MoveCommand(this, new AreaConfig(_position, 0));
         }

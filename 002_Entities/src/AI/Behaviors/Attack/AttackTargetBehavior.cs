@@ -119,7 +119,7 @@ namespace AI.Behaviors.Attack
         {
             if (parameterBag == null)
             {
-                return new BehaviorValidation(Error.Unreachable, false);
+                return new BehaviorValidation(Error.InvalidTarget, false);
             }
 
             var target = parameterBag.TargetObject;
@@ -129,7 +129,7 @@ namespace AI.Behaviors.Attack
             if (target == null || targetLoyal == null || _thisLoyal == targetLoyal
                 || (_thisLoyal.Evaluate(targetLoyal) != Relation.Enemy && !parameterBag.Force))
             {
-                return new BehaviorValidation(Error.Unreachable, false);
+                return new BehaviorValidation(Error.InvalidTarget, false);
             }
 
             return ValidateTarget(target);
@@ -139,7 +139,7 @@ namespace AI.Behaviors.Attack
         {
             // Failing Attacker.Validate reports OutOfRange with the flag set, which differs from
             // the Unreachable result used for a bad target.
-            return _thisAttacker.Validate(target) ? new BehaviorValidation(Error.None, false) : new BehaviorValidation(Error.OutOfRange, true);
+            return _thisAttacker.Validate(target) ? new BehaviorValidation(Error.None, false) : new BehaviorValidation(Error.InvalidTargetBreak, true);
         }
 
         protected override void OnStart()

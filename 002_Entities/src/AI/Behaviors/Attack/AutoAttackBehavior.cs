@@ -1,4 +1,3 @@
-using AI.Auxiliary;
 using AI.Behaviors.Configs;
 using AI.Behaviors.Triggers;
 using AI.Commands;

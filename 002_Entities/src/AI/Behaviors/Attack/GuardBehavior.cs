@@ -3,6 +3,7 @@ using AI.Behaviors.Configs;
 using AI.Behaviors.Triggers;
 using AI.Commands;
 using AI.Control;
+using Assemblies.Common.Enums;
 using Entities.Components.Control;
 using JetBrains.Annotations;
 using UnityEngine;

@@ -87,7 +87,7 @@ namespace AI.Behaviors.Attack
         {
             if (parameterBag == null)
             {
-                return new BehaviorValidation(Error.Unreachable, false);
+                return new BehaviorValidation(Error.InvalidTarget, false);
             }
 
             var target = parameterBag.TargetObject;
@@ -95,12 +95,12 @@ namespace AI.Behaviors.Attack
             if (target == null || thisLoyal == target.GetComponent<Loyal>()
                 || (thisLoyal.Evaluate(target.GetComponent<Loyal>()) != Relation.Enemy && !parameterBag.Force))
             {
-                return new BehaviorValidation(Error.Unreachable, false);
+                return new BehaviorValidation(Error.InvalidTarget, false);
             }
 
             // An out-of-range target is reported as Unreachable, not OutOfRange, since this
             // behavior will not move.
-            return RequireComponent<Attacker>().Validate(target) ? new BehaviorValidation(Error.None, false) : new BehaviorValidation(Error.Unreachable, false);
+            return RequireComponent<Attacker>().Validate(target) ? new BehaviorValidation(Error.None, false) : new BehaviorValidation(Error.InvalidTarget, false);
         }
 
         protected override void OnStart()

@@ -226,7 +226,7 @@ namespace AI.Behaviors.Configs {
         public override Icon GetSprite(Abilities.AbilityMeta meta)
         {
             // Falls back to the human icon set when the owner or its entity is missing.
-            Race unitRace = Race.Human;
+            Race unitRace = Race.Order;
             if (meta != null && meta.Owner != null && meta.Owner.GetEntity() != null)            
                 unitRace = meta.Owner.GetEntity().Race;
             return _iconConfig != null ? _iconConfig.GetIcon(unitRace) : null;

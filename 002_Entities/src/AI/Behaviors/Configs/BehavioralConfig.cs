@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using AI.Control;
-using Assets.Scripts.AI.DynamicLink;
-using Assets.Scripts.AI.PathFinding.Interfaces;
 using Configuration;
 using Entities;
-using Entities.Appliables;
 using Entities.Components;
 using Entities.Components.Control;
-using Entities.Structures;
 using UnityEngine;
 using AbilityGroupable = Abilities.AbilityGroupable;
 using AbilityMeta = Abilities.AbilityMeta;

@@ -32,13 +32,13 @@ namespace AI.Behaviors.ExtractResource {
         protected override void OnStart() { NextStep(); }
 
         public override BehaviorValidation ValidateAction(ParameterBag parameterBag) {
-            if (parameterBag == null) return new BehaviorValidation(Error.InvalidInput);
+            if (parameterBag == null) return new BehaviorValidation(Error.InvalidTarget);
             Extractive extractive = parameterBag.Extractive;
             // A clicked extractive is valid only if it yields this behavior's resource type.
             if (extractive != null) return extractive.ResourceType == GetResourceType()
                 ? new BehaviorValidation(Error.None)
-                : new BehaviorValidation(Error.InvalidInput);
-            if (parameterBag.TargetObject == null) return new BehaviorValidation(Error.InvalidInput);
+                : new BehaviorValidation(Error.InvalidTarget);
+            if (parameterBag.TargetObject == null) return new BehaviorValidation(Error.InvalidTarget);
             Depository depository = parameterBag.TargetObject.GetComponent<Depository>();
             // A depository target is valid only when the worker carries this resource, owns the
             // building, and the building accepts this resource.
@@ -46,7 +46,7 @@ namespace AI.Behaviors.ExtractResource {
                 RequireComponent<Loyal>().Player.EvaluateRelationship(depository.GetComponent<Loyal>()) ==
                 Relation.Owned && depository.GetDepositableResources().Contains(GetResourceType()))
                 return new BehaviorValidation(Error.None);
-            return new BehaviorValidation(Error.InvalidInput);
+            return new BehaviorValidation(Error.InvalidTarget);
         }
 
         public override void ResolveParameterBag(ParameterBag parameterBag) {
@@ -189,7 +189,7 @@ namespace AI.Behaviors.ExtractResource {
             State = ExtractingState.MovingToDepository;
            
 
-            var moveConfig = new Move.ObjectConfig(Depository.GetComponent<Placeables.CircleBase>());
+            var moveConfig = new AI.Move.ObjectConfig(Depository.GetComponent<Placeables.CircleBase>());
             // If already in range, the deposit step starts at once with no move.
             if (!moveConfig.IsInRange(GetComponent<Placeables.Base>())) {
                 if (moveConfig.IsSatisfiable(GetComponent<Placeables.Base>())) {                    

@@ -64,7 +64,7 @@ namespace AI.Behaviors.ExtractResource {
             if (!EnsureValidDestination()) return;
             State = ExtractingState.MovingToExtractive;
             // Stops within 0.2 units of the mine's circle, with no offset.
-            var moveConfig = new Move.ObjectConfig(Extractive.GetComponent<CircleBase>(), new Vector2(0, 0), 0.2f);
+            var moveConfig = new AI.Move.ObjectConfig(Extractive.GetComponent<CircleBase>(), new Vector2(0, 0), 0.2f);
             if (!moveConfig.IsInRange(GetComponent<Base>()))
                 SetChild(new MoveCommand(this, moveConfig));
             else

@@ -5,7 +5,6 @@ using Abilities;
 using Animations;
 using Assemblies.Common.Enums;
 using Assets.Scripts.AI.Move;
-using Assets.Scripts.Effects;
 using AI.Behaviors.Spells;
 using AI.Commands;
 using AI.Control;
@@ -28,7 +27,6 @@ using Placeables;
 using Services;
 using UnityEngine;
 using Utils;
-using CursorState = Entities.Components.CursorState;
 using Object = System.Object;
 
 namespace AI.Behaviors.Spells
@@ -110,7 +108,7 @@ namespace AI.Behaviors.Spells
                 HideAble hideAble = loyal.GetComponent<HideAble>();
                 // Only targets that have a HideAble component and are currently not hidden are
                 // accepted. Hits without HideAble are skipped as well.
-                if (hideAble != null && !hideAble.IsHidden())
+                if (hideAble != null && !hideAble.IsHidden(0))
                 {
                     return new ParameterBag {TargetObject = loyal.GetEntity()};
                 }
@@ -169,7 +167,7 @@ namespace AI.Behaviors.Spells
 
             if (ManaCost > 0.1f && !GetComponent<Energized>().HasEnough(ManaCost))
             {
-                return new BehaviorValidation(Assemblies.Common.Enums.Error.Mana, false);
+                return new BehaviorValidation(Assemblies.Common.Enums.Error.InsufficientEnergy, false);
             }
 
             return Immediate ? new BehaviorValidation(Assemblies.Common.Enums.Error.None, false) : new BehaviorValidation(Assemblies.Common.Enums.Error.None, false);
@@ -998,7 +996,7 @@ namespace AI.Behaviors.Spells
             }
 
             // A zero dismount position means no free spot was found to put the rider down.
-            return GetComponent<Mount>().PositionToDismount() == Vector2.zero ? new BehaviorValidation(Assemblies.Common.Enums.Error.DismountError, false) : new BehaviorValidation(Assemblies.Common.Enums.Error.None, false);
+            return GetComponent<Mount>().PositionToDismount() == Vector2.zero ? new BehaviorValidation(Assemblies.Common.Enums.Error.InvalidLocation, false) : new BehaviorValidation(Assemblies.Common.Enums.Error.None, false);
         }
 
         public override bool CanUse()

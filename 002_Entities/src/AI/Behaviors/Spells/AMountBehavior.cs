@@ -108,12 +108,12 @@ namespace AI.Behaviors.Spells
         {
             if (!IsCooledDown())
             {
-                return new BehaviorValidation(Error.BehaviorCooldownActive);
+                return new BehaviorValidation(Error.Cooldown);
             }
 
             if (Mount.IsMounted)
             {
-                return new BehaviorValidation(Error.BehaviorTargetInvalid);
+                return new BehaviorValidation(Error.InvalidTarget);
             }
 
             Entity target = parameterBag.TargetObject;
@@ -158,22 +158,22 @@ namespace AI.Behaviors.Spells
         {
             if (target == null || !target.IsAlive || !target.Active)
             {
-                return new BehaviorValidation(Error.BehaviorTargetInvalid);
+                return new BehaviorValidation(Error.InvalidTarget);
             }
 
             if (target.Mount)
             {
-                return new BehaviorValidation(Error.BehaviorTargetInvalid);
+                return new BehaviorValidation(Error.InvalidTarget);
             }
 
             if (target.GetComponent<Ranger>() == null)
             {
-                return new BehaviorValidation(Error.BehaviorTargetInvalid);
+                return new BehaviorValidation(Error.InvalidTarget);
             }
 
             if (!GetComponent<Loyal>().IsOwned(target.GetComponent<Loyal>()))
             {
-                return new BehaviorValidation(Error.BehaviorTargetInvalid);
+                return new BehaviorValidation(Error.InvalidTarget);
             }
 
             return new BehaviorValidation(Error.None);

@@ -59,7 +59,7 @@ namespace AI.Behaviors.Spells
             // The corpse can be pooled or claimed by another caster between the click and the
             // cast, so it is checked again here.
             return corpse == null || !corpse.isActiveAndEnabled || !corpse.IsNotClaimed
-                ? new BehaviorValidation(Error.BehaviorTargetInvalid)
+                ? new BehaviorValidation(Error.InvalidTarget)
                 : new BehaviorValidation(Error.None);
         }
 

@@ -69,7 +69,7 @@ namespace AI.Behaviors.Spells
 
             var corpse = parameterBag?.Corpse;
             return corpse == null || !corpse.isActiveAndEnabled || !corpse.IsNotClaimed
-                ? new BehaviorValidation(Assemblies.Common.Enums.Error.BehaviorTargetInvalid)
+                ? new BehaviorValidation(Assemblies.Common.Enums.Error.InvalidTarget)
                 : new BehaviorValidation(Assemblies.Common.Enums.Error.None);
         }
 

@@ -28,28 +28,28 @@ namespace AI.Behaviors.Spells
             var loyalty = Commanded.GetComponent<Loyal>();
             if (target == null)
             {
-                return new BehaviorValidation(Assemblies.Common.Enums.Error.BehaviorTargetInvalid);
+                return new BehaviorValidation(Assemblies.Common.Enums.Error.InvalidTarget);
             }
 
             var targetModifiable = target.GetComponent<Modifiable>();
             var targetLoyalty = target.GetComponent<Loyal>();
             if (targetModifiable == null || targetLoyalty == null || loyalty == null)
             {
-                return new BehaviorValidation(Assemblies.Common.Enums.Error.BehaviorTargetInvalid);
+                return new BehaviorValidation(Assemblies.Common.Enums.Error.InvalidTarget);
             }
 
-            Debug.Log(targetModifiable.GetNegativeModifierCount());
+            Debug.Log(targetModifiable.GetNegativeModifierCount(true));
             
             // Casting on an owned or allied unit needs at least one negative modifier to remove.
-            if (loyalty.IsOwnedOrAlly(targetLoyalty) && targetModifiable.GetNegativeModifierCount() == 0)
+            if (loyalty.IsOwnedOrAlly(targetLoyalty) && targetModifiable.GetNegativeModifierCount(true) == 0)
             {
-                return new BehaviorValidation(Assemblies.Common.Enums.Error.BehaviorTargetInvalid);
+                return new BehaviorValidation(Assemblies.Common.Enums.Error.InvalidTarget);
             }
             
             // Casting on an enemy needs at least one positive modifier to remove.
-            if (!loyalty.IsOwnedOrAlly(targetLoyalty) && targetModifiable.GetPositiveModifierCount() == 0)
+            if (!loyalty.IsOwnedOrAlly(targetLoyalty) && targetModifiable.GetPositiveModifierCount(true) == 0)
             {
-                return new BehaviorValidation(Assemblies.Common.Enums.Error.BehaviorTargetInvalid);
+                return new BehaviorValidation(Assemblies.Common.Enums.Error.InvalidTarget);
             }
 
             return new BehaviorValidation(Assemblies.Common.Enums.Error.None);
@@ -67,13 +67,13 @@ namespace AI.Behaviors.Spells
                 var modifierCount = 0;
                 if (loyalty.IsOwnedOrAlly(targetLoyalty))
                 {
-                    modifierCount = targetModifiable.GetNegativeModifierCount();
-                    targetModifiable.RemoveAllNegativeModifiers();
+                    modifierCount = targetModifiable.GetNegativeModifierCount(true);
+                    targetModifiable.RemoveAllNegativeModifiers(true);
                 }
                 else
                 {
-                    modifierCount = targetModifiable.GetPositiveModifierCount();
-                    targetModifiable.RemoveAllPositiveModifiers();
+                    modifierCount = targetModifiable.GetPositiveModifierCount(true);
+                    targetModifiable.RemoveAllPositiveModifiers(true);
                 }
                 var healthy = Commanded.GetComponent<Healthy>();
                 var energized = Commanded.GetComponent<Energized>();

@@ -4,7 +4,6 @@ using Entities;
 using Entities.Components;
 using Entities.Components.Control;
 using Assemblies.Common.Enums;
-using Entities.Components.Control.Landmarks;
 using Entities.Units;
 
 namespace AI.Behaviors.Spells

@@ -3,7 +3,6 @@ using Effects;
 using Assets.Scripts.AI.Move;
 using Entities.Components;
 using Entities.Components.Control;
-using Entities.Components.Control.Landmarks;
 using Fow;
 using UnityEngine;
 using Utils;
@@ -40,10 +39,10 @@ namespace AI.Behaviors.Spells
             if (parameterBag != null && parameterBag.Position != Vector2.zero &&
                 FogOfWar.Default.IsInFog(parameterBag.Position, 100, 0))
             {
-                return new BehaviorValidation(Error.InFog);
+                return new BehaviorValidation(Error.InvalidLocation);
             }
 
-            return new BehaviorValidation(Error.NoError);
+            return new BehaviorValidation(Error.None);
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Entities;
 using Entities.Components.Control;
-using Entities.Components.Control.Landmarks;
 using JetBrains.Annotations;
 using UnityEngine;
 using Utils;

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using Abilities.Spells;
 using UnityEngine;
 using Utils;
-using AI.Behaviors.TargetValidators;
 using Assemblies.Common.Enums;
 using Entities;
 using Entities.Components;
 using Entities.Components.Bars;
-using Entities.Components.Control.Landmarks;
-using Entities.Effects;
 
 namespace AI.Behaviors.Spells
 {

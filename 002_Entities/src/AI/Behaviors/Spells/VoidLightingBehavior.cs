@@ -1,13 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
-using AI.Behaviors.TargetValidators;
 using Assemblies.Common.Enums;
 using Effects;
 using Entities;
 using Entities.Components.Control;
-using Entities.Components.Control.Landmarks;
 using UnityEngine;
-using Logger = Utils.Logger;
 using Random = UnityEngine.Random;
 
 namespace AI.Behaviors.Spells

@@ -5,7 +5,7 @@ using AI.Bot.Packets.Bindings;
 using AI.Bot.Packets.Requests;
 using AI.Bot.Packets.Requests.Army;
 using AI.Bot.Utils;
-using AI.Configuration.Product;
+using Configuration.Product;
 using Assemblies.Common.Enums;
 using Dependencies;
 using Entities;
@@ -247,7 +247,7 @@ namespace AI.Bot.Agents
             
 			foreach (var maintainedHero in Player.MaintainedHeroes)
 			{
-				if (!Player.LivingHeroes.Contains(maintainedHero) && maintainedHero.CanProduce(Player))
+				if (!Player.LivingHeroes.Contains(maintainedHero) && maintainedHero.CanProduce(Player, null))
 				{
 					var heroRequest = new TrainHeroRequest(Bot, maintainedHero, 3)
 					{
@@ -269,7 +269,7 @@ namespace AI.Bot.Agents
 				if (Player.LivingHeroes.Contains(heroPreference.Product)) return;
                             
 				weight += heroPreference.Preference;
-				if (random <= weight && heroPreference.Product.CanProduce(Player))
+				if (random <= weight && heroPreference.Product.CanProduce(Player, null))
 				{
 					var priority = 2;
 					var heroRequest = new TrainHeroRequest(Bot, heroPreference.Product, priority)

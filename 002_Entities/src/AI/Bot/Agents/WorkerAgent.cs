@@ -5,7 +5,7 @@ using AI.Bot.Packets;
 using AI.Bot.Packets.Bindings;
 using AI.Bot.Packets.Requests;
 using AI.Bot.Requirements;
-using AI.Configuration.Product;
+using Configuration.Product;
 using Entities.Components;
 using UnityEngine;
 

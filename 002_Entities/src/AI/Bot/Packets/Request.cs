@@ -1,7 +1,7 @@
 using System;
 using AI.Bot.Agents;
 using AI.Bot.Requirements;
-using Boo.Lang;
+using System.Collections.Generic;
 using Services;
 using UnityEngine;
 namespace AI.Bot.Packets {

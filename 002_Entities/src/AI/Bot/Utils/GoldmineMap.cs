@@ -6,7 +6,6 @@ using Entities.Components;
 using UnityEngine;
 using Utils;
 using System.Linq;
-using Logger = Debugging.Logger;
 
 namespace AI.Bot.Utils
 {

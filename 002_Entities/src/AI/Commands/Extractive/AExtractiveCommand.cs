@@ -2,7 +2,6 @@ using Entities;
 using Entities.Components;
 using Supplies;
 using AI.Behaviors;
-using DI.Services;
 using UnityEngine;
 using AI.Control;
 

@@ -4,13 +4,9 @@ using Entities;
 using Entities.Components;
 using Supplies;
 using AI.Behaviors;
-using Input;
-using DI.Services;
 using JetBrains.Annotations;
 using Maps;
-using Mono;
 using UnityEngine;
-using Types;
 using AI.Control;
 using Animations;
 

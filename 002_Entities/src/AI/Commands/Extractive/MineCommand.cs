@@ -5,14 +5,11 @@ using Entities.Components;
 using Supplies;
 using AI.Behaviors;
 using AI.Control;
-using DI.Services;
 using Placeables;
-using Input;
-using AI.Commands.Productions;
 using JetBrains.Annotations;
-using Types;
 using UnityEngine;
 using Utils;
+using Services;
 using Math = System.Math;
 using Entities.Units;
 

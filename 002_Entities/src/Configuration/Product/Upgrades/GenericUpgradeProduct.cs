@@ -4,7 +4,6 @@ using Abilities;
 using Abilities.Spells;
 using Entities;
 using Entities.Attributes;
-using Entities.Bars;
 using Entities.Buildings;
 using Entities.Components;
 using Entities.Components.Attack;

@@ -1,9 +1,6 @@
 using System;
-using Abilities.Buffs;
-using Abilities.Buffs.Interfaces;
 using Abilities.Spells;
 using Entities;
-using Entities.Bars;
 using Entities.Components;
 using Entities.Units;
 using Modifiers;

@@ -1,6 +1,5 @@
 using Animations;
 using Entities.Components;
-using Services.BuildingsCounter;
 using UnityEngine;
 
 namespace Entities.Buildings.Order

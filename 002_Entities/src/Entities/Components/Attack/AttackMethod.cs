@@ -217,13 +217,13 @@ namespace Entities.Components.Attack
                         .Select(x => x.GetComponent<Entity>())
                         .Where(x => x != null &&
                                     x.GetComponent<Loyal>() != null &&
-                                    Validate(x) == Error.EntityCollected).ToList();
+                                    Validate(x) == Error.None).ToList();
                 case AttackDamageDistribution.Raycast:
                     return Physics2D.OverlapPointAll(impactPosition, CollisionMask)
                         .Select(x => x.GetComponent<Entity>())
                         .Where(x => x != null &&
                                     x.GetComponent<Loyal>() != null &&
-                                    Validate(x) == Error.EntityCollected).ToList();
+                                    Validate(x) == Error.None).ToList();
                 default:
                     // The given entity is returned as is. For a position attack it is null, and
                     // CreateAttackData(null) then fails IsTargetAlive, so nothing is dealt.
@@ -290,35 +290,35 @@ namespace Entities.Components.Attack
         {
             Healthy healthy = target.GetComponent<Healthy>();
             if (healthy == null || !healthy.enabled)
-                return Error.EntityNotFound;
+                return Error.InvalidTarget;
 
             if (!CanAttackLayer(target.Layer))
-                return Error.EntityNotFound;
+                return Error.InvalidTarget;
 
             switch (AttackEntityType)
             {
                 case AttackEntityType.Building:
                     if (target.GetComponent<Building>() == null)
-                        return Error.EntityNotFound;
+                        return Error.InvalidTarget;
 
                     break;
                 case AttackEntityType.Unit:
                     if (target.GetComponent<Unit>() == null)
-                        return Error.EntityNotFound;
+                        return Error.InvalidTarget;
 
                     break;
             }
 
             if (target.HasTrait(EntityTrait.MagicImmune) && AttackType == AttackType.Magic)
-                return Error.IgnoreMagic;
+                return Error.ImmuneTarget;
 
-            return Error.EntityCollected;
+            return Error.None;
         }
 
         public Error Validate(Vector2 position)
         {
             // A ground position is attackable only when Ground is in AttackOn.
-            return AttackOn.Contains(Layer.Ground) ? Error.EntityCollected : Error.EntityNotFound;
+            return AttackOn.Contains(Layer.Ground) ? Error.None : Error.InvalidTarget;
         }
 
         public virtual void Enchant(AttackEnchantment enchantment)

@@ -1,8 +1,6 @@
 using Modifiers;
-using Modifiers.Configs;
 using Services;
 using UI;
-using UI.Tutorial;
 using UnityEngine;
 
 namespace Entities.Components.Bars

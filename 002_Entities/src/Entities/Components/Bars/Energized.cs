@@ -1,10 +1,8 @@
 using Entities.Buildings;
 using Entities.Elements;
-using Player;
 using System;
 using Entities.Attributes;
 using JetBrains.Annotations;
-using UI.Tutorial;
 using UnityEngine;
 
 namespace Entities.Components.Bars

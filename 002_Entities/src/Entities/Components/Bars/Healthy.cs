@@ -4,9 +4,6 @@ using Entities.Buildings;
 using Entities.Elements;
 using JetBrains.Annotations;
 using Modifiers;
-using Modifiers.Configs;
-using Player;
-using UI.Tutorial;
 using UnityEngine;
 
 namespace Entities.Components.Bars

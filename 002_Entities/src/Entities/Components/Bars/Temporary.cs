@@ -1,7 +1,6 @@
 using System;
 using Entities.Elements;
 using Modifiers;
-using Modifiers.Configs;
 using UnityEngine;
 
 namespace Entities.Components.Bars

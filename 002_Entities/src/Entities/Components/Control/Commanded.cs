@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AI.Behaviors;
 using AI.Control;
-using EventManagement.Sources;
 using JetBrains.Annotations;
 using Services;
 using Abilities.Response;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AI.Behaviors.Configs;
 using EventManagement.Data;
-using EventManagement.Sources;
 using JetBrains.Annotations;
 using Services;
 using UnityEngine;

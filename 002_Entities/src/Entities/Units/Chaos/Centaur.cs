@@ -1,13 +1,8 @@
 using System;
 using AI.Behaviors;
-using AI.Triggers;
-using Buildings.Chaos;
-using Entities.Behaviors.Chaos.Order;
 using Entities.Components;
 using Entities.Components.Attack;
-using Entities.Units.Alliance;
 using Entities.Units.Chaos;
-using Entities.Units.Chaos.Order;
 using Modifiers;
 using Pathfinding;
 using Pathfinding.Agents;

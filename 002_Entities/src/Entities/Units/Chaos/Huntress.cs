@@ -3,7 +3,6 @@ using Pathfinding.Agents;
 using UnityEngine;
 using UnityEngine.Events;
 using Utils;
-using Entities.Units.Sea.Chaos;
 
 namespace Entities.Units.Chaos
 {

@@ -1,4 +1,3 @@
-using Entities.Units.Alliance;
 using Entities.Units.Order;
 using Pathfinding;
 using Pathfinding.Agents;

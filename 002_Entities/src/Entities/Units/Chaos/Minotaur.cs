@@ -1,4 +1,3 @@
-using Entities.Units.Sea.Chaos;
 using Pathfinding;
 using Pathfinding.Agents;
 using UnityEngine;

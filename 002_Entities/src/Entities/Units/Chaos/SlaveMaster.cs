@@ -1,4 +1,3 @@
-using Buildings.Chaos;
 using UnityEngine;
 using UnityEngine.Events;
 

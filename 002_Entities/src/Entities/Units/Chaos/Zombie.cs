@@ -1,5 +1,3 @@
-using AI.Triggers;
-using Buildings.Chaos;
 using UnityEngine;
 using UnityEngine.Events;
 

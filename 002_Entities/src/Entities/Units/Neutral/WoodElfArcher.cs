@@ -1,6 +1,4 @@
 using System.IO.Pipes;
-using AI.Triggers;
-using Buildings.Neutral;
 using Entities.Components;
 using Entities.Components.Attack;
 using Pathfinding;

@@ -3,8 +3,6 @@ using Pathfinding.Agents;
 using UnityEngine;
 using UnityEngine.Events;
 using Utils;
-using Entities.Units.Alliance;
-using static Constants.DataLogger;
 
 namespace Entities.Units.Order
 {

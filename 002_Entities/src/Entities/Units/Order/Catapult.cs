@@ -3,7 +3,6 @@ using Pathfinding.Agents;
 using UnityEngine;
 using UnityEngine.Events;
 using Utils;
-using static Constants.DataLogger;
 
 namespace Entities.Units.Order
 {

@@ -1,5 +1,3 @@
-using Buildings.Chaos;
-using Buildings.Order;
 using Entities.Units.Chaos;
 using UnityEngine;
 using UnityEngine.Events;

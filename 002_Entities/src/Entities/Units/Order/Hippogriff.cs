@@ -1,4 +1,3 @@
-using AI.Triggers;
 using Entities.Components.Attack;
 using JetBrains.Annotations;
 using UnityEngine;

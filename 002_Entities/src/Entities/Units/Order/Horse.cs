@@ -1,11 +1,9 @@
 using Entities.Components;
-using Entities.Components.Selection;
 using Pathfinding;
 using Pathfinding.Agents;
 using UnityEngine;
 using UnityEngine.Events;
 using Utils;
-using Anticheat;
 
 namespace Entities.Units.Order
 {

@@ -4,8 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using Utils;
 using Entities.Components.Attack;
-using Entities.Units.Alliance;
-using static Constants.DataLogger;
 
 namespace Entities.Units.Order
 {

@@ -47,7 +47,7 @@ namespace EventManagement.Flows.Behavioral
                 }
                 // Init runs after every movable is added, so the square is laid out for the full
                 // group.
-                anchor.Init<FormationComposition.SquareFormation>(parameterBag.Position, false);
+                anchor.Init<Pathfinding.Formation.FormationComposition.SquareFormation>(parameterBag.Position, false);
             }
 
             var tasks = new List<FlowTask>();

@@ -55,7 +55,7 @@ namespace EventManagement.Flows.Behavioral
                         anchor.AddMovable(unit.GetComponent<Movable>());
                     }
                 }
-                anchor.Init<FormationComposition.SquareFormation>(parameterBag.Position, false);
+                anchor.Init<Pathfinding.Formation.FormationComposition.SquareFormation>(parameterBag.Position, false);
             }
 
             var tasks = new List<FlowTask>();

@@ -1,9 +1,7 @@
 using Configuration.Product;
 using UnityEngine.Serialization;
-using CommonBehaviours;
 using Entities.Components;
 using EventManagement.Data;
-using Maps.Generated;
 using UnityEngine;
 
 namespace EventManagement.Flows.Management

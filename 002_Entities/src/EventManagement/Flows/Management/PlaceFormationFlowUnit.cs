@@ -5,7 +5,6 @@ using Configuration.Entities;
 using Entities.Components;
 using Entities.Components.Control;
 using EventManagement.Data;
-using Extensions;
 using Pathfinding.Formation;
 using Pathfinding.Formation.FormationComposition;
 using UnityEngine;
@@ -40,7 +39,7 @@ namespace EventManagement.Flows.Management
 
             foreach (UnitFlowData unitFlowData in ExcludeUnitData)
             {
-                var unit = unitFlowData.GetUnit(force: false);
+                var unit = unitFlowData.GetUnit(forceCreate: false);
 
                 if (unit == null)
                     continue;
@@ -81,7 +80,7 @@ namespace EventManagement.Flows.Management
             {
                 // Pending orders are cleared first so old tasks do not pull units away from their
                 // new formation slots.
-                movable.GetComponent<Commanded>().ClearTasks(clearAll: true);
+                movable.GetComponent<Commanded>().ClearTasks(clearCurrent: true);
                 anchor.AddMovable(movable);
             }
 
@@ -89,7 +88,7 @@ namespace EventManagement.Flows.Management
             // otherwise the fixed Direction is used.
             var direction = DirectionPlaceholder != null ? (Vector2)(DirectionPlaceholder.transform.position - Placeholder.transform.position) : Direction;
 
-            anchor.Init<SquareFormation>(Placeholder.transform.position, direction, restrictSize: false);
+            anchor.Init<SquareFormation>(Placeholder.transform.position, direction, preserve: false);
             anchor.PlaceMovablesImmediatelly(direction);
 
             Started();

@@ -56,7 +56,7 @@ namespace EventManagement.Flows.Management
                         if (itemConfig == null)
                             continue;
 
-                        Placeable placeable = Object.Instantiate(itemConfig.ItemPrefab).GetComponent<Placeable>();
+                        Placeable placeable = UnityEngine.Object.Instantiate(itemConfig.ItemPrefab).GetComponent<Placeable>();
                         placeable.name = itemConfig.ItemPrefab.name;
 
                         // Takes the first spot where the item fits against the item mask. If none
@@ -65,7 +65,7 @@ namespace EventManagement.Flows.Management
 
                         if (position != Vector2.zero)
                         {
-                            Map.Default.Place(placeable, position, drag: true);
+                            Map.Default.Place(placeable, position);
                             positionsOnCircle.RemoveAll(p => p == position);
                         }
                     }

@@ -23,9 +23,9 @@ namespace EventManagement.Flows.Management
         {
             // force: true may create the unit. The calls that follow use force: false so they look
             // up that same unit.
-            UnitData.GetUnit(force: true).GetComponent<Commanded>().ClearTasks(clearAll: true);
-            UnitData.GetUnit(force: false).GetComponent<Movable>().Position = Placeholder.transform.position;
-            UnitData.GetUnit(force: false).gameObject.SetActive(true);
+            UnitData.GetUnit(forceCreate: true).GetComponent<Commanded>().ClearTasks(clearCurrent: true);
+            UnitData.GetUnit(forceCreate: false).GetComponent<Movable>().Position = Placeholder.transform.position;
+            UnitData.GetUnit(forceCreate: false).gameObject.SetActive(true);
 
             Started();
             Ended();

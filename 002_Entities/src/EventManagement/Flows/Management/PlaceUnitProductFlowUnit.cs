@@ -29,7 +29,7 @@ namespace EventManagement.Flows.Management
             // Fields are used without null checks here, so IsValid must pass before this step
             // runs.
             Placeable placeable = _unitProduct.Create(_player);
-            Map.Default.Place(placeable, _placeholder.transform.position, drag: true);
+            Map.Default.Place(placeable, _placeholder.transform.position);
             
             Started();
             Ended();

@@ -21,12 +21,12 @@ namespace EventManagement.Flows.Management
             {
                 // Each exclusion is resolved without creating it. A unit that does not exist
                 // cannot match anything.
-                if (ExcludeUnits.Any(e => e.GetUnit(force: false) == unit))
+                if (ExcludeUnits.Any(e => e.GetUnit(forceCreate: false) == unit))
                     continue;
 
                 // Unity defers Destroy until the end of the frame, so the units stay enumerable
                 // during this loop.
-                Object.Destroy(unit.gameObject);
+                UnityEngine.Object.Destroy(unit.gameObject);
             }
 
             Started();

@@ -3,7 +3,6 @@ using System.Linq;
 using Entities.Components;
 using Entities.Units;
 using EventManagement.Data;
-using Extensions;
 using UnityEngine;
 
 namespace EventManagement.Flows.Management

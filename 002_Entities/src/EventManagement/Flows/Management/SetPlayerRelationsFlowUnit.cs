@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assemblies.Common.Enums;
-using Configuration.Ai.Behaviours;
 using Entities.Components;
-using Entities.Components.Ai;
 using Entities.Components.Control;
 using Fow;
 using Pathfinding.Formation;
@@ -69,7 +67,7 @@ namespace EventManagement.Flows.Management
                     // may have made obsolete.
                     if (ResetTasks)
                     {
-                        loyal.GetComponent<Commanded>().ClearTasks(clearAll: true);
+                        loyal.GetComponent<Commanded>().ClearTasks(clearCurrent: true);
                     }
 
                 }

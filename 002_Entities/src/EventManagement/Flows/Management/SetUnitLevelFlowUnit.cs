@@ -16,7 +16,7 @@ namespace EventManagement.Flows.Management
 
         protected override void OnExecute()
         {
-            Experienced experienced = UnitData.GetUnit(force: true).GetComponent<Experienced>();
+            Experienced experienced = UnitData.GetUnit(forceCreate: true).GetComponent<Experienced>();
             
             if (experienced != null)
             {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assemblies.Common;
-using Assemblies.Common.Configs;
 using Configuration.Product;
 using EventManagement.Data;
 using JetBrains.Annotations;

@@ -63,7 +63,7 @@ namespace MapEditor.Components.ObjectsEditor
     protected override Sprite GetGridSpriteForIndex(int index)
     {
       // The grid icon always uses the Human race sprite.
-      return _buildings[index].IconConfig.GetSprite(Race.Human);
+      return _buildings[index].IconConfig.GetSprite(Race.Order);
     }
 
 

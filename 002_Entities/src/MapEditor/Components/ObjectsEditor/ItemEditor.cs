@@ -75,7 +75,7 @@ namespace MapEditor.Components.ObjectsEditor
 
     protected override Sprite GetGridSpriteForIndex(int index)
     {
-      return _items[index].IconConfig.GetSprite(Race.Human);
+      return _items[index].IconConfig.GetSprite(Race.Order);
     }
 
 

@@ -72,7 +72,7 @@ namespace MapEditor.Components.ObjectsEditor
 
     protected override Sprite GetGridSpriteForIndex(int index)
     {
-      return _units[index].IconConfig.GetSprite(Race.Human);
+      return _units[index].IconConfig.GetSprite(Race.Order);
     }
 
 

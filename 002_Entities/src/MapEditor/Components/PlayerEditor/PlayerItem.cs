@@ -4,7 +4,6 @@ using System.Linq;
 using Assemblies.Common.Enums;
 using JetBrains.Annotations;
 using MapEditor.Common;
-using MapEditor.Components.CommonEditor;
 using MapEditor.Menu;
 using MapEditor.Tools;
 using UI.InGame;
@@ -19,7 +18,7 @@ namespace MapEditor.Components.PlayerEditor {
     /// controls and opening marker tools for that player.
     /// </summary>
     public class PlayerItem : MonoBehaviour {
-        private static readonly Race[] Races = {Race.Human, Race.Orc};
+        private static readonly Race[] Races = {Race.Order, Race.Chaos};
         private static readonly string[] Teams = {"Team 1", "Team 2"};
 
         [SerializeField] private Text _playerNameText;
@@ -31,11 +30,11 @@ namespace MapEditor.Components.PlayerEditor {
         [SerializeField] private List<GameObject> _collapseItems = new List<GameObject>();
         [NonSerialized] public Action<Player> ActivePlayerChangedAction;
         private Player _player;
-        private List<Configuration.PlayerColor> _colors;
+        private List<global::Configuration.PlayerColor> _colors;
         private LineRenderer _lineRenderer;
         private ConfirmationPanel _confirmationPanel;
 
-        public void SetPlayer(Player player, List<Configuration.PlayerColor> playerColors, bool testDataCollapsed) {
+        public void SetPlayer(Player player, List<global::Configuration.PlayerColor> playerColors, bool testDataCollapsed) {
             _player = player;
             _colors = playerColors;
 
@@ -140,7 +139,7 @@ namespace MapEditor.Components.PlayerEditor {
         [UsedImplicitly]
         public void OnTeamClick() {
             // No marker is passed: the tool only reports drags, which link two main bases.
-            var tool = new MarkerTool {
+            var tool = new MarkerTool(null) {
                 DragAction = OnDragAction,
                 DragEndedAction = OnDragEndedAction
             };

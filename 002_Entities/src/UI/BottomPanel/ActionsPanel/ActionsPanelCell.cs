@@ -1,6 +1,5 @@
 using Abilities;
 using Abilities.Collectors;
-using Abilities.ExecutorControllers;
 using Abilities.Switch;
 using UI.Elements;
 using UnityEngine;

@@ -103,7 +103,7 @@ namespace UI.BottomPanel.BackpackPanel
             
             foreach (var group in collector.GetAbilityGroups().Values)
             {
-                if (group.Source != AbilitySource.Item)
+                if (group.Source != AbilitySource.Backpack)
                 {
                     continue;
                 }

@@ -78,7 +78,7 @@ namespace UI.BottomPanel.HeroesPanel
 				gameObject.SetActive(true);
 			}
 
-			var icon = heroIcon.GetIcon(Assemblies.Common.Enums.Race.Generic);
+			var icon = heroIcon.GetIcon(Assemblies.Common.Enums.Race.Neutral);
 			_portrait.sprite = icon != null ? icon.Sprite : null;
 			_portrait.enabled = _portrait.sprite != (Sprite) null;
 			if (icon != null)

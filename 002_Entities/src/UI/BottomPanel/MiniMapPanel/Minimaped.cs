@@ -185,13 +185,13 @@ namespace UI.BottomPanel.MiniMapPanel
         {
             switch (Services.PlayerManager.Default.GetActive().EvaluateRelationship(Loyal))
             {
-                case Relation.Unknown:
+                case Relation.None:
                 case Relation.Neutral:
                     return DefaultColor;
                 case Relation.Owned:
-                case Relation.Allied:
+                case Relation.Ally:
                     return AlliedColor;
-                case Relation.Hostile:
+                case Relation.Enemy:
                     return EnemyColor;
                 // Any Relation value added later must be mapped here or this throws.
                 default:

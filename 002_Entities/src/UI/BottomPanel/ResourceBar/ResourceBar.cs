@@ -5,7 +5,6 @@ using Services;
 using UnityEngine;
 using UnityEngine.UI;
 using Supplies;
-using Player = Player;
 
 namespace UI.BottomPanel.ResourceBar
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Configuration;
-using Game.Util;
-using Michsky.UI.ModernUIPack;
 using Serialization;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;

@@ -1,6 +1,7 @@
 using System;
 using JetBrains.Annotations;
  using UnityEngine.SocialPlatforms;
+using Range = UnityEngine.SocialPlatforms.Range;
 
 namespace UI.GameMenu.Components
 {

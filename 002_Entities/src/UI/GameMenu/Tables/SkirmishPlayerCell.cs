@@ -35,8 +35,8 @@ namespace UI.GameMenu.Tables
 			// converted with a -1 and +1 offset.
 			_raceDropdown.AddOptions(new List<string>
 			{
-				Race.Vampire.ToString(),
-				Race.Necromancer.ToString()
+				Race.Order.ToString(),
+				Race.Chaos.ToString()
 			});
 			_teamDropdown.ClearOptions();
 		}

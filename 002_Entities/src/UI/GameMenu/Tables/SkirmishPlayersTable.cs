@@ -46,7 +46,7 @@ namespace UI.GameMenu.Tables
 				_players.Add(new SkirmishPlayer
 				{
 					Intelligence = lockedActivePlayerSlot == -1 && i == 0 || i == lockedActivePlayerSlot ? 0 : -1,
-					Race = Assemblies.Common.Enums.Race.Vampire,
+					Race = Assemblies.Common.Enums.Race.Order,
 					ColorName = _colorConfig.PlayerColors[i].Name,
 					Team = i,
 					PositionLocked = lockedActivePlayerSlot != -1 && i == lockedActivePlayerSlot

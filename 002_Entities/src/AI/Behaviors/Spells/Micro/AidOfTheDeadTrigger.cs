@@ -1,24 +1,12 @@
 using AI.Behaviors.Spells;
 using AI.Behaviors.Triggers;
-using AI.Control.Items.CorpseExplosive;
-using AI.Control.Items.Greatness;
-using AI.Control.Items.TimeManipulator;
-using AI.Control.Items.UrnOfShadows;
-using AI.Control.Items.WeightStone;
-using AI.Control.Movements.Micro;
-using AI.Control.Tactics;
-using AI.Modifiers;
 using Entities.Components;
 using Entities.Components.Bars;
 using Entities.Components.Control;
-using Entities.Components.Stats;
-using Entities.Dwellings.Behavior;
 using Fow;
 using JetBrains.Annotations;
 using System;
-using System.Ext;
 using Abilities;
-using Abilities.Items;
 using Abilities.Response;
 using Abilities.Spells;
 using Entities;
@@ -41,7 +29,7 @@ namespace AI.Behaviors.Spells.Micro {
 		public AidOfTheDeadTrigger ( Commanded commanded, ABehavior behavior ) : base ( commanded, behavior ) { }
 
 		protected override TriggerResponse OnCheckTrigger () {
-			if ( !GetBehavior ().IsCooledDown () || !GetBehavior ().HasRequisites () ) return CreateResponse ();
+			if ( !GetBehavior ().IsCooledDown () || !GetBehavior ().HasRequisites () ) return CreateResponse (false);
 
 			var myEntity = Commanded.GetComponent<Loyal> ();
 			var myFow = Commanded.GetComponent<FogOfWarUnit> ();
@@ -104,7 +92,7 @@ namespace AI.Behaviors.Spells.Micro {
 				}
 			}
 
-			return CreateResponse ();
+			return CreateResponse (false);
 		}
 	}
 }

@@ -1,23 +1,12 @@
 using AI.Behaviors.Spells;
 using AI.Behaviors.Triggers;
-using AI.Control.Items.CorpseExplosive;
-using AI.Control.Items.Greatness;
-using AI.Control.Items.TimeManipulator;
-using AI.Control.Items.UrnOfShadows;
-using AI.Control.Items.WeightStone;
-using AI.Control.Movements.Micro;
-using AI.Modifiers;
 using Entities.Components;
 using Entities.Components.Bars;
 using Entities.Components.Control;
-using Entities.Components.Stats;
-using Entities.Dwellings.Behavior;
 using Fow;
 using JetBrains.Annotations;
 using System;
-using System.Ext;
 using Abilities;
-using Abilities.Items;
 using Abilities.Response;
 using Abilities.Spells;
 using UnityEngine;
@@ -35,7 +24,7 @@ namespace AI.Behaviors.Spells.Micro {
 		}
 
 		protected override TriggerResponse OnCheckTrigger () {
-			if ( !GetBehavior ().IsCooledDown () || !GetBehavior ().HasRequisites () ) return CreateResponse ();
+			if ( !GetBehavior ().IsCooledDown () || !GetBehavior ().HasRequisites () ) return CreateResponse (false);
 
 			var sight = Commanded.GetComponent<FogOfWarUnit> ().Sight.GetModifiedValue ();
 			int count = Physics2D.OverlapCircleNonAlloc ( Commanded.transform.position, sight, _inRangeHits, Mask.Entity.GetMask () );
@@ -67,7 +56,7 @@ namespace AI.Behaviors.Spells.Micro {
 				}
 			}
 
-			return CreateResponse ();
+			return CreateResponse (false);
 		}
 	}
 }

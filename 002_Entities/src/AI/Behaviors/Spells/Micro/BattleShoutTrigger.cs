@@ -1,22 +1,11 @@
 using AI.Behaviors.Spells;
 using AI.Behaviors.Triggers;
-using AI.Control.Items.CorpseExplosive;
-using AI.Control.Items.Greatness;
-using AI.Control.Items.TimeManipulator;
-using AI.Control.Items.UrnOfShadows;
-using AI.Control.Items.WeightStone;
-using AI.Control.Movements.Micro;
-using AI.Modifiers;
 using Entities.Components;
 using Entities.Components.Bars;
 using Entities.Components.Control;
-using Entities.Components.Stats;
-using Entities.Dwellings.Behavior;
 using Fow;
 using JetBrains.Annotations;
-using System.Ext;
 using Abilities;
-using Abilities.Items;
 using Abilities.Response;
 using Abilities.Spells;
 using UnityEngine;
@@ -34,7 +23,7 @@ namespace AI.Behaviors.Spells.Micro {
 		public BattleShoutTrigger ( Commanded commanded, ABehavior behavior ) : base ( commanded, behavior ) { }
 
 		protected override TriggerResponse OnCheckTrigger () {
-			if ( !GetBehavior ().IsCooledDown () || !GetBehavior ().HasRequisites () ) return CreateResponse ();
+			if ( !GetBehavior ().IsCooledDown () || !GetBehavior ().HasRequisites () ) return CreateResponse (false);
 
 			var aoe = ( ( ACastBehavior ) Behavior ).Radius;
 			// At most 13 hits are counted, so very crowded areas are only partly sampled.
@@ -66,7 +55,7 @@ namespace AI.Behaviors.Spells.Micro {
 				}
 			}
 
-			return CreateResponse ();
+			return CreateResponse (false);
 		}
 	}
 }

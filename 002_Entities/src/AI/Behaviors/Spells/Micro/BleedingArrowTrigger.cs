@@ -1,24 +1,13 @@
 using AI.Behaviors.Spells;
 using AI.Behaviors.Triggers;
-using AI.Control.Items.CorpseExplosive;
-using AI.Control.Items.Greatness;
-using AI.Control.Items.TimeManipulator;
-using AI.Control.Items.UrnOfShadows;
-using AI.Control.Items.WeightStone;
-using AI.Control.Movements.Micro;
-using AI.Modifiers;
 using Entities.Components;
 using Entities.Components.Bars;
 using Entities.Components.Control;
-using Entities.Components.Stats;
-using Entities.Dwellings.Behavior;
 using Fow;
 using System;
 using System.Collections.Generic;
-using System.Ext;
 using System.Linq;
 using Abilities;
-using Abilities.Items;
 using Abilities.Response;
 using Abilities.Spells;
 using UnityEngine;
@@ -34,7 +23,7 @@ namespace AI.Behaviors.Spells.Micro {
 		}
 
 		protected override TriggerResponse OnCheckTrigger () {
-			if ( !GetBehavior ().IsCooledDown () || !GetBehavior ().HasRequisites () ) return CreateResponse ();
+			if ( !GetBehavior ().IsCooledDown () || !GetBehavior ().HasRequisites () ) return CreateResponse (false);
 
 			var range = ( ( ACastBehavior ) Behavior ).Range;
 
@@ -73,7 +62,7 @@ namespace AI.Behaviors.Spells.Micro {
 				}
 			}
 
-			return CreateResponse ();
+			return CreateResponse (false);
 		}
 	}
 

@@ -1,27 +1,16 @@
 using AI.Behaviors.Spells;
 using AI.Behaviors.Triggers;
 using AI.Commands;
-using AI.Control.Items.CorpseExplosive;
-using AI.Control.Items.Greatness;
-using AI.Control.Items.TimeManipulator;
-using AI.Control.Items.UrnOfShadows;
-using AI.Control.Items.WeightStone;
-using AI.Control.Movements.Micro;
-using AI.Modifiers;
 using Entities;
 using Entities.Components;
 using Entities.Components.Bars;
 using Entities.Components.Control;
-using Entities.Components.Stats;
-using Entities.Dwellings.Behavior;
 using Fow;
 using JetBrains.Annotations;
 using System;
 using System.Collections.Generic;
-using System.Ext;
 using System.Linq;
 using Abilities;
-using Abilities.Items;
 using Abilities.Response;
 using Abilities.Spells;
 using UnityEngine;
@@ -43,10 +32,10 @@ namespace AI.Behaviors.Spells.Micro {
 		}
 
 		protected override TriggerResponse OnCheckTrigger () {
-			if ( !GetBehavior ().IsCooledDown () || !GetBehavior ().HasRequisites () ) return CreateResponse ();
+			if ( !GetBehavior ().IsCooledDown () || !GetBehavior ().HasRequisites () ) return CreateResponse (false);
 
 			var myEnergy = Commanded.GetComponent<Energized> ();
-			if ( myEnergy == null || myEnergy.GetCurrentPercentage () < 40 ) return CreateResponse ();
+			if ( myEnergy == null || myEnergy.GetCurrentPercentage () < 40 ) return CreateResponse (false);
 
 			var entity = Commanded.GetComponent<Loyal> ();
 			var range = ( ( ACastBehavior ) GetBehavior () ).Range;
@@ -106,7 +95,7 @@ namespace AI.Behaviors.Spells.Micro {
 				}
 			}
 
-			return CreateResponse ();
+			return CreateResponse (false);
 		}
 	}
 

@@ -1,23 +1,12 @@
 using AI.Behaviors.Spells;
 using AI.Behaviors.Triggers;
-using AI.Control.Items.CorpseExplosive;
-using AI.Control.Items.Greatness;
-using AI.Control.Items.TimeManipulator;
-using AI.Control.Items.UrnOfShadows;
-using AI.Control.Items.WeightStone;
-using AI.Control.Movements.Micro;
-using AI.Modifiers;
 using Entities.Components;
 using Entities.Components.Bars;
 using Entities.Components.Control;
-using Entities.Components.Stats;
-using Entities.Dwellings.Behavior;
 using Fow;
 using System;
-using System.Ext;
 using System.Linq;
 using Abilities;
-using Abilities.Items;
 using Abilities.Response;
 using Abilities.Spells;
 using Modifiers;
@@ -35,7 +24,7 @@ namespace AI.Behaviors.Spells.Micro {
 		public BloodToManaTrigger ( Commanded commanded, ABehavior behavior ) : base ( commanded, behavior ) { }
 
 		protected override TriggerResponse OnCheckTrigger () {
-			if ( !GetBehavior ().IsCooledDown () || !GetBehavior ().HasRequisites () ) return CreateResponse ();
+			if ( !GetBehavior ().IsCooledDown () || !GetBehavior ().HasRequisites () ) return CreateResponse (false);
 
 			var range = ( ( BloodToManaBehavior ) GetBehavior () ).Range;
 			var modifier = ( ( BloodToManaBehavior ) GetBehavior () ).ModifierConfig;
@@ -44,12 +33,12 @@ namespace AI.Behaviors.Spells.Micro {
 			var myEnergy = Commanded.GetComponent<Energized> ();
 			// Skipped when the full restore would overflow, so the energy is never wasted.
 			if ( myEnergy.MissingEnergy < restoreEnergy ) {
-				return CreateResponse ();
+				return CreateResponse (false);
 			}
 
 			var mod = Commanded.GetComponent<Modifiable> ();
 			if ( mod != null && mod.HasModifier ( modifier.name ) ) {
-				return CreateResponse ();
+				return CreateResponse (false);
 			}
 
 			var cols = Physics2D.OverlapCircleAll ( Commanded.transform.position, range, 1 << LayerMaskUtils.CorpseLayer () );
@@ -66,7 +55,7 @@ namespace AI.Behaviors.Spells.Micro {
 				}
 			}
 
-			return CreateResponse ();
+			return CreateResponse (false);
 		}
 	}
 }

@@ -1,5 +1,5 @@
 using AI.Behaviors.Triggers;
-using Boo.Lang;
+using System.Collections.Generic;
 using Entities;
 using Entities.Components;
 using JetBrains.Annotations;

@@ -1,5 +1,4 @@
 using AI.Behaviors.Triggers;
-using AI.Utils;
 using Entities.Components;
 using Entities.Components.Control;
 using JetBrains.Annotations;

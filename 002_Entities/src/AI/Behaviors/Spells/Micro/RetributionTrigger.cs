@@ -1,6 +1,5 @@
 using System.Linq;
 using AI.Behaviors.Triggers;
-using AI.Utils;
 using Entities.Components;
 using Entities.Components.Bars;
 using Entities.Components.Control;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using AI.Behaviors.Triggers;
-using AI.Utils;
 using Entities.Components;
 using Entities.Components.Bars;
 using Entities.Components.Control;

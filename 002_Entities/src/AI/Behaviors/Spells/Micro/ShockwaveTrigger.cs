@@ -7,7 +7,6 @@ using Fow;
 using JetBrains.Annotations;
 using UnityEngine;
 using Utils;
-using Logger = Utils.Logger;
 
 namespace AI.Behaviors.Spells.Micro
 {

@@ -1,7 +1,6 @@
 using AI.Behaviors.Triggers;
 using Entities.Components;
 using Entities.Components.Control;
-using Entities.Components.Control.Landmarks;
 using Entities.Units;
 using Fow;
 using JetBrains.Annotations;

@@ -1,4 +1,3 @@
-using AI.Bot.Packets.Requests.Economy;
 using Entities.Buildings;
 using UnityEngine;
 

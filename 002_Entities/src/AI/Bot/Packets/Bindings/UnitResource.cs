@@ -1,6 +1,4 @@
-using Entities.Services;
 using Entities.Units;
-using Logic.Pathfinding.Modifiers;
 using UnityEngine;
 
 namespace AI.Bot.Packets.Bindings {

@@ -102,7 +102,7 @@ namespace AI.Bot.Packets.Requests
 			NotificationCenter.Default.RemoveObserver(OnTaskEnded, "Task.EndedNotification");
 
 			// Any reason other than Finished, such as interruption, fails the request.
-			if (task.Behavior.DeactivationReason == ABehavior.DeactivationReasonEnum.Finished)
+			if (task.Behavior.DeactivationReason == AI.Control.DeactivationReason.Success)
 			{
 				Finish();
 			}

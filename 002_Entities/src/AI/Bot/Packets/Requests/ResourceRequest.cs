@@ -40,7 +40,7 @@ namespace AI.Bot.Packets.Requests
 
 			NotificationCenter.Default.RemoveObserver(OnTaskEnded, "Task.EndedNotification");
 
-			if (task.Behavior.DeactivationReason == ABehavior.DeactivationReasonEnum.Finished)
+			if (task.Behavior.DeactivationReason == AI.Control.DeactivationReason.Success)
 			{
 				Finish();
 			}

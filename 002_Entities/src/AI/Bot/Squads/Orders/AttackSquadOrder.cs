@@ -6,7 +6,6 @@ using Entities.Components.Control;
 using Entities.Units;
 using Maps.Components;
 using Pathfinding.Formation;
-using Services.ServiceLocator;
 using UnityEngine;
 
 namespace AI.Bot.Squads.Orders {
@@ -120,7 +119,7 @@ namespace AI.Bot.Squads.Orders {
 
             // The anchor is initialised only after all members are added, so the formation
             // includes every one of them.
-            anchor.Init<FormationComposition.SquareFormation>(position);
+            anchor.Init<Pathfinding.Formation.FormationComposition.SquareFormation>(position);
             _formationAnchorUid = anchor.Uid;
         }
 

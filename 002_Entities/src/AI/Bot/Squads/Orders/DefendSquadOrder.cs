@@ -5,7 +5,6 @@ using Entities.Components.Control;
 using Entities.Units;
 using Pathfinding.Formation;
 using UnityEngine;
-using Services.ServiceLocator;
 
 namespace AI.Bot.Squads.Orders {
     /// <summary>
@@ -94,7 +93,7 @@ namespace AI.Bot.Squads.Orders {
                 member.SetPrimaryTask(new BehaviorTask(member.GetComponent<Commanded>().GetBehavior<AttackMoveBehavior>(), parameters));
             }
 
-            anchor.Init<FormationComposition.SquareFormation>(position);
+            anchor.Init<Pathfinding.Formation.FormationComposition.SquareFormation>(position);
             _formationAnchorUid = anchor.Uid;
         }
 

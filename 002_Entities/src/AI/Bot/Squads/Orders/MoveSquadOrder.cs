@@ -4,7 +4,6 @@ using Entities.Components;
 using Entities.Components.Control;
 using Entities.Units;
 using Pathfinding.Formation;
-using Services.ServiceLocator;
 using UnityEngine;
 
 namespace AI.Bot.Squads.Orders {
@@ -91,7 +90,7 @@ namespace AI.Bot.Squads.Orders {
             }
 
             // The anchor is initialised after every member has been added.
-            anchor.Init<FormationComposition.SquareFormation>(position);
+            anchor.Init<Pathfinding.Formation.FormationComposition.SquareFormation>(position);
             _formationAnchorUid = anchor.Uid;
         }
 

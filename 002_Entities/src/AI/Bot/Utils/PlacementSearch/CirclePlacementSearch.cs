@@ -6,7 +6,6 @@ using Entities.Buildings.Neutral;
 using Maps;
 using Placeables;
 using UnityEngine;
-using Logger = Debugging.Logger;
 using Random = UnityEngine.Random;
 
 namespace AI.Bot.Utils.PlacementSearch

@@ -4,9 +4,7 @@ using Entities;
 using Entities.Components;
 using Supplies;
 using UnityEngine;
-using Debugging;
 using Object = UnityEngine.Object;
-using Logger = Debugging.Logger;
 
 namespace AI.Bot.Utils.ResourceSearch
 {

@@ -5,11 +5,9 @@ using Entities.Components;
 using Supplies;
 using UnityEngine;
 using Assemblies.Common.Enums;
-using Debugging;
 using Dependencies;
 using Entities.Buildings.Neutral;
 using Entities.Buildings.Order;
-using Logger = Debugging.Logger;
 using Object = UnityEngine.Object;
 using Utils;
 

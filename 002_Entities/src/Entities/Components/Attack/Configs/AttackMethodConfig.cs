@@ -19,7 +19,7 @@ namespace Entities.Components.Attack.Configs
         public TargetValidator TargetValidator;
         public AttackMethodConfig SecondaryAttack;
         public bool CanAttackPosition;
-        [Range(0f, 1f)]
+        [UnityEngine.Range(0f, 1f)]
         public float RadiusDamageDegradation = 0.75f;
         public bool RotateTowardsTarget = true;
         public int DamageMin;

@@ -75,7 +75,7 @@ namespace MapEditor.Components.SelectedEditor.Handlers {
                             (guiElement, value) => {
                                 // The button sends the ShopItem given as its last argument;
                                 // reselecting rebuilds the list without it.
-                                shop.Items.Remove(value as Configuration.Entities.ShopItem);
+                                shop.Items.Remove(value as global::Configuration.Entities.ShopItem);
                                 MapEditor.Default.SelectedComponent(_building);
                             },
                             item.Product.IconConfig.GetSprite(), "X", item));

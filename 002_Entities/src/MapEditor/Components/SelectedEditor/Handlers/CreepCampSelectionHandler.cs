@@ -109,7 +109,7 @@ namespace MapEditor.Components.SelectedEditor.Handlers
                 }, _camp.RespawnInterval + string.Empty));
 
             // creeps
-            guiItems.Add(SelectionHandlerGuiItem<TextElement>.Create("Creeps"));
+            guiItems.Add(SelectionHandlerGuiItem<TextElement>.Create("Creeps", null));
             guiItems.Add(SelectionHandlerGuiItem<DropDownElement>.Create("Add",
                 (guiElement, o) =>
                 {
@@ -148,7 +148,7 @@ namespace MapEditor.Components.SelectedEditor.Handlers
             }
 
             // items
-            guiItems.Add(SelectionHandlerGuiItem<TextElement>.Create("Always drops items"));
+            guiItems.Add(SelectionHandlerGuiItem<TextElement>.Create("Always drops items", null));
             guiItems.Add(SelectionHandlerGuiItem<DropDownElement>.Create("Add",
                 (guiElement, o) =>
                 {
@@ -179,7 +179,7 @@ namespace MapEditor.Components.SelectedEditor.Handlers
             }
 
             // random items
-            guiItems.Add(SelectionHandlerGuiItem<TextElement>.Create("Randomly drops items"));
+            guiItems.Add(SelectionHandlerGuiItem<TextElement>.Create("Randomly drops items", null));
             guiItems.Add(SelectionHandlerGuiItem<InputElement>.Create("Drop count",
                 (guiElement, o) =>
                 {

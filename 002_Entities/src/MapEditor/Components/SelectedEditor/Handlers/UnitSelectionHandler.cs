@@ -28,7 +28,7 @@ namespace MapEditor.Components.SelectedEditor.Handlers
             var guiItems = base.InitWithComponent(component);
 
             // items
-            guiItems.Add(SelectionHandlerGuiItem<TextElement>.Create("Drops items"));
+            guiItems.Add(SelectionHandlerGuiItem<TextElement>.Create("Drops items", null));
             guiItems.Add(SelectionHandlerGuiItem<DropDownElement>.Create("Add",
                 (guiElement, o) =>
                 {

@@ -127,7 +127,7 @@ namespace UI.BottomPanel.MiddlePanel.EntityDetail
 
             // The portrait icon is always looked up for the Human race, regardless of the entity's
             // own race.
-            Configuration.Icon icon = _entity.Icon.GetIcon(Assemblies.Common.Enums.Race.Human);
+            Configuration.Icon icon = _entity.Icon.GetIcon(Assemblies.Common.Enums.Race.Order);
             _portrait.sprite = icon?.Sprite;
             if (icon != null)
             {

@@ -32,7 +32,7 @@ namespace UI.BottomPanel.MiddlePanel.EntityDetail
 
             if (_modifierConfig.IconConfig != null)
             {
-                _icon.sprite = _modifierConfig.IconConfig.GetIcon(Assemblies.Common.Enums.Race.Human).Sprite;
+                _icon.sprite = _modifierConfig.IconConfig.GetIcon(Assemblies.Common.Enums.Race.Order).Sprite;
             }
         }
 

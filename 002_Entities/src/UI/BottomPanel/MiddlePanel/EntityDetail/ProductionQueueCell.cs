@@ -42,7 +42,7 @@ namespace UI.BottomPanel.MiddlePanel.EntityDetail
             }
 
             // Use the players race by default
-            Assemblies.Common.Enums.Race race = Assemblies.Common.Enums.Race.Human;
+            Assemblies.Common.Enums.Race race = Assemblies.Common.Enums.Race.Order;
 
             // If we have a taskLoyal with an entity, we want to use its race
             if ((taskLoyal != null) && (taskLoyal.GetEntity() != null))

@@ -19,6 +19,7 @@ namespace UI.BottomPanel.MiddlePanel.SelectionGroup
     using UnityEngine;
     using UnityEngine.EventSystems;
     using UnityEngine.UI;
+    using Selectable = Entities.Components.Selectable;
 
     #endregion
 

@@ -83,7 +83,7 @@ namespace UI.BottomPanel.MiddlePanel.SelectionGroup
             }
 
             // The portrait always uses the Human variant of the icon.
-            var icon = this._entity.Icon.GetIcon(Race.Human);
+            var icon = this._entity.Icon.GetIcon(Race.Order);
 
             this._portrait.sprite = (icon == null) ? null : icon.Sprite;
             if (icon != null)

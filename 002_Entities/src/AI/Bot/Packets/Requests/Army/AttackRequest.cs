@@ -2,7 +2,6 @@ using AI.Bot.Squads;
 using AI.Bot.Squads.Orders;
 using AI.Bot.Tacticians;
 using Assemblies.Common.Enums;
-using Commands.Services;
 using Maps;
 using Maps.Components;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using AI.Bot.Packets.Bindings;
-using AI.Bot.Packets.Requests.Defence;
 using AI.Bot.Squads.Orders;
 using UnityEngine;
 namespace AI.Bot.Packets.Requests.Army {
