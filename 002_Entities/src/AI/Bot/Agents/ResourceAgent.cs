@@ -50,7 +50,7 @@ namespace AI.Bot.Agents
             // Go through main bases, find mines around them and check if new mines
             foreach (TechNode mainBuildingNode in Player.TechTree.GetNodes(DependencyTag.MainBuilding))
             {
-                foreach (Loyal mainBuilding in Player.GetLoyals(mainBuildingNode.Product))
+                foreach (Component mainBuilding in Player.GetLoyals(mainBuildingNode.Product))
                 {
                     // Only mines within radius 10 of a main building on the building layer are
                     // picked up, and each is bound to that base's Depository.

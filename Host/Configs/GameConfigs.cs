@@ -1,0 +1,157 @@
+using System.Collections.Generic;
+using Assemblies.Common.Enums;
+using Race = Assemblies.Common.Enums.Race;
+using Configuration;
+using Configuration.Product;
+using Configuration.Product.Upgrades;
+using Configuration.Tiles;
+using Economy;
+using Entities;
+using Inventory;
+using Inventory.Configs;
+using Modifiers;
+using Objects;
+using UnityEngine;
+
+namespace Host.Configs
+{
+    /// <summary>The game's configs (the project's ScriptableObject assets), built in code once, on first use.</summary>
+    public static class GameConfigs
+    {
+        public const string SkirmishMapName = "Skirmish01";
+
+        private static SkirmishMapsConfig _skirmishMaps;
+        private static BuildConfig _build;
+        private static ColorConfig _colors;
+        private static CampaignsConfig _campaigns;
+        private static bool _layersNamed;
+        private static SkirmishManagerConfiguration _skirmishManager;
+        private static ZallaraGameAssets _assets;
+        private static GlobalAudioConfig _audio;
+        private static EnvironmentConfig _environment;
+
+        public static SkirmishMapsConfig SkirmishMaps => _skirmishMaps ? _skirmishMaps : (_skirmishMaps = MakeSkirmishMaps());
+        public static BuildConfig Build => _build ? _build : (_build = ConfigUtil.Asset<BuildConfig>("BuildConfig"));
+        public static ColorConfig Colors => _colors ? _colors : (_colors = MakeColors());
+        public static CampaignsConfig Campaigns => _campaigns ? _campaigns : (_campaigns = ConfigUtil.Asset<CampaignsConfig>("CampaignsConfig"));
+
+        public static SkirmishManagerConfiguration SkirmishManager => _skirmishManager ? _skirmishManager : (_skirmishManager = MakeSkirmishManager());
+        public static ZallaraGameAssets Assets => _assets ? _assets : (_assets = MakeAssets());
+        public static GlobalAudioConfig Audio => _audio ? _audio : (_audio = MakeAudio());
+        public static EnvironmentConfig Environment => _environment ? _environment : (_environment = MakeEnvironment());
+
+        /// <summary>The project's layer names (Utils.ObjectLayer), set once.</summary>
+        public static void NameLayers()
+        {
+            if (_layersNamed)
+            {
+                return;
+            }
+
+            _layersNamed = true;
+            var names = new Dictionary<int, string>
+            {
+                { 4, "Water" }, { 8, "Ground" }, { 9, "GroundUnit" }, { 10, "Building" }, { 11, "Fog" }, { 12, "Object" },
+                { 13, "Light" }, { 14, "Item" }, { 15, "Tree" }, { 16, "Select" }, { 17, "Minimap" }, { 18, "GroundBlock" },
+                { 20, "AirBlock" }, { 21, "Missile" }, { 22, "Mine" }, { 23, "AirUnit" }, { 24, "Wall" },
+                { 25, "GroundSightBlock" }, { 26, "Interactive" }, { 27, "Corpse" }
+            };
+            foreach (var pair in names)
+            {
+                LayerMask.SetLayerName(pair.Key, pair.Value);
+            }
+        }
+
+        private static SkirmishMapsConfig MakeSkirmishMaps()
+        {
+            var config = ConfigUtil.Asset<SkirmishMapsConfig>("SkirmishMapsConfig");
+            var map = new SkirmishMapConfig();
+            map.Set("_name", SkirmishMapName).Set("_players", 2).Set("_title", "Skirmish 01").Set("_active", true);
+            map.Preview = Blank.Sprite;
+            config.Maps = new List<SkirmishMapConfig> { map };
+            return config;
+        }
+
+        private static SkirmishManagerConfiguration MakeSkirmishManager()
+        {
+            var config = ConfigUtil.Asset<SkirmishManagerConfiguration>("SkirmishManagerConfiguration");
+            config.SkirmishRaceConfigs = new List<SkirmishRaceConfig> { Races.RaceConfig(Race.Order), Races.RaceConfig(Race.Chaos) };
+            return config;
+        }
+
+        private static ZallaraGameAssets MakeAssets()
+        {
+            Races.Build();
+            var assets = ConfigUtil.Asset<ZallaraGameAssets>("GameAssets");
+            assets.ColorShiftMaterial = Races.ColorShiftMaterial;
+            assets.IconConfigs = new List<IconConfig> { Races.Icon("CancelIcon"), Races.Icon("RallyPointIcon"), Races.BlankIcon };
+            assets.UnitProducts = new List<UnitProduct> { Races.Worker, Races.Soldier };
+            assets.HeroProducts = new List<HeroProduct>();
+            assets.BuildingProducts = new List<BuildingProduct> { Races.MainBuilding, Races.Farm, Races.Barracks, Races.GoldMine };
+            assets.UpgradeProducts = new List<UpgradeProduct>();
+            assets.ModifierConfigs = new List<ModifierConfig>();
+            assets.ItemConfigs = new List<ItemConfig>();
+            assets.ItemProducts = new List<ItemProduct>();
+            assets.DeadUnits = new List<DeadUnit>();
+            assets.PlaceablePrefabs = new List<Placeable>();
+            assets.EnvironmentConfigs = new List<EnvironmentConfig> { Environment };
+            return assets;
+        }
+
+        private static GlobalAudioConfig MakeAudio()
+        {
+            var config = ConfigUtil.Asset<GlobalAudioConfig>("GlobalAudioConfig");
+            var music = new List<GlobalAudioMusicRecord>();
+            foreach (var race in new[] { Race.Neutral, Race.Order, Race.Chaos })
+            {
+                music.Add(new GlobalAudioMusicRecord
+                {
+                    Race = race,
+                    Clip = Blank.Clip("Music" + race),
+                    Moods = (GlobalAudioMusicMood[])System.Enum.GetValues(typeof(GlobalAudioMusicMood))
+                });
+            }
+
+            config.Set("_music", music);
+            config.Set("_sfx", new List<GlobalAudioSfxRecord>());
+            return config;
+        }
+
+        private static EnvironmentConfig MakeEnvironment()
+        {
+            var config = ConfigUtil.Asset<EnvironmentConfig>("Summer");
+            config.Environment = Assemblies.Common.Enums.Environment.Summer;
+            config.TreeSprites = new List<Sprite> { Blank.Sprite };
+            // One land tileset (index 0, the default) covering the whole map: buildable and walkable.
+            var tileset = ConfigUtil.Asset<TilesetConfig>("Grass");
+            tileset.Material = new Material(Shader.Find("Sprites/Default"));
+            tileset.BuildableOn = MutableContexts.BuildableOn.Land;
+            tileset.WalkableOn = MutableContexts.WalkableOn.Land;
+            tileset.Combinations = new List<Combination>();
+            for (var i = 0; i < 16; i++)
+            {
+                tileset.Combinations.Add(new Combination { Sprites = new List<Sprite> { Blank.Sprite } });
+            }
+
+            config.Default = 0;
+            config.Tilesets = new List<EnvironmentTileset> { new EnvironmentTileset { Index = 0, Weight = 0, TilesetConfig = tileset, Color = new Color32(0, 128, 0, 255) } };
+            return config;
+        }
+
+        private static ColorConfig MakeColors()
+        {
+            var config = ConfigUtil.Asset<ColorConfig>("ColorConfig");
+            config.PlayerColors = new List<PlayerColor>();
+            void Add(string name, Color color)
+            {
+                config.PlayerColors.Add(new PlayerColor { Name = name, ArmyColor = color, MiniMapColor = color });
+            }
+
+            Add("Red", Color.red);
+            Add("Blue", Color.blue);
+            Add("Green", Color.green);
+            Add("Yellow", Color.yellow);
+            return config;
+        }
+    }
+}

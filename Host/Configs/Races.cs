@@ -1,0 +1,370 @@
+using System.Collections.Generic;
+using Abilities;
+using AI.Behaviors;
+using AI.Behaviors.Attack;
+using AI.Behaviors.Configs;
+using AI.Behaviors.ExtractResource;
+using AI.Behaviors.Move;
+using Animations;
+using Assemblies.Common.Enums;
+using Configuration;
+using Configuration.Entities;
+using Configuration.Product;
+using Dependencies;
+using Economy;
+using Entities.Attributes;
+using Entities.Components.Attack;
+using Entities.Components.Attack.Configs;
+using Placeables;
+using Supplies;
+using UnityEngine;
+using Layer = Maps.Layer;
+
+namespace Host.Configs
+{
+    /// <summary>
+    /// The products of the skirmish races in their plainest working form: a worker, a soldier, a main building, a farm
+    /// and a barracks. Their prefabs are made by the project's own prototype path (Product.CreatePrefabPrototype, which
+    /// runs UnitConfig/BuildingConfig.OnCreate) and kept outside the scenes.
+    /// Chaos uses the same products as Order (one plain set of configs).
+    /// </summary>
+    public static class Races
+    {
+        private static bool _built;
+        private static AssetData _assetData;
+
+        public static UnitProduct Worker { get; private set; }
+        public static UnitProduct Soldier { get; private set; }
+        public static BuildingProduct MainBuilding { get; private set; }
+        public static BuildingProduct Farm { get; private set; }
+        public static BuildingProduct Barracks { get; private set; }
+        public static BuildingProduct GoldMine { get; private set; }
+        public static TechTreeConfig TechTree { get; private set; }
+        public static SkirmishAgentConfig Agent { get; private set; }
+        public static ResourceConfig GoldResource { get; private set; }
+        public static ResourceConfig WoodResource { get; private set; }
+        public static IconConfig BlankIcon { get; private set; }
+        public static Material ColorShiftMaterial { get; private set; }
+
+        public static AssetData AssetData
+        {
+            get
+            {
+                Build();
+                return _assetData;
+            }
+        }
+
+        public static void Build()
+        {
+            if (_built)
+            {
+                return;
+            }
+
+            _built = true;
+            BlankIcon = Icon("BlankIcon");
+            ColorShiftMaterial = new Material(Shader.Find("Sprites/Default")) { name = "ColorShift" };
+            _assetData = MakeAssetData();
+            GoldResource = Resource("GoldResource", EResourceType.Gold);
+            WoodResource = Resource("WoodResource", EResourceType.Wood);
+            // ChopCommand plays this clip on the worker and takes wood on its "Perform" trigger.
+            WoodResource.Animation = "Chop";
+
+            var melee = ConfigUtil.Asset<AttackMethodConfig>("Melee");
+            melee.DamageMin = 6;
+            melee.DamageMax = 9;
+            melee.AttackType = AttackType.Slashing;
+            melee.AttackSpeed = 1.5f;
+            melee.RangeMax = 1.2f;
+            melee.AttackOn = new List<Layer> { Layer.Ground };
+
+            var move = Behavior<MoveBehaviorConfig>("Move", true);
+            var attack = Behavior<AttackTargetBehaviorConfig>("Attack", true);
+            var autoAttack = Behavior<AutoAttackBehaviorConfig>("AutoAttack", true);
+            var attackMove = Behavior<AttackMoveBehaviorConfig>("AttackMove", false);
+            var extractGold = Behavior<ExtractGoldConfig>("ExtractGold", true);
+            var extractWood = Behavior<ExtractWoodConfig>("ExtractWood", true);
+            var repair = Behavior<RepairBehaviorConfig>("Repair", true);
+
+            // Buildings first: the worker's build abilities name them.
+            MainBuilding = Building("MainBuilding", "Town Hall", 400, 200, 60, 1500, 4, config =>
+            {
+                config.IsProduction = true;
+                config.IsDepository = true;
+                config.DepositResources = new List<EResourceType> { EResourceType.Gold, EResourceType.Wood };
+                config.Population = 10;
+            });
+            Farm = Building("Farm", "Farm", 80, 40, 20, 400, 2, config => config.Population = 8);
+            Barracks = Building("Barracks", "Barracks", 160, 80, 30, 800, 3, config => config.IsProduction = true);
+
+            var build = new List<BuildBehaviorConfig>();
+            foreach (var product in new[] { MainBuilding, Farm, Barracks })
+            {
+                var buildConfig = ConfigUtil.Asset<BuildBehaviorConfig>("Build" + product.ID);
+                buildConfig.Product = product;
+                build.Add(buildConfig);
+            }
+
+            Worker = Unit("Peasant", "Peasant", 50, 0, 12, 220, config =>
+            {
+                config.IsWorker = true;
+                config.CanCollectResources = true;
+                config.ResourceConfigs = new List<ResourceConfig> { GoldResource, WoodResource };
+                config.Upkeep = 1;
+                config.RenderedCollectionConfig.DefaultConfig.AnimationCollection.AddAnimationSet("Default", ChopSet());
+            }, melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove, extractGold, extractWood, repair }, build);
+            Soldier = Unit("Swordsman", "Swordsman", 90, 20, 18, 420, config => config.Upkeep = 2,
+                melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove }, null);
+
+            // Production abilities: the main building trains workers, the barracks soldiers.
+            AddAbility(MainBuilding.BuildingConfig, SerializableAbility.Create<ProduceUnitAbility>(Worker), 0);
+            AddAbility(Barracks.BuildingConfig, SerializableAbility.Create<ProduceUnitAbility>(Soldier), 0);
+
+            GoldMine = Building("GoldMine", "Gold Mine", 0, 0, 0, 100000, 3, config =>
+            {
+                config.Race = Race.Neutral;
+            });
+
+            TechTree = ConfigUtil.Asset<TechTreeConfig>("TechTree");
+            TechTree.Nodes = new List<TechNodeConfig>
+            {
+                // Not a PopulationBuilding: the AI builds the first node so tagged when it needs population (the farm).
+                Node(MainBuilding, null, DependencyTag.Building, DependencyTag.MainBuilding, DependencyTag.GoldDepository, DependencyTag.WoodDepository),
+                Node(Farm, null, DependencyTag.Building, DependencyTag.PopulationBuilding),
+                Node(Barracks, null, DependencyTag.Building, DependencyTag.ProductionBuilding),
+                Node(Worker, MainBuilding, DependencyTag.Worker),
+                Node(Soldier, Barracks, DependencyTag.Soldier)
+            };
+            TechTree.Nodes[2].Dependencies.Add(new TechNodeDependency { Product = Farm, DependencyType = DependencyType.Global });
+
+            Agent = ConfigUtil.Asset<SkirmishAgentConfig>("PlainAgent");
+            Agent.Race = Race.Order;
+            Agent.UnitPreferences = new List<UnitPreference> { new UnitPreference { Product = Soldier, Preference = 1 } };
+            Agent.HeroPreferences = new List<HeroPreference>();
+            Agent.BuildingPreferences = new List<BuildingPreference>
+            {
+                new BuildingPreference { Product = Farm, Preference = 1, Priority = 1 },
+                new BuildingPreference { Product = Barracks, Preference = 1, Priority = 2 }
+            };
+
+            foreach (var product in new Product[] { MainBuilding, Farm, Barracks, GoldMine })
+            {
+                MakePrefab((BuildingProduct)product);
+            }
+
+            MakePrefab(Worker);
+            MakePrefab(Soldier);
+            GoldMine.Prefab.tag = "Mine";
+        }
+
+        public static SkirmishRaceConfig RaceConfig(Race race)
+        {
+            Build();
+            return new SkirmishRaceConfig
+            {
+                Race = race,
+                MainBuildingProduct = MainBuilding,
+                WorkerProduct = Worker,
+                AllowedHeroes = new List<HeroProduct>(),
+                TechTreeConfig = TechTree,
+                AgentConfigs = new List<SkirmishAgentConfig> { Agent }
+            };
+        }
+
+        public static IconConfig Icon(string name)
+        {
+            var icon = ConfigUtil.Asset<IconConfig>(name);
+            icon.Icons = new List<Icon> { new Icon { Race = Race.Neutral, Environment = Environment.None, Sprite = Blank.Sprite } };
+            return icon;
+        }
+
+        private static AssetData MakeAssetData()
+        {
+            // The health, focus and mana bars pick one of three sprites by fill (full, half, low).
+            var bars = new[] { Blank.Sprite, Blank.Sprite, Blank.Sprite };
+            return new AssetData(new Dictionary<string, object>
+            {
+                { AssetData.HeroSelectSpriteKey, Blank.Sprite },
+                { AssetData.HeroLevelUpEffectKey, null },
+                { AssetData.MinimapBuildingSpriteKey, Blank.Sprite },
+                { AssetData.MinimapUnitSpriteKey, Blank.Sprite },
+                { AssetData.MinimapHeroSpriteKey, Blank.Sprite },
+                { AssetData.SelectableSpriteKey, Blank.Sprite },
+                { AssetData.SelectableMaterialKey, new Material(Shader.Find("Sprites/Default")) { name = "Selectable" } },
+                { AssetData.VeteranIconsKey, BlankIcon },
+                { AssetData.VeteranLevelUpEffectKey, null },
+                { AssetData.ColorShiftMaterialKey, ColorShiftMaterial },
+                { AssetData.GameItemsKey, new List<Inventory.Configs.ItemConfig>() },
+                { AssetData.BarBackgroundSpriteKey, Blank.Sprite },
+                { AssetData.HealthBarSpritesKey, bars },
+                { AssetData.FocusBarSpritesKey, bars },
+                { AssetData.ManaBarSpritesKey, bars },
+                { AssetData.RageBarSpritesKey, bars },
+                { AssetData.TimeBarSpritesKey, bars }
+            });
+        }
+
+        private static ResourceConfig Resource(string name, EResourceType type)
+        {
+            var config = ConfigUtil.Asset<ResourceConfig>(name);
+            config.ResourceType = type;
+            config.Capacity = 10;
+            config.CollectPerSecond = 2;
+            return config;
+        }
+
+        /// <summary>
+        /// The worker's chop clip, blank: two frames of half a second, the swing ("Perform") on the second, for the one
+        /// direction the blank skin has.
+        /// </summary>
+        private static AnimationSet ChopSet()
+        {
+            var clip = ConfigUtil.Asset<Animations.AnimationClip>("Chop");
+            clip.Direction = Direction.DownRight;
+            clip.Group = "Chop";
+            clip.Frames = new List<Frame> { new Frame(Blank.Sprite, 0.5f), new Frame(Blank.Sprite, 0.5f) };
+            clip.Triggers.Add(new AnimationClipTrigger(clip, "Perform", 1));
+            var set = ConfigUtil.Asset<AnimationSet>("ChopSet");
+            set.Name = "Chop";
+            set.AddClip(Direction.DownRight, clip);
+            return set;
+        }
+
+        private static T Behavior<T>(string name, bool isDefault) where T : BehavioralConfig
+        {
+            var config = ConfigUtil.Asset<T>(name);
+            config.Set("_default", isDefault);
+            return config;
+        }
+
+        private static RenderedCollectionConfig Rendered(string name)
+        {
+            var rendered = ConfigUtil.Asset<RenderedConfig>(name + "Skin");
+            rendered.AnimationCollection = ConfigUtil.Asset<AnimationCollection>(name + "Animations");
+            rendered.AddSprite("Default", Direction.DownRight, "Idle", Blank.Sprite);
+            var collection = ConfigUtil.Asset<RenderedCollectionConfig>(name + "Rendered");
+            collection.DefaultConfig = rendered;
+            collection.DependsOn = RenderDependant.Independent;
+            return collection;
+        }
+
+        private static void Entity(EntityConfig config, int hp, int armor, float sight, float speed)
+        {
+            config.Health = new Health(hp, hp);
+            config.Energy = new Energy(0, 0);
+            config.Sight = new Sight((int)sight);
+            config.Speed = new Speed(speed);
+            config.Armor = new Armor(armor);
+            config.Race = Race.Order;
+            config.IsAnimated = true;
+            config.RenderedCollectionConfig = Rendered(config.name);
+        }
+
+        private static BuildingProduct Building(string className, string label, int gold, int wood, float buildTime, int hp, int size,
+            System.Action<BuildingConfig> setup)
+        {
+            var config = ConfigUtil.Asset<BuildingConfig>(className);
+            Entity(config, hp, 2, 8, 0);
+            config.GridConfinedSize = GridSize(size);
+            // Workers approach depositories and mines by their circle base.
+            config.ColliderRadius = size / 2f - 0.1f;
+            config.SelectMarkerSize = size / 2f;
+            // BuildingConstruction shows the skin's "Build" sprites for the chosen direction while it is built.
+            config.RenderedCollectionConfig.DefaultConfig.AddSprite("Build", Direction.DownRight, "Build", Blank.Sprite);
+            setup(config);
+
+            var product = Product<BuildingProduct>(className, label, gold, wood, buildTime);
+            var baseMap = new Entities.Buildings.BaseMapConfig { Grid = new List<MutableContexts.BuildableOn>() };
+            for (var i = 0; i < size * size; i++)
+            {
+                baseMap.Grid.Add(MutableContexts.BuildableOn.Land);
+            }
+
+            product.BaseMaps = new List<Entities.Buildings.BaseMapConfig> { baseMap };
+            product.BuildingConfig = config;
+            product.DefaultBuildingConfig = config;
+            return product;
+        }
+
+        private static UnitProduct Unit(string className, string label, int gold, int wood, float buildTime, int hp,
+            System.Action<UnitConfig> setup, AttackMethodConfig attack, IEnumerable<BehavioralConfig> behaviors, IEnumerable<BuildBehaviorConfig> builds)
+        {
+            var config = ConfigUtil.Asset<UnitConfig>(className);
+            Entity(config, hp, 1, 8, 3);
+            config.SetOut = new SetOut();
+            config.ColliderRadius = 0.4f;
+            // What the unit's base collides with when it looks for a free spot (hugging a depository, leaving a
+            // building); the default (Selectable) only meets the selectors, which ring every building.
+            config.ColliderMask = Utils.Mask.GroundAny;
+            config.AttackMethods = new List<AttackMethodConfig> { attack };
+            setup(config);
+            var position = 0;
+            foreach (var behavior in behaviors)
+            {
+                AddAbility(config, behavior, position++);
+            }
+
+            if (builds != null)
+            {
+                foreach (var buildConfig in builds)
+                {
+                    AddAbility(config, buildConfig, position++, DisplayGroup.Default);
+                }
+            }
+
+            var product = Product<UnitProduct>(className, label, gold, wood, buildTime);
+            product.UnitConfig = config;
+            return product;
+        }
+
+        private static void AddAbility(EntityConfig config, IAbility ability, int position, DisplayGroup display = DisplayGroup.Default)
+        {
+            config.CommandedAbilities.Add(new AbilityMeta(ability)
+            {
+                Position = position,
+                Display = display,
+                DisplayStrategy = DisplayStrategy.Inclusive,
+                Source = AbilitySource.Action
+            });
+        }
+
+        private static T Product<T>(string id, string label, int gold, int wood, float buildTime) where T : Product
+        {
+            var product = ConfigUtil.Asset<T>(id);
+            product.Set("_id", id).Set("_name", label).Set("_description", label).Set("_iconConfig", Icon(id + "Icon"))
+                .Set("_buildTime", buildTime).Set("_cost", new InGameResources(gold, wood));
+            return product;
+        }
+
+        private static GridConfinedSize GridSize(int size)
+        {
+            object boxed = new GridConfinedSize();
+            boxed.Set("_width", size).Set("_height", size);
+            return (GridConfinedSize)boxed;
+        }
+
+        private static TechNodeConfig Node(Product product, Product production, params DependencyTag[] tags)
+        {
+            return new TechNodeConfig
+            {
+                Name = product.ID,
+                Product = product,
+                Production = production,
+                Tag = new List<DependencyTag>(tags),
+                Available = true,
+                Complexity = 1
+            };
+        }
+
+        private static void MakePrefab(UnitProduct product)
+        {
+            GameObject.CreatePrefab(product.ID + "Prefab", root => product.Prefab = product.CreatePrefabPrototype(_assetData).gameObject);
+        }
+
+        private static void MakePrefab(BuildingProduct product)
+        {
+            GameObject.CreatePrefab(product.ID + "Prefab", root => product.Prefab = product.CreatePrefabPrototype(_assetData).gameObject);
+        }
+    }
+}
