@@ -101,12 +101,12 @@ namespace UnityEngine
             return new Vector2(position.x + lx * cos - ly * sin, position.y + lx * sin + ly * cos);
         }
 
-        /// <summary>True when the collider takes part in physics: alive, enabled, on an active GameObject.</summary>
+        /// <summary>True when the collider takes part in physics: alive, enabled, on an active GameObject in a scene (not a prefab).</summary>
         internal bool IsLive()
         {
             if (this == null || !enabled) return false;
             var go = gameObject;
-            return go != null && go.activeInHierarchy;
+            return go != null && !go.IsAsset && go.activeInHierarchy;
         }
     }
 }

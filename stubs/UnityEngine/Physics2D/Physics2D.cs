@@ -302,7 +302,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Whether a query with this mask and depth range sees the collider now.</summary>
+        /// <summary>Whether a query with this mask and depth range sees the collider now (prefabs, held outside the scenes, are never seen).</summary>
         private static bool Accepts(Collider2D c, int layerMask, float minDepth, float maxDepth)
         {
             if (!queriesHitTriggers && c.isTrigger) return false;
@@ -310,7 +310,7 @@ namespace UnityEngine
             if (z < minDepth || z > maxDepth) return false;
             if (c == null || !c.enabled) return false;
             var go = c.gameObject;
-            if (go == null || (layerMask & (1 << go.layer)) == 0 || !go.activeInHierarchy) return false;
+            if (go == null || go.IsAsset || (layerMask & (1 << go.layer)) == 0 || !go.activeInHierarchy) return false;
             var body = c.Body;
             return body == null || body.simulated;
         }

@@ -21,7 +21,9 @@ namespace AI.Behaviors.ExtractResource {
 
         public ExtractWoodBehavior(Commanded commanded) : base(commanded) { }
 
-        public override int Priority { get { return 10; } }
+        // Next to gold mining (10), below attacking a target (13) and above repair (9); 11 is otherwise only the
+        // hero's pick-up, which workers do not have.
+        public override int Priority { get { return 11; } }
 
         public override bool UpdateCursor(CursorControl cursorControl, ParameterBag bag) {
             if (!ValidateAction(bag)) return false;
