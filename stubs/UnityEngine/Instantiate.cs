@@ -131,7 +131,7 @@ namespace UnityEngine
 
         private static readonly Dictionary<Type, List<(FieldInfo Field, bool Serialized)>> FieldCache = new Dictionary<Type, List<(FieldInfo, bool)>>();
 
-        // The fields the engine copies: every field of the engine's own types, the serialized ones of scripts.
+        // The fields the engine copies: every field of the engine's own types but its [NonSerialized] runtime state, the serialized ones of scripts.
         private static List<(FieldInfo Field, bool Serialized)> CopiedFields(Type type)
         {
             lock (FieldCache)
@@ -145,6 +145,7 @@ namespace UnityEngine
                     foreach (var field in current.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
                         if (field.IsInitOnly && !engineType) continue;
+                        if (engineType && field.IsNotSerialized) continue;
                         if (engineType) fields.Add((field, false));
                         else if (FieldSerializer.IsSerializedField(field)) fields.Add((field, true));
                     }

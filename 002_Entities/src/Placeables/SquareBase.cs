@@ -81,8 +81,8 @@ namespace Placeables
 
             var suitablePositions = new List<Vector2>();
 
-            // An extra 0.1 pushes candidates just past the edge so they do not touch the base.
-            distance += 0.1f;
+            // The hugger's size plus 0.1 keeps candidates clear of the base, as CircleBase does.
+            distance += size + 0.1f;
             // Makes 24 candidates, one every 15 degrees, starting at fromAngle; none is tested for
             // fit here.
             for (var angle = 0; angle < 360; angle += 15)

@@ -11,17 +11,18 @@ namespace UnityEngine
     {
         private static int s_nextSerial;
 
-        internal readonly int Serial;
-        internal readonly Shape2D Shape = new Shape2D();
-        internal bool ShapeBuilt;
-        internal int QueryStamp;
-        internal bool InHash;
-        internal bool InBigList;
-        internal int CellX0;
-        internal int CellY0;
-        internal int CellX1;
-        internal int CellY1;
-        internal Rigidbody2D Body;
+        // The physics world's own state for this collider: not copied by Instantiate (each clone has its own shape).
+        [NonSerialized] internal readonly int Serial;
+        [NonSerialized] internal readonly Shape2D Shape = new Shape2D();
+        [NonSerialized] internal bool ShapeBuilt;
+        [NonSerialized] internal int QueryStamp;
+        [NonSerialized] internal bool InHash;
+        [NonSerialized] internal bool InBigList;
+        [NonSerialized] internal int CellX0;
+        [NonSerialized] internal int CellY0;
+        [NonSerialized] internal int CellX1;
+        [NonSerialized] internal int CellY1;
+        [NonSerialized] internal Rigidbody2D Body;
 
         private Vector2 _offset;
         private bool _isTrigger;
