@@ -142,10 +142,12 @@ namespace Host.Configs
             Agent.Race = Race.Order;
             Agent.UnitPreferences = new List<UnitPreference> { new UnitPreference { Product = Soldier, Preference = 1 } };
             Agent.HeroPreferences = new List<HeroPreference>();
+            // Priorities above the gatherers' (2-4, ResourceAgent): requests take workers highest first, and a
+            // build may take a gatherer only when its priority is more than 2 below the build's.
             Agent.BuildingPreferences = new List<BuildingPreference>
             {
-                new BuildingPreference { Product = Farm, Preference = 1, Priority = 1 },
-                new BuildingPreference { Product = Barracks, Preference = 1, Priority = 2 }
+                new BuildingPreference { Product = Farm, Preference = 1, Priority = 5 },
+                new BuildingPreference { Product = Barracks, Preference = 1, Priority = 4 }
             };
 
             foreach (var product in new Product[] { MainBuilding, Farm, Barracks, GoldMine })

@@ -104,6 +104,18 @@ namespace AI.Behaviors.ExtractResource {
             else base.VisualResponse(parameterBag);
         }
 
+        /// <summary>
+        /// A tree with no free spot beside it fails the walk at once, and retrying the same tree
+        /// would loop without end; the order ends instead, so its owner can choose again.
+        /// </summary>
+        protected override void OnChildDeactivated(Workflow workflow, DeactivationReason reason) {
+            if (workflow is MoveCommand && reason == DeactivationReason.Fail && State == ExtractingState.MovingToExtractive) {
+                Deactivate(reason);
+                return;
+            }
+            base.OnChildDeactivated(workflow, reason);
+        }
+
         protected override void OnDeactivated(DeactivationReason reason) {
             _lastTreePosition = Vector3.zero;
             base.OnDeactivated(reason);
