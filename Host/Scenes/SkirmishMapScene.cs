@@ -26,7 +26,7 @@ namespace Host.Scenes
     /// (startup.md §4, shared set and Skirmish). A 64 x 64 map with two bases in opposite corners, a gold mine and a
     /// few trees near each.
     /// </summary>
-    public static class SkirmishMapScene
+    public static partial class SkirmishMapScene
     {
         public const int Size = 64;
 
@@ -57,6 +57,7 @@ namespace Host.Scenes
             MakeControl(camera);
             MakeServices();
             MakeResources(map);
+            MakeCreeps(map);
             MakeOverlay();
             MakeObject("EventSystem", typeof(EventSystem));
             // Last, as the engine's script order would run it: its Awake sets the skirmish up.
@@ -233,7 +234,13 @@ namespace Host.Scenes
                 .Set("_gameOverMenu", Panel<UI.InGame.GameOverMenu>(go, "GameOverMenu", false))
                 .Set("_skirmishOverMenu", Panel<UI.InGame.SkirmishOverMenu>(go, "SkirmishOverMenu", false))
                 .Set("_confirmationPanel", Panel<UI.InGame.ConfirmationPanel>(go, "ConfirmationPanel", false));
+            MakeCommandCard(go, overlay);
         }
+
+        // Parts of the scene kept in files of their own.
+        static partial void MakeCommandCard(GameObject overlay, UI.UIOverlay component);
+
+        static partial void MakeCreeps(Map map);
 
         private static UI.InGame.MessagesPanel MessagesPanel(GameObject overlay)
         {

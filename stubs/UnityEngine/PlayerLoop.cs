@@ -113,11 +113,10 @@ namespace UnityEngine
             for (var elapsed = 0f; elapsed < seconds; elapsed += frameTime) Step(frameTime);
         }
 
-        /// <summary>Host helper: destroys every object of every scene, forgets scheduled work and resets Time and Input (for a fresh run).</summary>
+        /// <summary>Host helper: destroys every object of every scene, forgets scheduled work and resets Time and Input (for a fresh run). Assets (ScriptableObjects) stay, as they outlive scenes.</summary>
         public static void Reset()
         {
             foreach (var gameObject in GameObject.AllInLoadedScenes().Where(g => (object)g.transform.parent == null)) DestroyNow(gameObject);
-            foreach (var asset in ScriptableObject.Live.ToArray()) asset.DestroyInternal();
             Awoken.Clear();
             PendingStart.Clear();
             Coroutines.Clear();

@@ -20,6 +20,7 @@ namespace Tests.Host
     /// The README's start run (Host/examples/skirmish.txt) through the Host's own scenes: MainMenu,
     /// the Skirmish screen with one human and one AI, Start, SkirmishLoader, the map, a minute of play.
     /// </summary>
+    [Collection("Engine")]
     public class SkirmishStartTests
     {
         // The README's start command uses the same seed.
