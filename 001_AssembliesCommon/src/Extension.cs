@@ -7,12 +7,12 @@ namespace Assemblies.Common
     public static class PathExtension
     {
         /// <summary>
-        /// Joins two segments with exactly one slash. Slashes at the ends of each part are removed,
-        /// so "a/" and "/b" give "a/b", and a leading slash on path1 is lost.
+        /// Joins two segments with exactly one slash: "a/" and "/b" give "a/b". A leading slash on
+        /// path1 is kept, so an absolute path stays absolute.
         /// </summary>
         public static string AddPath(this string path1, string path2)
         {
-            return path1.Trim('/') + '/' + path2.Trim('/');
+            return path1.TrimEnd('/') + '/' + path2.Trim('/');
         }
     }
 

@@ -31,9 +31,9 @@ namespace Host.Configs
         private static EnvironmentConfig _environment;
 
         public static SkirmishMapsConfig SkirmishMaps => _skirmishMaps ? _skirmishMaps : (_skirmishMaps = MakeSkirmishMaps());
-        public static BuildConfig Build => _build ? _build : (_build = ConfigUtil.Asset<BuildConfig>("BuildConfig"));
+        public static BuildConfig Build => _build ? _build : (_build = ConfigUtil.Asset<BuildConfig>("BuildConfig").Set("_workshopEnabled", true));
         public static ColorConfig Colors => _colors ? _colors : (_colors = MakeColors());
-        public static CampaignsConfig Campaigns => _campaigns ? _campaigns : (_campaigns = ConfigUtil.Asset<CampaignsConfig>("CampaignsConfig"));
+        public static CampaignsConfig Campaigns => _campaigns ? _campaigns : (_campaigns = MakeCampaigns());
 
         public static SkirmishManagerConfiguration SkirmishManager => _skirmishManager ? _skirmishManager : (_skirmishManager = MakeSkirmishManager());
         public static ZallaraGameAssets Assets => _assets ? _assets : (_assets = MakeAssets());
@@ -69,6 +69,30 @@ namespace Host.Configs
             map.Set("_name", SkirmishMapName).Set("_players", 2).Set("_title", "Skirmish 01").Set("_active", true);
             map.Preview = Blank.Sprite;
             config.Maps = new List<SkirmishMapConfig> { map };
+            return config;
+        }
+
+        /// <summary>The scene each campaign level loads.</summary>
+        public const string CampaignLevelName = "OrderLevel01";
+
+        /// <summary>The Order campaign (8 levels, so that the Chaos campaign, 2 levels, starts at total index 8).</summary>
+        private static CampaignsConfig MakeCampaigns()
+        {
+            var config = ConfigUtil.Asset<CampaignsConfig>("CampaignsConfig");
+            Campaign MakeCampaign(string name, int levels)
+            {
+                var campaign = new Campaign().Set("_name", name).Set("_description", "The " + name + " campaign.");
+                for (var i = 1; i <= levels; i++)
+                {
+                    campaign.CampaignLevels.Add(new CampaignLevel().Set("_name", name + " level " + i).Set("_scene", CampaignLevelName)
+                        .Set("_description", name + " mission " + i + ".").Set("_active", true));
+                }
+
+                return campaign;
+            }
+
+            config.Campaigns.Add(MakeCampaign("Order", 8));
+            config.Campaigns.Add(MakeCampaign("Chaos", 2));
             return config;
         }
 

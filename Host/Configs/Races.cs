@@ -32,9 +32,11 @@ namespace Host.Configs
     {
         private static bool _built;
         private static AssetData _assetData;
+        private static DefaultBehaviorGroupConfig _defaultOrders;
 
         public static UnitProduct Worker { get; private set; }
         public static UnitProduct Soldier { get; private set; }
+        public static HeroProduct Hero { get; private set; }
         public static BuildingProduct MainBuilding { get; private set; }
         public static BuildingProduct Farm { get; private set; }
         public static BuildingProduct Barracks { get; private set; }
@@ -86,6 +88,9 @@ namespace Host.Configs
             var extractGold = Behavior<ExtractGoldConfig>("ExtractGold", true);
             var extractWood = Behavior<ExtractWoodConfig>("ExtractWood", true);
             var repair = Behavior<RepairBehaviorConfig>("Repair", true);
+            // The right-click setup: the first default ability of a selection answers a right click with the unit's default
+            // behaviours, highest priority first.
+            _defaultOrders = Behavior<DefaultBehaviorGroupConfig>("DefaultOrders", true);
 
             // Buildings first: the worker's build abilities name them.
             MainBuilding = Building("MainBuilding", "Town Hall", 400, 200, 60, 1500, 4, config =>
@@ -117,9 +122,19 @@ namespace Host.Configs
             Soldier = Unit("Swordsman", "Swordsman", 90, 20, 18, 420, config => config.Upkeep = 2,
                 melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove }, null);
 
+            // A hero: a swordsman-like unit made a HeroProduct, on a plain heroic base (three attributes, no spells).
+            var heroBase = ConfigUtil.Asset<HeroicConfig>("HeroBase");
+            heroBase.Constitution = 10;
+            heroBase.Dexterity = 10;
+            heroBase.Stamina = 10;
+            Hero = (HeroProduct)Unit("Cyran", "Cyran", 325, 100, 60, 600, config => config.Upkeep = 5, melee,
+                new BehavioralConfig[] { move, attack, autoAttack, attackMove }, null, Product<HeroProduct>("Cyran", "Cyran", 325, 100, 60));
+            Hero.Set("_base", heroBase);
+
             // Production abilities: the main building trains workers, the barracks soldiers.
             AddAbility(MainBuilding.BuildingConfig, SerializableAbility.Create<ProduceUnitAbility>(Worker), 0);
             AddAbility(Barracks.BuildingConfig, SerializableAbility.Create<ProduceUnitAbility>(Soldier), 0);
+            AddCommandCard(attackMove, repair);
 
             GoldMine = Building("GoldMine", "Gold Mine", 0, 0, 0, 100000, 3, config =>
             {
@@ -157,7 +172,30 @@ namespace Host.Configs
 
             MakePrefab(Worker);
             MakePrefab(Soldier);
+            MakePrefab(Hero);
             GoldMine.Prefab.tag = "Mine";
+        }
+
+        /// <summary>
+        /// The command-card buttons beyond the default orders: Stop, the build-menu switch, a Repair button (its
+        /// auto-repair toggled by a right click), a rally point on the production buildings.
+        /// </summary>
+        private static void AddCommandCard(AttackMoveBehaviorConfig attackMove, RepairBehaviorConfig repair)
+        {
+            attackMove.Set("_label", "Attack Move").Set("_iconConfig", Icon("AttackMoveIcon"));
+            var stop = ConfigUtil.Asset<StopAbility>("Stop").Set("_label", "Stop").Set("_iconConfig", Icon("StopIcon"));
+            var buildMenu = ConfigUtil.Asset<Abilities.Switch.SwitchAbility>("BuildMenu").Set("_label", "Build")
+                .Set("_iconConfig", Icon("BuildMenuIcon"));
+            buildMenu.SwitchToGroup = DisplayGroup.Build;
+            var repairButton = Behavior<RepairBehaviorConfig>("RepairButton", false).Set("_label", "Repair")
+                .Set("_iconConfig", Icon("RepairIcon"));
+            AddAbility(Worker.UnitConfig, stop, 7, DisplayGroup.Default, KeyCode.S);
+            AddAbility(Worker.UnitConfig, buildMenu, 8, DisplayGroup.Default, KeyCode.B);
+            AddAbility(Worker.UnitConfig, repairButton, 9);
+            AddAbility(Soldier.UnitConfig, stop, 7, DisplayGroup.Default, KeyCode.S);
+            var rally = SerializableAbility.Create<SetRallyPointAbility>(Icon("RallyIcon"));
+            AddAbility(MainBuilding.BuildingConfig, rally, 8, DisplayGroup.Default, KeyCode.Y);
+            AddAbility(Barracks.BuildingConfig, rally, 8, DisplayGroup.Default, KeyCode.Y);
         }
 
         public static SkirmishRaceConfig RaceConfig(Race race)
@@ -236,7 +274,9 @@ namespace Host.Configs
         private static T Behavior<T>(string name, bool isDefault) where T : BehavioralConfig
         {
             var config = ConfigUtil.Asset<T>(name);
-            config.Set("_default", isDefault);
+            // The default orders answer a right click; only the others, armed from the command card, wait for a target
+            // (while one waits, a left click goes to it instead of selecting).
+            config.Set("_default", isDefault).Set("_actionSetup", !isDefault);
             return config;
         }
 
@@ -290,7 +330,8 @@ namespace Host.Configs
         }
 
         private static UnitProduct Unit(string className, string label, int gold, int wood, float buildTime, int hp,
-            System.Action<UnitConfig> setup, AttackMethodConfig attack, IEnumerable<BehavioralConfig> behaviors, IEnumerable<BuildBehaviorConfig> builds)
+            System.Action<UnitConfig> setup, AttackMethodConfig attack, IEnumerable<BehavioralConfig> behaviors, IEnumerable<BuildBehaviorConfig> builds,
+            UnitProduct product = null)
         {
             var config = ConfigUtil.Asset<UnitConfig>(className);
             Entity(config, hp, 1, 8, 3);
@@ -301,30 +342,36 @@ namespace Host.Configs
             config.ColliderMask = Utils.Mask.GroundAny;
             config.AttackMethods = new List<AttackMethodConfig> { attack };
             setup(config);
+            // Listed first, so it is the selection's default group; position -1 keeps it off the card and its orders unforced.
+            AddAbility(config, _defaultOrders, -1);
             var position = 0;
             foreach (var behavior in behaviors)
             {
                 AddAbility(config, behavior, position++);
             }
 
+            var buildPosition = 0;
             if (builds != null)
             {
                 foreach (var buildConfig in builds)
                 {
-                    AddAbility(config, buildConfig, position++, DisplayGroup.Default);
+                    // The build menu page: its own display group, opened by the BuildMenu switch.
+                    AddAbility(config, buildConfig, buildPosition++, DisplayGroup.Build);
                 }
             }
 
-            var product = Product<UnitProduct>(className, label, gold, wood, buildTime);
+            product = product ?? Product<UnitProduct>(className, label, gold, wood, buildTime);
             product.UnitConfig = config;
             return product;
         }
 
-        private static void AddAbility(EntityConfig config, IAbility ability, int position, DisplayGroup display = DisplayGroup.Default)
+        private static void AddAbility(EntityConfig config, IAbility ability, int position, DisplayGroup display = DisplayGroup.Default,
+            KeyCode shortcut = KeyCode.None)
         {
             config.CommandedAbilities.Add(new AbilityMeta(ability)
             {
                 Position = position,
+                Shortcut = shortcut,
                 Display = display,
                 DisplayStrategy = DisplayStrategy.Inclusive,
                 Source = AbilitySource.Action

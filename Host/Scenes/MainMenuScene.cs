@@ -1,7 +1,10 @@
+using System.Collections.Generic;
 using Host.Configs;
+using UI;
 using UI.GameMenu;
 using UI.GameMenu.Components;
 using UI.GameMenu.Tables;
+using UI.InGame.Tables;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -10,9 +13,10 @@ using static Host.Scenes.UiBuilder;
 namespace Host.Scenes
 {
     /// <summary>
-    /// The MainMenu scene: the main screen (MainMenu), GameMenu, and the two screens a skirmish start
-    /// goes through: ProfileMenu (shown while there is no profile) and SkirmishMenu, with their tables
-    /// and cell prefabs, GameMenuSounds and an EventSystem. The buttons are named for the `ui` command.
+    /// The MainMenu scene: the main screen (MainMenu), GameMenu, its screens ProfileMenu (shown while
+    /// there is no profile), CampaignMenu, SkirmishMenu, LoadCampaignGameMenu, SettingsMenu and
+    /// WorkshopMenu, with their tables and cell prefabs, GameMenuSounds (music, button sounds) and an
+    /// EventSystem. The buttons are named for the `ui` command.
     /// </summary>
     public static class MainMenuScene
     {
@@ -23,13 +27,41 @@ namespace Host.Scenes
 
             var sounds = new GameObject("GameMenuSounds");
             var music = sounds.AddComponent<AudioSource>();
+            music.clip = Blank.Clip("MenuMusic");
+            music.loop = true;
+            music.playOnAwake = false;
             var effects = sounds.AddComponent<AudioSource>();
+            effects.playOnAwake = false;
             Set(sounds.AddComponent<GameMenuSounds>(), "_musicAudioSource", music);
             Set(sounds.GetComponent<GameMenuSounds>(), "_effectsAudioSource", effects);
+            Set(sounds.GetComponent<GameMenuSounds>(), "_buttonHighlightClip", Blank.Clip("ButtonHighlight"));
+            Set(sounds.GetComponent<GameMenuSounds>(), "_buttonClickClip", Blank.Clip("ButtonClick"));
 
             BuildMain(canvas, gameMenu);
             BuildProfileMenu(canvas, gameMenu);
+            BuildCampaignMenu(canvas, gameMenu);
             BuildSkirmishMenu(canvas, gameMenu);
+            BuildLoadMenu(canvas, gameMenu);
+            BuildSettingsMenu(canvas, gameMenu);
+            BuildWorkshopMenu(canvas, gameMenu);
+        }
+
+        /// <summary>A button that also plays the menu's highlight and click sounds.</summary>
+        private static Button MenuButton(string name, Transform parent, UnityAction onClick, float x = 0f, float y = 0f)
+        {
+            var button = Button(name, parent, onClick, x, y);
+            button.gameObject.AddComponent<MenuButtonSounds>();
+            return button;
+        }
+
+        private static Slider Slider(string name, Transform parent, float x, float y)
+        {
+            var gameObject = Ui(name, parent, x, y, 200f, 20f);
+            gameObject.AddComponent<Image>();
+            var slider = gameObject.AddComponent<Slider>();
+            slider.minValue = 0f;
+            slider.maxValue = 1f;
+            return slider;
         }
 
         private static ProgressBar ProgressBar(Transform parent, float y)
@@ -50,11 +82,135 @@ namespace Host.Scenes
             Set(mainMenu, "_gameMenu", gameMenu);
             Set(mainMenu, "_progressBar", ProgressBar(root.transform, -280f));
             Set(mainMenu, "_versionLabel", Label("VersionLabel", root.transform, "", 0f, -300f));
-            Button("CampaignButton", root.transform, mainMenu.OnClickCampaign, 0f, 120f);
-            Button("SkirmishButton", root.transform, mainMenu.OnClickSkirmish, 0f, 80f);
-            Button("LoadButton", root.transform, mainMenu.OnClickLoad, 0f, 40f);
-            Button("SettingsButton", root.transform, mainMenu.OnClickSettings, 0f, 0f);
-            Button("QuitButton", root.transform, mainMenu.OnClickQuit, 0f, -40f);
+            MenuButton("CampaignButton", root.transform, mainMenu.OnClickCampaign, 0f, 120f);
+            MenuButton("SkirmishButton", root.transform, mainMenu.OnClickSkirmish, 0f, 80f);
+            MenuButton("LoadButton", root.transform, mainMenu.OnClickLoad, 0f, 40f);
+            MenuButton("SettingsButton", root.transform, mainMenu.OnClickSettings, 0f, 0f);
+            var workshop = MenuButton("WorkshopButton", root.transform, mainMenu.OnWorkshop, 0f, -40f);
+            MenuButton("CreditsButton", root.transform, mainMenu.OnClickCredits, 0f, -80f);
+            MenuButton("QuitButton", root.transform, mainMenu.OnClickQuit, 0f, -120f);
+
+            var workshopEnabled = root.AddComponent<WorkshopEnabled>();
+            workshopEnabled.BuildConfig = GameConfigs.Build;
+            workshopEnabled.Elements = new List<GameObject> { workshop.gameObject };
+        }
+
+        private static void BuildCampaignMenu(Transform canvas, GameMenu gameMenu)
+        {
+            var root = Ui("CampaignMenu", canvas, 500f, 0f, 600f, 700f);
+            root.SetActive(false);
+            var menu = root.AddComponent<CampaignMenu>();
+
+            var cellPrefab = GameObject.CreatePrefab("CampaignChapterCell", prefab =>
+            {
+                prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(500f, 30f);
+                var cell = prefab.AddComponent<CampaignChapterCell>();
+                var play = Button("PlayButton", prefab.transform, null, 200f);
+                Set(cell, "_playeButton", play);
+                Set(cell, "_chapterName", Label("ChapterName", prefab.transform, "", -60f));
+                prefab.AddComponent<ChapterCellListeners>();
+            });
+
+            var tableObject = Ui("CampaignChaptersTable", root.transform, 0f, 0f, 500f, 300f);
+            var tableView = tableObject.AddComponent<TableView>();
+            var table = tableObject.AddComponent<CampaignChaptersTable>();
+            Set(table, "_campaignsConfig", GameConfigs.Campaigns);
+            Set(table, "_cellPrefab", cellPrefab.GetComponent<CampaignChapterCell>());
+            Set(table, "_tableView", tableView);
+
+            // One toggle a difficulty, in the GameDifficulty order, in a group: one is on at a time.
+            var difficulties = Ui("DifficultyChoices", root.transform, 0f, 220f, 500f, 30f);
+            var group = difficulties.AddComponent<ToggleGroup>();
+            var names = new[] { "EasyToggle", "NormalToggle", "HardToggle", "ImpossibleToggle" };
+            for (var i = 0; i < names.Length; i++)
+            {
+                var toggle = Toggle(names[i], difficulties.transform, -180f + 120f * i);
+                toggle.group = group;
+                toggle.onValueChanged.AddListener(_ => menu.OnDifficultyChange());
+            }
+
+            Set(menu, "_gameMenu", gameMenu);
+            Set(menu, "_campaignsConfig", GameConfigs.Campaigns);
+            Set(menu, "_profileNameText", Label("ProfileNameText", root.transform, "", 0f, 320f));
+            Set(menu, "_campaignDescriptionText", Label("CampaignDescription", root.transform, "", 0f, 180f));
+            Set(menu, "_gameDifficultyChoices", difficulties);
+            Set(menu, "_orderCampaignButton", MenuButton("OrderCampaignButton", root.transform, menu.OnClickOrderCampaign, -100f, 270f));
+            Set(menu, "_chaosCampaignButton", MenuButton("ChaosCampaignButton", root.transform, menu.OnClickChaosCampaign, 100f, 270f));
+            Set(menu, "_chaptersTable", table);
+            Set(menu, "_progressBar", ProgressBar(root.transform, -300f));
+            MenuButton("ChangeProfileButton", root.transform, menu.OnClickProfileChange, 100f, -260f);
+            MenuButton("CampaignBackButton", root.transform, menu.OnClickBack, -100f, -260f);
+        }
+
+        private static void BuildLoadMenu(Transform canvas, GameMenu gameMenu)
+        {
+            var root = Ui("LoadCampaignGameMenu", canvas, 500f, 0f, 500f, 600f);
+            root.SetActive(false);
+            var menu = root.AddComponent<LoadCampaignGameMenu>();
+
+            var cellPrefab = GameObject.CreatePrefab("SavedGameCell", prefab =>
+            {
+                prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(400f, 30f);
+                prefab.AddComponent<Image>();
+                var cell = prefab.AddComponent<SavedGameCell>();
+                Set(cell, "_normalColor", Color.white);
+                Set(cell, "_highlightColor", Color.yellow);
+                Set(cell, "_saveName", Label("SaveName", prefab.transform, "", -80f));
+                Set(cell, "_saveDate", Label("SaveDate", prefab.transform, "", 100f));
+            });
+
+            var tableObject = Ui("SavedGamesTable", root.transform, 0f, 100f, 400f, 300f);
+            var tableView = tableObject.AddComponent<TableView>();
+            var table = tableObject.AddComponent<SavedGamesTable>();
+            Set(table, "_cellPrefab", cellPrefab.GetComponent<SavedGameCell>());
+            Set(table, "_tableView", tableView);
+            var waitingOverlay = Ui("WaitingOverlay", root.transform, 0f, 0f, 500f, 600f);
+            waitingOverlay.SetActive(false);
+
+            Set(menu, "_campaignsConfig", GameConfigs.Campaigns);
+            Set(menu, "_gameMenu", gameMenu);
+            Set(menu, "_savesTable", table);
+            Set(menu, "_loadButton", MenuButton("LoadGameButton", root.transform, menu.OnClickLoad, 0f, -140f));
+            Set(menu, "_deleteButton", MenuButton("DeleteGameButton", root.transform, menu.OnClickDelete, 0f, -180f));
+            Set(menu, "_progressBar", ProgressBar(root.transform, -280f));
+            Set(menu, "_waitingOverlay", waitingOverlay);
+            MenuButton("LoadBackButton", root.transform, menu.OnClickBack, 0f, -220f);
+        }
+
+        private static void BuildSettingsMenu(Transform canvas, GameMenu gameMenu)
+        {
+            var root = Ui("SettingsMenu", canvas, 500f, 0f, 500f, 600f);
+            root.SetActive(false);
+            var menu = root.AddComponent<SettingsMenu>();
+
+            Set(menu, "_gameMenu", gameMenu);
+            Set(menu, "_enableHealthBarsToggle", Toggle("HealthBarsToggle", root.transform, 0f, 200f));
+            Set(menu, "_enableMusicToggle", Toggle("MusicToggle", root.transform, 0f, 160f));
+            Set(menu, "_musicVolumeSlider", Slider("MusicVolumeSlider", root.transform, 0f, 120f));
+            Set(menu, "_sfxVolumeSlider", Slider("SfxVolumeSlider", root.transform, 0f, 80f));
+            Set(menu, "_voiceVolumeSlider", Slider("VoiceVolumeSlider", root.transform, 0f, 40f));
+            foreach (var toggle in root.GetComponentsInChildren<Toggle>(true))
+            {
+                toggle.onValueChanged.AddListener(_ => menu.OnChange());
+            }
+
+            foreach (var slider in root.GetComponentsInChildren<Slider>(true))
+            {
+                slider.onValueChanged.AddListener(_ => menu.OnChange());
+            }
+
+            MenuButton("SettingsCloseButton", root.transform, menu.OnClickClose, 0f, -200f);
+        }
+
+        private static void BuildWorkshopMenu(Transform canvas, GameMenu gameMenu)
+        {
+            var root = Ui("WorkshopMenu", canvas, 500f, 0f, 500f, 600f);
+            root.SetActive(false);
+            var menu = root.AddComponent<WorkshopMenu>();
+            Set(menu, "_gameMenu", gameMenu);
+            Set(menu, "_enterMapEditorButton", MenuButton("MapEditorButton", root.transform, menu.OnClickMapEditor, 0f, 100f));
+            Set(menu, "_progressBar", ProgressBar(root.transform, -280f));
+            MenuButton("WorkshopCloseButton", root.transform, menu.OnClickClose, 0f, -200f);
         }
 
         private static void BuildProfileMenu(Transform canvas, GameMenu gameMenu)
@@ -147,6 +303,22 @@ namespace Host.Scenes
             Set(menu, "_moreMapsSoonText", Label("MoreMapsSoon", root.transform, "More maps soon", -200f, 20f));
             Set(menu, "_progressBar", ProgressBar(root.transform, -330f));
             Set(menu, "_waitingOverlay", waitingOverlay);
+        }
+    }
+
+    /// <summary>
+    /// The inspector's OnClick entry on the chapter cell prefab's play button (Instantiate does not
+    /// copy it as a run-time listener): it calls the cell's OnPlay.
+    /// </summary>
+    public class ChapterCellListeners : MonoBehaviour
+    {
+        private void Awake()
+        {
+            var cell = GetComponent<CampaignChapterCell>();
+            foreach (var button in GetComponentsInChildren<Button>(true))
+            {
+                button.onClick.AddListener(cell.OnPlay);
+            }
         }
     }
 }

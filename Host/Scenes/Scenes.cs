@@ -29,6 +29,12 @@ namespace Host.Scenes
             SceneManager.RegisterScene(MainMenu, MainMenuScene.Build);
             SceneManager.RegisterScene(SkirmishLoader, SkirmishLoaderScene.Build);
             SceneManager.RegisterScene(Configs.GameConfigs.SkirmishMapName, SkirmishMapScene.Build);
+            SceneManager.RegisterScene(MapEditorScene.Name, MapEditorScene.Build);
+            SceneManager.RegisterScene(CustomMapScene.Name, CustomMapScene.Build);
+            SceneManager.RegisterScene(IntroScene.Name, IntroScene.Build);
+            SceneManager.RegisterScene(BriefingMenuScene.Name, BriefingMenuScene.Build);
+            SceneManager.RegisterScene(CreditsScene.Name, CreditsScene.Build);
+            SceneManager.RegisterScene(Configs.GameConfigs.CampaignLevelName, CampaignLevelScene.Build);
         }
     }
 

@@ -49,6 +49,7 @@ namespace Host.Scenes
             var map = MakeMap();
             MakeObject("AstarPath", typeof(AstarPath));
             MakePlayers();
+            MakeBots();
             var objectives = MakeObject("ObjectiveManager", typeof(ObjectiveManager));
             objectives.GetComponent<ObjectiveManager>().Set("_campaignLevel", -1);
             MakeSkirmishManager();
@@ -64,7 +65,7 @@ namespace Host.Scenes
             MakeObject("GameManager", typeof(GameManager));
         }
 
-        private static void SetExecutionOrder()
+        internal static void SetExecutionOrder()
         {
             if (_orderSet)
             {
@@ -80,12 +81,12 @@ namespace Host.Scenes
             PlayerLoop.SetExecutionOrder(typeof(GameManager), 100);
         }
 
-        private static GameObject MakeObject(string name, params System.Type[] components)
+        internal static GameObject MakeObject(string name, params System.Type[] components)
         {
             return new GameObject(name, components);
         }
 
-        private static Camera MakeCamera()
+        internal static Camera MakeCamera()
         {
             var go = new GameObject("MainCamera");
             go.tag = "MainCamera";
@@ -96,24 +97,24 @@ namespace Host.Scenes
             var mainCamera = go.AddComponent<MainCamera>();
             mainCamera.Set("_buildConfig", GameConfigs.Build).Set("_mainCam", camera);
             go.AddComponent<InteractionControl>();
-            var cursorTexture = new Texture2D(4, 4);
+            // One image per state and action, named after it, as the game's cursor set has.
             var cursorStates = new List<CursorControl.CursorStateSprite>();
             foreach (CursorState state in System.Enum.GetValues(typeof(CursorState)))
             {
-                cursorStates.Add(new CursorControl.CursorStateSprite { CursorState = state, Texture2D = cursorTexture });
+                cursorStates.Add(new CursorControl.CursorStateSprite { CursorState = state, Texture2D = new Texture2D(4, 4) { name = state.ToString() } });
             }
 
             var actionStates = new List<CursorControl.ActionStateSprite>();
             foreach (ActionState state in System.Enum.GetValues(typeof(ActionState)))
             {
-                actionStates.Add(new CursorControl.ActionStateSprite { ActionState = state, Texture2D = cursorTexture });
+                actionStates.Add(new CursorControl.ActionStateSprite { ActionState = state, Texture2D = new Texture2D(4, 4) { name = state.ToString() } });
             }
 
             go.AddComponent<CursorControl>().Set("_cursorStateSprites", cursorStates).Set("_actionStateSprites", actionStates);
             return camera;
         }
 
-        private static Map MakeMap()
+        internal static Map MakeMap()
         {
             var go = new GameObject("Map");
             go.layer = 8;
@@ -133,7 +134,9 @@ namespace Host.Scenes
             go.AddComponent<AI.Bot.Utils.ForestationMap>();
             go.AddComponent<AI.Bot.Utils.GoldmineMap>();
             var material = new Material(Shader.Find("Sprites/Default"));
-            go.AddComponent<Fow.FogOfWar>().Set("_fogPlaneSprite", Blank.Sprite).Set("_fogPlaneMaterial", material).Set("_blurMaterial", material);
+            var fog = go.AddComponent<Fow.FogOfWar>().Set("_fogPlaneSprite", Blank.Sprite).Set("_fogPlaneMaterial", material).Set("_blurMaterial", material);
+            // Seen cells drift back to partial fog once nothing sees them (5 of 255 a pass).
+            fog.fadeSpeed = 0.02f;
             return map;
         }
 
@@ -192,7 +195,7 @@ namespace Host.Scenes
             }
         }
 
-        private static void MakeControl(Camera camera)
+        internal static void MakeControl(Camera camera)
         {
             MakeObject("SelectionManager", typeof(SelectionManager));
             MakeObject("SelectionTaskQueue", typeof(SelectionTaskQueue));
@@ -204,7 +207,7 @@ namespace Host.Scenes
         }
 
         /// <summary>The in-game overlay, with the parts of it that the skirmish run reaches.</summary>
-        private static void MakeOverlay()
+        internal static UI.UIOverlay MakeOverlay()
         {
             var go = new GameObject("UIOverlay", typeof(RectTransform));
             var canvas = go.AddComponent<Canvas>();
@@ -226,21 +229,20 @@ namespace Host.Scenes
                 .Set("_menuButton", menuButton).Set("_blackOverlay", UiChild(go, "BlackOverlay"))
                 .Set("_messagesPanel", MessagesPanel(go))
                 .Set("_cutScenePanel", Panel<UI.InGame.CutScenePanel>(go, "CutScenePanel", false))
-                .Set("_inGameMenu", Panel<UI.InGame.InGameMenu>(go, "InGameMenu", false))
-                .Set("_objectivesMenu", Panel<UI.InGame.ObjectivesMenu>(go, "ObjectivesMenu", false))
-                .Set("_settingsMenu", Panel<UI.InGame.InGameSettingsMenu>(go, "SettingsMenu", false))
-                .Set("_saveGameMenu", Panel<UI.InGame.SaveGameMenu>(go, "SaveGameMenu", false))
-                .Set("_loadGameMenu", Panel<UI.InGame.LoadGameMenu>(go, "LoadGameMenu", false))
-                .Set("_gameOverMenu", Panel<UI.InGame.GameOverMenu>(go, "GameOverMenu", false))
-                .Set("_skirmishOverMenu", Panel<UI.InGame.SkirmishOverMenu>(go, "SkirmishOverMenu", false))
-                .Set("_confirmationPanel", Panel<UI.InGame.ConfirmationPanel>(go, "ConfirmationPanel", false));
+                .Set("_gameOverMenu", Panel<UI.InGame.GameOverMenu>(go, "GameOverMenu", false));
+            MakeMenus(go, overlay);
             MakeCommandCard(go, overlay);
+            return overlay;
         }
 
         // Parts of the scene kept in files of their own.
         static partial void MakeCommandCard(GameObject overlay, UI.UIOverlay component);
 
+        static partial void MakeMenus(GameObject overlay, UI.UIOverlay component);
+
         static partial void MakeCreeps(Map map);
+
+        static partial void MakeBots();
 
         private static UI.InGame.MessagesPanel MessagesPanel(GameObject overlay)
         {
@@ -250,21 +252,21 @@ namespace Host.Scenes
         }
 
         /// <summary>A panel of the overlay; the closed ones are inactive, as the scene holds them.</summary>
-        private static T Panel<T>(GameObject overlay, string name, bool active) where T : Component
+        internal static T Panel<T>(GameObject overlay, string name, bool active) where T : Component
         {
             var panel = UiChild(overlay, name);
             panel.SetActive(active);
             return panel.AddComponent<T>();
         }
 
-        private static GameObject UiChild(GameObject parent, string name)
+        internal static GameObject UiChild(GameObject parent, string name)
         {
             var child = new GameObject(name, typeof(RectTransform));
             child.transform.SetParent(parent.transform, false);
             return child;
         }
 
-        private static void MakeServices()
+        internal static void MakeServices()
         {
             MakeObject("GlobalAudio", typeof(GlobalAudio)).GetComponent<GlobalAudio>().Set("_globalAudioConfig", GameConfigs.Audio);
             MakeObject("MusicControl", typeof(MusicControl)).GetComponent<MusicControl>().Set("_globalAudioConfig", GameConfigs.Audio);

@@ -63,7 +63,8 @@ namespace UnityEngine
             switch (value)
             {
                 case null:
-                    return null;
+                    // The serializer keeps no null for a plain serializable class: the copy gets a new instance.
+                    return IsPlainClass(declared) ? CreateInstance(declared) : null;
                 case Object unityObject:
                     return map != null && map.TryGetValue(unityObject, out var mapped) ? mapped : unityObject;
                 case string _:
@@ -101,6 +102,27 @@ namespace UnityEngine
             foreach (var field in SerializedFields(type)) field.SetValue(target, CloneSerialized(field.GetValue(value), field.FieldType, map, depth + 1));
             return target;
         }
+
+        /// <summary>
+        /// As the engine's serializer leaves them on a new component or asset: no serialized field of a
+        /// script type holds null for a plain serializable class, a list or an array.
+        /// </summary>
+        public static void FillNullSerialized(object target)
+        {
+            if (target.GetType().Assembly == typeof(Object).Assembly) return;
+            foreach (var field in SerializedFields(target.GetType()))
+            {
+                if (field.GetValue(target) != null) continue;
+                var type = field.FieldType;
+                if (type.IsArray) field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) field.SetValue(target, Activator.CreateInstance(type));
+                else if (IsPlainClass(type)) field.SetValue(target, CreateInstance(type));
+            }
+        }
+
+        private static bool IsPlainClass(Type type) =>
+            type != null && type.IsClass && type != typeof(string) && !type.IsArray && !typeof(Object).IsAssignableFrom(type)
+            && !(type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) && IsSerializableType(type);
 
         public static object CreateInstance(Type type)
         {

@@ -140,6 +140,7 @@ namespace UnityEngine
             try
             {
                 var component = (Component)Activator.CreateInstance(type, true);
+                FieldSerializer.FillNullSerialized(component);
                 component.BindTo(this);
                 ComponentList.Add(component);
                 if (component is Transform transform) _transform = transform;

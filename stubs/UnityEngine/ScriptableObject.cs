@@ -37,6 +37,7 @@ namespace UnityEngine
             }
 
             var instance = (ScriptableObject)Activator.CreateInstance(type, true);
+            FieldSerializer.FillNullSerialized(instance);
             instance.name = "";
             Register(instance);
             return instance;

@@ -24,7 +24,7 @@ namespace Tests.Common
         public void AddPathJoinsWithOneSlash()
         {
             Assert.Equal("a/b", "a/".AddPath("/b"));
-            Assert.Equal("Workshop/12/map.json", "/Workshop/12/".AddPath("map.json"));
+            Assert.Equal("/data/Workshop/12/map.json", "/data/Workshop/12/".AddPath("/map.json"));
         }
 
         [Fact]

@@ -126,8 +126,8 @@ namespace Control
         if (str == null)
         {
           // Past the last name (or the current group no longer present) wraps to the first, or the
-          // last when going backward.
-          str = next ? e.First() : e.Last();
+          // last when going backward (the list is already reversed then).
+          str = e.First();
         }
         _selectGroup = SelectGroupNamed(str);
       }

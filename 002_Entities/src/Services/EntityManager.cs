@@ -22,7 +22,7 @@ namespace Services
             NotificationCenter.Default.AddObserver(LoyalRemoved, "Player.LoyalRemovedNotification");
         }
 
-        private void OnDestroy()
+        protected virtual void OnDestroy()
         {
             // Observers are removed without a notification name, so they are removed from all
             // names.

@@ -144,6 +144,8 @@ namespace UI
 		{
 			// This stops every coroutine on this component, including a logo fade still running.
 			StopAllCoroutines();
+			_introAudioSource.clip = _slides[_currentSlideIndex].AudioClip;
+			_introAudioSource.Play();
 			StartCoroutine(NextSlide(_slides[_currentSlideIndex].Length));
 		}
 

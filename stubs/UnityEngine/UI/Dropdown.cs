@@ -312,10 +312,18 @@ namespace UnityEngine.UI
                 return;
             }
 
+            // Focusing selects the whole text, so the first typed character replaces it.
+            if (!_focused)
+            {
+                _replaceOnType = true;
+            }
+
             _focused = true;
             wasCanceled = false;
             caretPosition = selectionAnchorPosition = selectionFocusPosition = _text.Length;
         }
+
+        private bool _replaceOnType;
 
         /// <summary>Leaves the field; a focused field raises onEndEdit with its text.</summary>
         public void DeactivateInputField()
@@ -337,6 +345,12 @@ namespace UnityEngine.UI
             if (readOnly || characters == null)
             {
                 return;
+            }
+
+            if (_replaceOnType && characters.Length > 0)
+            {
+                _replaceOnType = false;
+                text = string.Empty;
             }
 
             foreach (var c in characters)
@@ -387,6 +401,15 @@ namespace UnityEngine.UI
 
         public virtual void OnUpdateSelected(BaseEventData eventData)
         {
+        }
+
+        /// <summary>Enter ends the edit of a focused single-line field, in the frame the key goes down.</summary>
+        private void Update()
+        {
+            if (_focused && !multiLine && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)))
+            {
+                DeactivateInputField();
+            }
         }
 
         public void MoveTextEnd(bool shift) => caretPosition = _text.Length;

@@ -36,7 +36,7 @@ namespace MapEditor.Common
             _index = index;
             _icon.sprite = icon;
             _onClickAction = onClick;
-            _tooltip.GetComponentInChildren<Text>().text = tooltip;
+            _tooltip.GetComponentInChildren<Text>(true).text = tooltip;
             // An empty tooltip keeps the box from ever opening on hover.
             _hasTooltip = !string.IsNullOrEmpty(tooltip);
         }

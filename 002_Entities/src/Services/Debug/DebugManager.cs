@@ -22,8 +22,9 @@ namespace Services.Debug {
             NotificationCenter.Default.AddObserver(OnEnableFormationDebugingNotification, EnableFormationDebugingNotification);
         }
 
-        private void OnDestroy()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             NotificationCenter.Default.RemoveObserver(OnEnableEntityDebugingNotification, EnableEntityDebugingNotification);
             NotificationCenter.Default.RemoveObserver(OnEnableFormationDebugingNotification, EnableFormationDebugingNotification);
         }

@@ -1,0 +1,299 @@
+using System.Collections.Generic;
+using AI.Bot;
+using AI.Bot.Agents;
+using Assemblies.Common.Enums;
+using Configuration.Product;
+using Entities;
+using Entities.Components;
+using EventManagement;
+using EventManagement.Data;
+using EventManagement.Events;
+using EventManagement.Flows;
+using EventManagement.Flows.Management;
+using Host.Configs;
+using Level.Objectives;
+using Level.Order;
+using Maps;
+using Objects;
+using Services;
+using UI.BottomPanel;
+using UI.Elements;
+using UI.InGame;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Host.Scenes
+{
+    /// <summary>
+    /// A small campaign level, built in code (startup.md §4(b)): the shared in-game set of the skirmish map, two
+    /// authored players (the human "Player" and the scripted "Enemy", a bot with a mission tactician), the level's
+    /// objectives (defeat the enemy's guards; keep the captain alive), LevelEvents with an intro cut-scene and its dialogue,
+    /// a timed reinforcement flow, a scout trigger with its flow, a hint, and the level's dialog config.
+    /// Every level of GameConfigs.Campaigns names this scene: its level number is the one the menu context enters.
+    /// </summary>
+    public static class CampaignLevelScene
+    {
+        public static readonly Vector2 PlayerBase = new Vector2(12, 12);
+        public static readonly Vector2 EnemyBase = new Vector2(40, 40);
+        public static readonly Vector2 ScoutPoint = new Vector2(24, 12);
+        public static readonly Vector2 ReinforcementPoint = new Vector2(16, 8);
+        public static readonly Vector2 HintPoint = new Vector2(16, 20);
+        public const float ReinforcementTime = 5f;
+
+        private static LevelDialogConfig _dialogs;
+        private static bool _orderSet;
+
+        public static LevelDialogConfig Dialogs => _dialogs ? _dialogs : (_dialogs = MakeDialogs());
+
+        public static void Build()
+        {
+            var level = UI.GameMenu.Components.MenuContext.Default != null ? UI.GameMenu.Components.MenuContext.Default.CampaignLevelIndex : 1;
+            GameConfigs.NameLayers();
+            Races.Build();
+            SkirmishMapScene.SetExecutionOrder();
+            if (!_orderSet)
+            {
+                _orderSet = true;
+                // The level's start notice goes out after every other Start has run (its listeners start listening there).
+                PlayerLoop.SetExecutionOrder(typeof(LevelEvents), 50);
+            }
+
+            var camera = SkirmishMapScene.MakeCamera();
+            camera.transform.position = new Vector3(PlayerBase.x, PlayerBase.y, -10);
+            var map = SkirmishMapScene.MakeMap();
+            SkirmishMapScene.MakeObject("AstarPath", typeof(AstarPath));
+            var players = new GameObject("PlayerManager").AddComponent<PlayerManager>();
+            players.ColorConfig = GameConfigs.Colors;
+            var human = MakePlayer(players, "Player", "Red", true);
+            var enemy = MakePlayer(players, "Enemy", "Blue", false);
+            players.PlayerRelations = new List<PlayerRelation>
+            {
+                new PlayerRelation { PlayerA = human, PlayerB = human, Relation = Relation.Ally },
+                new PlayerRelation { PlayerA = enemy, PlayerB = enemy, Relation = Relation.Ally },
+                new PlayerRelation { PlayerA = human, PlayerB = enemy, Relation = Relation.Enemy },
+                new PlayerRelation { PlayerA = enemy, PlayerB = human, Relation = Relation.Enemy }
+            };
+            SkirmishMapScene.MakeObject("GameAssetProvider", typeof(ZallaraGameAssetProvider)).GetComponent<ZallaraGameAssetProvider>()
+                .Set("_assets", GameConfigs.Assets);
+            SkirmishMapScene.MakeControl(camera);
+            SkirmishMapScene.MakeServices();
+            var overlay = SkirmishMapScene.MakeOverlay();
+            CompleteOverlay(overlay);
+
+            // The authored entities.
+            map.Reconstruct();
+            Place(Races.MainBuilding, human, PlayerBase, "TownHall");
+            for (var i = 0; i < 3; i++)
+            {
+                Place(Races.Worker, human, PlayerBase + new Vector2(i * 1.5f - 1.5f, 5), "Peasant");
+            }
+
+            var captain = Place(Races.Soldier, human, PlayerBase + new Vector2(5, 3), "Captain");
+            Place(Races.Soldier, human, PlayerBase + new Vector2(6, 3), "Soldier");
+            Place(Races.MainBuilding, enemy, EnemyBase, "EnemyHall");
+            var guards = new List<Entity>();
+            for (var i = 0; i < 3; i++)
+            {
+                guards.Add(Place(Races.Soldier, enemy, EnemyBase + new Vector2(i * 1.5f - 1.5f, -5), "EnemySoldier"));
+            }
+
+            var mine = Object.Instantiate(Races.GoldMine.Prefab);
+            mine.name = "GoldMine";
+            map.Place(mine.GetComponent<Placeable>(), PlayerBase + new Vector2(0, -8), false);
+
+            MakeObjectives(level, guards, captain);
+            MakeScript(human, captain);
+            SkirmishMapScene.MakeObject("EventSystem", typeof(EventSystem));
+            SkirmishMapScene.MakeObject("GameManager", typeof(GameManager));
+        }
+
+        private static Player MakePlayer(PlayerManager manager, string name, string color, bool active)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(manager.transform);
+            var player = go.AddComponent<Player>();
+            player.PlayerName = name;
+            player.ColorConfig = GameConfigs.Colors;
+            player.Color = color;
+            player.Race = Race.Order;
+            player.Active = active;
+            player.StatsGroup = active ? "Player" : color;
+            player.InitialGoldAmount = 500;
+            player.InitialWoodAmount = 250;
+            player.TechTreeConfig = Races.TechTree;
+            if (!active)
+            {
+                // The scripted enemy: a bot driven by its mission's tactician, not the skirmish agent.
+                go.AddComponent<Bot>();
+                go.GetComponent<SkirmishAgent>().enabled = false;
+                go.AddComponent<Mission02ChaosTactician>().SquadSize = 3;
+            }
+
+            return player;
+        }
+
+        private static Entity Place(Product product, Player owner, Vector2 position, string name)
+        {
+            var instance = Object.Instantiate(product is UnitProduct unit ? unit.Prefab : ((BuildingProduct)product).Prefab);
+            instance.name = name;
+            instance.GetComponent<Loyal>().Set("_player", owner);
+            Map.Default.Place(instance.GetComponent<Placeable>(), position, false);
+            return instance.GetComponent<Entity>();
+        }
+
+        private static void MakeObjectives(int level, List<Entity> guards, Entity captain)
+        {
+            var go = new GameObject("ObjectiveManager");
+            go.AddComponent<ObjectiveManager>().Set("_campaignLevel", level);
+            var kill = Child<EntityKillObjective>(go, "DefeatGuards");
+            kill.Title = "Defeat the enemy guards";
+            kill.IsMandatory = true;
+            kill.SetEntityList(guards);
+            kill.Set("_state", Objective.State.InProgress);
+            var keep = Child<EntitySurvivalObjective>(go, "KeepCaptain");
+            keep.Title = "The captain must survive";
+            keep.IsMandatory = true;
+            keep.SetEntityList(new[] { captain });
+            keep.Set("_state", Objective.State.InProgress).Set("_dependsOnObjectives", new List<Objective> { kill });
+        }
+
+        /// <summary>The level's events, flows and cut-scene.</summary>
+        private static void MakeScript(Player human, Entity captain)
+        {
+            var script = new GameObject("LevelScript");
+            script.AddComponent<LevelEvents>();
+            script.AddComponent<HideResourceBarOnStartEventListener>();
+            var captainData = Child<UnitFlowData>(script, "CaptainData");
+            captainData.SetUnit((Entities.Units.Unit)captain);
+
+            // The intro: a cut-scene at level start, the captain's line in the cut-scene panel.
+            var intro = Child<Flow>(script, "IntroFlow");
+            intro.DialogConfig = Dialogs;
+            var introTalk = intro.gameObject.AddComponent<TalkFlowUnit>();
+            introTalk.UnitTrigger = FlowUnitTrigger.FlowStart;
+            introTalk.DialogKey = "Intro";
+            introTalk.UnitData = captainData;
+            // The line comes once the screen has begun to fade in.
+            introTalk.Delay = 0.5f;
+            var cutScene = Child<CutScene>(script, "IntroCutScene");
+            cutScene.Trigger = CutSceneTrigger.LevelStart;
+            cutScene.Flows.Add(intro);
+
+            // Reinforcements after a while: a timer starts a flow through its UnityEvent.
+            var reinforce = Child<Flow>(script, "ReinforcementFlow");
+            reinforce.DialogConfig = Dialogs;
+            var point = Child<FlowPlaceholder>(script, "ReinforcementPoint");
+            point.transform.position = ReinforcementPoint;
+            reinforce.gameObject.AddComponent<PlaceUnitProductFlowUnit>().Set("UnitTrigger", FlowUnitTrigger.FlowStart)
+                .Set("_unitProduct", Races.Soldier).Set("_player", human).Set("_placeholder", point);
+            var timer = Child<TimerEvent>(script, "ReinforcementTimer");
+            timer.TriggerTime = ReinforcementTime;
+            timer.Trigger = new UnityEngine.Events.UnityEvent();
+            timer.Trigger.AddListener(reinforce.OnStart);
+
+            // A scout reaching the pass: a trigger area whose notice starts the flow waiting on it; the captain speaks in
+            // a bubble.
+            var scout = Child<CollisionEvent>(script, "ScoutTrigger");
+            scout.transform.position = ScoutPoint;
+            var area = scout.gameObject.AddComponent<CircleCollider2D>();
+            area.radius = 1.5f;
+            area.isTrigger = true;
+            scout.Key = "ScoutArrived";
+            scout.Player = human;
+            scout.Trigger = new UnityEngine.Events.UnityEvent();
+            var scoutFlow = Child<Flow>(script, "ScoutFlow");
+            scoutFlow.DialogConfig = Dialogs;
+            scoutFlow.FlowTrigger = FlowTrigger.Event;
+            scoutFlow.Event = scout;
+            var scoutTalk = scoutFlow.gameObject.AddComponent<TalkFlowUnit>();
+            scoutTalk.UnitTrigger = FlowUnitTrigger.FlowStart;
+            scoutTalk.DialogKey = "Scout";
+            scoutTalk.UnitData = captainData;
+            scoutTalk.ShowTextBubble = true;
+
+            // A tip when a unit walks by.
+            var hint = Child<HintEvent>(script, "MineHint");
+            hint.transform.position = HintPoint;
+            var hintArea = hint.gameObject.AddComponent<CircleCollider2D>();
+            hintArea.radius = 1f;
+            hintArea.isTrigger = true;
+            hint.Set("_hint", "Workers gather gold at the mine.");
+            hint.Trigger = new UnityEngine.Events.UnityEvent();
+        }
+
+        private static LevelDialogConfig MakeDialogs()
+        {
+            var config = ConfigUtil.Asset<LevelDialogConfig>("Campaign01Dialogs");
+            config.Dialogs = new List<LevelDialog>
+            {
+                new LevelDialog { Key = "Intro", Text = "The enemy camps to the north-east. Destroy them!", Clip = Blank.Clip("Intro") },
+                new LevelDialog { Key = "Scout", Text = "The pass is clear.", Clip = Blank.Clip("Scout") }
+            };
+            return config;
+        }
+
+        /// <summary>
+        /// The overlay parts a campaign level reaches beyond the skirmish's: the resource bar, the timer bar, the
+        /// cut-scene panel with its frame, portrait, title and text, the dialog panel, the black overlay's image and
+        /// the unit bubble prefab.
+        /// </summary>
+        private static void CompleteOverlay(UI.UIOverlay overlay)
+        {
+            var bottom = (GameObject)ConfigUtil.Get(overlay, "_bottomPanel");
+            if (bottom.GetComponentInChildren<UI.BottomPanel.ResourceBar.ResourceBar>(true) == null)
+            {
+                var bar = SkirmishMapScene.UiChild(bottom, "ResourceBar");
+                bar.AddComponent<UI.BottomPanel.ResourceBar.ResourceBar>().Set("_gold", Text(bar, "Gold")).Set("_wood", Text(bar, "Wood"))
+                    .Set("_food", Text(bar, "Food")).Set("_upkeep", Text(bar, "Upkeep"));
+            }
+
+            if (ConfigUtil.Get(overlay, "_utilityBar") == null)
+            {
+                var utility = SkirmishMapScene.UiChild(overlay.gameObject, "UtilityBar");
+                var cell = SkirmishMapScene.UiChild(utility, "TimeCell");
+                utility.AddComponent<UI.BottomPanel.UtilityBar.UtilityBar>().Set("_timeCell", cell).Set("_timeText", Text(cell, "Time"));
+                utility.SetActive(false);
+                overlay.Set("_utilityBar", utility.GetComponent<UI.BottomPanel.UtilityBar.UtilityBar>());
+            }
+
+            var black = (GameObject)ConfigUtil.Get(overlay, "_blackOverlay");
+            if (black.GetComponent<Image>() == null)
+            {
+                black.AddComponent<Image>().color = new Color(0, 0, 0, 0);
+                black.SetActive(false);
+            }
+
+            var cutScene = SkirmishMapScene.UiChild(overlay.gameObject, "CutSceneDialog");
+            cutScene.SetActive(false);
+            cutScene.AddComponent<Image>();
+            var portrait = SkirmishMapScene.UiChild(cutScene, "Portrait").AddComponent<Image>();
+            portrait.material = new Material(Shader.Find("UI/Default"));
+            overlay.Set("_cutScenePanel", cutScene.AddComponent<CutScenePanel>()
+                .Set("_frame", SkirmishMapScene.UiChild(cutScene, "Frame").AddComponent<Image>()).Set("_portrait", portrait)
+                .Set("_title", Text(cutScene, "Title")).Set("_text", Text(cutScene, "Text")));
+
+            if (ConfigUtil.Get(overlay, "_unitBubblePrefab") == null)
+            {
+                overlay.Set("_unitBubblePrefab", GameObject.CreatePrefab("UnitTextBubble", bubble =>
+                {
+                    var rect = bubble.AddComponent<RectTransform>();
+                    rect.sizeDelta = new Vector2(200, 40);
+                    bubble.AddComponent<UnitTextBubble>().Set("_text", Text(bubble, "Text")).Set("_rectTransform", rect);
+                }));
+            }
+        }
+
+        private static Text Text(GameObject parent, string name)
+        {
+            return SkirmishMapScene.UiChild(parent, name).AddComponent<Text>();
+        }
+
+        private static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform);
+            return go.AddComponent<T>();
+        }
+    }
+}

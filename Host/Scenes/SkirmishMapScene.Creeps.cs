@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+using Assemblies.Common;
+using Assemblies.Common.Enums;
+using Configuration.Product;
+using Entities.Components;
+using EventManagement.Data;
+using EventManagement.Events;
+using Host.Configs;
+using Inventory.Configs;
+using Maps;
+using Objects;
+using Placeables;
+using Placeables.Components;
+using Services;
+using UnityEngine;
+using Utils;
+
+namespace Host.Scenes
+{
+    /// <summary>
+    /// The neutral creeps of the skirmish map: a "Creeps" player (SkirmishManager makes it every player's enemy) and one
+    /// camp in the corner between the bases, off the way from one base to the other, as the map editor builds a camp (MapEditorUtils.PlaceCreepCampDataData): a
+    /// CampSpawner with one UnitFlowData child per creep, a drop list, and a TimerEvent for the respawn.
+    /// </summary>
+    public static partial class SkirmishMapScene
+    {
+        public const string CreepsPlayerName = "Creeps";
+        public const int CampCreeps = 3;
+        public const int CampRespawnSeconds = 10;
+        public static readonly Vector2 Camp = new Vector2(52, 14);
+
+        private static UnitProduct _creep;
+        private static ItemConfig _campLoot;
+        private static ItemConfig _creepLoot;
+
+        static partial void MakeCreeps(Map map)
+        {
+            var creeps = new GameObject(CreepsPlayerName);
+            creeps.transform.SetParent(GameObject.Find("PlayerManager").transform);
+            var player = creeps.AddComponent<Player>();
+            player.PlayerName = CreepsPlayerName;
+            player.ColorConfig = GameConfigs.Colors;
+            player.Color = "Yellow";
+
+            var camp = new GameObject("Camp");
+            camp.transform.position = Camp;
+            var spawner = camp.AddComponent<CampSpawner>();
+            for (var i = 0; i < CampCreeps; i++)
+            {
+                var spawn = new GameObject(CreepProduct().ID).AddComponent<UnitFlowData>();
+                spawn.transform.SetParent(camp.transform);
+                spawn.SetUnitProduct(CreepProduct());
+                spawn.SetPlayer(player);
+                spawner.Spawns.Add(spawn);
+            }
+
+            spawner.DropList.Add(_campLoot);
+            spawner.SetRespawnInterval(CampRespawnSeconds);
+            spawner.SetTimeEvent(camp.AddComponent<TimerEvent>());
+            spawner.SetDirection(Direction.Down);
+            spawner.SetFormation(CampSpawnerFormation.Square);
+            spawner.SetDistance(0.5f);
+        }
+
+        /// <summary>The camp's creep: the soldier with a Creep component that drops a trophy when it dies.</summary>
+        public static UnitProduct CreepProduct()
+        {
+            if (_creep != null)
+            {
+                return _creep;
+            }
+
+            _campLoot = Loot("Chest");
+            _creepLoot = Loot("Fang");
+            _creep = ConfigUtil.Asset<UnitProduct>("Brigand");
+            _creep.Set("_id", "Brigand").Set("_name", "Brigand").Set("_description", "Brigand")
+                .Set("_iconConfig", Races.Icon("BrigandIcon")).Set("_cost", Races.Soldier.Cost);
+            _creep.UnitConfig = Races.Soldier.UnitConfig;
+            GameObject.CreatePrefab("BrigandPrefab", root =>
+            {
+                var prefab = Object.Instantiate(Races.Soldier.Prefab);
+                prefab.name = "Brigand";
+                prefab.AddComponent<Creep>().Items = new List<ItemConfig> { _creepLoot };
+                _creep.Prefab = prefab;
+            });
+            return _creep;
+        }
+
+        /// <summary>An item lying on the ground, picked up as a one-charge consumable.</summary>
+        private static ItemConfig Loot(string name)
+        {
+            var config = ConfigUtil.Asset<ItemConsumableConfig>(name);
+            config.Charges = 1;
+            config.ItemPrefab = GameObject.CreatePrefab(name, prefab =>
+            {
+                prefab.layer = 14;
+                prefab.AddComponent<SpriteRenderer>().sprite = Blank.Sprite;
+                prefab.AddComponent<Placeable>();
+                var collider = prefab.AddComponent<CircleCollider2D>();
+                collider.radius = 0.3f;
+                prefab.AddComponent<CircleBase>().Set("_baseCollider", collider).Set("_maskEnum", Mask.Item);
+                prefab.AddComponent<Pickable>().Ability = config;
+            });
+            return config;
+        }
+    }
+}

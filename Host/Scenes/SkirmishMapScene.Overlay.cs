@@ -1,0 +1,241 @@
+using Console;
+using Host.Configs;
+using Services.Debug;
+using UI.BottomPanel.ResourceBar;
+using UI.Elements;
+using UI.GameMenu.Components;
+using UI.InGame;
+using UI.InGame.Tables;
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.Scenes.UiBuilder;
+
+namespace Host.Scenes
+{
+    /// <summary>
+    /// The overlay's menus and panels (pause menu, confirmation, save/load, settings, objectives, skirmish-over
+    /// screen), the resource bar and the in-game console, with the fields and button entries their scripts use.
+    /// </summary>
+    public static partial class SkirmishMapScene
+    {
+        static partial void MakeMenus(GameObject overlay, UI.UIOverlay component)
+        {
+            var root = overlay.transform;
+            component.Set("_inGameMenu", InGameMenu(root))
+                .Set("_confirmationPanel", ConfirmationPanel(root))
+                .Set("_skirmishOverMenu", SkirmishOverMenu(root))
+                .Set("_saveGameMenu", SaveGameMenu(root))
+                .Set("_loadGameMenu", LoadGameMenu(root))
+                .Set("_settingsMenu", SettingsMenu(root))
+                .Set("_objectivesMenu", ObjectivesMenu(root));
+            MakeResourceBar(component);
+            MakeConsole(root);
+        }
+
+        private static GameObject Menu(Transform parent, string name)
+        {
+            var menu = Ui(name, parent, 0f, 0f, 600f, 600f);
+            menu.SetActive(false);
+            return menu;
+        }
+
+        private static InGameMenu InGameMenu(Transform parent)
+        {
+            var root = Menu(parent, "InGameMenu");
+            var menu = root.AddComponent<InGameMenu>();
+            Button("ObjectivesButton", root.transform, menu.OnObjectivesClick, 0f, 200f);
+            Button("SettingsButton", root.transform, menu.OnSettingsClick, 0f, 160f);
+            Set(menu, "_saveButton", Button("SaveButton", root.transform, menu.OnSaveGameClick, 0f, 120f));
+            Set(menu, "_loadButton", Button("LoadButton", root.transform, menu.OnLoadGameClick, 0f, 80f));
+            Set(menu, "_restartButton", Button("RestartButton", root.transform, menu.OnRestartClick, 0f, 40f));
+            Button("ExitButton", root.transform, menu.OnClickExitToMainMenu, 0f, 0f);
+            return menu;
+        }
+
+        private static ConfirmationPanel ConfirmationPanel(Transform parent)
+        {
+            var root = Menu(parent, "ConfirmationPanel");
+            var panel = root.AddComponent<ConfirmationPanel>();
+            Set(panel, "_confirmationText", Label("ConfirmationText", root.transform, "", 0f, 100f));
+            Button("ConfirmButton", root.transform, panel.OnConfirmClick, -100f, 0f);
+            Button("CancelButton", root.transform, panel.OnCancelClick, 100f, 0f);
+            return panel;
+        }
+
+        private static SkirmishOverMenu SkirmishOverMenu(Transform parent)
+        {
+            var root = Menu(parent, "SkirmishOverMenu");
+            var menu = root.AddComponent<SkirmishOverMenu>();
+            Set(menu, "_titleText", Label("TitleText", root.transform, "", 0f, 250f));
+            Set(menu, "_matchStatsTable", MatchStatsTable(root.transform));
+            Button("ExitToMainMenuButton", root.transform, menu.OnClickExitToMainMenu, 0f, -250f);
+            return menu;
+        }
+
+        private static MatchStatsTable MatchStatsTable(Transform parent)
+        {
+            var statPrefab = GameObject.CreatePrefab("MatchStatsTableCellStat", prefab =>
+            {
+                prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(80f, 30f);
+                var stat = prefab.AddComponent<MatchStatsTableCellStat>();
+                Set(stat, "_statName", Label("StatName", prefab.transform));
+                Set(stat, "_statValue", Label("StatValue", prefab.transform));
+                Set(stat, "_statBar", Ui("StatBar", prefab.transform, 0f, -10f, 80f, 5f).AddComponent<TinyBar>());
+            });
+            var cellPrefab = GameObject.CreatePrefab("MatchStatsTableCell", prefab =>
+            {
+                prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(500f, 40f);
+                var cell = prefab.AddComponent<MatchStatsTableCell>();
+                Set(cell, "_groupName", Label("GroupName", prefab.transform, "", -200f));
+                Set(cell, "_container", Ui("Stats", prefab.transform, 50f, 0f, 400f, 40f));
+                Set(cell, "_statPrefab", statPrefab.GetComponent<MatchStatsTableCellStat>());
+            });
+            var tableObject = Ui("MatchStatsTable", parent, 0f, 0f, 500f, 400f);
+            var table = tableObject.AddComponent<MatchStatsTable>();
+            Set(table, "_cellPrefab", cellPrefab.GetComponent<MatchStatsTableCell>());
+            Set(table, "_tableView", tableObject.AddComponent<TableView>());
+            return table;
+        }
+
+        private static SavedGamesTable SavedGamesTable(Transform parent)
+        {
+            var cellPrefab = GameObject.CreatePrefab("SavedGameCell", prefab =>
+            {
+                prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(400f, 30f);
+                prefab.AddComponent<Image>();
+                var cell = prefab.AddComponent<SavedGameCell>();
+                Set(cell, "_normalColor", Color.white);
+                Set(cell, "_highlightColor", Color.yellow);
+                Set(cell, "_saveName", Label("SaveName", prefab.transform, "", -100f));
+                Set(cell, "_saveDate", Label("SaveDate", prefab.transform, "", 100f));
+            });
+            var tableObject = Ui("SavedGamesTable", parent, 0f, 100f, 400f, 300f);
+            var table = tableObject.AddComponent<SavedGamesTable>();
+            Set(table, "_cellPrefab", cellPrefab.GetComponent<SavedGameCell>());
+            Set(table, "_tableView", tableObject.AddComponent<TableView>());
+            return table;
+        }
+
+        private static SaveGameMenu SaveGameMenu(Transform parent)
+        {
+            var root = Menu(parent, "SaveGameMenu");
+            var menu = root.AddComponent<SaveGameMenu>();
+            Set(menu, "_campaignsConfig", GameConfigs.Campaigns);
+            Set(menu, "_skirmishMapsConfig", GameConfigs.SkirmishMaps);
+            Set(menu, "_savesTable", SavedGamesTable(root.transform));
+            var nameField = InputField("SaveNameInput", root.transform, 0f, -100f);
+            nameField.onValueChanged.AddListener(_ => menu.OnInput());
+            Set(menu, "_nameInputField", nameField);
+            Set(menu, "_saveButton", Button("SaveGameButton", root.transform, menu.OnClickSave, -100f, -150f));
+            Button("CloseButton", root.transform, menu.OnClickClose, 100f, -150f);
+            return menu;
+        }
+
+        private static LoadGameMenu LoadGameMenu(Transform parent)
+        {
+            var root = Menu(parent, "LoadGameMenu");
+            var menu = root.AddComponent<LoadGameMenu>();
+            Set(menu, "_campaignsConfig", GameConfigs.Campaigns);
+            Set(menu, "_skirmishMapsConfig", GameConfigs.SkirmishMaps);
+            Set(menu, "_savesTable", SavedGamesTable(root.transform));
+            Set(menu, "_loadButton", Button("LoadGameButton", root.transform, menu.OnClickLoad, -150f, -150f));
+            Set(menu, "_deleteButton", Button("DeleteGameButton", root.transform, menu.OnClickDelete, 0f, -150f));
+            Button("CloseButton", root.transform, menu.OnClickClose, 150f, -150f);
+            var waiting = Ui("WaitingOverlay", root.transform, 0f, 0f, 600f, 600f);
+            waiting.SetActive(false);
+            Set(menu, "_waitingOverlay", waiting);
+            return menu;
+        }
+
+        private static InGameSettingsMenu SettingsMenu(Transform parent)
+        {
+            var root = Menu(parent, "SettingsMenu");
+            var menu = root.AddComponent<InGameSettingsMenu>();
+            var healthBars = Toggle("HealthBarsToggle", root.transform, 0f, 200f);
+            healthBars.onValueChanged.AddListener(_ => menu.OnChange());
+            var music = Toggle("MusicToggle", root.transform, 0f, 160f);
+            music.onValueChanged.AddListener(_ => menu.OnChange());
+            var difficulty = Ui("DifficultyChoices", root.transform, 0f, 120f, 400f, 30f);
+            var group = difficulty.AddComponent<ToggleGroup>();
+            foreach (var name in System.Enum.GetNames(typeof(Services.GameDifficulty)))
+            {
+                var choice = Toggle(name + "Toggle", difficulty.transform);
+                choice.group = group;
+                choice.onValueChanged.AddListener(_ => menu.OnChange());
+            }
+
+            Set(menu, "_enableHealthBarsToggle", healthBars);
+            Set(menu, "_enableMusicToggle", music);
+            Set(menu, "_gameDifficultyChoices", difficulty);
+            Set(menu, "_scrollSpeedSlider", Slider("ScrollSpeedSlider", root.transform, 80f, 0.1f, 2f, menu.OnScrollSpeedChange));
+            Set(menu, "_viewSizeSlider", Slider("ViewSizeSlider", root.transform, 40f, 5f, 12f, menu.OnViewSizeChange));
+            Set(menu, "_gameSpeedSlider", Slider("GameSpeedSlider", root.transform, 0f, 0.5f, 2f, menu.OnGameSpeedChange));
+            Set(menu, "_musicVolumeSlider", Slider("MusicVolumeSlider", root.transform, -40f, 0f, 1f, menu.OnMusicVolumeChange));
+            Set(menu, "_sfxVolumeSlider", Slider("SfxVolumeSlider", root.transform, -80f, 0f, 1f, menu.OnSfxOrVoiceVolumeChange));
+            Set(menu, "_voiceVolumeSlider", Slider("VoiceVolumeSlider", root.transform, -120f, 0f, 1f, menu.OnSfxOrVoiceVolumeChange));
+            Button("CloseButton", root.transform, menu.OnClickClose, 0f, -200f);
+            return menu;
+        }
+
+        private static Slider Slider(string name, Transform parent, float y, float min, float max, UnityEngine.Events.UnityAction onChange)
+        {
+            var slider = Ui(name, parent, 0f, y, 200f, 20f).AddComponent<Slider>();
+            slider.minValue = min;
+            slider.maxValue = max;
+            slider.onValueChanged.AddListener(_ => onChange());
+            return slider;
+        }
+
+        private static ObjectivesMenu ObjectivesMenu(Transform parent)
+        {
+            var root = Menu(parent, "ObjectivesMenu");
+            var menu = root.AddComponent<ObjectivesMenu>();
+            var cellPrefab = GameObject.CreatePrefab("ObjectiveCell", prefab =>
+            {
+                prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(400f, 30f);
+                var cell = prefab.AddComponent<ObjectiveCell>();
+                Set(cell, "_completedToggle", Toggle("CompletedToggle", prefab.transform, -180f));
+                Set(cell, "_objetiveName", Label("ObjectiveName", prefab.transform));
+            });
+            var tableObject = Ui("ObjectivesTable", root.transform, 0f, 50f, 400f, 300f);
+            var table = tableObject.AddComponent<ObjectivesTable>();
+            Set(table, "_cellPrefab", cellPrefab.GetComponent<ObjectiveCell>());
+            Set(table, "_tableView", tableObject.AddComponent<TableView>());
+            Set(menu, "_objectivestTable", table);
+            // The close button's entry calls the overlay, as the menu has no handler of its own.
+            Button("CloseButton", root.transform, () => UI.UIOverlay.Default.ToggleInGameMenu(), 0f, -200f);
+            return menu;
+        }
+
+        private static void MakeResourceBar(UI.UIOverlay component)
+        {
+            var bottom = (GameObject)ConfigUtil.Get(component, "_bottomPanel");
+            var bar = Ui("ResourceBar", bottom.transform, 0f, 80f, 400f, 30f).AddComponent<ResourceBar>();
+            Set(bar, "_gold", Label("Gold", bar.transform, "", -150f));
+            Set(bar, "_wood", Label("Wood", bar.transform, "", -50f));
+            Set(bar, "_food", Label("Food", bar.transform, "", 50f));
+            Set(bar, "_upkeep", Label("Upkeep", bar.transform, "", 150f));
+        }
+
+        /// <summary>The console (closed: pushed up by its own height) with the debug panel its commands reach.</summary>
+        private static void MakeConsole(Transform parent)
+        {
+            new GameObject("ConsoleManager").AddComponent<ConsoleManager>().Set("_buildConfig", GameConfigs.Build);
+            var root = Ui("MatrixConsole", parent, 0f, 200f, 800f, 200f);
+            var console = root.AddComponent<MatrixConsole>();
+            var input = InputField("ConsoleInput", root.transform, 0f, -80f);
+            input.onEndEdit.AddListener(_ => console.OnEditEnd());
+            var debug = Ui("SceneDebugPanel", root.transform, 0f, 100f, 600f, 100f);
+            debug.AddComponent<DebugManager>();
+            var panel = debug.AddComponent<SceneDebugPanel>();
+            Set(panel, "_fowButton", Button("FowButton", debug.transform, panel.OnToggleFow, -200f).GetComponentInChildren<Text>());
+            Set(panel, "_entityButton", Button("EntityButton", debug.transform, panel.OnToggleEntityDebug).GetComponentInChildren<Text>());
+            Set(panel, "_botButton", Button("BotButton", debug.transform, panel.OnToggleBotDebug, 200f).GetComponentInChildren<Text>());
+            Set(console, "_rectTransform", (RectTransform)root.transform);
+            Set(console, "_input", input);
+            Set(console, "_outputText", Label("ConsoleOutput", root.transform, "", 0f, 0f));
+            Set(console, "_sceneDebugTransform", (RectTransform)debug.transform);
+            Set(console, "_openY", 0f);
+        }
+    }
+}

@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AI.Bot.Tacticians;
+using Control;
+using Entities;
+using Entities.Components;
+using EventManagement;
+using EventManagement.Flows;
+using Host;
+using Host.Configs;
+using Host.Scenes;
+using Level.Objectives;
+using Serialization;
+using Services;
+using UI.BottomPanel.ResourceBar;
+using UI.Elements;
+using UI.GameMenu.Components;
+using UI.InGame;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using Utils;
+using Xunit;
+
+namespace Tests.Host
+{
+    /// <summary>The campaign level: its start, cut-scene, dialogue, trigger events, objectives and scripted enemy.</summary>
+    [Collection("Engine")]
+    public class CampaignTests
+    {
+        [Fact]
+        public void LevelStartIsPostedAndHidesTheResourceBar()
+        {
+            var posted = new List<string>();
+            UnityAction<Notification> onEvent = n => posted.Add(n.Name);
+            using (var game = new CampaignGame(enter: false))
+            {
+                NotificationCenter.Event.AddObserver(onEvent);
+                try
+                {
+                    game.Enter();
+                    game.Frames(1);
+                }
+                finally
+                {
+                    NotificationCenter.Event.RemoveObserver(onEvent);
+                }
+
+                Assert.Equal(new[] { LevelEvents.LevelStart }, posted);
+                var bar = UnityEngine.Object.FindObjectsOfType<ResourceBar>(true).Single();
+                Assert.False(bar.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void IntroCutSceneBlocksInputUntilItsFlowEnds()
+        {
+            using (var game = new CampaignGame())
+            {
+                game.Frames(1);
+                var cutScene = CampaignGame.Find<CutScene>("IntroCutScene");
+                var bottom = CampaignGame.Find<RectTransform>("BottomPanel").gameObject;
+                var peasant = game.Named(game.Human, "Peasant");
+                Assert.Equal(CutSceneState.Processing, cutScene.State);
+                Assert.True(InputManager.InputBlocked);
+                Assert.False(bottom.activeSelf);
+
+                // A click during the cut-scene selects nothing.
+                game.Play("click world " + CampaignGame.At(peasant.transform.position));
+                Assert.Empty(SelectionManager.Default.CurrentSelection.GetSelected());
+
+                game.Frames(90);
+                Assert.Equal(CutSceneState.Done, cutScene.State);
+                Assert.False(InputManager.InputBlocked);
+                Assert.True(bottom.activeSelf);
+                game.Play("click world " + CampaignGame.At(peasant.transform.position));
+                Assert.Contains(peasant.GetComponent<Entities.Components.Selectable>(), SelectionManager.Default.CurrentSelection.GetSelected());
+            }
+        }
+
+        [Fact]
+        public void DialogueShowsInTheCutScenePanelThenInABubbleOverTheSpeaker()
+        {
+            using (var game = new CampaignGame())
+            {
+                var panel = CampaignGame.Find<CutScenePanel>("CutSceneDialog");
+                var lines = new List<string>();
+                for (var i = 0; i < 90; i++)
+                {
+                    game.Frames(1);
+                    lines.AddRange(panel.GetComponentsInChildren<Text>().Where(t => t.isActiveAndEnabled && t.text.Length > 0)
+                        .Select(t => t.name + ":" + t.text).Except(lines).ToList());
+                }
+
+                var captain = game.Named(game.Human, "Captain");
+                Assert.Contains("Text:" + Line("Intro"), lines);
+                Assert.Contains("Title:" + captain.Name, lines);
+                Assert.False(panel.gameObject.activeInHierarchy);
+
+                // Outside a cut-scene the captain speaks in a bubble when he reaches the pass.
+                game.Play("click world " + CampaignGame.At(captain.transform.position), "rclick world " + CampaignGame.At(CampaignLevelScene.ScoutPoint));
+                string bubble = null;
+                for (var i = 0; i < 600 && bubble == null; i++)
+                {
+                    game.Frames(1);
+                    bubble = UnityEngine.Object.FindObjectsOfType<UnitTextBubble>().Select(b => b.GetComponentInChildren<Text>().text)
+                        .FirstOrDefault(t => t != "\u2026");
+                }
+
+                Assert.Equal(Line("Scout"), bubble);
+                game.Frames(30);
+                Assert.Empty(UnityEngine.Object.FindObjectsOfType<UnitTextBubble>());
+                Assert.Equal(FlowState.Done, CampaignGame.Find<Flow>("ScoutFlow").State);
+            }
+        }
+
+        [Fact]
+        public void TimerBringsReinforcementsAndAHintShowsWhereAUnitWalks()
+        {
+            using (var game = new CampaignGame())
+            {
+                game.Frames(90);
+                Func<int> reinforcements = () => game.Owned(game.Human)
+                    .Count(e => Vector2.Distance(e.transform.position, CampaignLevelScene.ReinforcementPoint) < 2f);
+                Assert.Equal(0, reinforcements());
+                var peasant = game.Named(game.Human, "Peasant");
+                game.Play("click world " + CampaignGame.At(peasant.transform.position), "rclick world " + CampaignGame.At(CampaignLevelScene.HintPoint));
+                var message = CampaignGame.Find<Text>("MessageText");
+                Assert.DoesNotContain("Tip:", message.text);
+
+                // The timer fires 5 s into the level; the peasant reaches the hint on the way.
+                game.Frames(240);
+                Assert.Equal(1, reinforcements());
+                Assert.Contains("Tip:</color> Workers gather gold at the mine.", message.text);
+                Assert.True(CampaignGame.Find<EventManagement.Events.HintEvent>("MineHint").Triggered);
+            }
+        }
+
+        [Fact]
+        public void VictorySavesTheLevelsProgressAndDefeatSetsTheLastLevelBack()
+        {
+            var results = new List<GameOverParams>();
+            UnityAction<Notification> onGameOver = n => results.Add((GameOverParams)n.UserInfo);
+            NotificationCenter.Default.AddObserver(onGameOver, ObjectiveManager.GameOverNotification);
+            try
+            {
+                using (var game = new CampaignGame(level: 2))
+                {
+                    game.Frames(60);
+                    var objectives = ObjectiveManager.Default.AllObjectives.ToList();
+                    Assert.Equal(2, objectives.Count);
+                    Assert.All(objectives, o => Assert.Equal(Objective.State.InProgress, o.ObjectiveState));
+                    var guards = game.Owned(game.Enemy).Where(e => e.name == "EnemySoldier").ToList();
+                    guards[0].ChangeHp(-100000);
+                    guards[1].ChangeHp(-100000);
+                    game.Frames(60);
+                    Assert.Empty(results);
+                    Assert.False(objectives[0].IsComplete);
+                    guards[2].ChangeHp(-100000);
+                    game.Frames(60);
+
+                    Assert.All(objectives, o => Assert.True(o.IsComplete));
+                    var victory = Assert.Single(results);
+                    Assert.Same(game.Human, victory.Winner);
+                    Assert.False(victory.IsSkirmish);
+                    var profile = CampaignSave.LoadCurrent();
+                    Assert.Equal(2, profile.CampaignProgress);
+                    Assert.Equal(2, profile.LastPlayedLevel);
+                    Assert.True(UnityEngine.Object.FindObjectsOfType<GameOverMenu>(true).Single().gameObject.activeSelf);
+                }
+
+                results.Clear();
+                using (var game = new CampaignGame(level: 2))
+                {
+                    game.Frames(60);
+                    game.Named(game.Human, "Captain").ChangeHp(-100000);
+                    game.Frames(60);
+
+                    var defeat = Assert.Single(results);
+                    Assert.Null(defeat.Winner);
+                    Assert.True(CampaignGame.Find<EntitySurvivalObjective>("KeepCaptain").IsFailed());
+                    var profile = CampaignSave.LoadCurrent();
+                    Assert.Equal(0, profile.CampaignProgress);
+                    Assert.Equal(1, profile.LastPlayedLevel);
+                }
+            }
+            finally
+            {
+                NotificationCenter.Default.RemoveObserver(onGameOver, ObjectiveManager.GameOverNotification);
+            }
+        }
+
+        private static string Line(string key) => CampaignLevelScene.Dialogs.Get(key).Text;
+    }
+
+    /// <summary>
+    /// The campaign level scene (Host/Scenes/CampaignLevelScene.cs), entered as the briefing enters it: a profile
+    /// whose last played level is the level, and a MenuContext made from it. Input goes through the Host's commands.
+    /// </summary>
+    public sealed class CampaignGame : IDisposable
+    {
+        public const int Seed = 1;
+
+        public CampaignGame(int level = 1, bool enter = true)
+        {
+            PlayerLoop.Reset();
+            DataPath = Path.Combine(Path.GetTempPath(), "campaign-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataPath);
+            Application.SetPersistentDataPath(DataPath);
+            Log = new StringWriter();
+            Input = new Commands(Log);
+            CampaignSave.CreateNewSave("Tester");
+            CampaignSave.LoadCurrent().SetLastPlayedLevel(level);
+            if (enter)
+            {
+                Enter();
+            }
+        }
+
+        public string DataPath { get; }
+        public StringWriter Log { get; }
+        public Commands Input { get; }
+
+        public Player Human => PlayerManager.Default.GetPlayerByName("Player");
+        public Player Enemy => PlayerManager.Default.GetPlayerByName("Enemy");
+
+        /// <summary>Loads the level with a menu context of the current profile, as BriefingMenu does.</summary>
+        public void Enter()
+        {
+            UnityEngine.Object.DontDestroyOnLoad(MenuContext.Create(CampaignSave.LoadCurrent()));
+            Program.Start(DataPath, GameConfigs.CampaignLevelName, Log, Seed);
+        }
+
+        public static T Find<T>(string name) where T : Component =>
+            UnityEngine.Object.FindObjectsOfType<T>(true).First(c => c.name == name);
+
+        public static string At(Vector2 v) => FormattableString.Invariant($"{v.x} {v.y}");
+
+        public List<Entity> Owned(Player player) =>
+            UnityEngine.Object.FindObjectsOfType<Entity>().Where(e => e.GetComponent<Loyal>()?.Player == player).ToList();
+
+        public Entity Named(Player owner, string label) => Owned(owner).First(e => e.name == label);
+
+        public void Play(params string[] lines)
+        {
+            foreach (var line in lines) Input.Execute(line);
+        }
+
+        public void Frames(int count) => Play("wait " + count);
+
+        public void Dispose()
+        {
+            PlayerLoop.Reset();
+            try
+            {
+                Directory.Delete(DataPath, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Serialization;
+using Supplies;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.Host.InGameUiTests;
+
+namespace Tests.Host
+{
+    [Collection("Engine")]
+    public class SaveLoadTests
+    {
+        private const string QuickSaveName = "Skirmish 01 - Skirmish Quicksave";
+
+        [Fact]
+        public void F5SavesTheSkirmishAndF9RestoresIt()
+        {
+            using (var game = new SkirmishGame())
+            {
+                // Without a profile, quicksave writes nothing.
+                game.Play("key F5");
+                Assert.False(File.Exists(SaveFile(game, QuickSaveName)));
+
+                CampaignSave.CreateNewSave("Tester");
+                var worker = game.Owned(game.Human).First(e => e.GetComponent<Entities.Components.Worker>() != null);
+                Vector2 start = worker.transform.position;
+                game.Play("key F5");
+                Assert.True(File.Exists(SaveFile(game, QuickSaveName)), game.Log.ToString());
+                Assert.Contains("Your game was saved!", Text("MessageText"));
+
+                game.Human.AddResource(EResourceType.Gold, 700, out _);
+                game.Play("click world " + Fmt(start), "rclick world " + Fmt(start + new Vector2(6, 0)));
+                game.Frames(300);
+                Assert.Equal(1200, game.Human.GetResourceStat(EResourceType.Gold));
+                var workers = game.Owned(game.Human).Count(e => e.GetComponent<Entities.Components.Worker>() != null);
+
+                game.Play("key F9");
+                Assert.Equal("Are you sure you want to quick load?", Text("ConfirmationText"));
+                game.Play("ui ConfirmButton");
+                game.Frames(60);
+                Assert.Equal(global::Host.Configs.GameConfigs.SkirmishMapName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+                Assert.Equal(500, game.Human.GetResourceStat(EResourceType.Gold));
+                var restored = game.Owned(game.Human).Where(e => e.GetComponent<Entities.Components.Worker>() != null).ToList();
+                Assert.Equal(workers, restored.Count);
+                Assert.Contains(restored, w => Vector2.Distance(w.transform.position, start) < 0.1f);
+                Assert.Equal(1f, Time.timeScale);
+            }
+        }
+
+        [Fact]
+        public void ASaveMadeFromTheMenuIsListedAndCanBeDeleted()
+        {
+            using (var game = new SkirmishGame())
+            {
+                CampaignSave.CreateNewSave("Tester");
+                game.Play("key F10", "ui SaveButton");
+                var name = global::Host.Commands.FindUi("SaveNameInput").GetComponent<InputField>().text;
+                Assert.StartsWith("Skirmish 01 [SK] ", name);
+                game.Play("ui SaveGameButton");
+                Assert.False(Active("SaveGameMenu"));
+                Assert.True(Active("InGameMenu"));
+                Assert.Contains("Your game was saved!", Text("MessageText"));
+                var file = SaveFile(game, name);
+                Assert.True(File.Exists(file));
+
+                game.Play("ui LoadButton");
+                Assert.Equal(name, Text("SaveName"));
+                Assert.False(global::Host.Commands.FindUi("DeleteGameButton").GetComponent<Button>().interactable);
+                game.Play("ui SavedGameCell", "ui DeleteGameButton");
+                Assert.False(File.Exists(file));
+                Assert.False(Active("SavedGameCell"));
+                Assert.False(Active("SaveName"));
+                game.Play("ui CloseButton");
+                Assert.False(Active("LoadGameMenu"));
+                Assert.True(Active("InGameMenu"));
+            }
+        }
+
+        private static string SaveFile(SkirmishGame game, string name)
+        {
+            using (var sha = SHA256.Create())
+            {
+                var hash = System.BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(name))).Replace("-", "");
+                return Path.Combine(game.DataPath, "ZallaraGameSave_" + hash + ".lgs");
+            }
+        }
+
+        private static string Fmt(Vector2 v) => System.FormattableString.Invariant($"{v.x} {v.y}");
+    }
+}
