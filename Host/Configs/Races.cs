@@ -33,10 +33,12 @@ namespace Host.Configs
         private static bool _built;
         private static AssetData _assetData;
         private static DefaultBehaviorGroupConfig _defaultOrders;
+        private static Effects.EffectConfig _collapse;
 
         public static UnitProduct Worker { get; private set; }
         public static UnitProduct Soldier { get; private set; }
         public static HeroProduct Hero { get; private set; }
+        public static UnitProduct Veteran { get; private set; }
         public static BuildingProduct MainBuilding { get; private set; }
         public static BuildingProduct Farm { get; private set; }
         public static BuildingProduct Barracks { get; private set; }
@@ -85,6 +87,10 @@ namespace Host.Configs
             var attack = Behavior<AttackTargetBehaviorConfig>("Attack", true);
             var autoAttack = Behavior<AutoAttackBehaviorConfig>("AutoAttack", true);
             var attackMove = Behavior<AttackMoveBehaviorConfig>("AttackMove", false);
+            // The soldier's Guard button (slot 4): patrols between where it stands and the clicked point.
+            var guard = Behavior<GuardBehaviorConfig>("Guard", false).Set("_label", "Guard").Set("_iconConfig", Icon("GuardIcon"));
+            // The hero picks up items lying on the ground with a right click.
+            var pickup = Behavior<PickupBehaviorConfig>("Pickup", true);
             var extractGold = Behavior<ExtractGoldConfig>("ExtractGold", true);
             var extractWood = Behavior<ExtractWoodConfig>("ExtractWood", true);
             var repair = Behavior<RepairBehaviorConfig>("Repair", true);
@@ -120,16 +126,46 @@ namespace Host.Configs
                 config.RenderedCollectionConfig.DefaultConfig.AnimationCollection.AddAnimationSet("Default", ChopSet());
             }, melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove, extractGold, extractWood, repair }, build);
             Soldier = Unit("Swordsman", "Swordsman", 90, 20, 18, 420, config => config.Upkeep = 2,
-                melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove }, null);
+                melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove, guard }, null);
 
             // A hero: a swordsman-like unit made a HeroProduct, on a plain heroic base (three attributes, no spells).
             var heroBase = ConfigUtil.Asset<HeroicConfig>("HeroBase");
             heroBase.Constitution = 10;
             heroBase.Dexterity = 10;
             heroBase.Stamina = 10;
-            Hero = (HeroProduct)Unit("Cyran", "Cyran", 325, 100, 60, 600, config => config.Upkeep = 5, melee,
-                new BehavioralConfig[] { move, attack, autoAttack, attackMove }, null, Product<HeroProduct>("Cyran", "Cyran", 325, 100, 60));
+            Hero = (HeroProduct)Unit("Cyran", "Cyran", 325, 100, 60, 600, config =>
+                {
+                    config.Upkeep = 5;
+                    config.HasBackpack = true;
+                }, melee,
+                new BehavioralConfig[] { move, attack, autoAttack, attackMove, pickup }, null, Product<HeroProduct>("Cyran", "Cyran", 325, 100, 60));
             Hero.Set("_base", heroBase);
+            // Its one levelable spell, Toughness (passive, +2 armour a level), at the Q slot; the hero learns it from the
+            // skill page, opened by a Learn Skills switch at slot 7 (shown while it has skill points), where its learn
+            // button sits 8 slots before the spell (slot 0).
+            var toughness = ConfigUtil.Asset<Abilities.Spells.ModifierAbility>("Toughness").Set("_label", "Toughness")
+                .Set("_iconConfig", Icon("ToughnessIcon"))
+                .Set("_levels", new List<Abilities.Spells.ModifierAbilityAttributes>
+                {
+                    new Abilities.Spells.ModifierAbilityAttributes { Modifier = ArmorModifier("Toughness1", 2) },
+                    new Abilities.Spells.ModifierAbilityAttributes { Modifier = ArmorModifier("Toughness2", 2) }
+                });
+            var learnSkills = ConfigUtil.Asset<Abilities.Switch.SwitchSkillsAbility>("LearnSkills").Set("_label", "Learn Skills")
+                .Set("_iconConfig", Icon("LearnSkillsIcon"));
+            learnSkills.SwitchToGroup = DisplayGroup.Skill;
+            heroBase.HeroAbilities.Add(new AbilityMeta(toughness) { Position = 8, Display = DisplayGroup.Default, Source = AbilitySource.Action });
+            heroBase.HeroAbilities.Add(new AbilityMeta(learnSkills) { Position = 7, Display = DisplayGroup.Default, Source = AbilitySource.Action });
+
+            // A veteran unit: a swordsman that earns ranks (3 at most) from experience, worth 50 (ranks at 100, 300 and
+            // 600 points); each of the first two ranks grants a passive armour bonus (+1) at slots 4 and 5.
+            Veteran = Unit("Knight", "Knight", 120, 20, 20, 420, config =>
+            {
+                config.Upkeep = 2;
+                config.XpValue = 50;
+                config.IsVeteran = true;
+                config.AddVeteranAbility(VeteranBonus("Hardened"), 0);
+                config.AddVeteranAbility(VeteranBonus("Seasoned"), 1);
+            }, melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove }, null);
 
             // Production abilities: the main building trains workers, the barracks soldiers.
             AddAbility(MainBuilding.BuildingConfig, SerializableAbility.Create<ProduceUnitAbility>(Worker), 0);
@@ -173,6 +209,7 @@ namespace Host.Configs
             MakePrefab(Worker);
             MakePrefab(Soldier);
             MakePrefab(Hero);
+            MakePrefab(Veteran);
             GoldMine.Prefab.tag = "Mine";
         }
 
@@ -196,6 +233,52 @@ namespace Host.Configs
             var rally = SerializableAbility.Create<SetRallyPointAbility>(Icon("RallyIcon"));
             AddAbility(MainBuilding.BuildingConfig, rally, 8, DisplayGroup.Default, KeyCode.Y);
             AddAbility(Barracks.BuildingConfig, rally, 8, DisplayGroup.Default, KeyCode.Y);
+        }
+
+        /// <summary>A permanent modifier that raises armour.</summary>
+        private static Modifiers.ModifierConfig ArmorModifier(string name, int armor)
+        {
+            var trait = new Modifiers.Traits.UnitModifierTrait();
+            // Its unset amounts zero, as the engine's serializer leaves them.
+            foreach (var field in typeof(Modifiers.Traits.UnitModifierTrait).GetFields())
+            {
+                if (field.FieldType == typeof(AbsoluteRelativeFloat))
+                {
+                    field.SetValue(trait, new AbsoluteRelativeFloat(0, 0));
+                }
+            }
+
+            trait.Armor = new AbsoluteRelativeFloat(armor, 0);
+            var modifier = ConfigUtil.Asset<Modifiers.Config.UnitModifierConfig>(name).Set("AffectingType", Modifiers.ModifierAffect.All);
+            modifier.UnitModifierTrait = trait;
+            return modifier;
+        }
+
+        private static Abilities.Spells.ModifierAbility VeteranBonus(string name)
+        {
+            return ConfigUtil.Asset<Abilities.Spells.ModifierAbility>(name).Set("_label", name).Set("_iconConfig", Icon(name + "Icon"))
+                .Set("_levels", new List<Abilities.Spells.ModifierAbilityAttributes>
+                {
+                    new Abilities.Spells.ModifierAbilityAttributes { Modifier = ArmorModifier(name, 1) }
+                });
+        }
+
+        /// <summary>The veteran badges, one sprite a rank (named Rank1..Rank3) for each race.</summary>
+        private static IconConfig RankIcons()
+        {
+            var icon = ConfigUtil.Asset<IconConfig>("VeteranIcons");
+            icon.Icons = new List<Icon>();
+            foreach (var race in new[] { Race.Order, Race.Chaos })
+            {
+                for (var rank = 1; rank <= 3; rank++)
+                {
+                    var sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+                    sprite.name = "Rank" + rank;
+                    icon.Icons.Add(new Icon { Race = race, Environment = Environment.None, Sprite = sprite });
+                }
+            }
+
+            return icon;
         }
 
         public static SkirmishRaceConfig RaceConfig(Race race)
@@ -232,7 +315,7 @@ namespace Host.Configs
                 { AssetData.MinimapHeroSpriteKey, Blank.Sprite },
                 { AssetData.SelectableSpriteKey, Blank.Sprite },
                 { AssetData.SelectableMaterialKey, new Material(Shader.Find("Sprites/Default")) { name = "Selectable" } },
-                { AssetData.VeteranIconsKey, BlankIcon },
+                { AssetData.VeteranIconsKey, RankIcons() },
                 { AssetData.VeteranLevelUpEffectKey, null },
                 { AssetData.ColorShiftMaterialKey, ColorShiftMaterial },
                 { AssetData.GameItemsKey, new List<Inventory.Configs.ItemConfig>() },
@@ -303,6 +386,19 @@ namespace Host.Configs
             config.RenderedCollectionConfig = Rendered(config.name);
         }
 
+        /// <summary>The buildings' collapse: a blank sprite effect, one shared asset.</summary>
+        private static Effects.EffectConfig CollapseEffect()
+        {
+            if (_collapse == null)
+            {
+                var collapse = ConfigUtil.Asset<Effects.SpriteEffectConfig>("Collapse");
+                collapse.RenderConfig = Rendered("Collapse").DefaultConfig;
+                _collapse = collapse;
+            }
+
+            return _collapse;
+        }
+
         private static BuildingProduct Building(string className, string label, int gold, int wood, float buildTime, int hp, int size,
             System.Action<BuildingConfig> setup)
         {
@@ -314,6 +410,8 @@ namespace Host.Configs
             config.SelectMarkerSize = size / 2f;
             // BuildingConstruction shows the skin's "Build" sprites for the chosen direction while it is built.
             config.RenderedCollectionConfig.DefaultConfig.AddSprite("Build", Direction.DownRight, "Build", Blank.Sprite);
+            // A dying building (and a cancelled scaffold, which copies it) plays this effect and leaves the map.
+            config.CollapseConfig = CollapseEffect();
             setup(config);
 
             var product = Product<BuildingProduct>(className, label, gold, wood, buildTime);

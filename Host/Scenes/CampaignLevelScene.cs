@@ -48,7 +48,7 @@ namespace Host.Scenes
 
         public static void Build()
         {
-            var level = UI.GameMenu.Components.MenuContext.Default != null ? UI.GameMenu.Components.MenuContext.Default.CampaignLevelIndex : 1;
+            var level = UI.GameMenu.Components.MenuContext.Default != null ? UI.GameMenu.Components.MenuContext.Default.CampaignLevelIndex + 1 : 1;
             GameConfigs.NameLayers();
             Races.Build();
             SkirmishMapScene.SetExecutionOrder();

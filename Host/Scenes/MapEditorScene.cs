@@ -43,6 +43,8 @@ namespace Host.Scenes
         private static GameObject _tilePrefab;
         private static GameObject _treePrefab;
         private static GameObject _placeablePrefab;
+        private static GameObject _bannerPrefab;
+        private static Configuration.Tiles.EnvironmentConfig _winter;
 
         /// <summary>The ground tile prefab of the environment, and a decoration the objects panel and PlaceablePrefabs list.</summary>
         public static void PrepareAssets()
@@ -69,13 +71,81 @@ namespace Host.Scenes
                     var collider = rock.AddComponent<BoxCollider2D>();
                     collider.size = Vector2.one;
                     SquareBase.AddTo(rock, collider, Mask.Forest, true);
+                    rock.AddComponent<Placeable>();
                 });
             }
 
-            if (!GameConfigs.Assets.PlaceablePrefabs.Contains(_placeablePrefab.GetComponent<Placeable>()))
+            if (_bannerPrefab == null)
             {
-                GameConfigs.Assets.PlaceablePrefabs.Add(_placeablePrefab.GetComponent<Placeable>());
+                // A decoration with two directions and two states, which Q/E and R/F step through.
+                var rendered = ConfigUtil.Asset<Configuration.RenderedConfig>("BannerSkin");
+                rendered.AnimationCollection = ConfigUtil.Asset<Animations.AnimationCollection>("BannerAnimations");
+                foreach (var state in new[] { "Default", "Torn" })
+                {
+                    rendered.AddSprite(state, Assemblies.Common.Enums.Direction.DownRight, "Idle", Blank.Sprite);
+                    rendered.AddSprite(state, Assemblies.Common.Enums.Direction.Down, "Idle", Blank.Sprite);
+                }
+
+                _bannerPrefab = GameObject.CreatePrefab("Banner", banner =>
+                {
+                    banner.layer = 12;
+                    var renderer = banner.AddComponent<SpriteRenderer>();
+                    Entities.Components.Animated.AddTo(renderer, rendered);
+                    var collider = banner.AddComponent<BoxCollider2D>();
+                    collider.size = Vector2.one;
+                    SquareBase.AddTo(banner, collider, Mask.Forest, true);
+                    banner.AddComponent<Placeable>();
+                });
             }
+
+            foreach (var prefab in new[] { _placeablePrefab, _bannerPrefab })
+            {
+                if (!GameConfigs.Assets.PlaceablePrefabs.Contains(prefab.GetComponent<Placeable>()))
+                {
+                    GameConfigs.Assets.PlaceablePrefabs.Add(prefab.GetComponent<Placeable>());
+                }
+            }
+
+            if (_winter == null)
+            {
+                _winter = Winter();
+            }
+
+            if (!GameConfigs.Assets.EnvironmentConfigs.Contains(_winter))
+            {
+                GameConfigs.Assets.EnvironmentConfigs.Add(_winter);
+            }
+        }
+
+        /// <summary>A second environment, with a snow ground (the default) and ice the ground tool paints.</summary>
+        private static Configuration.Tiles.EnvironmentConfig Winter()
+        {
+            var config = ConfigUtil.Asset<Configuration.Tiles.EnvironmentConfig>("Winter");
+            config.Environment = Assemblies.Common.Enums.Environment.Winter;
+            config.TreeSprites = new List<Sprite> { Blank.Sprite };
+            config.Prefab = GameConfigs.Environment.Prefab;
+            config.Default = 0;
+            config.Tilesets = new List<Configuration.Tiles.EnvironmentTileset>();
+            foreach (var name in new[] { "Snow", "Ice" })
+            {
+                var tileset = ConfigUtil.Asset<Configuration.Tiles.TilesetConfig>(name);
+                tileset.Material = new Material(Shader.Find("Sprites/Default"));
+                tileset.BuildableOn = MutableContexts.BuildableOn.Land;
+                tileset.WalkableOn = MutableContexts.WalkableOn.Land;
+                tileset.MapEditorName = name;
+                tileset.Combinations = new List<Configuration.Tiles.Combination>();
+                for (var i = 0; i < 16; i++)
+                {
+                    tileset.Combinations.Add(new Configuration.Tiles.Combination { Sprites = new List<Sprite> { Blank.Sprite } });
+                }
+
+                config.Tilesets.Add(new Configuration.Tiles.EnvironmentTileset
+                {
+                    Index = config.Tilesets.Count, TilesetConfig = tileset, Color = new Color32(255, 255, 255, 255)
+                });
+            }
+
+            return config;
         }
 
         public static GameObject Placeable => _placeablePrefab;
@@ -133,7 +203,9 @@ namespace Host.Scenes
             camera.orthographic = true;
             camera.orthographicSize = 8;
             cameraObject.transform.position = new Vector3(20, 20, -10);
-            cameraObject.AddComponent<EditorCamera>().Set("_mainCam", camera);
+            // The share of a view's half-size kept inside the map at each side: below a quarter, so that even the
+            // widest view (zoom 4, 128 tiles) fits on the smallest map (32) and the clamp's bounds never cross.
+            cameraObject.AddComponent<EditorCamera>().Set("_mainCam", camera).Set("_allowOffboundsMapRatio", 0.25f);
             cameraObject.AddComponent<MapEditorEvents>();
 
             var minimapCamera = new GameObject("MinimapCamera").AddComponent<Camera>();
@@ -173,7 +245,7 @@ namespace Host.Scenes
             Button("Editors3Button", canvas, editor.OnShowEditors3, -880f, 340f);
 
             var set1 = new List<AMapEditorComponent> { GroundEditor(palette.transform), PlayerEditor(palette.transform), GeneralSettings(palette.transform) };
-            var set2 = new List<AMapEditorComponent> { BuildingEditor(palette.transform), UnitEditor(palette.transform), ObjectsEditor(palette.transform) };
+            var set2 = new List<AMapEditorComponent> { BuildingEditor(palette.transform), UnitEditor(palette.transform), ObjectsEditor(palette.transform), ItemEditor(palette.transform) };
             var set3 = new List<AMapEditorComponent> { WaypointEditor(palette.transform), CampEditor(palette.transform) };
             var empty = new List<AMapEditorComponent>();
             editor.Set("_editors1", set1).Set("_editors2", set2).Set("_editors3", set3).Set("_editors4", empty)
@@ -340,8 +412,25 @@ namespace Host.Scenes
         {
             var panel = Panel<ObjectsEditor>("ObjectsEditor", palette);
             ObjectsPanel(panel, "ObjectsCollapseButton");
-            panel.Set("_prefabs", new List<GameObject> { _placeablePrefab });
+            panel.Set("_prefabs", new List<GameObject> { _bannerPrefab, _placeablePrefab });
             return panel;
+        }
+
+        /// <summary>The ground items (the game's item configs); the unit handler lists them as drops.</summary>
+        private static ItemEditor ItemEditor(Transform palette)
+        {
+            var panel = Panel<ItemEditor>("ItemEditor", palette);
+            ObjectsPanel(panel, "ItemsCollapseButton");
+            panel.Set("_items", new List<Inventory.Configs.ItemConfig>(GameConfigs.Assets.ItemConfigs))
+                .Set("_shopConfig", ShopConfig());
+            return panel;
+        }
+
+        private static Configuration.Entities.ShopConfig ShopConfig()
+        {
+            var config = ConfigUtil.Asset<Configuration.Entities.ShopConfig>("ShopConfig");
+            config.Items = new List<Configuration.Entities.ShopItem>();
+            return config;
         }
 
         private static WaypointEditor WaypointEditor(Transform palette)
@@ -426,8 +515,11 @@ namespace Host.Scenes
             var saveMenu = save.AddComponent<SaveMapMenu>();
             var nameField = InputField("SaveNameInput", save.transform, 0f, -150f);
             nameField.onValueChanged.AddListener(_ => saveMenu.OnInput());
+            // The save button waits for a name (OnInput enables it once one is typed).
+            var saveButton = Button("SaveButton", save.transform, saveMenu.OnClickSave, -80f, -200f);
+            saveButton.interactable = false;
             saveMenu.Set("_nameInputField", nameField).Set("_savesTable", SavesTable(save.transform, "SaveMapsTable"))
-                .Set("_saveButton", Button("SaveButton", save.transform, saveMenu.OnClickSave, -80f, -200f));
+                .Set("_saveButton", saveButton);
             Button("SaveCloseButton", save.transform, saveMenu.OnClickClose, 80f, -200f);
 
             var load = Ui("LoadMapMenu", canvas, 0f, 0f, 400f, 500f);

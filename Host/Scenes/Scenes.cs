@@ -35,6 +35,7 @@ namespace Host.Scenes
             SceneManager.RegisterScene(BriefingMenuScene.Name, BriefingMenuScene.Build);
             SceneManager.RegisterScene(CreditsScene.Name, CreditsScene.Build);
             SceneManager.RegisterScene(Configs.GameConfigs.CampaignLevelName, CampaignLevelScene.Build);
+            SceneManager.RegisterScene(GsScene.Name, GsScene.Build);
         }
     }
 

@@ -79,7 +79,7 @@ namespace Host.Scenes
         private static GameObject TooltipValue(GameObject panel, string name)
         {
             var value = Ui(name, panel.transform);
-            Label("Text", value.transform);
+            value.AddComponent<Text>().raycastTarget = false;
             return value;
         }
     }

@@ -20,7 +20,8 @@ namespace Host.Scenes
     {
         static partial void MakeMenus(GameObject overlay, UI.UIOverlay component)
         {
-            var root = overlay.transform;
+            // The menus centred on the screen (the overlay's own rectangle sits at the screen's corner).
+            var root = Ui("Menus", overlay.transform, Screen.width / 2f, Screen.height / 2f, Screen.width, Screen.height).transform;
             component.Set("_inGameMenu", InGameMenu(root))
                 .Set("_confirmationPanel", ConfirmationPanel(root))
                 .Set("_skirmishOverMenu", SkirmishOverMenu(root))
@@ -29,7 +30,11 @@ namespace Host.Scenes
                 .Set("_settingsMenu", SettingsMenu(root))
                 .Set("_objectivesMenu", ObjectivesMenu(root));
             MakeResourceBar(component);
-            MakeConsole(root);
+            MakeClickMarker();
+            MakeBubbles(component);
+            // Cinematic mode is entered by enabling the component (Right Shift + H, when the build allows it).
+            overlay.AddComponent<UI.CinematicMode>().enabled = false;
+            MakeConsole(overlay.transform);
         }
 
         private static GameObject Menu(Transform parent, string name)
@@ -179,7 +184,9 @@ namespace Host.Scenes
 
         private static Slider Slider(string name, Transform parent, float y, float min, float max, UnityEngine.Events.UnityAction onChange)
         {
-            var slider = Ui(name, parent, 0f, y, 200f, 20f).AddComponent<Slider>();
+            var gameObject = Ui(name, parent, 0f, y, 200f, 20f);
+            gameObject.AddComponent<Image>();
+            var slider = gameObject.AddComponent<Slider>();
             slider.minValue = min;
             slider.maxValue = max;
             slider.onValueChanged.AddListener(_ => onChange());
@@ -205,6 +212,45 @@ namespace Host.Scenes
             // The close button's entry calls the overlay, as the menu has no handler of its own.
             Button("CloseButton", root.transform, () => UI.UIOverlay.Default.ToggleInGameMenu(), 0f, -200f);
             return menu;
+        }
+
+        /// <summary>The click marker's clip (the pool made in MakeServices): three blank frames of a fifth of a second.</summary>
+        private static void MakeClickMarker()
+        {
+            var clip = ConfigUtil.Asset<Animations.AnimationClip>("ClickMarker");
+            clip.Frames = new System.Collections.Generic.List<Animations.Frame>
+            {
+                new Animations.Frame(Blank.Sprite, 0.2f), new Animations.Frame(Blank.Sprite, 0.2f), new Animations.Frame(Blank.Sprite, 0.2f)
+            };
+            GameObject.Find("MarkerPool").GetComponent<MarkerPool>().Set("_animationClip", clip);
+        }
+
+        /// <summary>The bubbles shown over units in the top panel: a line of text (dialogue), an icon (a locked door).</summary>
+        private static void MakeBubbles(UI.UIOverlay component)
+        {
+            // The top panel covers the screen, its lower left corner at the screen's: the bubbles, anchored there, are
+            // placed at their screen point less the panel's lower offset.
+            var top = (RectTransform)((GameObject)ConfigUtil.Get(component, "_topPanelContainer")).transform;
+            top.sizeDelta = new Vector2(Screen.width, Screen.height);
+            top.anchoredPosition = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            component.Set("_unitBubblePrefab", GameObject.CreatePrefab("UnitTextBubble", prefab =>
+            {
+                var rect = prefab.AddComponent<RectTransform>();
+                rect.anchorMin = rect.anchorMax = Vector2.zero;
+                rect.sizeDelta = new Vector2(200f, 40f);
+                var bubble = prefab.AddComponent<UnitTextBubble>();
+                Set(bubble, "_text", Label("BubbleText", prefab.transform));
+                Set(bubble, "_rectTransform", rect);
+            }));
+            component.Set("_unitIconBubblePrefab", GameObject.CreatePrefab("UnitIconBubble", prefab =>
+            {
+                var rect = prefab.AddComponent<RectTransform>();
+                rect.anchorMin = rect.anchorMax = Vector2.zero;
+                rect.sizeDelta = new Vector2(40f, 40f);
+                var bubble = prefab.AddComponent<UnitIconBubble>();
+                Set(bubble, "_image", Image("BubbleIcon", prefab.transform, 0f, 0f, 40f, 40f));
+                Set(bubble, "_rectTransform", rect);
+            }));
         }
 
         private static void MakeResourceBar(UI.UIOverlay component)
@@ -236,6 +282,69 @@ namespace Host.Scenes
             Set(console, "_outputText", Label("ConsoleOutput", root.transform, "", 0f, 0f));
             Set(console, "_sceneDebugTransform", (RectTransform)debug.transform);
             Set(console, "_openY", 0f);
+            SpeedPresets(debug.transform, panel);
+            Set(console, "_botDebug", BotDebug(root.transform));
+        }
+
+        /// <summary>The debug panel's game-speed presets: x0.25, x1 (on), x1.5, x5, x10, one toggle group.</summary>
+        private static void SpeedPresets(Transform debug, SceneDebugPanel panel)
+        {
+            var group = Ui("SpeedPresets", debug, 0f, -40f, 300f, 20f).AddComponent<ToggleGroup>();
+            var names = new[] { "Speed025", "Speed1", "Speed15", "Speed5", "Speed10" };
+            for (var i = 0; i < names.Length; i++)
+            {
+                var toggle = Toggle(names[i] + "Toggle", group.transform, -120f + i * 60f);
+                toggle.isOn = i == 1;
+                toggle.group = group;
+                toggle.onValueChanged.AddListener(on =>
+                {
+                    if (on)
+                    {
+                        panel.OnSpeedToggleChange();
+                    }
+                });
+            }
+        }
+
+        /// <summary>The bot debug panel (closed): a choice of bot, its stats, its request queue and its agents' queues.</summary>
+        private static BotDebug BotDebug(Transform parent)
+        {
+            var root = Ui("BotDebug", parent, 0f, -300f, 600f, 300f);
+            var debug = root.AddComponent<BotDebug>();
+            var choices = Ui("BotChoices", root.transform, 0f, 130f, 400f, 20f);
+            var group = choices.AddComponent<ToggleGroup>();
+            for (var i = 0; i < 2; i++)
+            {
+                var choice = Toggle("BotChoice", choices.transform, -100f + i * 200f);
+                choice.group = group;
+                Label("Text", choice.transform, "", 60f);
+                choice.onValueChanged.AddListener(_ => debug.OnSelectedBotChanged());
+            }
+
+            var itemPrefab = GameObject.CreatePrefab("AgentQueueItem", prefab =>
+            {
+                prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(20f, 20f);
+                var item = prefab.AddComponent<AgentQueueItemDebug>();
+                Set(item, "_priorityLabel", Label("Priority", prefab.transform));
+                Set(item, "_image", prefab.AddComponent<Image>());
+            }).GetComponent<AgentQueueItemDebug>();
+            var agentPrefab = GameObject.CreatePrefab("BotAgent", prefab =>
+            {
+                prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(600f, 20f);
+                var agent = prefab.AddComponent<BotAgentDebug>();
+                Set(agent, "_titleLabel", Label("AgentTitle", prefab.transform, "", -200f));
+                Set(agent, "_queueContainer", Ui("AgentQueue", prefab.transform, 100f, 0f, 400f, 20f));
+                Set(agent, "_queueContainerItemPrefab", itemPrefab);
+            }).GetComponent<BotAgentDebug>();
+            Set(debug, "_botChoicesContainer", choices);
+            Set(debug, "_botStats", Label("BotStats", root.transform, "", 0f, 100f));
+            Set(debug, "_queueContainer", Ui("BotQueue", root.transform, 0f, 70f, 600f, 20f));
+            Set(debug, "_queueContainerItemPrefab", itemPrefab);
+            Set(debug, "_agentsContainer", Ui("BotAgents", root.transform, 0f, -50f, 600f, 200f));
+            Set(debug, "_agentDebugPrefab", agentPrefab);
+            Set(debug, "_requestSprites", new System.Collections.Generic.List<Sprite>());
+            root.SetActive(false);
+            return debug;
         }
     }
 }

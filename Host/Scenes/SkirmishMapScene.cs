@@ -173,6 +173,7 @@ namespace Host.Scenes
                 player.ColorConfig = GameConfigs.Colors;
                 playerObject.AddComponent<Bot>().enabled = false;
                 playerObject.GetComponent<SkirmishAgent>().enabled = false;
+                playerObject.AddComponent<Level.Notifications.NotificationManager>();
                 playerObject.AddComponent<SkirmishTactician>().enabled = false;
             }
         }
@@ -232,11 +233,20 @@ namespace Host.Scenes
                 .Set("_gameOverMenu", Panel<UI.InGame.GameOverMenu>(go, "GameOverMenu", false));
             MakeMenus(go, overlay);
             MakeCommandCard(go, overlay);
+            MakeMiddlePanel(go, overlay);
+            MakeMinimap(go);
+            MakeHeroes(go, overlay);
             return overlay;
         }
 
         // Parts of the scene kept in files of their own.
         static partial void MakeCommandCard(GameObject overlay, UI.UIOverlay component);
+
+        static partial void MakeMiddlePanel(GameObject overlay, UI.UIOverlay component);
+
+        static partial void MakeMinimap(GameObject overlay);
+
+        static partial void MakeHeroes(GameObject overlay, UI.UIOverlay component);
 
         static partial void MakeMenus(GameObject overlay, UI.UIOverlay component);
 
@@ -291,7 +301,14 @@ namespace Host.Scenes
                 prefab.AddComponent<Flag>().Set("_clothSpriteRenderer", cloth).Set("_iconSpriteRenderer", icon)
                     .Set("_minimapIconSpriteRenderer", minimapIcon);
             });
-            pools.AddComponent<FlagPool>().Set("_flagPrefab", flag.GetComponent<Flag>());
+            // One flag look for each order type (the rally point's Move flag among them).
+            var flagDefinitions = new List<FlagDefinition>();
+            foreach (FlagType type in System.Enum.GetValues(typeof(FlagType)))
+            {
+                flagDefinitions.Add(new FlagDefinition().Set("_type", type).Set("_icon", Blank.Sprite).Set("_minimapIcon", Blank.Sprite));
+            }
+
+            pools.AddComponent<FlagPool>().Set("_flagPrefab", flag.GetComponent<Flag>()).Set("_flagDefinitions", flagDefinitions);
         }
 
         private static void MakeResources(Map map)

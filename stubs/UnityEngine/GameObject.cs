@@ -283,13 +283,14 @@ namespace UnityEngine
 
         public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
 
+        // The object it is called on is always searched; its children only when active (or includeInactive).
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) return null;
             var own = GetComponent(type);
             if (own != null) return own;
             foreach (var child in _transform.ChildList)
             {
+                if (!includeInactive && !child.gameObject.activeInHierarchy) continue;
                 var found = child.gameObject.GetComponentInChildren(type, includeInactive);
                 if (found != null) return found;
             }

@@ -306,6 +306,12 @@ namespace UnityEngine
                 TimedDestroys.RemoveAt(i--);
             }
 
+            FlushDestroys();
+        }
+
+        /// <summary>Destroys what Destroy queued. A scene load runs it first: the engine loads a scene at a frame boundary, after the destroys of the frame that asked for it.</summary>
+        internal static void FlushDestroys()
+        {
             // Destroying may queue more (OnDestroy calling Destroy): run until the queue is empty.
             while (DestroyQueue.Count > 0)
             {

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Services;
 using UnityEngine;
 using Xunit;
 
@@ -19,13 +21,25 @@ namespace Tests.Game
             Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rts-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path);
             Application.SetPersistentDataPath(Path);
+            ForgetSettingsAndSaves();
         }
 
         public string Path { get; }
 
         public void Dispose()
         {
+            ForgetSettingsAndSaves();
             Directory.Delete(Path, true);
+        }
+
+        /// <summary>
+        /// The settings and the saves index are read once a process, from the data folder of the time:
+        /// a test with a folder of its own starts them afresh, as a new start of the game would.
+        /// </summary>
+        public static void ForgetSettingsAndSaves()
+        {
+            typeof(SettingsManager).GetField("_defaultSettingsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(GameSaveManager).GetField("_default", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
     }
 }

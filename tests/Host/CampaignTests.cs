@@ -166,8 +166,8 @@ namespace Tests.Host
                     Assert.Same(game.Human, victory.Winner);
                     Assert.False(victory.IsSkirmish);
                     var profile = CampaignSave.LoadCurrent();
-                    Assert.Equal(2, profile.CampaignProgress);
-                    Assert.Equal(2, profile.LastPlayedLevel);
+                    Assert.Equal(3, profile.CampaignProgress);
+                    Assert.Equal(3, profile.LastPlayedLevel);
                     Assert.True(UnityEngine.Object.FindObjectsOfType<GameOverMenu>(true).Single().gameObject.activeSelf);
                 }
 
@@ -183,7 +183,7 @@ namespace Tests.Host
                     Assert.True(CampaignGame.Find<EntitySurvivalObjective>("KeepCaptain").IsFailed());
                     var profile = CampaignSave.LoadCurrent();
                     Assert.Equal(0, profile.CampaignProgress);
-                    Assert.Equal(1, profile.LastPlayedLevel);
+                    Assert.Equal(2, profile.LastPlayedLevel);
                 }
             }
             finally

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AI.Behaviors.Attack;
 using Entities;
+using Entities.Components;
 using Entities.Components.Bars;
 using Host.Configs;
 using Services;
@@ -11,7 +12,7 @@ using static Tests.Host.UnitCommandTests;
 
 namespace Tests.Host
 {
-    /// <summary>Attacks: an ordered attack, idle aggression, and the damage rules (jobs 46, 48, 3's difficulty).</summary>
+    /// <summary>Attacks: an ordered attack, idle aggression, attack-move, guard, and the damage rules (jobs 46, 47, 48, 49, 3's difficulty).</summary>
     [Collection("Engine")]
     public class CombatTests
     {
@@ -82,6 +83,102 @@ namespace Tests.Host
                 Assert.All(taken, hit => Assert.Contains(hit, playerHits));
                 Assert.All(dealt, hit => Assert.Contains(hit, new[] { 3, 4, 5, 6 }));
             }
+        }
+
+        [Fact]
+        public void AttackMoveBreaksOffToKillAnEnemyOnTheWayThenWalksOn()
+        {
+            // The enemy is a creep standing by the way, out of sight of the start.
+            using (var game = new SkirmishGame())
+            {
+                var soldier = Place(game, Races.Soldier, game.Human, new Vector2(16, 26));
+                var creep = Place(game, Races.Soldier, Creeps(), new Vector2(26, 29));
+                creep.GetComponent<Attacker>().Hold = true;
+                creep.GetComponent<Healthy>().ChangeHitpoints(20, true);
+                var destination = new Vector2(36, 26);
+                LookAt(game, new Vector2(26, 26));
+                game.Frames(30);
+
+                Select(game, soldier);
+                Assert.Equal("AttackMove", CommandCardTests.CardButton(AttackMoveSlot).GetAction().Ability.Identifier);
+                game.Play(CommandCardTests.Cell(AttackMoveSlot), "click world " + Fmt(destination));
+                game.Frames(2);
+                Assert.IsType<AttackMoveBehavior>(Task(soldier));
+
+                var closest = float.MaxValue;
+                for (var i = 0; i < 1500 && (creep.IsAlive || Task(soldier) != null); i++)
+                {
+                    game.Frames(1);
+                    if (creep.IsAlive)
+                    {
+                        closest = Mathf.Min(closest, Vector2.Distance(soldier.transform.position, creep.transform.position));
+                    }
+                }
+
+                Assert.False(creep.IsAlive, $"the creep lived; the soldier came within {closest}\n{game.Log}");
+                Assert.True(Vector2.Distance(soldier.transform.position, destination) < 1.5f, "the soldier stopped at " + soldier.transform.position);
+                Assert.Null(Task(soldier));
+            }
+        }
+
+        [Fact]
+        public void GuardPatrolsBetweenItsPostAndThePointAndShiftAddsAPoint()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var post = new Vector2(16, 26);
+                var point = new Vector2(24, 26);
+                var soldier = Place(game, Races.Soldier, game.Human, post);
+                LookAt(game, new Vector2(20, 29));
+                game.Frames(30);
+
+                Select(game, soldier);
+                game.Play(CommandCardTests.Cell(GuardSlot), "click world " + Fmt(point));
+                game.Frames(2);
+                var guard = Assert.IsType<GuardBehavior>(Task(soldier));
+
+                // There and back, and there again.
+                foreach (var stop in new[] { point, post, point })
+                {
+                    Assert.True(WaitNear(game, soldier, stop, 900), $"no patrol to {stop}: at {soldier.transform.position}");
+                }
+
+                // Shift with the Guard order adds a third point to the running patrol.
+                var third = new Vector2(24, 32);
+                game.Play("key down LeftShift", CommandCardTests.Cell(GuardSlot), "click world " + Fmt(third), "key up LeftShift");
+                game.Frames(2);
+                Assert.Same(guard, Task(soldier));
+                Assert.Equal(3, guard.GuardPositions.Count);
+                Assert.True(WaitNear(game, soldier, third, 1800), $"no patrol to {third}: at {soldier.transform.position}");
+
+                // A new Guard order without Shift replaces the patrol.
+                var other = new Vector2(16, 32);
+                game.Play(CommandCardTests.Cell(GuardSlot), "click world " + Fmt(other));
+                Assert.True(WaitNear(game, soldier, other, 900), $"no patrol to {other}: at {soldier.transform.position}");
+                Assert.IsType<GuardBehavior>(Task(soldier));
+                Assert.Equal(2, guard.GuardPositions.Count);
+                Assert.True(Vector2.Distance(other, guard.GuardPositions[1]) < 0.1f, "guarding " + guard.GuardPositions[1]);
+            }
+        }
+
+        private const int AttackMoveSlot = 3;
+        private const int GuardSlot = 4;
+
+        internal static global::Player Creeps() => Object.FindObjectsOfType<global::Player>().Single(p => p.PlayerName == "Creeps");
+
+        private static bool WaitNear(SkirmishGame game, Entity unit, Vector2 point, int frames)
+        {
+            for (var i = 0; i < frames; i += 5)
+            {
+                if (Vector2.Distance(unit.transform.position, point) < 1f)
+                {
+                    return true;
+                }
+
+                game.Frames(5);
+            }
+
+            return false;
         }
 
         private static void Track(Entity unit, ref int hp, List<int> hits)

@@ -178,6 +178,33 @@ namespace Tests.Host
             }
         }
 
+        [Fact]
+        public void EscapeOnTheScaffoldCancelsItRefundsAndSelectsTheWorker()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var player = game.Human;
+                var worker = SelectWorker(game);
+                game.Play("key B", Cell(FarmSlot), "mouse world " + Fmt(FarmSite), "click world " + Fmt(FarmSite));
+                var construction = WaitFor(game, 600, () => Object.FindObjectOfType<BuildingConstruction>());
+                Assert.True(construction != null, game.Log.ToString());
+                Assert.Equal(500 - 80, player.GetResourceStat(EResourceType.Gold));
+                // The worker is inside, but its selector stays where it stood: the click takes the scaffold's far side.
+                Vector2 site = construction.transform.position;
+                Vector2 away = site + ((site - (Vector2)worker.transform.position).normalized * 0.8f);
+                game.Play("click world " + Fmt(away));
+                Assert.Contains(construction.GetComponent<Selectable>(), SelectionManager.Default.CurrentSelection.GetSelected());
+                game.Play("key Escape");
+                game.Frames(5);
+                Assert.True(construction == null);
+                Assert.Equal(500, player.GetResourceStat(EResourceType.Gold));
+                Assert.Equal(250, player.GetResourceStat(EResourceType.Wood));
+                Assert.Equal(new[] { worker.GetComponent<Selectable>() }, SelectionManager.Default.CurrentSelection.GetSelected());
+                Assert.Null(game.Owned(player).FirstOrDefault(e => e.ID == "Farm"));
+                Assert.True(worker.gameObject.activeInHierarchy);
+            }
+        }
+
         private static bool NotClickable(int slot) => ((UnityEngine.UI.Image)ConfigUtil.Get(CardButton(slot), "_notClickableImage")).enabled;
 
         internal static Entity SelectWorker(SkirmishGame game)

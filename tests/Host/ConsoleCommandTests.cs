@@ -4,6 +4,7 @@ using Entities;
 using Entities.Components;
 using Entities.Components.Bars;
 using Host.Configs;
+using Services.Debug;
 using Supplies;
 using UnityEngine;
 using Xunit;
@@ -88,6 +89,156 @@ namespace Tests.Host
                 }
                 finally
                 {
+                    GameConfigs.Build.SetConsoleEnabled(false);
+                }
+            }
+        }
+
+        [Fact]
+        public void IddqdMakesTheActivePlayersUnitsGodlike()
+        {
+            using (var game = new SkirmishGame())
+            {
+                GameConfigs.Build.SetConsoleEnabled(true);
+                try
+                {
+                    var workers = game.Owned(game.Human).Where(e => e.GetComponent<Worker>() != null).ToList();
+                    Assert.Equal("done\n", Console(game, "iddqd"));
+                    var identifier = typeof(global::Console.ConsoleGodlikeModifier).FullName;
+                    Assert.All(workers, w => Assert.True(w.GetComponent<Modifiable>().HasModifier(identifier)));
+                    game.Frames(60);
+                    Assert.All(workers, w => Assert.True(w.GetComponent<Modifiable>().HasModifier(identifier)));
+                    var enemy = Object.FindObjectsOfType<Worker>().First(w => w.GetComponent<Loyal>().Player != game.Human);
+                    Assert.False(enemy.GetComponent<Modifiable>().HasModifier(identifier));
+                }
+                finally
+                {
+                    GameConfigs.Build.SetConsoleEnabled(false);
+                }
+            }
+        }
+
+        [Fact]
+        public void AnimationCommandsSetTheSelectedUnitsStateAndTriggerFrames()
+        {
+            using (var game = new SkirmishGame())
+            {
+                GameConfigs.Build.SetConsoleEnabled(true);
+                var worker = game.Owned(game.Human).First(e => e.GetComponent<Worker>() != null);
+                var animated = worker.GetComponent<Animated>();
+                var chop = animated.GetClip("Chop");
+                var perform = chop.Triggers.Single(t => t.Name == "Perform");
+                var frame = perform.Index;
+                try
+                {
+                    Select(game, worker);
+                    Console(game, "animate Walk");
+                    Assert.Equal("Walk", animated.GetState());
+
+                    // ma: the clip's trigger moves to the given frame.
+                    Console(game, "ma Chop Perform 0");
+                    Assert.Equal(0, perform.Index);
+                    // An odd name/frame list is refused.
+                    Console(game, "ma Chop Perform");
+                    Assert.Equal(0, perform.Index);
+                }
+                finally
+                {
+                    perform.Index = frame;
+                    GameConfigs.Build.SetConsoleEnabled(false);
+                }
+            }
+        }
+
+        [Fact]
+        public void XpRaisesTheSelectedHerosExperience()
+        {
+            using (var game = new SkirmishGame())
+            {
+                GameConfigs.Build.SetConsoleEnabled(true);
+                try
+                {
+                    var hero = Races.Hero.Create(game.Human);
+                    Maps.Map.Default.Place(hero, new Vector2(16, 20), true);
+                    game.Frames(2);
+                    Select(game, hero);
+                    var experienced = hero.GetComponent<Experienced>();
+                    var level = experienced.CurrentLevel;
+                    Console(game, "xp " + experienced.NextLevelExperiencePoints);
+                    Assert.Equal(level + 1, experienced.CurrentLevel);
+                }
+                finally
+                {
+                    GameConfigs.Build.SetConsoleEnabled(false);
+                }
+            }
+        }
+
+        [Fact]
+        public void AttackSendsTheNamedBotAtTheNamedPlayer()
+        {
+            using (var game = new SkirmishGame())
+            {
+                GameConfigs.Build.SetConsoleEnabled(true);
+                try
+                {
+                    var bot = Object.FindObjectsOfType<AI.Bot.Bot>().Single(b => b.enabled);
+                    Console(game, "attack " + bot.gameObject.name + " " + game.Human.gameObject.name);
+                    game.Frames(2);
+                    var attack = bot.GetRequests<AI.Bot.Packets.Requests.Army.AttackRequest>().Cast<AI.Bot.Packets.Requests.Army.AttackRequest>().Single();
+                    Assert.Same(game.Human, attack.AttackPlayer);
+                }
+                finally
+                {
+                    GameConfigs.Build.SetConsoleEnabled(false);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheDebugPanelTogglesOverlaysAndSetsTheGameSpeed()
+        {
+            using (var game = new SkirmishGame())
+            {
+                GameConfigs.Build.SetConsoleEnabled(true);
+                try
+                {
+                    // dbg slides the debug buttons in and out.
+                    var panel = (RectTransform)global::Host.Commands.FindUi("SceneDebugPanel").transform;
+                    var closed = panel.anchoredPosition.y;
+                    Console(game, "dbg");
+                    Assert.Equal(-10f, panel.anchoredPosition.y);
+                    Console(game, "dbg");
+                    Assert.Equal(closed, panel.anchoredPosition.y);
+
+                    // bot opens the bot debug panel on the first bot, with its stats.
+                    Console(game, "bot");
+                    Assert.Equal("Bot On", Text("BotButton/Text"));
+                    Assert.True(Active("BotDebug"));
+                    game.Frames(30);
+                    Assert.StartsWith("Gold:", Text("BotStats"));
+                    game.Play("ui BotButton");
+                    Assert.False(Active("BotDebug"));
+
+                    // Entity debugging puts an overlay on every unit.
+                    game.Play("ui EntityButton");
+                    Assert.Equal("Ent. On", Text("EntityButton/Text"));
+                    var worker = game.Owned(game.Human).First(e => e.GetComponent<Worker>() != null);
+                    Assert.True(worker.GetComponent<UnitDebug>().enabled);
+                    game.Play("ui EntityButton");
+                    Assert.False(worker.GetComponent<UnitDebug>().enabled);
+
+                    // Speed presets scale time and the physics step.
+                    game.Play("ui Speed5Toggle");
+                    Assert.Equal(5f, Time.timeScale);
+                    Assert.Equal(0.1f, Time.fixedDeltaTime, 3);
+                    game.Play("ui Speed1Toggle");
+                    Assert.Equal(1f, Time.timeScale);
+                    Assert.Equal(0.02f, Time.fixedDeltaTime, 3);
+                }
+                finally
+                {
+                    Time.fixedDeltaTime = 0.02f;
                     GameConfigs.Build.SetConsoleEnabled(false);
                 }
             }

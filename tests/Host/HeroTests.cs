@@ -1,10 +1,12 @@
 using System.Linq;
+using Control;
 using Entities;
 using Entities.Components;
 using Entities.Components.Bars;
 using Host.Configs;
 using Maps;
 using Services;
+using UI.BottomPanel.HeroesPanel;
 using UnityEngine;
 using Xunit;
 
@@ -68,6 +70,216 @@ namespace Tests.Host
                 }
             }
         }
+
+        /// <summary>Job 40: the heroes panel shows the player's hero; F1 and a click on its cell select it, again centres on it.</summary>
+        [Fact]
+        public void HeroesPanelSelectsTheHeroAndThenCentresOnIt()
+        {
+            using (var game = new SkirmishGame())
+            {
+                // No hero yet: every cell is hidden and F1 changes nothing.
+                game.Frames(2);
+                Assert.Null(global::Host.Commands.FindUi("HeroCell"));
+                var worker = CommandCardTests.SelectWorker(game);
+                game.Play("key F1");
+                Assert.Equal(new[] { worker.GetComponent<Selectable>() }, SelectionManager.Default.CurrentSelection.GetSelected());
+
+                var hero = Spawn(game.Human, new Vector2(20, 18));
+                game.Frames(2);
+                var cell = global::Host.Commands.FindUi("HeroCell").GetComponent<HeroesPanelCell>();
+                Assert.True(cell.HasHero);
+                Assert.Null(global::Host.Commands.FindUi("HeroCell#2"));
+                // The unspent skill point shows, in orange.
+                Assert.Equal("<color=orange>1</color>", cell.GetComponentInChildren<UnityEngine.UI.Text>().text);
+
+                game.Play("key F1");
+                Assert.Equal(new[] { hero.GetComponent<Selectable>() }, SelectionManager.Default.CurrentSelection.GetSelected());
+                // F2 has no hero: the selection stays.
+                game.Play("key F2");
+                Assert.Equal(new[] { hero.GetComponent<Selectable>() }, SelectionManager.Default.CurrentSelection.GetSelected());
+                // The hero alone selected: F1 again centres the camera on it.
+                Assert.NotEqual((Vector2)hero.transform.position, (Vector2)Camera.main.transform.position);
+                game.Play("key F1");
+                game.Frames(1);
+                Assert.Equal((Vector2)hero.transform.position, (Vector2)Camera.main.transform.position);
+
+                // A click on the cell selects the hero as F1 does.
+                CommandCardTests.SelectWorker(game);
+                game.Play("ui HeroCell");
+                Assert.Equal(new[] { hero.GetComponent<Selectable>() }, SelectionManager.Default.CurrentSelection.GetSelected());
+            }
+        }
+
+        /// <summary>
+        /// Job 81: a hero learns its spell from the skill page (opened while it has skill points), paying a point; a
+        /// spell level n needs hero level 2n-1, and a fully learned spell leaves the page.
+        /// </summary>
+        [Fact]
+        public void LearningASkillSpendsAPointAndFollowsTheHeroLevel()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var hero = Spawn(game.Human, new Vector2(20, 18));
+                game.Frames(2);
+                var heroic = hero.GetComponent<Heroic>();
+                var armor = hero.Armor.GetModifiedValue();
+                game.Play("key F1");
+                Assert.Equal(1, heroic.SkillPoints);
+                // The spell is hidden until learned; the Learn Skills switch shows while a point is left.
+                Assert.Null(CommandCardTests.CardAbility(SpellSlot));
+                Assert.Equal("LearnSkills", CommandCardTests.CardAbility(LearnSkillsSlot));
+
+                game.Play(CommandCardTests.Cell(LearnSkillsSlot));
+                Assert.Equal(LevelUp, CommandCardTests.CardAbility(LearnSlot));
+                Assert.Null(CommandCardTests.CardAbility(LearnSkillsSlot));
+                game.Play(CommandCardTests.Cell(LearnSlot));
+
+                var spell = hero.GetComponent<Heroic>().AbilityMeta.Single(m => m.GetAbility().Identifier == "Toughness");
+                Assert.Equal(1, spell.Level);
+                Assert.Equal(0, heroic.SkillPoints);
+                Assert.Equal(armor + 2, hero.Armor.GetModifiedValue());
+                // Back on the main page: the spell shows, the switch is gone with the last point.
+                Assert.Equal("Toughness", CommandCardTests.CardAbility(SpellSlot));
+                Assert.Null(CommandCardTests.CardAbility(LearnSkillsSlot));
+
+                // Level 2: a point, but the spell's second level needs hero level 3.
+                var experienced = hero.GetComponent<Experienced>();
+                experienced.AddExperiencePoints(1300 - experienced.ExperiencePoints);
+                game.Frames(1);
+                Assert.Equal(2, experienced.CurrentLevel);
+                game.Play(CommandCardTests.Cell(LearnSkillsSlot));
+                Assert.Equal(LevelUp, CommandCardTests.CardAbility(LearnSlot));
+                Assert.False(CommandCardTests.CardButton(LearnSlot).GetAction().CanUse);
+                game.Play("key Escape");
+
+                experienced.AddExperiencePoints(2000 - experienced.ExperiencePoints);
+                game.Frames(1);
+                Assert.Equal(3, experienced.CurrentLevel);
+                Assert.Equal(2, heroic.SkillPoints);
+                game.Play(CommandCardTests.Cell(LearnSkillsSlot));
+                Assert.True(CommandCardTests.CardButton(LearnSlot).GetAction().CanUse);
+                game.Play(CommandCardTests.Cell(LearnSlot));
+                Assert.Equal(2, spell.Level);
+                Assert.Equal(1, heroic.SkillPoints);
+                Assert.Equal(armor + 4, hero.Armor.GetModifiedValue());
+
+                // Both levels learned: the page no longer offers the spell.
+                game.Play(CommandCardTests.Cell(LearnSkillsSlot));
+                Assert.Null(CommandCardTests.CardAbility(LearnSlot));
+            }
+        }
+
+        /// <summary>
+        /// Job 82: a veteran unit earns ranks from kills (one jump can pass two), each of the first two granting its
+        /// bonus on the card, with the rank's badge; rank 3 is the last.
+        /// </summary>
+        [Fact]
+        public void KillsPromoteAVeteranRankByRank()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var enemy = PlayerManager.Default.GetAllPlayers().Single(p => p != game.Human && p.PlayerName == "Player1");
+                var knight = Races.Veteran.Create(game.Human);
+                Map.Default.Place(knight, new Vector2(20, 18), true);
+                game.Frames(2);
+                var experienced = knight.GetComponent<Experienced>();
+                var badge = knight.transform.Find("Veteran").GetComponent<SpriteRenderer>();
+                var armor = knight.Armor.GetModifiedValue();
+                Assert.Equal(0, experienced.CurrentLevel);
+                Assert.Null(badge.sprite);
+
+                // A level-1 hero is worth 300: the knight alone takes it all, past rank 1 (100) to rank 2 (300).
+                var victim = Weakened(Spawn(enemy, new Vector2(21, 18)));
+                game.Frames(150);
+                Assert.False(victim.IsAlive, "the knight did not kill its foe\n" + game.Log);
+                Assert.Equal(2, experienced.CurrentLevel);
+                Assert.Equal("Rank2", badge.sprite.name);
+                Assert.Equal(armor + 2, knight.Armor.GetModifiedValue());
+                game.Play("click world " + CommandCardTests.Fmt(knight.transform.position));
+                Assert.Equal("Hardened", CommandCardTests.CardAbility(Entities.Components.Veteran.StartingPosition + 1));
+                Assert.Equal("Seasoned", CommandCardTests.CardAbility(Entities.Components.Veteran.StartingPosition + 2));
+
+                // Rank 3 (600) is the last: its points stay there, and it has no bonus of its own.
+                victim = Weakened(Spawn(enemy, new Vector2(21, 17)));
+                game.Frames(150);
+                Assert.False(victim.IsAlive);
+                Assert.Equal(3, experienced.CurrentLevel);
+                Assert.Equal(600, experienced.ExperiencePoints);
+                Assert.Equal("Rank3", badge.sprite.name);
+                Assert.Equal(armor + 2, knight.Armor.GetModifiedValue());
+            }
+        }
+
+        /// <summary>
+        /// Job 80: a selected own hero with attribute points spends them from the detail panel; a point on an attribute
+        /// the hero lacks is not spent; with none left, or for another player's hero, the buttons are gone.
+        /// </summary>
+        [Fact]
+        public void AttributePointsAreSpentFromTheDetailPanel()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var hero = Spawn(game.Human, new Vector2(20, 18));
+                game.Frames(2);
+                var heroic = hero.GetComponent<Heroic>();
+                var experienced = hero.GetComponent<Experienced>();
+                experienced.AddExperiencePoints(1300 - experienced.ExperiencePoints);
+                var points = heroic.AttributePoints;
+                Assert.True(points >= 5);
+                game.Play("key F1");
+                game.Frames(1);
+                Assert.Equal(points.ToString(), Text("AvailablePoints"));
+                Assert.Null(global::Host.Commands.FindUi("RageRow"));
+
+                var healthy = hero.GetComponent<Healthy>();
+                var maxHitpoints = healthy.MaxHitpoints;
+                var constitution = heroic.Constitution.GetModifiedValue();
+                game.Play("ui AddConstitutionButton");
+                // The panel reads the hero three times a second.
+                game.Frames(25);
+                Assert.Equal(constitution + 1, heroic.Constitution.GetModifiedValue());
+                Assert.Equal(maxHitpoints + 25, healthy.MaxHitpoints);
+                Assert.Equal(points - 1, heroic.AttributePoints);
+                Assert.Equal((points - 1).ToString(), Text("AvailablePoints"));
+                Assert.StartsWith((constitution + 1).ToString(), Text("Constitution"));
+
+                // Rage is not one of this hero's attributes: its button spends nothing.
+                game.Play("ui AddRageButton");
+                Assert.Equal(points - 1, heroic.AttributePoints);
+
+                for (var i = 1; i < points; i++)
+                {
+                    game.Play("ui AddDexterityButton");
+                }
+
+                game.Frames(25);
+                Assert.Equal(0, heroic.AttributePoints);
+                Assert.Null(global::Host.Commands.FindUi("AddDexterityButton"));
+
+                // Another player's hero shows its attributes but offers no buttons.
+                var enemy = PlayerManager.Default.GetAllPlayers().Single(p => p != game.Human && p.PlayerName == "Player1");
+                // In the hero's sight (both holding, so they do not fight).
+                hero.GetComponent<Attacker>().Hold = true;
+                var foe = Spawn(enemy, new Vector2(23, 18));
+                foe.GetComponent<Attacker>().Hold = true;
+                var foeExperienced = foe.GetComponent<Experienced>();
+                game.Frames(2);
+                foeExperienced.AddExperiencePoints(1300 - foeExperienced.ExperiencePoints);
+                game.Play("click world " + CommandCardTests.Fmt(foe.transform.position));
+                game.Frames(1);
+                Assert.Equal(new[] { foe.GetComponent<Selectable>() }, SelectionManager.Default.CurrentSelection.GetSelected());
+                Assert.True(foe.GetComponent<Heroic>().AttributePoints > 0);
+                Assert.NotNull(global::Host.Commands.FindUi("Constitution"));
+                Assert.Null(global::Host.Commands.FindUi("AddConstitutionButton"));
+            }
+        }
+
+        private static string Text(string name) => global::Host.Commands.FindUi(name).GetComponent<UnityEngine.UI.Text>().text;
+
+        private const int LearnSlot = 0;
+        private const int LearnSkillsSlot = 7;
+        private const int SpellSlot = 8;
+        private const string LevelUp = "Abilities.LevelUpAbility";
 
         private static Entity Weakened(Entity entity)
         {

@@ -469,6 +469,49 @@ namespace Tests.Host
             }
         }
 
+        // Job 11, a campaign save: Load goes through the briefing, which enters the saved level at once
+        // (no Play click), and the level starts from the save (the player's gold, a wounded unit).
+        [Fact]
+        public void LoadScreenEntersASavedMissionThroughTheBriefing()
+        {
+            using (var run = new MenuRun(prepare: _ => Profile("Ann", 2)))
+            {
+                run.Play("ui CampaignButton", "ui PlayButton#3");
+                run.WaitForScene(BriefingMenuScene.Name);
+                for (var i = 0; i < 60 && !run.Ui("PlayButton").GetComponent<Button>().IsInteractable(); i++) run.Frames(1);
+                run.Play("ui PlayButton");
+                run.WaitForScene(GameConfigs.CampaignLevelName);
+                run.Frames(5);
+                Player().AddResource(Supplies.EResourceType.Gold, 700, out _);
+                Captain().ChangeHp(-7);
+                var hp = Captain().GetComponent<Entities.Components.Bars.Healthy>().CurrentHitpoints;
+                var captainLabel = Captain().Name;
+                GameSaveManager.Default.SaveGame("Mission", CampaignSave.LoadCurrent().Identifier);
+                SceneManager.LoadScene(SceneRegistry.MainMenu);
+                run.WaitForScene(SceneRegistry.MainMenu);
+                run.Loaded.Clear();
+
+                run.Play("ui LoadButton");
+                Assert.Equal(new[] { "Mission" }, SaveNames());
+                run.Play("ui SavedGameCell#1", "ui LoadGameButton");
+                Assert.False(run.Ui("LoadGameButton").GetComponent<Button>().IsInteractable());
+                run.WaitForScene(GameConfigs.CampaignLevelName, 120);
+                Assert.Equal(2, MenuContext.Default.CampaignLevelIndex);
+                Assert.Equal(new[] { BriefingMenuScene.Name, GameConfigs.CampaignLevelName }, run.Loaded);
+                run.Frames(5);
+                Assert.Equal(1200, Player().GetResourceStat(Supplies.EResourceType.Gold));
+                // Restored units are named by their product: the wounded captain is the one swordsman short of full health.
+                var swordsmen = UnityEngine.Object.FindObjectsOfType<Entities.Entity>().Where(e => e.name == captainLabel)
+                    .Select(e => e.GetComponent<Entities.Components.Bars.Healthy>().CurrentHitpoints).ToList();
+                Assert.Equal(5, swordsmen.Count);
+                Assert.Single(swordsmen, h => h == hp);
+            }
+        }
+
+        private static global::Player Player() => Services.PlayerManager.Default.GetPlayerByName("Player");
+
+        private static Entities.Entity Captain() => UnityEngine.Object.FindObjectsOfType<Entities.Entity>().Single(e => e.name == "Captain");
+
         private static List<string> SaveNames() =>
             UnityEngine.Object.FindObjectsOfType<UI.InGame.Tables.SavedGameCell>()
                 .Where(c => c.gameObject.activeInHierarchy)

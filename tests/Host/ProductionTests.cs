@@ -1,6 +1,13 @@
+using System.Collections.Generic;
 using System.Linq;
+using Assemblies.Common.Enums;
+using Abilities;
 using Control;
+using Entities;
 using Entities.Components;
+using Entities.Components.Control;
+using Host.Configs;
+using Maps;
 using Services;
 using Supplies;
 using UnityEngine;
@@ -14,6 +21,8 @@ namespace Tests.Host
     public class ProductionTests
     {
         private const int ProduceSlot = 0;
+        private const int RallySlot = 8;
+        private static readonly Vector2 GoldMine = new Vector2(12, 4);
         private static readonly Vector2 TownHall = new Vector2(12, 12);
 
         [Fact]
@@ -55,6 +64,118 @@ namespace Tests.Host
                 {
                     NotificationCenter.Default.RemoveObserver(onCreated, "UnitProduct.UnitCreatedNotification");
                 }
+            }
+        }
+            [Fact]
+        public void NewPeasantsWalkToTheRallyPointSetByHotkeyOrButton()
+        {
+            Races.Build();
+            var buildTime = Races.Worker.BuildTime;
+            Races.Worker.BuildTime = 1;
+            try
+            {
+                using (var game = new SkirmishGame())
+                {
+                    var player = game.Human;
+                    game.Play("click world " + CommandCardTests.Fmt(TownHall));
+                    Assert.Equal("Abilities.SetRallyPointAbility", CommandCardTests.CardAbility(RallySlot));
+
+                    // The hotkey arms it, a click on open ground sets it and shows its flag; the next peasant walks there.
+                    var rally = new Vector2(20, 17);
+                    game.Play("key Y");
+                    Assert.Equal("Abilities.SetRallyPointAbility", AbilityGroupManager.Default.ActiveAbilityGroup?.Ability.Identifier);
+                    game.Play("click world " + CommandCardTests.Fmt(rally));
+                    Assert.Null(AbilityGroupManager.Default.ActiveAbilityGroup);
+                    game.Frames(30);
+                    Assert.Contains(Object.FindObjectsOfType<Flag>(), f => f.gameObject.activeInHierarchy && Vector2.Distance(f.transform.position, rally) < 0.5f);
+                    var first = Train(game, player);
+                    Assert.True(WaitUntil(game, 600, () => Vector2.Distance(first.transform.position, rally) < 1.5f),
+                        "the peasant stopped at " + first.transform.position);
+
+                    // The button arms it too, and a new point replaces the old one.
+                    var second = new Vector2(5, 16);
+                    game.Play(CommandCardTests.Cell(RallySlot), "click world " + CommandCardTests.Fmt(second));
+                    var next = Train(game, player);
+                    Assert.True(WaitUntil(game, 600, () => Vector2.Distance(next.transform.position, second) < 1.5f),
+                        "the peasant stopped at " + next.transform.position);
+                }
+            }
+            finally
+            {
+                Races.Worker.BuildTime = buildTime;
+            }
+        }
+
+        /// <summary>Trains one peasant at the selected Town Hall and returns it once it stands outside.</summary>
+        private static Entity Train(SkirmishGame game, Player player)
+        {
+            var before = new HashSet<Entity>(game.Owned(player));
+            game.Play(CommandCardTests.Cell(ProduceSlot));
+            var peasant = CommandCardTests.WaitFor(game, 300, () => game.Owned(player).FirstOrDefault(e => !before.Contains(e) && e.GetComponent<Worker>() != null));
+            Assert.True(peasant != null, game.Log.ToString());
+            game.Frames(2);
+            return peasant;
+        }
+
+        private static bool WaitUntil(SkirmishGame game, int frames, System.Func<bool> done)
+        {
+            for (var i = 0; i < frames && !done(); i += 10)
+            {
+                game.Frames(10);
+            }
+
+            return done();
+        }
+
+        [Fact]
+        public void IncomeLosesAQuarterFromSixtyPercentUpkeepAndAHalfFromEightyFive()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var player = game.Human;
+                Assert.Equal(120, player.UpkeepLimit);
+
+                // Five peasants (1 each) and 33 swordsmen (2 each): 71 of 120 is 59%, no penalty yet.
+                SpawnSoldiers(player, 33);
+                Assert.Equal(100, Income(player, 100, UpkeepLevel.None));
+                SpawnSoldiers(player, 1);
+                Assert.Equal(75, Income(player, 100, UpkeepLevel.Low));
+                // 101 is 84%, still a quarter; 103 is 85%, a half.
+                SpawnSoldiers(player, 14);
+                Assert.Equal(75, Income(player, 100, UpkeepLevel.Low));
+                SpawnSoldiers(player, 1);
+                Assert.Equal(50, Income(player, 100, UpkeepLevel.High));
+                Assert.Equal(5, Income(player, 10, UpkeepLevel.High));
+            }
+        }
+
+        [Fact]
+        public void BotIncomeIsRaisedByAThirdOnMediumAndByThreeFifthsOnHard()
+        {
+            foreach (var (intelligence, expected) in new[] { (1, 10), (2, 13), (3, 16) })
+            {
+                using (var game = new SkirmishGame(aiIntelligence: intelligence))
+                {
+                    var bot = Object.FindObjectsOfType<Player>().Single(p => p.StatsGroup == "Blue");
+                    Assert.Equal(expected, Income(bot, 10, UpkeepLevel.None));
+                }
+            }
+        }
+
+        private static int Income(Player player, int amount, UpkeepLevel level)
+        {
+            var before = player.GetResourceStat(EResourceType.Gold);
+            player.AddResource(EResourceType.Gold, amount, out var actual);
+            Assert.Equal(level, actual);
+            return player.GetResourceStat(EResourceType.Gold) - before;
+        }
+
+        private static void SpawnSoldiers(Player player, int count)
+        {
+            for (var i = 0; i < count; i++)
+            {
+                var unit = Races.Soldier.Create(player);
+                Map.Default.Place(unit, new Vector2(30 + i % 8, 20 + i / 8 + count % 3 * 4), true);
             }
         }
     }

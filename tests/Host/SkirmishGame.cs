@@ -28,6 +28,7 @@ namespace Tests.Host
             DataPath = Path.Combine(Path.GetTempPath(), "skirmish-" + Guid.NewGuid().ToString("N"));
             Log = new StringWriter();
             Input = new Commands(Log);
+            Tests.Game.DataFolder.ForgetSettingsAndSaves();
             var players = new List<SkirmishPlayer>
             {
                 new SkirmishPlayer { Intelligence = 0, ColorName = "Red", Race = Race.Order, Team = 0 },
@@ -65,6 +66,7 @@ namespace Tests.Host
         public void Dispose()
         {
             PlayerLoop.Reset();
+            Tests.Game.DataFolder.ForgetSettingsAndSaves();
             try
             {
                 Directory.Delete(DataPath, true);

@@ -152,6 +152,16 @@ namespace Tests.Host
             return current is AutoAttackBehavior && queued != null ? queued : current;
         }
 
+        /// <summary>
+        /// Centres the camera on a point (as the minimap or a unit portrait does) and rests the mouse in the middle of
+        /// the screen, away from the edges that scroll the view, so clicks around the point land on screen.
+        /// </summary>
+        internal static void LookAt(SkirmishGame game, Vector2 at)
+        {
+            MainCamera.Default.SetOnPosition(new Vector3(at.x, at.y, -10f), true);
+            game.Play("mouse 960 540");
+        }
+
         internal static string Fmt(Vector2 v) => System.FormattableString.Invariant($"{v.x} {v.y}");
     }
 }

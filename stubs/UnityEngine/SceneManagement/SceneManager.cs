@@ -181,6 +181,7 @@ namespace UnityEngine.SceneManagement
 
         private static void Load(PendingLoad load)
         {
+            PlayerLoop.FlushDestroys();
             if (load.Mode == LoadSceneMode.Single)
             {
                 foreach (var old in SceneData.LoadedScenes.ToArray()) Unload(old);

@@ -90,19 +90,21 @@ namespace GS.GSUI
         }
         
         private void OnSelectionChanged(Notification notification) {
-            Production = (notification.UserInfo as GSSelectable)?.GetComponent<GSProduction>();
-            
+            var production = (notification.UserInfo as GSSelectable)?.GetComponent<GSProduction>();
+
             // When the new selection has no production, the panel keeps its old state and stays
             // visible.
-            if (Production == null) {
+            if (production == null) {
                 return;
             }
-            
+
+            Production = production;
+
             // Products picked for the previous building are dropped.
             Products.Clear();
-            
+
             gameObject.SetActive(Production != null);
-            
+
             UpdateData();
         }
 
