@@ -91,20 +91,20 @@ namespace GS.GSUI
         
         private void OnSelectionChanged(Notification notification) {
             var production = (notification.UserInfo as GSSelectable)?.GetComponent<GSProduction>();
-
+            
             // When the new selection has no production, the panel keeps its old state and stays
             // visible.
             if (production == null) {
                 return;
             }
-
+            
             Production = production;
-
+            
             // Products picked for the previous building are dropped.
             Products.Clear();
-
+            
             gameObject.SetActive(Production != null);
-
+            
             UpdateData();
         }
 
