@@ -113,8 +113,8 @@ namespace Host.Configs
             assets.HeroProducts = new List<HeroProduct>();
             assets.BuildingProducts = new List<BuildingProduct> { Races.MainBuilding, Races.Farm, Races.Barracks, Races.GoldMine };
             assets.UpgradeProducts = new List<UpgradeProduct>();
-            assets.ModifierConfigs = new List<ModifierConfig>();
-            assets.ItemConfigs = new List<ItemConfig>();
+            assets.ModifierConfigs = new List<ModifierConfig> { Races.Leadership };
+            assets.ItemConfigs = Scenes.SkirmishMapScene.LootConfigs();
             assets.ItemProducts = new List<ItemProduct>();
             assets.DeadUnits = new List<DeadUnit>();
             assets.PlaceablePrefabs = new List<Placeable>();
@@ -126,14 +126,20 @@ namespace Host.Configs
         {
             var config = ConfigUtil.Asset<GlobalAudioConfig>("GlobalAudioConfig");
             var music = new List<GlobalAudioMusicRecord>();
+            // Two songs per race, for every mood, each ten minutes long (so one plays until the next is asked for).
             foreach (var race in new[] { Race.Neutral, Race.Order, Race.Chaos })
             {
-                music.Add(new GlobalAudioMusicRecord
+                for (var song = 1; song <= 2; song++)
                 {
-                    Race = race,
-                    Clip = Blank.Clip("Music" + race),
-                    Moods = (GlobalAudioMusicMood[])System.Enum.GetValues(typeof(GlobalAudioMusicMood))
-                });
+                    var clip = Blank.Clip("Music" + race + song);
+                    clip.length = 600;
+                    music.Add(new GlobalAudioMusicRecord
+                    {
+                        Race = race,
+                        Clip = clip,
+                        Moods = (GlobalAudioMusicMood[])System.Enum.GetValues(typeof(GlobalAudioMusicMood))
+                    });
+                }
             }
 
             config.Set("_music", music);

@@ -39,10 +39,20 @@ namespace Host.Configs
         public static UnitProduct Soldier { get; private set; }
         public static HeroProduct Hero { get; private set; }
         public static UnitProduct Veteran { get; private set; }
+        public static UnitProduct Captain { get; private set; }
+        public static Modifiers.ModifierConfig Leadership { get; private set; }
+        public static UnitProduct Gunship { get; private set; }
+        public static UnitProduct Summoner { get; private set; }
         public static BuildingProduct MainBuilding { get; private set; }
         public static BuildingProduct Farm { get; private set; }
         public static BuildingProduct Barracks { get; private set; }
+        public static BuildingProduct Altar { get; private set; }
         public static BuildingProduct GoldMine { get; private set; }
+        public static BuildingProduct Shop { get; private set; }
+        public static ItemProduct PotionProduct { get; private set; }
+        public static Inventory.Configs.ItemConsumableConfig Potion { get; private set; }
+        public static Configuration.Product.Upgrades.GenericUpgradeProduct ArmorUpgrade { get; private set; }
+        public static Configuration.Product.Upgrades.TierUpgradeProduct TierUpgrade { get; private set; }
         public static TechTreeConfig TechTree { get; private set; }
         public static SkirmishAgentConfig Agent { get; private set; }
         public static ResourceConfig GoldResource { get; private set; }
@@ -91,6 +101,8 @@ namespace Host.Configs
             var guard = Behavior<GuardBehaviorConfig>("Guard", false).Set("_label", "Guard").Set("_iconConfig", Icon("GuardIcon"));
             // The hero picks up items lying on the ground with a right click.
             var pickup = Behavior<PickupBehaviorConfig>("Pickup", true);
+            // ... and interacts with doors and chests.
+            var interact = Behavior<InteractBehaviorConfig>("Interact", true);
             var extractGold = Behavior<ExtractGoldConfig>("ExtractGold", true);
             var extractWood = Behavior<ExtractWoodConfig>("ExtractWood", true);
             var repair = Behavior<RepairBehaviorConfig>("Repair", true);
@@ -108,6 +120,8 @@ namespace Host.Configs
             });
             Farm = Building("Farm", "Farm", 80, 40, 20, 400, 2, config => config.Population = 8);
             Barracks = Building("Barracks", "Barracks", 160, 80, 30, 800, 3, config => config.IsProduction = true);
+            // The hero altar (Entities.Buildings.Order.Altar): offers one produce button per allowed hero.
+            Altar = Building("Altar", "Altar", 180, 50, 30, 800, 3, config => config.IsProduction = true);
 
             var build = new List<BuildBehaviorConfig>();
             foreach (var product in new[] { MainBuilding, Farm, Barracks })
@@ -138,7 +152,7 @@ namespace Host.Configs
                     config.Upkeep = 5;
                     config.HasBackpack = true;
                 }, melee,
-                new BehavioralConfig[] { move, attack, autoAttack, attackMove, pickup }, null, Product<HeroProduct>("Cyran", "Cyran", 325, 100, 60));
+                new BehavioralConfig[] { move, attack, autoAttack, attackMove, pickup, interact }, null, Product<HeroProduct>("Cyran", "Cyran", 325, 100, 60));
             Hero.Set("_base", heroBase);
             // Its one levelable spell, Toughness (passive, +2 armour a level), at the Q slot; the hero learns it from the
             // skill page, opened by a Learn Skills switch at slot 7 (shown while it has skill points), where its learn
@@ -166,6 +180,41 @@ namespace Host.Configs
                 config.AddVeteranAbility(VeteranBonus("Hardened"), 0);
                 config.AddVeteranAbility(VeteranBonus("Seasoned"), 1);
             }, melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove }, null);
+            // A transport (Entities.Units.Order.Gunship by its class name): carries units and drops them one by one.
+            Gunship = Unit("Gunship", "Gunship", 200, 50, 30, 500, config => config.Upkeep = 3, melee, new BehavioralConfig[] { move }, null);
+            // A summoner (Entities.Units.Order.Cleric by its class name), 100 mana: Raise Dead at slot 1 calls a swordsman
+            // from a corpse within 2 of the clicked point, for 25 mana, one at a time (a second one replaces the first).
+            var raise = new Abilities.Spells.CastSummonAttributes().Set("SummonProducts", new List<Product> { Soldier })
+                .Set("MaximumSummons", 1).Set("RequiresCorpse", true);
+            var raiseDead = ConfigUtil.Asset<Abilities.Spells.CastSummonAbility>("RaiseDead").Set("_label", "Raise Dead")
+                .Set("_iconConfig", Icon("RaiseDeadIcon")).Set("Range", 6f).Set("Radius", 2f).Set("ManaCost", 25)
+                .Set("_summonLevels", new List<Abilities.Spells.CastSummonAttributes> { raise });
+            Summoner = Unit("Cleric", "Cleric", 150, 50, 25, 300, config =>
+            {
+                config.Upkeep = 2;
+                config.IsSummoner = true;
+                config.Energy = new Energy(100, 100);
+            }, melee, new BehavioralConfig[] { move, raiseDead }, null);
+
+            // A captain: a swordsman whose passive aura (level 1) gives its own and allied units within 4 cells +3 armour,
+            // renewed each second and lasting 2 s (so it fades once they leave); the modifier shows the Leadership icon.
+            Leadership = AuraModifier("Leadership", 3);
+            Leadership.Expiration = 2;
+            Leadership.IconConfig = Icon("LeadershipIcon");
+            var leadershipAura = ConfigUtil.Asset<Modifiers.AuraConfig>("LeadershipAura").Set("ModifierConfig", Leadership)
+                .Set("Affects", Relation.Ally).Set("Radius", 4f);
+            var leadershipAbility = ConfigUtil.Asset<Abilities.Spells.AuraAbility>("LeadershipAbility").Set("_label", "Leadership")
+                .Set("_iconConfig", Icon("LeadershipIcon")).Set("_levels", new List<Abilities.Spells.LevelableAuraAbilityAttributes>
+                {
+                    new Abilities.Spells.LevelableAuraAbilityAttributes { Modifier = Leadership }
+                });
+            leadershipAbility.AuraConfig = leadershipAura;
+            Captain = Unit("Captain", "Captain", 120, 20, 20, 420, config =>
+            {
+                config.Upkeep = 2;
+                config.CommandedAbilities.Add(new AbilityMeta(leadershipAbility) { Position = 4, Display = DisplayGroup.Default, Source = AbilitySource.Action });
+            }, melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove }, null);
+            Captain.UnitConfig.CommandedAbilities.Find(a => a.GetAbility() == leadershipAbility).ResetLevel(1);
 
             // Production abilities: the main building trains workers, the barracks soldiers.
             AddAbility(MainBuilding.BuildingConfig, SerializableAbility.Create<ProduceUnitAbility>(Worker), 0);
@@ -188,6 +237,7 @@ namespace Host.Configs
                 Node(Soldier, Barracks, DependencyTag.Soldier)
             };
             TechTree.Nodes[2].Dependencies.Add(new TechNodeDependency { Product = Farm, DependencyType = DependencyType.Global });
+            AddUpgrades();
 
             Agent = ConfigUtil.Asset<SkirmishAgentConfig>("PlainAgent");
             Agent.Race = Race.Order;
@@ -201,7 +251,7 @@ namespace Host.Configs
                 new BuildingPreference { Product = Barracks, Preference = 1, Priority = 4 }
             };
 
-            foreach (var product in new Product[] { MainBuilding, Farm, Barracks, GoldMine })
+            foreach (var product in new Product[] { MainBuilding, Farm, Barracks, Altar, GoldMine })
             {
                 MakePrefab((BuildingProduct)product);
             }
@@ -210,7 +260,33 @@ namespace Host.Configs
             MakePrefab(Soldier);
             MakePrefab(Hero);
             MakePrefab(Veteran);
+            MakePrefab(Captain);
+            MakePrefab(Gunship);
+            MakePrefab(Summoner);
             GoldMine.Prefab.tag = "Mine";
+            AddShop();
+        }
+
+        /// <summary>
+        /// A neutral shop selling one potion (100 gold, 5 s cooldown a slot) to a hero that stands within 5 of it.
+        /// </summary>
+        private static void AddShop()
+        {
+            Potion = ConfigUtil.Asset<Inventory.Configs.ItemConsumableConfig>("Potion");
+            Potion.Set("_iconConfig", Icon("PotionIcon")).Set("_label", "Potion");
+            Potion.Charges = 1;
+            PotionProduct = Product<ItemProduct>("Potion", "Potion", 100, 0, 0);
+            PotionProduct.Item = Potion;
+            var items = ConfigUtil.Asset<Configuration.Entities.ShopConfig>("ShopItems");
+            items.Items = new List<Configuration.Entities.ShopItem> { new Configuration.Entities.ShopItem { Product = PotionProduct, CooldownTime = 5 } };
+            var highlight = ConfigUtil.Asset<Effects.SpriteEffectConfig>("ShopHighlight");
+            highlight.RenderConfig = Rendered("ShopHighlight").DefaultConfig;
+
+            Shop = Building("Shop", "Shop", 0, 0, 0, 1000, 3, config => config.Race = Race.Neutral);
+            MakePrefab(Shop);
+            var shop = Shop.Prefab.GetComponent<Entities.Buildings.Neutral.Shop>();
+            shop.Inventory = items;
+            shop.SelectedEffect = highlight;
         }
 
         /// <summary>
@@ -235,6 +311,25 @@ namespace Host.Configs
             AddAbility(Barracks.BuildingConfig, rally, 8, DisplayGroup.Default, KeyCode.Y);
         }
 
+        /// <summary>
+        /// Research at the Town Hall (slots 3 and 4): Iron Plating, +2 armour for every unit and building of the player
+        /// (Global, so later units get it too), and the Keep, a tier upgrade of the hall itself (Local) that raises
+        /// the player's tier to 2.
+        /// </summary>
+        private static void AddUpgrades()
+        {
+            ArmorUpgrade = Product<Configuration.Product.Upgrades.GenericUpgradeProduct>("IronPlating", "Iron Plating", 100, 50, 20)
+                .Set("_armor", new AbsoluteRelativeFloat(2, 0));
+            TierUpgrade = Product<Configuration.Product.Upgrades.TierUpgradeProduct>("Keep", "Keep", 200, 100, 30);
+            TierUpgrade.Research = Configuration.Product.Upgrades.UpgradeResearch.Local;
+            TierUpgrade.Tier = "Keep";
+            TierUpgrade.Level = 2;
+            TechTree.Nodes.Add(Node(ArmorUpgrade, MainBuilding));
+            TechTree.Nodes.Add(Node(TierUpgrade, MainBuilding));
+            AddAbility(MainBuilding.BuildingConfig, SerializableAbility.Create<ProduceUpgradeAbility>(ArmorUpgrade), 3, DisplayGroup.Default, KeyCode.I);
+            AddAbility(MainBuilding.BuildingConfig, SerializableAbility.Create<ProduceUpgradeAbility>(TierUpgrade), 4, DisplayGroup.Default, KeyCode.K);
+        }
+
         /// <summary>A permanent modifier that raises armour.</summary>
         private static Modifiers.ModifierConfig ArmorModifier(string name, int armor)
         {
@@ -252,6 +347,22 @@ namespace Host.Configs
             var modifier = ConfigUtil.Asset<Modifiers.Config.UnitModifierConfig>(name).Set("AffectingType", Modifiers.ModifierAffect.All);
             modifier.UnitModifierTrait = trait;
             return modifier;
+        }
+
+        /// <summary>An aura's modifier (the kind an AuraConfig carries) that raises armour.</summary>
+        private static Modifiers.UnitModifierConfig AuraModifier(string name, int armor)
+        {
+            var modifier = ConfigUtil.Asset<Modifiers.UnitModifierConfig>(name).Set("AffectingType", Modifiers.ModifierAffect.All);
+            // Its unset amounts zero, as the engine's serializer leaves them.
+            foreach (var field in typeof(Modifiers.UnitModifierConfig).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+            {
+                if (field.FieldType == typeof(AbsoluteRelativeFloat))
+                {
+                    field.SetValue(modifier, new AbsoluteRelativeFloat(0, 0));
+                }
+            }
+
+            return modifier.Set("_armor", new AbsoluteRelativeFloat(armor, 0));
         }
 
         private static Abilities.Spells.ModifierAbility VeteranBonus(string name)
@@ -337,20 +448,28 @@ namespace Host.Configs
             return config;
         }
 
+        /// <summary>The sixteen directions a unit can face (all but None).</summary>
+        private static readonly Direction[] UnitDirections = System.Linq.Enumerable.ToArray(
+            System.Linq.Enumerable.Where((Direction[])System.Enum.GetValues(typeof(Direction)), d => d != Direction.None));
+
         /// <summary>
-        /// The worker's chop clip, blank: two frames of half a second, the swing ("Perform") on the second, for the one
-        /// direction the blank skin has.
+        /// The worker's chop clip, blank: two frames of half a second, the swing ("Perform") on the second, one for each
+        /// direction a unit can face.
         /// </summary>
         private static AnimationSet ChopSet()
         {
-            var clip = ConfigUtil.Asset<Animations.AnimationClip>("Chop");
-            clip.Direction = Direction.DownRight;
-            clip.Group = "Chop";
-            clip.Frames = new List<Frame> { new Frame(Blank.Sprite, 0.5f), new Frame(Blank.Sprite, 0.5f) };
-            clip.Triggers.Add(new AnimationClipTrigger(clip, "Perform", 1));
             var set = ConfigUtil.Asset<AnimationSet>("ChopSet");
             set.Name = "Chop";
-            set.AddClip(Direction.DownRight, clip);
+            foreach (var direction in UnitDirections)
+            {
+                var clip = ConfigUtil.Asset<Animations.AnimationClip>("Chop");
+                clip.Direction = direction;
+                clip.Group = "Chop";
+                clip.Frames = new List<Frame> { new Frame(Blank.Sprite, 0.5f), new Frame(Blank.Sprite, 0.5f) };
+                clip.Triggers.Add(new AnimationClipTrigger(clip, "Perform", 1));
+                set.AddClip(direction, clip);
+            }
+
             return set;
         }
 
@@ -433,6 +552,15 @@ namespace Host.Configs
         {
             var config = ConfigUtil.Asset<UnitConfig>(className);
             Entity(config, hp, 1, 8, 3);
+            // Units turn: their skin has an idle sprite for every direction (buildings keep the one).
+            foreach (var direction in UnitDirections)
+            {
+                if (direction != Direction.DownRight)
+                {
+                    config.RenderedCollectionConfig.DefaultConfig.AddSprite("Default", direction, "Idle", Blank.Sprite);
+                }
+            }
+
             config.SetOut = new SetOut();
             config.ColliderRadius = 0.4f;
             // What the unit's base collides with when it looks for a free spot (hugging a depository, leaving a

@@ -29,7 +29,9 @@ namespace Host.Scenes
     /// A small campaign level, built in code (startup.md §4(b)): the shared in-game set of the skirmish map, two
     /// authored players (the human "Player" and the scripted "Enemy", a bot with a mission tactician), the level's
     /// objectives (defeat the enemy's guards; keep the captain alive), LevelEvents with an intro cut-scene and its dialogue,
-    /// a timed reinforcement flow, a scout trigger with its flow, a hint, and the level's dialog config.
+    /// a timed reinforcement flow, a scout trigger with its flow, a hint, and the level's dialog config; the player's
+    /// campaign hero, carried between levels; the enemy's barracks and squad point. The Chaos campaign's levels have
+    /// other objectives (destroy the enemy and hold out, keep your base).
     /// Every level of GameConfigs.Campaigns names this scene: its level number is the one the menu context enters.
     /// </summary>
     public static class CampaignLevelScene
@@ -40,6 +42,7 @@ namespace Host.Scenes
         public static readonly Vector2 ReinforcementPoint = new Vector2(16, 8);
         public static readonly Vector2 HintPoint = new Vector2(16, 20);
         public const float ReinforcementTime = 5f;
+        public const float HoldOutTime = 4f;
 
         private static LevelDialogConfig _dialogs;
         private static bool _orderSet;
@@ -90,8 +93,18 @@ namespace Host.Scenes
             }
 
             var captain = Place(Races.Soldier, human, PlayerBase + new Vector2(5, 3), "Captain");
+            // The campaign's hero: carried from level to level (the player allows him; his save is read on waking).
+            human.AllowdHeroes.Add(Races.Hero);
+            Place(Races.Hero, human, PlayerBase + new Vector2(-5, 3), "Cyran").GetComponent<Heroic>().Set("_heroicType", HeriocType.Campaign);
             Place(Races.Soldier, human, PlayerBase + new Vector2(6, 3), "Soldier");
             Place(Races.MainBuilding, enemy, EnemyBase, "EnemyHall");
+            // The enemy's barracks, where its army agent fills its squad, and the squad's gathering point by the guards.
+            Place(Races.Barracks, enemy, EnemyBase + new Vector2(6, 0), "EnemyBarracks");
+            enemy.GetComponent<Bot>().Placeholders.AddGeneralPlaceholder(new GeneralUpKeepItem
+            {
+                Priority = 0,
+                Placeholder = new Maps.Components.GeneralPlaceholder(Maps.Components.GeneralPlaceholder.PurposeType.SquadPosition, EnemyBase + new Vector2(0, -5), enemy)
+            });
             var guards = new List<Entity>();
             for (var i = 0; i < 3; i++)
             {
@@ -102,7 +115,16 @@ namespace Host.Scenes
             mine.name = "GoldMine";
             map.Place(mine.GetComponent<Placeable>(), PlayerBase + new Vector2(0, -8), false);
 
-            MakeObjectives(level, guards, captain);
+            var context = UI.GameMenu.Components.MenuContext.Default;
+            if (context != null && GameConfigs.Campaigns.GetCampaignFromTotalIndex(context.CampaignLevelIndex).Name == "Chaos")
+            {
+                MakeChaosObjectives(level, human, enemy);
+            }
+            else
+            {
+                MakeObjectives(level, guards, captain);
+            }
+
             MakeScript(human, captain);
             SkirmishMapScene.MakeObject("EventSystem", typeof(EventSystem));
             SkirmishMapScene.MakeObject("GameManager", typeof(GameManager));
@@ -156,6 +178,32 @@ namespace Host.Scenes
             keep.IsMandatory = true;
             keep.SetEntityList(new[] { captain });
             keep.Set("_state", Objective.State.InProgress).Set("_dependsOnObjectives", new List<Objective> { kill });
+        }
+
+        /// <summary>
+        /// The Chaos campaign's objectives: destroy the enemy's buildings and hold out a while (both, in one composite
+        /// objective that starts its parts), and keep a building standing until then.
+        /// </summary>
+        private static void MakeChaosObjectives(int level, Player human, Player enemy)
+        {
+            var go = new GameObject("ObjectiveManager");
+            go.AddComponent<ObjectiveManager>().Set("_campaignLevel", level);
+            var both = Child<CompositeObjective>(go, "DestroyAndHold");
+            both.Title = "Destroy the enemy and hold out";
+            both.IsMandatory = true;
+            both.Set("_state", Objective.State.InProgress);
+            var eliminate = Child<EliminatePlayerObjective>(both.gameObject, "DestroyEnemy");
+            eliminate.Title = "Destroy the enemy's buildings";
+            eliminate.Player = enemy;
+            var hold = Child<TimedObjective>(both.gameObject, "HoldOut");
+            hold.Title = "Hold out";
+            hold.Set("_timeLimitInSeconds", HoldOutTime).Set("_orEnemiesDestroyed", false).Set("_hideBarAfterExpiration", true);
+            both.Objectives = new List<Objective> { eliminate, hold };
+            var survive = Child<PlayerSurvivalObjective>(go, "KeepBase");
+            survive.Title = "Keep your base";
+            survive.IsMandatory = true;
+            survive.Player = human;
+            survive.Set("_state", Objective.State.InProgress).Set("_dependsOnObjectives", new List<Objective> { both });
         }
 
         /// <summary>The level's events, flows and cut-scene.</summary>
@@ -262,6 +310,18 @@ namespace Host.Scenes
             {
                 black.AddComponent<Image>().color = new Color(0, 0, 0, 0);
                 black.SetActive(false);
+            }
+
+            // The campaign's end screen: its title, continue / try-again and load buttons, the stats table.
+            var gameOver = (GameOverMenu)ConfigUtil.Get(overlay, "_gameOverMenu");
+            if (ConfigUtil.Get(gameOver, "_continueButton") == null)
+            {
+                var t = gameOver.transform;
+                gameOver.Set("_campaignsConfig", GameConfigs.Campaigns).Set("_titleText", UiBuilder.Label("TitleText", t, "", 0f, 250f))
+                    .Set("_continueButton", UiBuilder.Button("ContinueButton", t, gameOver.OnClickContinue, -150f, -250f))
+                    .Set("_loadButton", UiBuilder.Button("GameOverLoadButton", t, gameOver.OnClickLoadGame, 0f, -250f))
+                    .Set("_matchStatsTable", SkirmishMapScene.MatchStatsTable(t));
+                UiBuilder.Button("GameOverExitButton", t, gameOver.OnClickExitToMainMenu, 150f, -250f);
             }
 
             var cutScene = SkirmishMapScene.UiChild(overlay.gameObject, "CutSceneDialog");

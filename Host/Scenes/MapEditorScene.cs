@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Configuration.Product;
 using Host.Configs;
 using MapEditor;
@@ -98,7 +99,9 @@ namespace Host.Scenes
                 });
             }
 
-            foreach (var prefab in new[] { _placeablePrefab, _bannerPrefab })
+            var prefabs = new List<GameObject> { _placeablePrefab, _bannerPrefab };
+            prefabs.AddRange(GameConfigs.Assets.ItemConfigs.Select(item => item.ItemPrefab));
+            foreach (var prefab in prefabs)
             {
                 if (!GameConfigs.Assets.PlaceablePrefabs.Contains(prefab.GetComponent<Placeable>()))
                 {

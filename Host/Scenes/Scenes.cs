@@ -36,6 +36,7 @@ namespace Host.Scenes
             SceneManager.RegisterScene(CreditsScene.Name, CreditsScene.Build);
             SceneManager.RegisterScene(Configs.GameConfigs.CampaignLevelName, CampaignLevelScene.Build);
             SceneManager.RegisterScene(GsScene.Name, GsScene.Build);
+            SceneManager.RegisterScene(DotOScene.Name, DotOScene.Build);
         }
     }
 

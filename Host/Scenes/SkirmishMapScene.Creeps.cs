@@ -86,10 +86,18 @@ namespace Host.Scenes
             return _creep;
         }
 
+        /// <summary>The camp's and the creep's loot: the items the game's assets list.</summary>
+        public static List<ItemConfig> LootConfigs()
+        {
+            CreepProduct();
+            return new List<ItemConfig> { _campLoot, _creepLoot };
+        }
+
         /// <summary>An item lying on the ground, picked up as a one-charge consumable.</summary>
         private static ItemConfig Loot(string name)
         {
             var config = ConfigUtil.Asset<ItemConsumableConfig>(name);
+            config.Set("_iconConfig", Races.Icon(name + "Icon")).Set("_label", name);
             config.Charges = 1;
             config.ItemPrefab = GameObject.CreatePrefab(name, prefab =>
             {

@@ -1,4 +1,5 @@
 using Host.Configs;
+using UI.BottomPanel.BackpackPanel;
 using UI.BottomPanel.HeroesPanel;
 using UI.Elements;
 using UnityEngine;
@@ -24,6 +25,35 @@ namespace Host.Scenes
             var panel = Ui("HeroesPanel", overlay.transform, 0f, 0f, 3 * 70f, 70f);
             panel.AddComponent<HeroesPanel>().Set("_cellPrefab", HeroCellPrefab());
             panel.AddComponent<HeroesLayout>();
+            MakeBackpack(overlay, component);
+        }
+
+        /// <summary>
+        /// The backpack panel: six item cells ("BackpackCell#1".."#6"), each an ActionButton whose shortcut (1–6) uses
+        /// its item; a cover hides them when the selection carries no backpack.
+        /// </summary>
+        private static void MakeBackpack(GameObject overlay, UI.UIOverlay component)
+        {
+            var panel = Ui("BackpackPanel", overlay.transform, 400f, 40f, 3 * 50f, 2 * 50f);
+            var content = Ui("Content", panel.transform, 0f, 0f, 3 * 50f, 2 * 50f);
+            var cover = Ui("Cover", panel.transform, 0f, 0f, 3 * 50f, 2 * 50f);
+            panel.AddComponent<BackpackPanel>().Set("_cellPrefab", BackpackCellPrefab()).Set("_cover", cover).Set("_content", content)
+                .Set("_actionTooltip", ConfigUtil.Get(component, "_actionTooltip"));
+        }
+
+        private static GameObject BackpackCellPrefab()
+        {
+            return GameObject.CreatePrefab("BackpackCell", cell =>
+            {
+                var rect = cell.AddComponent<RectTransform>();
+                rect.sizeDelta = new Vector2(48f, 48f);
+                var button = cell.AddComponent<ActionButton>();
+                button.Set("_mainImage", cell.AddComponent<Image>()).Set("_coolDownImage", CellImage(cell, "CoolDown"))
+                    .Set("_borderImage", CellImage(cell, "Border")).Set("_autoCastImage", CellImage(cell, "AutoCast"))
+                    .Set("_notClickableImage", CellImage(cell, "NotClickable"));
+                cell.AddComponent<BackpackPanelCell>().Set("_actionButton", button).Set("_actionButtonRectTransform", rect)
+                    .Set("_outline", cell.AddComponent<Outline>());
+            });
         }
 
         private static GameObject HeroCellPrefab()

@@ -77,7 +77,7 @@ namespace Host.Scenes
             return menu;
         }
 
-        private static MatchStatsTable MatchStatsTable(Transform parent)
+        internal static MatchStatsTable MatchStatsTable(Transform parent)
         {
             var statPrefab = GameObject.CreatePrefab("MatchStatsTableCellStat", prefab =>
             {

@@ -59,6 +59,8 @@ namespace Host.Scenes
             MakeServices();
             MakeResources(map);
             MakeCreeps(map);
+            MakeObjects(map);
+            MakeShop(map);
             MakeOverlay();
             MakeObject("EventSystem", typeof(EventSystem));
             // Last, as the engine's script order would run it: its Awake sets the skirmish up.
@@ -251,6 +253,10 @@ namespace Host.Scenes
         static partial void MakeMenus(GameObject overlay, UI.UIOverlay component);
 
         static partial void MakeCreeps(Map map);
+
+        static partial void MakeObjects(Map map);
+
+        static partial void MakeShop(Map map);
 
         static partial void MakeBots();
 

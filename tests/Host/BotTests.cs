@@ -129,5 +129,247 @@ namespace Tests.Host
                 Assert.True(trained, "no worker was trained");
             }
         }
+            [Fact]
+        public void MoveAndDefendRequestsLeadTheSquadAndEndWithTheirOrders()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var ai = PlayerManager.Default.GetAllPlayers().Single(p => p.PlayerName == "Player1");
+                var bot = ai.GetComponent<Bot>();
+                var soldiers = SquadOfFour(game, ai);
+                var army = bot.GetArmyAgent();
+                var squad = army.SquadCollection.Single(s => s.Count() > 0);
+
+                // Move: the squad walks to the point and the request is done when it arrives.
+                var target = new Vector2(30, 44);
+                var move = new MoveRequest(bot, target);
+                bot.AddRequest(move);
+                var moving = false;
+                for (var i = 0; i < 150 && move.GetRequestStatus() != AI.Bot.Packets.RequestStatus.Done; i++)
+                {
+                    game.Frames(20);
+                    moving |= squad.Value.State == AI.Bot.Squads.SquadState.Moving && squad.Value.Destination == target;
+                }
+
+                Assert.True(moving, "the squad never took the move order");
+                Assert.Equal(AI.Bot.Packets.RequestStatus.Done, move.GetRequestStatus());
+                Assert.True(Vector2.Distance(squad.Value.Position, target) < 4, "the squad stopped at " + squad.Value.Position);
+
+                // Defend: an enemy at a defence point draws the sealed squad there; the defence ends, unsealed, once it is gone.
+                var intruder = Races.Soldier.Create(game.Human);
+                Map.Default.Place(intruder, new Vector2(30, 56), true);
+                intruder.GetComponent<Attacker>().Hold = true;
+                var position = new AI.Bot.Agents.DefensePosition(new Vector2(30, 56));
+                position.CalculateSeverity(ai);
+                var defend = new DefendRequest(bot, position);
+                bot.AddRequest(defend);
+                var sealedOnDefence = false;
+                for (var i = 0; i < 150 && defend.GetRequestStatus() != AI.Bot.Packets.RequestStatus.Done; i++)
+                {
+                    game.Frames(20);
+                    sealedOnDefence |= squad.Value.Sealed && squad.Value.State == AI.Bot.Squads.SquadState.Defending;
+                }
+
+                Assert.True(sealedOnDefence, "the squad never went to defend, sealed");
+                Assert.True(intruder == null || intruder.GetComponent<Healthy>().CurrentHitpoints <= 0, "the intruder survived");
+                Assert.Equal(AI.Bot.Packets.RequestStatus.Done, defend.GetRequestStatus());
+                Assert.False(squad.Value.Sealed);
+            }
+        }
+
+        [Fact]
+        public void SchedulerGivesEachBotItsTurnInRotation()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var ai = PlayerManager.Default.GetAllPlayers().Single(p => p.PlayerName == "Player1");
+                var humanBot = game.Human.GetComponent<Bot>();
+                humanBot.enabled = true;
+                var mine = game.Human.gameObject.AddComponent<TurnProbe>();
+                var theirs = ai.gameObject.AddComponent<TurnProbe>();
+                game.Frames(600);
+
+                // Each bot gets a managing turn about every 2 s and a realtime turn about every 0.2 s, the bots taking turns.
+                foreach (var probe in new[] { mine, theirs })
+                {
+                    Assert.True(probe.Managing.Count >= 3 && probe.Realtime.Count >= 30);
+                    Assert.All(Gaps(probe.Managing), gap => Assert.InRange(gap, 1.9f, 2.15f));
+                    Assert.All(Gaps(probe.Realtime), gap => Assert.InRange(gap, 0.18f, 0.26f));
+                }
+
+                var order = mine.Managing.Select(t => (t, "human")).Concat(theirs.Managing.Select(t => (t, "ai"))).OrderBy(x => x.t).Select(x => x.Item2).ToList();
+                Assert.True(order.Zip(order.Skip(1), (a, b) => a != b).All(x => x), "turns not alternating: " + string.Join(" ", order));
+
+                // A switched-off bot loses its turns without speeding up the others; a bot whose update throws keeps its place.
+                humanBot.enabled = false;
+                theirs.Throw = true;
+                mine.Managing.Clear();
+                theirs.Managing.Clear();
+                game.Frames(600);
+                Assert.Empty(mine.Managing);
+                Assert.True(theirs.Managing.Count >= 3);
+                Assert.All(Gaps(theirs.Managing), gap => Assert.InRange(gap, 1.9f, 2.15f));
+            }
+        }
+
+        [Fact]
+        public void SkirmishTacticianRunsItsQueuesThenHandsOverToTheSkirmishAgent()
+        {
+            var dataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "skirmish-" + System.Guid.NewGuid().ToString("N"));
+            try
+            {
+                // The bot's scripted opening, as a tactician's prefab holds it: a farm at 2 s, then a worker at 4 s.
+                var ai = StartSkirmish(dataPath, player =>
+                {
+                    var tactician = player.GetComponent<SkirmishTactician>();
+                    tactician.BuildQueue.Add(new BuildQueueItem { Product = Races.Farm, Time = 2 });
+                    tactician.TrainQueue.Add(new TrainQueueItem { Product = Races.Worker, Time = 4 });
+                });
+                var tactician = ai.GetComponent<SkirmishTactician>();
+                var bot = ai.GetComponent<Bot>();
+                var agent = ai.GetComponent<SkirmishAgent>();
+                Assert.Equal(2, tactician.PendingOrders.Count);
+                PlayerLoop.Step();
+                Assert.False(agent.enabled);
+                var farms = Farms(ai);
+                var workers = ai.GetLoyals<Worker>().Count();
+
+                // Nothing is asked before its time; the farm falls due first and leaves the plan, the agent still off.
+                StepUntil(() => tactician.InternalTime > 1.9f);
+                Assert.Empty(bot.GetRequests<BuildRequest>());
+                Assert.Equal(2, tactician.PendingOrders.Count);
+                StepUntil(() => tactician.InternalTime > 2.1f);
+                Assert.Equal("trainSoldier2", tactician.PendingOrders.Single().Id);
+                Assert.False(agent.enabled);
+                StepUntil(() => tactician.InternalTime > 4.1f);
+                Assert.Empty(tactician.PendingOrders);
+
+                // With the plan done the skirmish agent takes over; both orders come true.
+                Frames(5);
+                Assert.True(agent.enabled);
+                var done = false;
+                for (var i = 0; i < 40 && !done; i++)
+                {
+                    Frames(100);
+                    done = Farms(ai) > farms && ai.GetLoyals<Worker>().Count() > workers;
+                }
+
+                Assert.True(done, "the farm or the worker never came");
+            }
+            finally
+            {
+                PlayerLoop.Reset();
+                Tests.Game.DataFolder.ForgetSettingsAndSaves();
+            }
+        }
+
+        [Fact]
+        public void TrainingASoldierWithNoBarracksRequestsTheBarracks()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var ai = PlayerManager.Default.GetAllPlayers().Single(p => p.PlayerName == "Player1");
+                var bot = ai.GetComponent<Bot>();
+                ai.GetComponent<SkirmishTactician>().enabled = false;
+                ai.GetComponent<SkirmishAgent>().enabled = false;
+                Assert.DoesNotContain(ai.GetLoyals<Building>(), b => b.ID == "Barracks");
+                var train = new TrainSoldierRequest(bot, Races.Soldier, 10) { NeedDependants = false };
+                bot.AddRequest(train);
+
+                // The soldier's unmet dependency turns into a request for a barracks; the soldier waits for it.
+                game.Frames(300);
+                var builds = bot.GetRequests<BuildRequest>().Cast<BuildRequest>().Select(r => r.GetProduct()).ToList();
+                Assert.Contains(Races.Barracks, builds);
+                Assert.Equal(AI.Bot.Packets.RequestStatus.Pending, train.GetRequestStatus());
+            }
+        }
+
+        private static int Farms(Player player) =>
+            player.GetLoyals<Building>().Count(b => b.ID == "Farm" && !(b is BuildingConstruction));
+
+        private static void StepUntil(System.Func<bool> done)
+        {
+            for (var i = 0; i < 1000 && !done(); i++) PlayerLoop.Step();
+        }
+
+        private static void Frames(int count)
+        {
+            for (var i = 0; i < count; i++) PlayerLoop.Step();
+        }
+
+        private static System.Collections.Generic.IEnumerable<float> Gaps(System.Collections.Generic.List<float> times) =>
+            times.Zip(times.Skip(1), (a, b) => b - a);
+
+        /// <summary>
+        /// Enters the skirmish as SkirmishGame does, letting <paramref name="setUp"/> shape the AI player (slot 2) as its
+        /// prefab would before the scene's first frame.
+        /// </summary>
+        private static Player StartSkirmish(string dataPath, System.Action<Player> setUp)
+        {
+            PlayerLoop.Reset();
+            Tests.Game.DataFolder.ForgetSettingsAndSaves();
+            var players = new System.Collections.Generic.List<UI.GameMenu.Components.SkirmishPlayer>
+            {
+                new UI.GameMenu.Components.SkirmishPlayer { Intelligence = 0, ColorName = "Red", Race = Race.Order, Team = 0 },
+                new UI.GameMenu.Components.SkirmishPlayer { Intelligence = 1, ColorName = "Blue", Race = Race.Order, Team = 1 }
+            };
+            Object.DontDestroyOnLoad(UI.GameMenu.Components.MenuContext.Create(GameConfigs.SkirmishMapName, players));
+            UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> loaded =
+                (scene, mode) => setUp(GameObject.Find("Player1").GetComponent<Player>());
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += loaded;
+            try
+            {
+                global::Host.Program.Start(dataPath, GameConfigs.SkirmishMapName, new System.IO.StringWriter(), SkirmishGame.Seed);
+            }
+            finally
+            {
+                UnityEngine.SceneManagement.SceneManager.sceneLoaded -= loaded;
+            }
+
+            var ai = GameObject.Find("Player1").GetComponent<Player>();
+            PlayerLoop.Step();
+            return ai;
+        }
+
+        /// <summary>An agent that only notes when the scheduler gives its bot a turn.</summary>
+        public class TurnProbe : Agent
+        {
+            public readonly System.Collections.Generic.List<float> Managing = new System.Collections.Generic.List<float>();
+            public readonly System.Collections.Generic.List<float> Realtime = new System.Collections.Generic.List<float>();
+            public bool Throw;
+
+            public override void Clear()
+            {
+            }
+
+            public override bool Distribute(Loyal loyal) => false;
+
+            public override bool Abandon(Loyal loyal) => false;
+
+            public override void ManagingUpdate()
+            {
+                Managing.Add(Time.fixedTime);
+                if (Throw) throw new System.InvalidOperationException("a failing agent");
+            }
+
+            public override void RealtimeUpdate() => Realtime.Add(Time.fixedTime);
+        }
+
+        /// <summary>Four soldiers of the AI's in its army agent's squad, beside a finished barracks.</summary>
+        private static System.Collections.Generic.List<Unit> SquadOfFour(SkirmishGame game, Player ai)
+        {
+            var barracks = Object.Instantiate(Races.Barracks.Prefab);
+            Map.Default.Place(barracks.GetComponent<global::Placeable>(), new Vector2(44, 54), true);
+            barracks.GetComponent<Loyal>().SetPlayer(ai);
+            var soldiers = Enumerable.Range(0, 4).Select(i =>
+            {
+                var unit = Races.Soldier.Create(ai);
+                Map.Default.Place(unit, new Vector2(44 + i, 44), true);
+                return unit;
+            }).ToList();
+            game.Frames(200);
+            Assert.Equal(4, ai.GetComponent<Bot>().GetArmyAgent().UnitCollection.Count());
+            return soldiers;
+        }
     }
 }

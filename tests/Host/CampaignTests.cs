@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using AI.Bot;
 using AI.Bot.Tacticians;
 using Control;
 using Entities;
 using Entities.Components;
+using UnityEngine.SceneManagement;
 using EventManagement;
 using EventManagement.Flows;
 using Host;
@@ -192,6 +194,139 @@ namespace Tests.Host
             }
         }
 
+        // Job 21 on a Chaos level: a composite objective starts its parts (eliminate the enemy's buildings, a timed
+        // hold-out with its timer bar) and completes with both; the base's survival, waiting on it, then wins the level.
+        // Losing the last building fails the survival objective instead.
+        [Fact]
+        public void CompositeOfEliminationAndHoldOutWinsAndLosingTheBaseLoses()
+        {
+            var results = new List<GameOverParams>();
+            UnityAction<Notification> onGameOver = n => results.Add((GameOverParams)n.UserInfo);
+            NotificationCenter.Default.AddObserver(onGameOver, ObjectiveManager.GameOverNotification);
+            try
+            {
+                using (var game = new CampaignGame(level: 8))
+                {
+                    game.Frames(30);
+                    var both = CampaignGame.Find<CompositeObjective>("DestroyAndHold");
+                    var eliminate = CampaignGame.Find<EliminatePlayerObjective>("DestroyEnemy");
+                    var hold = CampaignGame.Find<TimedObjective>("HoldOut");
+                    var survive = CampaignGame.Find<PlayerSurvivalObjective>("KeepBase");
+                    Assert.All(new Objective[] { both, eliminate, hold, survive }, o => Assert.Equal(Objective.State.InProgress, o.ObjectiveState));
+                    Assert.Equal("Destroy the enemy and hold out (0/2)", both.GetTitle());
+                    var timerBar = CampaignGame.Find<UI.BottomPanel.UtilityBar.UtilityBar>("UtilityBar").gameObject;
+                    Assert.True(timerBar.activeSelf);
+
+                    game.Named(game.Enemy, "EnemyHall").ChangeHp(-100000);
+                    game.Frames(30);
+                    Assert.False(eliminate.IsComplete);
+                    game.Named(game.Enemy, "EnemyBarracks").ChangeHp(-100000);
+                    for (var i = 0; i < 120 && !eliminate.IsComplete; i++) game.Frames(1);
+                    Assert.True(eliminate.IsComplete);
+                    Assert.Equal("Destroy the enemy and hold out (1/2)", both.GetTitle());
+                    Assert.False(hold.IsComplete);
+                    Assert.False(survive.IsComplete);
+                    Assert.Empty(results);
+
+                    for (var i = 0; i < (int)(CampaignLevelScene.HoldOutTime * 60) + 60 && results.Count == 0; i++) game.Frames(1);
+                    Assert.True(hold.IsComplete);
+                    Assert.True(both.IsComplete);
+                    Assert.True(survive.IsComplete);
+                    Assert.False(timerBar.activeSelf);
+                    Assert.Same(game.Human, Assert.Single(results).Winner);
+                    Assert.Equal(9, CampaignSave.LoadCurrent().CampaignProgress);
+                }
+
+                results.Clear();
+                using (var game = new CampaignGame(level: 8))
+                {
+                    game.Frames(30);
+                    game.Named(game.Human, "TownHall").ChangeHp(-100000);
+                    for (var i = 0; i < 120 && results.Count == 0; i++) game.Frames(1);
+                    Assert.Null(Assert.Single(results).Winner);
+                    Assert.True(CampaignGame.Find<PlayerSurvivalObjective>("KeepBase").IsFailed());
+                    Assert.False(CampaignGame.Find<CompositeObjective>("DestroyAndHold").IsComplete);
+                }
+            }
+            finally
+            {
+                NotificationCenter.Default.RemoveObserver(onGameOver, ObjectiveManager.GameOverNotification);
+            }
+        }
+
+        // Job 31: the mission's tactician pushes its attack order to the bot when it falls due (3 to 5 minutes into the
+        // mission); the bot's squad, the guards, then marches on the player's town hall.
+        [Fact]
+        public void MissionTacticianSendsTheEnemySquadAtThePlayersBase()
+        {
+            using (var game = new CampaignGame())
+            {
+                game.Frames(200);
+                var guards = game.Owned(game.Enemy).Where(e => e.name == "EnemySoldier").ToList();
+                var army = game.Enemy.GetComponent<Bot>().GetArmyAgent();
+                Assert.Equal(3, army.UnitCollection.Count());
+                var townHall = game.Named(game.Human, "TownHall").transform.position;
+                // The player's units stand still (their fights don't matter here).
+                foreach (var attacker in game.Owned(game.Human).Select(e => e.GetComponent<Attacker>()).Where(a => a != null)) attacker.Hold = true;
+                var tactician = game.Enemy.GetComponent<Level.Order.Mission02ChaosTactician>();
+                game.Frames(60);
+                Assert.False(army.SquadCollection.Any(s => s.HasRequest()));
+
+                // Five minutes on, the attack is due.
+                tactician.InternalTime = 280f;
+                var squad = army.SquadCollection.Single(s => s.Count() > 0);
+                for (var i = 0; i < 300 && !squad.HasRequest(); i++) game.Frames(1);
+                Assert.True(squad.HasRequest(), "the squad has no attack order");
+                for (var i = 0; i < 1500 && guards.Any(g => Vector2.Distance(g.transform.position, townHall) > 12); i++) game.Frames(1);
+                Assert.All(guards, g => Assert.True(Vector2.Distance(g.transform.position, townHall) <= 12, "a guard is still at " + (Vector2)g.transform.position));
+            }
+        }
+
+        // Job 33: the hero's experience, skill points and attributes won in a level come back in the next one, entered
+        // from the victory screen's Continue through the briefing.
+        [Fact]
+        public void AHeroCarriesHisExperienceSkillPointsAndAttributesIntoTheNextLevel()
+        {
+            using (var game = new CampaignGame(level: 1))
+            {
+                game.Frames(60);
+                var hero = game.Named(game.Human, "Cyran");
+                var experienced = hero.GetComponent<Experienced>();
+                var heroic = hero.GetComponent<Heroic>();
+                Assert.Equal(1, experienced.CurrentLevel);
+                experienced.AddExperiencePoints(1300 - experienced.ExperiencePoints);
+                game.Frames(1);
+                Assert.Equal(2, experienced.CurrentLevel);
+                var fresh = (int)heroic.Constitution.GetUnmodifiedValue();
+                heroic.SpendPoint(HeroicAttribute.Constitution);
+                var constitution = (int)heroic.Constitution.GetUnmodifiedValue();
+                Assert.True(constitution > fresh);
+                var skillPoints = heroic.SkillPoints;
+                var attributePoints = heroic.AttributePoints;
+
+                foreach (var guard in game.Owned(game.Enemy).Where(e => e.name == "EnemySoldier"))
+                {
+                    guard.ChangeHp(-100000);
+                }
+
+                game.Frames(60);
+                Assert.Equal("Victory!", CampaignGame.Find<Text>("TitleText").text);
+                game.Play("ui ContinueButton");
+                game.WaitForScene(BriefingMenuScene.Name);
+                for (var i = 0; i < 60 && !Commands.FindUi("PlayButton").GetComponent<Button>().IsInteractable(); i++) game.Frames(1);
+                game.Play("ui PlayButton");
+                game.WaitForScene(GameConfigs.CampaignLevelName);
+                game.Frames(5);
+                Assert.Equal(3, ConfigUtil.Get(ObjectiveManager.Default, "_campaignLevel"));
+
+                hero = game.Named(game.Human, "Cyran");
+                Assert.Equal(1300, hero.GetComponent<Experienced>().ExperiencePoints);
+                Assert.Equal(2, hero.GetComponent<Experienced>().CurrentLevel);
+                Assert.Equal(skillPoints, hero.GetComponent<Heroic>().SkillPoints);
+                Assert.Equal(constitution, (int)hero.GetComponent<Heroic>().Constitution.GetUnmodifiedValue());
+            }
+        }
+
         private static string Line(string key) => CampaignLevelScene.Dialogs.Get(key).Text;
     }
 
@@ -249,6 +384,12 @@ namespace Tests.Host
         }
 
         public void Frames(int count) => Play("wait " + count);
+
+        public void WaitForScene(string name, int frames = 120)
+        {
+            for (var i = 0; i < frames && SceneManager.GetActiveScene().name != name; i++) Frames(1);
+            Assert.Equal(name, SceneManager.GetActiveScene().name);
+        }
 
         public void Dispose()
         {

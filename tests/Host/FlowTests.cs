@@ -6,10 +6,12 @@ using Entities.Units;
 using EventManagement.Data;
 using EventManagement.Flows;
 using EventManagement.Flows.AI;
+using EventManagement.Flows.Behavioral;
 using EventManagement.Flows.Expressive;
 using EventManagement.Flows.Management;
 using Host.Configs;
 using Level.Objectives;
+using Maps;
 using Services;
 using UnityEngine;
 using Utils;
@@ -97,6 +99,79 @@ namespace Tests.Host
                 game.Play("key G");
                 Assert.Equal(soldiers + 1, game.Owned(game.Human).Count(e => e.GetComponent<Unit>() != null));
             }
+        }
+
+        // Job 28, behavioural units, the flow started by the console's `flow <name>`: a walking peasant stopped, the
+        // captain marched to a point, then (at the move's end) the soldier sent at an enemy until it falls.
+        [Fact]
+        public void ConsoleFlowCommandRunsBehaviouralUnitsStopMoveThenAttack()
+        {
+            using (var game = new CampaignGame())
+            {
+                game.Frames(90);
+                var captain = (Unit)game.Named(game.Human, "Captain");
+                var soldier = (Unit)game.Named(game.Human, "Soldier");
+                var peasant = (Unit)game.Named(game.Human, "Peasant");
+                // The enemy's bot is off, so its army does not call the foe away.
+                game.Enemy.GetComponent<Bot>().enabled = false;
+                var foe = Races.Soldier.Create(game.Enemy);
+                Map.Default.Place(foe, new Vector2(22, 16), true);
+                foe.ChangeHp(-380);
+                // Nobody fights on his own: only the flow's orders count.
+                foreach (var entity in new Entities.Entity[] { captain, soldier, peasant, foe }) entity.GetComponent<Attacker>().Hold = true;
+                var point = new GameObject("MarchPoint").AddComponent<FlowPlaceholder>();
+                point.transform.position = new Vector3(20, 10, 0);
+
+                var go = new GameObject("March");
+                go.AddComponent<Flow>();
+                var stop = Unit<StopAllTasksFlowUnit>(go, FlowUnitTrigger.FlowStart);
+                stop.UnitData = Data(peasant);
+                var move = Unit<MoveFlowUnit>(go, FlowUnitTrigger.FlowStart);
+                move.UnitData.Add(Data(captain));
+                move.Placeholder = point;
+                var attack = Unit<AttackFlowUnit>(go, FlowUnitTrigger.FlowUnitEnd, move);
+                attack.UnitData.Add(Data(soldier));
+                attack.Target = Data((Unit)foe);
+                game.Frames(1);
+
+                game.Play("click world " + CampaignGame.At(peasant.transform.position), "rclick world 4 30");
+                game.Frames(20);
+                var walked = (Vector2)peasant.transform.position;
+                Assert.NotEqual(FlowState.Processing, go.GetComponent<Flow>().State);
+                // The flow command is one of the console's non-cheat commands, there when the build enables the console.
+                GameConfigs.Build.SetConsoleEnabled(true);
+                try
+                {
+                    Console(game, "flow March");
+                }
+                finally
+                {
+                    GameConfigs.Build.SetConsoleEnabled(false);
+                }
+
+                Assert.Equal(FlowState.Processing, go.GetComponent<Flow>().State);
+                game.Frames(60);
+                Assert.True(Vector2.Distance(walked, peasant.transform.position) < 1.5f, "the peasant walked on");
+                Assert.Equal(FlowUnitState.Processing, move.State);
+                Assert.True(foe.IsAlive);
+
+                // The captain arrives, which ends the move and starts the attack.
+                for (var i = 0; i < 600 && move.State != FlowUnitState.Done; i++) game.Frames(1);
+                Assert.True(Vector2.Distance(captain.transform.position, point.transform.position) < 1.5f);
+                Assert.NotEqual(FlowUnitState.None, attack.State);
+                for (var i = 0; i < 900 && go.GetComponent<Flow>().State != FlowState.Done; i++) game.Frames(1);
+                Assert.False(foe.IsAlive);
+                Assert.All(go.GetComponents<FlowUnit>(), u => Assert.True(u.IsDone()));
+                Assert.Equal(FlowState.Done, go.GetComponent<Flow>().State);
+            }
+        }
+
+        /// <summary>Opens the console (Shift+`), types the command, submits it with Enter and closes the console.</summary>
+        private static void Console(CampaignGame game, string command)
+        {
+            game.Play("key down LeftShift", "key BackQuote", "key up LeftShift", "type " + command, "key Return");
+            game.Frames(1);
+            game.Play("key down LeftShift", "key BackQuote", "key up LeftShift");
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Linq;
+using Supplies;
 using Control;
 using Entities;
 using Entities.Components;
@@ -273,6 +274,146 @@ namespace Tests.Host
                 Assert.Null(global::Host.Commands.FindUi("AddConstitutionButton"));
             }
         }
+
+        /// <summary>
+        /// Job 72: an altar offers one button per allowed hero (Q for the first). Training pays the hero's price and
+        /// holds the button while the hero is queued or alive; a dead hero is revived there with its level kept.
+        /// </summary>
+        [Fact]
+        public void TheAltarTrainsAnAllowedHeroAndRevivesItWithItsLevel()
+        {
+            Races.Build();
+            var buildTime = Races.Hero.BuildTime;
+            Races.Hero.BuildTime = 1;
+            try
+            {
+                using (var game = new SkirmishGame())
+                {
+                    var player = game.Human;
+                    var altar = Object.Instantiate(Races.Altar.Prefab);
+                    Map.Default.Place(altar.GetComponent<global::Placeable>(), AltarSpot, true);
+                    altar.GetComponent<Loyal>().SetPlayer(player);
+                    game.Frames(2);
+                    game.Play("click world " + CommandCardTests.Fmt(AltarSpot));
+                    Assert.Equal(altar.GetComponent<Selectable>(), SelectionManager.Default.CurrentSelection.GetSelected().Single());
+                    // No hero allowed yet: no button.
+                    Assert.Null(CommandCardTests.CardAbility(0));
+
+                    // The altar's buttons show when it is selected anew (a click on the selected altar would deselect it).
+                    player.AddAllowedHero(Races.Hero);
+                    CommandCardTests.SelectWorker(game);
+                    game.Play("click world " + CommandCardTests.Fmt(AltarSpot));
+                    Assert.Equal("ProduceCyran", CommandCardTests.CardAbility(0));
+                    var gold = player.GetResourceStat(EResourceType.Gold);
+                    var wood = player.GetResourceStat(EResourceType.Wood);
+                    game.Play("key Q");
+                    Assert.Equal(gold - 325, player.GetResourceStat(EResourceType.Gold));
+                    Assert.Equal(wood - 100, player.GetResourceStat(EResourceType.Wood));
+                    Assert.Contains(Races.Hero, player.ProducedHeroes);
+                    // Queued once: a second Q pays nothing.
+                    Assert.False(CommandCardTests.CardButton(0).GetAction().CanUse);
+                    game.Play("key Q");
+                    Assert.Equal(gold - 325, player.GetResourceStat(EResourceType.Gold));
+
+                    var hero = CommandCardTests.WaitFor(game, 300, () => game.Owned(player).FirstOrDefault(e => e.GetComponent<Heroic>() != null));
+                    Assert.NotNull(hero);
+                    Assert.Empty(player.ProducedHeroes);
+                    Assert.Equal(new[] { Races.Hero }, player.LivingHeroes);
+                    // Alive: the altar (still selected) offers it no more.
+                    Assert.False(CommandCardTests.CardButton(0).GetAction().CanUse);
+
+                    var experienced = hero.GetComponent<Experienced>();
+                    experienced.AddExperiencePoints(1300 - experienced.ExperiencePoints);
+                    Assert.Equal(2, experienced.CurrentLevel);
+                    hero.Die();
+                    Assert.NotNull(CommandCardTests.WaitFor(game, 600, () => player.LivingHeroes.Count == 0 ? player : null));
+                    Assert.Equal(new[] { Races.Hero }, player.MaintainedHeroes);
+
+                    // Dead: the altar revives it at its price, back at level 2.
+                    CommandCardTests.SelectWorker(game);
+                    game.Play("click world " + CommandCardTests.Fmt(AltarSpot));
+                    Assert.True(CommandCardTests.CardButton(0).GetAction().CanUse);
+                    player.AddResource(EResourceType.Gold, 500, out _);
+                    gold = player.GetResourceStat(EResourceType.Gold);
+                    game.Play("key Q");
+                    Assert.Equal(gold - 325, player.GetResourceStat(EResourceType.Gold));
+                    var revived = CommandCardTests.WaitFor(game, 300, () => game.Owned(player).FirstOrDefault(e => e.GetComponent<Heroic>() != null && e.IsAlive));
+                    Assert.NotNull(revived);
+                    Assert.Equal(2, revived.GetComponent<Experienced>().CurrentLevel);
+                }
+            }
+            finally
+            {
+                Races.Hero.BuildTime = buildTime;
+            }
+        }
+
+        /// <summary>
+        /// Job 78: a selected hero uses its backpack items by the keys 1–6 (the slot's number): a consumable applies
+        /// its effect once a charge and leaves the backpack with its last charge; an empty slot's key does nothing.
+        /// </summary>
+        [Fact]
+        public void BackpackKeysUseAConsumableChargeByCharge()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var hero = Spawn(game.Human, new Vector2(20, 18));
+                game.Frames(2);
+                var backpack = hero.GetComponent<Backpacker>();
+                var healthy = hero.GetComponent<Healthy>();
+                var draught = Draught();
+                backpack.Add(Token().CreateItem());
+                backpack.Add(draught.CreateItem());
+                healthy.ChangeHitpoints(100, true);
+                game.Play("key F1");
+
+                // The draught sits in the second slot, after a token; key 3 is an empty slot's.
+                game.Play("key 3");
+                Assert.Equal(100, healthy.CurrentHitpoints);
+                game.Play("key 2");
+                Assert.Equal(150, healthy.CurrentHitpoints);
+                Assert.Equal(1, backpack.Items.Single(i => i.ItemConfig == draught).Charges);
+                game.Play("key 2");
+                Assert.Equal(200, healthy.CurrentHitpoints);
+                Assert.DoesNotContain(backpack.Items, i => i.ItemConfig == draught);
+                Assert.DoesNotContain(backpack.GetAbilities(), m => m.GetAbility() == (object)draught);
+                game.Play("key 2");
+                Assert.Equal(200, healthy.CurrentHitpoints);
+                Assert.Single(backpack.Items);
+            }
+        }
+
+        private static Inventory.Configs.ItemConsumableConfig _draught;
+        private static Inventory.Configs.ItemConsumableConfig _token;
+
+        /// <summary>A one-charge consumable with no effect.</summary>
+        private static Inventory.Configs.ItemConsumableConfig Token()
+        {
+            if (_token == null)
+            {
+                _token = ConfigUtil.Asset<Inventory.Configs.ItemConsumableConfig>("Token");
+                _token.Set("_iconConfig", Races.Icon("TokenIcon")).Set("_label", "Token");
+                _token.Charges = 1;
+            }
+
+            return _token;
+        }
+
+        /// <summary>A two-charge consumable that heals 50.</summary>
+        private static Inventory.Configs.ItemConsumableConfig Draught()
+        {
+            if (_draught == null)
+            {
+                _draught = ConfigUtil.Asset<Inventory.Configs.ItemConsumableConfig>("Draught");
+                _draught.Set("_iconConfig", Races.Icon("DraughtIcon")).Set("_label", "Draught").Set("_hitPointsAbsolute", 50);
+                _draught.Charges = 2;
+            }
+
+            return _draught;
+        }
+
+        // Mid-screen: a click near the screen's edge would leave the mouse there to scroll the camera away.
+        private static readonly Vector2 AltarSpot = new Vector2(22, 15);
 
         private static string Text(string name) => global::Host.Commands.FindUi(name).GetComponent<UnityEngine.UI.Text>().text;
 

@@ -330,6 +330,27 @@ namespace Tests.Host
         }
 
         [Fact]
+        public void PlacedItemsAreSavedAndLieOnTheGroundInTheTestPlay()
+        {
+            using (var editor = new Editor(_output))
+            {
+                // The first item of the panel is the camp's chest; a right click takes an item away again.
+                editor.Play("ui Editors2Button", "ui ItemEditor/Grid/GridItem(Clone)", "click world 18 18", "click world 24 18", "rclick world 24 18");
+                var placed = UnityEngine.Object.FindObjectsOfType<Placeables.Components.Pickable>();
+                Assert.Equal("Chest", placed.Single().Ability.name);
+                Assert.True(Vector2.Distance(placed.Single().transform.position, new Vector2(18, 18)) < 0.6f);
+
+                editor.Play("key Escape", "ui PlayButton", "wait 60");
+                Assert.Equal("CustomMap", SceneManager.GetActiveScene().name);
+                var lying = UnityEngine.Object.FindObjectsOfType<Placeables.Components.Pickable>().Single();
+                Assert.Equal("Chest", lying.Ability.name);
+                Assert.True(Vector2.Distance(lying.transform.position, new Vector2(18, 18)) < 0.6f);
+                var saved = Saved(editor, "MapEditor/WorkingCopy.loriamap");
+                Assert.Equal("Chest", saved.PlaceableData.Single().Identifier);
+            }
+        }
+
+        [Fact]
         public void PlacedUnitIsSelectedAndDraggedOnlyToAFreeSpot()
         {
             using (var editor = new Editor(_output))

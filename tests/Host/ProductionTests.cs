@@ -22,6 +22,8 @@ namespace Tests.Host
     {
         private const int ProduceSlot = 0;
         private const int RallySlot = 8;
+        private const int ArmorSlot = 3;
+        private const int TierSlot = 4;
         private static readonly Vector2 GoldMine = new Vector2(12, 4);
         private static readonly Vector2 TownHall = new Vector2(12, 12);
 
@@ -158,6 +160,105 @@ namespace Tests.Host
                 {
                     var bot = Object.FindObjectsOfType<Player>().Single(p => p.StatsGroup == "Blue");
                     Assert.Equal(expected, Income(bot, 10, UpkeepLevel.None));
+                }
+            }
+        }
+
+        [Fact]
+        public void TheTownHallResearchesArmourForOldAndNewUnitsAndRisesToAKeep()
+        {
+            Races.Build();
+            var times = (Races.ArmorUpgrade.BuildTime, Races.TierUpgrade.BuildTime, Races.Worker.BuildTime);
+            Races.ArmorUpgrade.BuildTime = 1;
+            Races.TierUpgrade.BuildTime = 1;
+            Races.Worker.BuildTime = 1;
+            try
+            {
+                using (var game = new SkirmishGame())
+                {
+                    var player = game.Human;
+                    var peasant = game.Owned(player).First(e => e.GetComponent<Worker>() != null);
+                    game.Play("click world " + CommandCardTests.Fmt(TownHall));
+                    var hall = SelectionManager.Default.CurrentSelection.GetSelected().Single().GetComponent<Entity>();
+                    Assert.Equal("ProduceIronPlating", CommandCardTests.CardAbility(ArmorSlot));
+                    Assert.Equal("ProduceKeep", CommandCardTests.CardAbility(TierSlot));
+                    var gold = player.GetResourceStat(EResourceType.Gold);
+                    var wood = player.GetResourceStat(EResourceType.Wood);
+                    var tier = player.Tier;
+
+                    // Both are paid when queued; the plating (hotkey I) reaches every unit and building the player has.
+                    game.Play("key I", CommandCardTests.Cell(TierSlot));
+                    Assert.Equal(gold - 300, player.GetResourceStat(EResourceType.Gold));
+                    Assert.Equal(wood - 150, player.GetResourceStat(EResourceType.Wood));
+                    Assert.True(WaitUntil(game, 300, () => player.Tier == 2), "tier " + player.Tier);
+                    Assert.True(tier < 2);
+                    Assert.Equal(3f, peasant.Armor.GetModifiedValue());
+                    Assert.Equal(4f, hall.Armor.GetModifiedValue());
+
+                    // Researched, neither is offered again; a peasant trained afterwards has the plating too.
+                    Assert.NotEqual("ProduceIronPlating", CommandCardTests.CardAbility(ArmorSlot));
+                    Assert.NotEqual("ProduceKeep", CommandCardTests.CardAbility(TierSlot));
+                    var trained = Train(game, player);
+                    Assert.Equal(3f, trained.Armor.GetModifiedValue());
+                }
+            }
+            finally
+            {
+                (Races.ArmorUpgrade.BuildTime, Races.TierUpgrade.BuildTime, Races.Worker.BuildTime) = times;
+            }
+        }
+
+        [Fact]
+        public void UpgradeAllResearchesTheGlobalUpgradesOfTheActivePlayerOnly()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var player = game.Human;
+                var bot = Object.FindObjectsOfType<Player>().Single(p => p.StatsGroup == "Blue");
+                var gold = player.GetResourceStat(EResourceType.Gold);
+                ConsoleCommandTests.Console(game, "upgradeall");
+
+                // Free and at once: the plating (Global research) is done; the Keep (researched at the hall) is not.
+                Assert.True(Races.ArmorUpgrade.IsProduced(player));
+                Assert.False(Races.TierUpgrade.IsProduced(player));
+                Assert.False(Races.ArmorUpgrade.IsProduced(bot));
+                Assert.Equal(gold, player.GetResourceStat(EResourceType.Gold));
+                Assert.All(game.Owned(player).Where(e => e.GetComponent<Worker>() != null), e => Assert.Equal(3f, e.Armor.GetModifiedValue()));
+            }
+        }
+
+        [Fact]
+        public void TrainingIsRefusedWithNotEnoughFoodWhenThePopulationIsFull()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var player = game.Human;
+                var messages = new List<string>();
+                UnityAction<Notification> onMessage = n => messages.Add((n.UserInfo as UI.BottomPanel.MessagesPanel.UIMessage)?.Text);
+                NotificationCenter.Default.AddObserver(onMessage, "MessageContainer.ShowMessageNotification");
+                try
+                {
+                    // The hall feeds 10: five more peasants fill it.
+                    for (var i = 0; i < 5; i++)
+                    {
+                        Map.Default.Place(Races.Worker.Create(player), new Vector2(30 + i, 20), true);
+                    }
+
+                    game.Frames(2);
+                    Assert.Equal(0, player.GetAvailablePopulation());
+                    game.Play("click world " + CommandCardTests.Fmt(TownHall));
+                    var hall = SelectionManager.Default.CurrentSelection.GetSelected().Single().GetComponent<Production>();
+                    var gold = player.GetResourceStat(EResourceType.Gold);
+                    game.Play(CommandCardTests.Cell(ProduceSlot));
+
+                    Assert.Contains("Not enough food", messages);
+                    Assert.False(hall.IsProcessingTask());
+                    Assert.Empty(hall.GetTasks());
+                    Assert.Equal(gold, player.GetResourceStat(EResourceType.Gold));
+                }
+                finally
+                {
+                    NotificationCenter.Default.RemoveObserver(onMessage, "MessageContainer.ShowMessageNotification");
                 }
             }
         }

@@ -61,12 +61,10 @@ namespace AI.Bot.Agents
             // building.
             _findBaseCenter();
 
-            // The observer is removed only in the finalizer, so it stays registered until this
-            // object is collected.
             NotificationCenter.Default.AddObserver(UnderAttack, "Entity.Attacked");
         }
 
-        ~BaseAgent()
+        private void OnDestroy()
         {
             NotificationCenter.Default.RemoveObserver(UnderAttack, null);
         }

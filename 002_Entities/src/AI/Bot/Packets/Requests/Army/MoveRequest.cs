@@ -3,8 +3,7 @@ using AI.Bot.Squads.Orders;
 using UnityEngine;
 namespace AI.Bot.Packets.Requests.Army {
     /// <summary>
-    /// Moves a squad using the same order as Defend. It does not seal the squad and does not
-    /// unsubscribe from it.
+    /// Moves a squad to a position. It does not seal the squad and does not unsubscribe from it.
     /// </summary>
     public class MoveRequest : ArmyRequest {
         private Vector2 _position;
@@ -15,7 +14,7 @@ namespace AI.Bot.Packets.Requests.Army {
         }
 
         public override void OnPerform() {
-            RequestBag.Squad.Value.Defend(_position);
+            RequestBag.Squad.Value.Move(_position);
             RequestBag.Squad.Value.DoneDelegates += SquadDone;
             RequestBag.Squad.Value.DestroyedDelegates += SquadDestroyed;
         }
