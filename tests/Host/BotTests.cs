@@ -30,19 +30,8 @@ namespace Tests.Host
             {
                 var ai = PlayerManager.Default.GetAllPlayers().Single(p => p.PlayerName == "Player1");
                 var bot = ai.GetComponent<Bot>();
-                // A finished barracks lets the army agent fill its squad with the soldiers the bot owns.
-                var barracks = Object.Instantiate(Races.Barracks.Prefab);
-                Map.Default.Place(barracks.GetComponent<global::Placeable>(), new Vector2(44, 54), true);
-                barracks.GetComponent<Loyal>().SetPlayer(ai);
-                var soldiers = Enumerable.Range(0, 4).Select(i =>
-                {
-                    var unit = Races.Soldier.Create(ai);
-                    Map.Default.Place(unit, new Vector2(44 + i, 44), true);
-                    return unit;
-                }).ToList();
-                game.Frames(200);
+                var soldiers = SquadOfFour(game, ai);
                 var army = bot.GetArmyAgent();
-                Assert.Equal(4, army.UnitCollection.Count());
 
                 bot.AddRequest(new AttackRequest(bot, game.Human));
                 game.Frames(1200);

@@ -166,7 +166,7 @@ namespace Tests.Host
         {
             using (var game = new SkirmishGame())
             {
-                ForgetSettings();
+                Tests.Game.DataFolder.ForgetSettingsAndSaves();
                 try
                 {
                     var bar = game.Owned(game.Human).First(e => e.GetComponent<Worker>() != null)
@@ -187,7 +187,7 @@ namespace Tests.Host
                 }
                 finally
                 {
-                    ForgetSettings();
+                    Tests.Game.DataFolder.ForgetSettingsAndSaves();
                 }
             }
         }
@@ -197,7 +197,7 @@ namespace Tests.Host
         {
             using (var game = new SkirmishGame())
             {
-                ForgetSettings();
+                Tests.Game.DataFolder.ForgetSettingsAndSaves();
                 try
                 {
                     var file = System.IO.Path.Combine(game.DataPath, "GameSettings.json");
@@ -223,7 +223,7 @@ namespace Tests.Host
                 }
                 finally
                 {
-                    ForgetSettings();
+                    Tests.Game.DataFolder.ForgetSettingsAndSaves();
                 }
             }
         }
@@ -430,16 +430,6 @@ namespace Tests.Host
         private static string At(GameObject ui) => Fmt(ui.transform.position.x, ui.transform.position.y);
 
         private static string Fmt(float x, float y) => System.FormattableString.Invariant($"{x} {y}");
-
-        /// <summary>
-        /// The settings are read once per process from the data folder of the run that first asks: each of these
-        /// tests reads (and writes) its own, and leaves the next run to read afresh.
-        /// </summary>
-        private static void ForgetSettings()
-        {
-            typeof(SettingsManager).GetField("_defaultSettingsManager", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
-                .SetValue(null, null);
-        }
 
         private static GameObject FindUi(string name) => global::Host.Commands.FindUi(name);
 

@@ -36,7 +36,7 @@ namespace Tests.Host
             public MenuRun(string scene = SceneRegistry.MainMenu, Action<string> prepare = null)
             {
                 PlayerLoop.Reset();
-                ForgetSingletons();
+                Tests.Game.DataFolder.ForgetSettingsAndSaves();
                 DataPath = Path.Combine(Path.GetTempPath(), "menu-" + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(DataPath);
                 Application.SetPersistentDataPath(DataPath);
@@ -89,7 +89,7 @@ namespace Tests.Host
             {
                 SceneManager.sceneLoaded -= _onLoaded;
                 PlayerLoop.Reset();
-                ForgetSingletons();
+                Tests.Game.DataFolder.ForgetSettingsAndSaves();
                 try
                 {
                     Directory.Delete(DataPath, true);
@@ -97,13 +97,6 @@ namespace Tests.Host
                 catch (IOException)
                 {
                 }
-            }
-
-            /// <summary>The settings and the saved-games index are read once per process from the data folder: each run reads its own.</summary>
-            private static void ForgetSingletons()
-            {
-                typeof(SettingsManager).GetField("_defaultSettingsManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-                typeof(GameSaveManager).GetField("_default", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             }
         }
 
