@@ -231,15 +231,32 @@ namespace Host
 
             if (name.Contains("/"))
             {
-                return index == 1 ? GameObject.Find(name) : null;
+                var found = index == 1 ? GameObject.Find(name) : null;
+                return found != null && Visible(found) ? found : null;
             }
 
             return GameObject.AllInLoadedScenes()
-                .Where(g => g.activeInHierarchy && g.name == name)
+                .Where(g => g.activeInHierarchy && g.name == name && Visible(g))
                 .OrderByDescending(g => g.transform.position.y)
                 .ThenBy(g => g.transform.position.x)
                 .Skip(index - 1)
                 .FirstOrDefault();
+        }
+
+        /// <summary>What a player can see: no disabled canvas and no transparent canvas group above it.</summary>
+        private static bool Visible(GameObject gameObject)
+        {
+            for (var t = gameObject.transform; t != null; t = t.parent)
+            {
+                var canvas = t.GetComponent<Canvas>();
+                var group = t.GetComponent<CanvasGroup>();
+                if ((canvas != null && !canvas.enabled) || (group != null && group.enabled && group.alpha <= 0f))
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
 
         private void ClickUi(string name)

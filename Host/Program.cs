@@ -92,6 +92,8 @@ namespace Host
             var usedSeed = seed ?? Environment.TickCount;
             PlayerLoop.Seed(usedSeed);
             output.WriteLine("[host] random seed " + usedSeed);
+            // The pointer starts at the screen's centre.
+            Input.SetMousePosition(new Vector3(ScreenWidth / 2f, ScreenHeight / 2f, 0f));
             SceneRegistry.RegisterAll();
             SceneManager.LoadScene(scene);
             PlayerLoop.Step();

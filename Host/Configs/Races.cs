@@ -93,22 +93,22 @@ namespace Host.Configs
             melee.RangeMax = 1.2f;
             melee.AttackOn = new List<Layer> { Layer.Ground };
 
-            var move = Behavior<MoveBehaviorConfig>("Move", true);
-            var attack = Behavior<AttackTargetBehaviorConfig>("Attack", true);
-            var autoAttack = Behavior<AutoAttackBehaviorConfig>("AutoAttack", true);
-            var attackMove = Behavior<AttackMoveBehaviorConfig>("AttackMove", false);
+            var move = Behavior<MoveBehaviorConfig>("Move", true, AbilityGroupable.All);
+            var attack = Behavior<AttackTargetBehaviorConfig>("Attack", true, AbilityGroupable.All);
+            var autoAttack = Behavior<AutoAttackBehaviorConfig>("AutoAttack", true, AbilityGroupable.All);
+            var attackMove = Behavior<AttackMoveBehaviorConfig>("AttackMove", false, AbilityGroupable.All);
             // The soldier's Guard button (slot 4): patrols between where it stands and the clicked point.
-            var guard = Behavior<GuardBehaviorConfig>("Guard", false).Set("_label", "Guard").Set("_iconConfig", Icon("GuardIcon"));
+            var guard = Behavior<GuardBehaviorConfig>("Guard", false, AbilityGroupable.Group).Set("_label", "Guard").Set("_iconConfig", Icon("GuardIcon"));
             // The hero picks up items lying on the ground with a right click.
-            var pickup = Behavior<PickupBehaviorConfig>("Pickup", true);
+            var pickup = Behavior<PickupBehaviorConfig>("Pickup", true, AbilityGroupable.Group);
             // ... and interacts with doors and chests.
-            var interact = Behavior<InteractBehaviorConfig>("Interact", true);
-            var extractGold = Behavior<ExtractGoldConfig>("ExtractGold", true);
-            var extractWood = Behavior<ExtractWoodConfig>("ExtractWood", true);
-            var repair = Behavior<RepairBehaviorConfig>("Repair", true);
+            var interact = Behavior<InteractBehaviorConfig>("Interact", true, AbilityGroupable.Group);
+            var extractGold = Behavior<ExtractGoldConfig>("ExtractGold", true, AbilityGroupable.Group);
+            var extractWood = Behavior<ExtractWoodConfig>("ExtractWood", true, AbilityGroupable.Group);
+            var repair = Behavior<RepairBehaviorConfig>("Repair", true, AbilityGroupable.Group);
             // The right-click setup: the first default ability of a selection answers a right click with the unit's default
             // behaviours, highest priority first.
-            _defaultOrders = Behavior<DefaultBehaviorGroupConfig>("DefaultOrders", true);
+            _defaultOrders = Behavior<DefaultBehaviorGroupConfig>("DefaultOrders", true, AbilityGroupable.All);
 
             // Buildings first: the worker's build abilities name them.
             MainBuilding = Building("MainBuilding", "Town Hall", 400, 200, 60, 1500, 4, config =>
@@ -126,7 +126,7 @@ namespace Host.Configs
             var build = new List<BuildBehaviorConfig>();
             foreach (var product in new[] { MainBuilding, Farm, Barracks })
             {
-                var buildConfig = ConfigUtil.Asset<BuildBehaviorConfig>("Build" + product.ID);
+                var buildConfig = ConfigUtil.Asset<BuildBehaviorConfig>("Build" + product.ID).Set("_abilityGroupable", AbilityGroupable.Group);
                 buildConfig.Product = product;
                 build.Add(buildConfig);
             }
@@ -165,6 +165,7 @@ namespace Host.Configs
                     new Abilities.Spells.ModifierAbilityAttributes { Modifier = ArmorModifier("Toughness2", 2) }
                 });
             var learnSkills = ConfigUtil.Asset<Abilities.Switch.SwitchSkillsAbility>("LearnSkills").Set("_label", "Learn Skills")
+                .Set("_abilityGroupable", AbilityGroupable.Single)
                 .Set("_iconConfig", Icon("LearnSkillsIcon"));
             learnSkills.SwitchToGroup = DisplayGroup.Skill;
             heroBase.HeroAbilities.Add(new AbilityMeta(toughness) { Position = 8, Display = DisplayGroup.Default, Source = AbilitySource.Action });
@@ -187,6 +188,7 @@ namespace Host.Configs
             var raise = new Abilities.Spells.CastSummonAttributes().Set("SummonProducts", new List<Product> { Soldier })
                 .Set("MaximumSummons", 1).Set("RequiresCorpse", true);
             var raiseDead = ConfigUtil.Asset<Abilities.Spells.CastSummonAbility>("RaiseDead").Set("_label", "Raise Dead")
+                .Set("_abilityGroupable", AbilityGroupable.Group)
                 .Set("_iconConfig", Icon("RaiseDeadIcon")).Set("Range", 6f).Set("Radius", 2f).Set("ManaCost", 25)
                 .Set("_summonLevels", new List<Abilities.Spells.CastSummonAttributes> { raise });
             Summoner = Unit("Cleric", "Cleric", 150, 50, 25, 300, config =>
@@ -298,9 +300,10 @@ namespace Host.Configs
             attackMove.Set("_label", "Attack Move").Set("_iconConfig", Icon("AttackMoveIcon"));
             var stop = ConfigUtil.Asset<StopAbility>("Stop").Set("_label", "Stop").Set("_iconConfig", Icon("StopIcon"));
             var buildMenu = ConfigUtil.Asset<Abilities.Switch.SwitchAbility>("BuildMenu").Set("_label", "Build")
+                .Set("_abilityGroupable", AbilityGroupable.Group)
                 .Set("_iconConfig", Icon("BuildMenuIcon"));
             buildMenu.SwitchToGroup = DisplayGroup.Build;
-            var repairButton = Behavior<RepairBehaviorConfig>("RepairButton", false).Set("_label", "Repair")
+            var repairButton = Behavior<RepairBehaviorConfig>("RepairButton", false, AbilityGroupable.Group).Set("_label", "Repair")
                 .Set("_iconConfig", Icon("RepairIcon"));
             AddAbility(Worker.UnitConfig, stop, 7, DisplayGroup.Default, KeyCode.S);
             AddAbility(Worker.UnitConfig, buildMenu, 8, DisplayGroup.Default, KeyCode.B);
@@ -473,12 +476,13 @@ namespace Host.Configs
             return set;
         }
 
-        private static T Behavior<T>(string name, bool isDefault) where T : BehavioralConfig
+        /// <summary>A behaviour; grouping All for the orders every unit shares, Group for those of its own sub-group (Tab).</summary>
+        private static T Behavior<T>(string name, bool isDefault, AbilityGroupable grouping) where T : BehavioralConfig
         {
             var config = ConfigUtil.Asset<T>(name);
             // The default orders answer a right click; only the others, armed from the command card, wait for a target
             // (while one waits, a left click goes to it instead of selecting).
-            config.Set("_default", isDefault).Set("_actionSetup", !isDefault);
+            config.Set("_default", isDefault).Set("_actionSetup", !isDefault).Set("_abilityGroupable", grouping);
             return config;
         }
 

@@ -20,17 +20,16 @@ namespace Host.Scenes
         public static void Build()
         {
             MapEditorScene.PrepareAssets();
-            SkirmishMapScene.Build();
+            SkirmishMapScene.Build(true);
             // CustomMap's Awake creates the players and placements that GameManager's Awake sets up.
             PlayerLoop.SetExecutionOrder(typeof(CustomMap), 50);
 
             var players = Object.FindObjectOfType<PlayerManager>().transform;
-            var fixedNames = new[] { "Neutral", "Creeps" };
-            for (var i = 0; i < fixedNames.Length; i++)
+            for (var i = 0; i < MapEditorScene.FixedPlayerNames.Length; i++)
             {
                 var player = players.GetChild(i).GetComponent<Player>();
-                player.name = fixedNames[i];
-                player.PlayerName = fixedNames[i];
+                player.name = MapEditorScene.FixedPlayerNames[i];
+                player.PlayerName = MapEditorScene.FixedPlayerNames[i];
             }
 
             Object.FindObjectOfType<SkirmishManager>().Placements.Clear();

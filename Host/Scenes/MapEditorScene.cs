@@ -41,6 +41,9 @@ namespace Host.Scenes
     {
         public const string Name = "MapEditor";
 
+        /// <summary>The map's two fixed slots (children 0 and 1 of the players container), as CustomMap names them too.</summary>
+        public static readonly string[] FixedPlayerNames = { "Neutral", "Creeps" };
+
         private static GameObject _tilePrefab;
         private static GameObject _treePrefab;
         private static GameObject _placeablePrefab;
@@ -221,9 +224,10 @@ namespace Host.Scenes
             var paletteCanvas = palette.AddComponent<Canvas>();
             var container = Ui("ComponentContainer", canvas, 800f, 0f, 300f, 1000f).transform;
             var players = new GameObject("Players").transform;
-            for (var i = 0; i < 2; i++)
+            foreach (var name in FixedPlayerNames)
             {
-                var fixedPlayer = new GameObject("Player" + i).AddComponent<Player>();
+                var fixedPlayer = new GameObject(name).AddComponent<Player>();
+                fixedPlayer.PlayerName = name;
                 fixedPlayer.transform.SetParent(players);
                 fixedPlayer.ColorConfig = GameConfigs.Colors;
             }
@@ -486,6 +490,16 @@ namespace Host.Scenes
                     prefab.AddComponent<Button>();
                     prefab.AddComponent<EditorListeners>();
                 }),
+                // A row with an icon and a button (an "X" that removes the row's item, unit or drop).
+                GameObject.CreatePrefab("IconNameButtonElement", prefab =>
+                {
+                    prefab.AddComponent<RectTransform>();
+                    var button = Button("IconNameButton", prefab.transform, null, 100f);
+                    prefab.AddComponent<IconNameButtonElement>().Set("_nameText", Label("Name", prefab.transform))
+                        .Set("_image", Image("Icon", prefab.transform, -100f, 0f, 20f, 20f))
+                        .Set("_buttonText", button.GetComponentInChildren<Text>());
+                    prefab.AddComponent<EditorListeners>();
+                }),
                 GameObject.CreatePrefab("TextElement", prefab =>
                 {
                     prefab.AddComponent<RectTransform>();
@@ -547,7 +561,11 @@ namespace Host.Scenes
             Button("PublishCloseButton", publish.transform, publishMenu.OnClickClose, 80f, -200f);
 
             menu.Set("_confirmationPanel", panel).Set("_saveMapPanel", saveMenu).Set("_loadMapPanel", loadMenu).Set("_publishMapMenu", publishMenu);
-            root.SetActive(false);
+            // The menu and its panels are closed, as the scene holds them (the menu's Awake runs only once it is opened).
+            foreach (var closed in new[] { root, confirmation, save, load, publish })
+            {
+                closed.SetActive(false);
+            }
         }
 
         private static SavedMapsTable SavesTable(Transform parent, string name)
@@ -600,6 +618,12 @@ namespace Host.Scenes
             if (inputElement != null)
             {
                 transform.Find("ElementInput").GetComponent<InputField>().onEndEdit.AddListener(_ => inputElement.OnValueChanged());
+            }
+
+            var iconNameButtonElement = GetComponent<IconNameButtonElement>();
+            if (iconNameButtonElement != null)
+            {
+                Click("IconNameButton", iconNameButtonElement.OnClick);
             }
 
             var buttonElement = GetComponent<ButtonElement>();

@@ -44,6 +44,8 @@ namespace Host.Scenes
             {
                 var rect = cell.AddComponent<RectTransform>();
                 rect.sizeDelta = new Vector2(CardCellSize, CardCellSize);
+                // The cell's background: a raycast target that stays while the cell is empty.
+                Image("Background", cell.transform, 0f, 0f, CardCellSize, CardCellSize);
                 var main = cell.AddComponent<Image>();
                 var button = cell.AddComponent<ActionButton>();
                 button.Set("_mainImage", main).Set("_coolDownImage", CellImage(cell, "CoolDown"))

@@ -39,7 +39,11 @@ namespace Host.Scenes
         private static GameObject _treePrefab;
         private static bool _orderSet;
 
-        public static void Build()
+        public static void Build() => Build(false);
+
+        /// <summary>With customMap, only the shared set that the CustomMap scene holds: two fixed players without bots, and none
+        /// of Skirmish01's own mines, trees, creeps, objects or shop.</summary>
+        internal static void Build(bool customMap)
         {
             GameConfigs.NameLayers();
             Races.Build();
@@ -48,8 +52,12 @@ namespace Host.Scenes
             var camera = MakeCamera();
             var map = MakeMap();
             MakeObject("AstarPath", typeof(AstarPath));
-            MakePlayers();
-            MakeBots();
+            MakePlayers(!customMap);
+            if (!customMap)
+            {
+                MakeBots();
+            }
+
             var objectives = MakeObject("ObjectiveManager", typeof(ObjectiveManager));
             objectives.GetComponent<ObjectiveManager>().Set("_campaignLevel", -1);
             MakeSkirmishManager();
@@ -57,10 +65,14 @@ namespace Host.Scenes
                 .Set("_assets", GameConfigs.Assets);
             MakeControl(camera);
             MakeServices();
-            MakeResources(map);
-            MakeCreeps(map);
-            MakeObjects(map);
-            MakeShop(map);
+            if (!customMap)
+            {
+                MakeResources(map);
+                MakeCreeps(map);
+                MakeObjects(map);
+                MakeShop(map);
+            }
+
             MakeOverlay();
             MakeObject("EventSystem", typeof(EventSystem));
             // Last, as the engine's script order would run it: its Awake sets the skirmish up.
@@ -162,7 +174,7 @@ namespace Host.Scenes
             return _treePrefab;
         }
 
-        private static void MakePlayers()
+        private static void MakePlayers(bool bots)
         {
             var go = new GameObject("PlayerManager");
             go.AddComponent<PlayerManager>().ColorConfig = GameConfigs.Colors;
@@ -173,10 +185,13 @@ namespace Host.Scenes
                 var player = playerObject.AddComponent<Player>();
                 player.PlayerName = "Player" + i;
                 player.ColorConfig = GameConfigs.Colors;
-                playerObject.AddComponent<Bot>().enabled = false;
-                playerObject.GetComponent<SkirmishAgent>().enabled = false;
                 playerObject.AddComponent<Level.Notifications.NotificationManager>();
-                playerObject.AddComponent<SkirmishTactician>().enabled = false;
+                if (bots)
+                {
+                    playerObject.AddComponent<Bot>().enabled = false;
+                    playerObject.GetComponent<SkirmishAgent>().enabled = false;
+                    playerObject.AddComponent<SkirmishTactician>().enabled = false;
+                }
             }
         }
 
@@ -216,7 +231,10 @@ namespace Host.Scenes
             var canvas = go.AddComponent<Canvas>();
             var overlay = go.AddComponent<UI.UIOverlay>();
             var bottom = UiChild(go, "BottomPanel");
+            // Along the screen's bottom, with its background image (a raycast target: clicks on it stay off the map).
             bottom.GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, 200);
+            bottom.transform.position = new Vector3(Screen.width / 2f, 100f, 0f);
+            bottom.AddComponent<UnityEngine.UI.Image>();
             var idle = UiChild(go, "IdleWorkerButton");
             var idleImage = idle.AddComponent<UnityEngine.UI.Image>();
             idleImage.material = new Material(Shader.Find("UI/Default"));

@@ -105,7 +105,7 @@ namespace UnityEngine
 
         /// <summary>
         /// As the engine's serializer leaves them on a new component or asset: no serialized field of a
-        /// script type holds null for a plain serializable class, a list or an array.
+        /// script type holds null for a string, a plain serializable class, a list or an array.
         /// </summary>
         public static void FillNullSerialized(object target)
         {
@@ -114,7 +114,8 @@ namespace UnityEngine
             {
                 if (field.GetValue(target) != null) continue;
                 var type = field.FieldType;
-                if (type.IsArray) field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                if (type == typeof(string)) field.SetValue(target, "");
+                else if (type.IsArray) field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
                 else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) field.SetValue(target, Activator.CreateInstance(type));
                 else if (IsPlainClass(type)) field.SetValue(target, CreateInstance(type));
             }

@@ -60,7 +60,7 @@ namespace UnityEngine
         /// <summary>Runs one frame of DefaultFrameTime seconds.</summary>
         public static void Step() => Step(DefaultFrameTime);
 
-        /// <summary>Runs one frame lasting deltaTime unscaled seconds: loads, Start, FixedUpdate steps, Update, coroutines, invokes, LateUpdate, OnGUI, end of frame, destroys.</summary>
+        /// <summary>Runs one frame lasting deltaTime unscaled seconds: loads, Start, FixedUpdate steps, Update, coroutines, invokes, LateUpdate, OnGUI, destroys, end of frame.</summary>
         public static void Step(float deltaTime)
         {
             if (_inStep) throw new InvalidOperationException("PlayerLoop.Step called from inside a frame.");
@@ -92,8 +92,8 @@ namespace UnityEngine
                 RunInvokes();
                 CallOnAll("LateUpdate");
                 CallOnAll("OnGUI");
-                ResumeCoroutines(Phase.EndOfFrame);
                 ProcessDestroys();
+                ResumeCoroutines(Phase.EndOfFrame);
                 if (Application.IsQuitRequested && !_quitHandled)
                 {
                     _quitHandled = true;

@@ -97,6 +97,8 @@ namespace Tests.Host
                 // The human's group first, then the AI's (named by its colour).
                 Assert.Equal("Player", Text("GroupName"));
                 Assert.Equal("Blue", Text("GroupName#2"));
+                Assert.Null(global::Host.Commands.FindUi("GroupName#3"));
+                Assert.DoesNotContain("[exception]", game.Log.ToString());
                 var stats = GameEventsManager.Default.GetMatchStats("Player");
                 Assert.Equal(stats.UnitsTrained.ToString(), Text("MatchStatsTableCell/Stats/Units/StatValue"));
                 Assert.Equal(stats.ResourcesCollected.Gold.ToString(), Text("MatchStatsTableCell/Stats/Gold/StatValue"));

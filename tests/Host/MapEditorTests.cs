@@ -298,7 +298,7 @@ namespace Tests.Host
         }
 
         /// <summary>Whether the panel is in the editor's container (hidden ones wait on the palette).</summary>
-        private static bool Shown(string panel) => Commands.FindUi(panel).transform.parent.name == "ComponentContainer";
+        private static bool Shown(string panel) => Commands.FindUi(panel)?.transform.parent.name == "ComponentContainer";
 
         private static UnityEngine.UI.Dropdown FindDropdown(string name) => Commands.FindUi(name).GetComponent<UnityEngine.UI.Dropdown>();
 
@@ -384,6 +384,26 @@ namespace Tests.Host
                 editor.Play("ui MenuButton");
                 var saved = Saved(editor, "MapEditor/WorkingCopy.loriamap");
                 Assert.Contains(saved.PlayerData[2].Units, u => Vector2.Distance(u.PlaceableData.Position, new Vector2(18, 19)) < 0.3f);
+            }
+        }
+
+        /// <summary>Job 19: in a test play, the camp's creeps belong to the map's Creeps player, and a player's unit meets them.</summary>
+        [Fact]
+        public void TestPlayedCampCreepsBelongToTheCreepsPlayer()
+        {
+            using (var editor = new Editor(_output))
+            {
+                editor.Play("ui Editors2Button", "select UnitPlayerDropdown 2", "ui UnitEditor/Grid/GridItem(Clone)", "click world 23 14", "key Escape");
+                editor.Play("ui Editors3Button", "ui AddCampButton", "mouse world 26 14", "click world 26 14");
+                var add = 1;
+                while (Commands.FindUi("ElementDropdown#" + add).transform.parent.Find("Name").GetComponent<UnityEngine.UI.Text>().text != "Add") add++;
+                editor.Play("select ElementDropdown#" + add + " 1", "ui PlayButton", "wait 120");
+                Assert.Equal("CustomMap", SceneManager.GetActiveScene().name);
+
+                var creep = UnityEngine.Object.FindObjectsOfType<Entities.Units.Unit>().Single(u => Vector2.Distance(u.transform.position, new Vector2(26, 14)) < 1.5f);
+                Assert.Equal("Creeps", creep.GetComponent<Entities.Components.Loyal>().Player.PlayerName);
+                editor.Play("wait 120");
+                Assert.DoesNotContain("[exception]", editor.Log.ToString());
             }
         }
 
