@@ -34,6 +34,11 @@ namespace Host
                     seed = parsed;
                     i++;
                 }
+                else if (args[i] == "--workshop" && i + 1 < args.Length)
+                {
+                    // The workshop server's address (README: --workshop URL), by default the one the game names.
+                    MapEditor.Publishing.CustomMapPublisher.ServerBaseUrl = args[++i].TrimEnd('/');
+                }
                 else if (scene == null)
                 {
                     scene = args[i];

@@ -286,7 +286,8 @@ namespace Host.Scenes
             Set(playersTable, "_tableView", playersView);
 
             var topButtons = Ui("TopButtons", root.transform, 0f, 360f, 400f, 40f);
-            Button("BuiltInButton", topButtons.transform, menu.OnClickBuildIn);
+            Button("BuiltInButton", topButtons.transform, menu.OnClickBuildIn, -100f);
+            Button("WorkshopButton", topButtons.transform, menu.OnClickWorkshop, 100f);
             var waitingOverlay = Ui("WaitingOverlay", root.transform, 0f, 0f, 800f, 800f);
             waitingOverlay.SetActive(false);
 

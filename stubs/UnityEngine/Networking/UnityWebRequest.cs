@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: UnityEngine.Networking.UnityWebRequest over System.Net.Http.HttpClient.
-// SendWebRequest starts the request at once; its operation's isDone turns true when the response (or
-// the failure) has been recorded, so a coroutine that yields the operation waits for it.
+// SendWebRequest sends the request and returns once the response (or the failure) has been recorded, as
+// if the frame lasted until then: runs repeat exactly, and a coroutine that yields the operation goes on
+// in the next frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -293,7 +294,7 @@ namespace UnityEngine.Networking
             }
 
             var token = _cancel.Token;
-            Task.Run(() => Run(message, token));
+            Task.Run(() => Run(message, token)).GetAwaiter().GetResult();
             return _operation;
         }
 

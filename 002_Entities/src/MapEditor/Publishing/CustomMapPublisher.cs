@@ -16,10 +16,10 @@ namespace MapEditor.Publishing
 	/// </summary>
 	public class CustomMapPublisher : IMapPublisher
 	{
-		private const string ServerBaseUrl = "https://workshop.example";
-		private const string AuthUrl = ServerBaseUrl + "/auth";
-		private const string CreateUrl = ServerBaseUrl + "/api/v1/create";
-		private const string UpdateUrl = ServerBaseUrl + "/api/v1/update";
+		public static string ServerBaseUrl = "https://workshop.example";
+		private static string AuthUrl => ServerBaseUrl + "/auth";
+		private static string CreateUrl => ServerBaseUrl + "/api/v1/create";
+		private static string UpdateUrl => ServerBaseUrl + "/api/v1/update";
 
 
 		private Action<bool> _publishingFinishedAction;

@@ -17,12 +17,12 @@ namespace UI.GameMenu
     /// </summary>
     public class CustomQueryHandler : IWorkshopQueryHandler
     {
-        private const string ServerBaseUrl = "https://workshop.example";
-        private const string AuthUrl = ServerBaseUrl + "/auth";
-        private const string QueryUrl = ServerBaseUrl + "/api/v1/list";
-        private const string VersionUrl = ServerBaseUrl + "/api/v1/version";
-        private const string VersionCheckUrl = ServerBaseUrl + "/api/v1/has";
-        private const string DownloadUrl = ServerBaseUrl + "/api/v1/get";
+        private static string ServerBaseUrl => CustomMapPublisher.ServerBaseUrl;
+        private static string AuthUrl => ServerBaseUrl + "/auth";
+        private static string QueryUrl => ServerBaseUrl + "/api/v1/list";
+        private static string VersionUrl => ServerBaseUrl + "/api/v1/version";
+        private static string VersionCheckUrl => ServerBaseUrl + "/api/v1/has";
+        private static string DownloadUrl => ServerBaseUrl + "/api/v1/get";
 
         private static readonly string OfflinePath = "Workshop" + Path.DirectorySeparatorChar;
         private static readonly string VersionFileName = "version.txt";
