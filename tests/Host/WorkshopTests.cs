@@ -171,6 +171,7 @@ namespace Tests.Host
                 CustomMapPublisher.ServerBaseUrl = Workshop.Closed;
                 run.Play("ui PublishMapButton", "wait 5");
                 Assert.Equal("Access denied", run.Text("ProgressText"));
+                Assert.DoesNotContain("[exception]", run.Log.ToString());
                 Assert.True(string.IsNullOrEmpty(meta.CustomIdentifier));
 
                 CustomMapPublisher.ServerBaseUrl = workshop.Url;
