@@ -11,8 +11,8 @@ using Utils;
 
 public class GameManager : MonoBehaviour {
     private void Awake() {
-        // Restores the saved state in a fixed order (events, cutscenes, flows, placeables, match
-        // stats, camera), then the skirmish setup. Input is unblocked on every path.
+        // Restores the saved state in a fixed order (events, cutscenes, flows, placeables, camera),
+        // then the skirmish setup, then the match stats. Input is unblocked on every path.
         Application.SetStackTraceLogType(LogType.Log, StackTraceLogType.ScriptOnly);
         if (MenuContext.Default != null && MenuContext.Default.HasGameSave) {
             // Events
@@ -31,17 +31,6 @@ public class GameManager : MonoBehaviour {
             // Objects
             var placeableMutatings = ZallaraGameAssetProvider.Default.FindAllInActiveScene<PlaceableMutating>();
             foreach (var placeableMutatingSave in MenuContext.Default.PlaceableMutatingSaves) placeableMutatingSave.OnAwakeSetupPlaceableMutating(placeableMutatings);
-
-            // Match stats
-            foreach (var matchStatsSave in MenuContext.Default.MatchStatsSaves)
-            {
-                var player = PlayerManager.Default.GetPlayerByName(matchStatsSave.PlayerName);
-                // Stats for players whose name no longer resolves are dropped.
-                if (player != null)
-                {
-                    GameEventsManager.Default.SetMatchStats(player, matchStatsSave.GetStoredMatchStats());
-                }
-            }
 
             // Camera position;
             MainCamera.Default.SetOnPosition(MenuContext.Default.SavedCameraPosition, true);
@@ -65,6 +54,19 @@ public class GameManager : MonoBehaviour {
         if (MenuContext.Default != null && MenuContext.Default.SkimirshPlayerSaves != null && MenuContext.Default.SkimirshPlayerSaves.Count > 0 && SkirmishManager.Default != null)
         {
             SkirmishManager.Default.SetupFromSkirmishSave(MenuContext.Default.SkimirshPlayerSaves, MenuContext.Default.SkirmishActivePlayerName);
+        }
+
+        // Match stats, once the skirmish save has given the players their stats groups
+        if (MenuContext.Default != null && MenuContext.Default.HasGameSave) {
+            foreach (var matchStatsSave in MenuContext.Default.MatchStatsSaves)
+            {
+                var player = PlayerManager.Default.GetPlayerByName(matchStatsSave.PlayerName);
+                // Stats for players whose name no longer resolves are dropped.
+                if (player != null)
+                {
+                    GameEventsManager.Default.SetMatchStats(player, matchStatsSave.GetStoredMatchStats());
+                }
+            }
         }
 
         InputManager.UnblockInput();

@@ -122,6 +122,38 @@ namespace Tests.Host
         }
 
         [Fact]
+        public void AttackMoveWalksOnAfterAFightLongerThanItsFormationLasts()
+        {
+            // Two soldiers walk in formation; the creep on the way is healed once, so the fight outlasts the
+            // formation anchor (40 s).
+            using (var game = new SkirmishGame())
+            {
+                var soldiers = new[] { Place(game, Races.Soldier, game.Human, new Vector2(16, 26)), Place(game, Races.Soldier, game.Human, new Vector2(16, 25)) };
+                var creep = Place(game, Races.Soldier, Creeps(), new Vector2(26, 29));
+                creep.GetComponent<Attacker>().Hold = true;
+                var destination = new Vector2(36, 26);
+                LookAt(game, new Vector2(26, 26));
+                game.Frames(30);
+
+                game.Play("drag world 15 24 17 27", CommandCardTests.Cell(AttackMoveSlot), "click world " + Fmt(destination));
+                var healed = false;
+                for (var i = 0; i < 6000 && (creep.IsAlive || soldiers.Any(s => Task(s) != null)); i++)
+                {
+                    game.Frames(1);
+                    var healthy = creep.GetComponent<Healthy>();
+                    if (!healed && healthy.CurrentHitpoints < 100)
+                    {
+                        healthy.ChangeHitpoints(healthy.MaxHitpoints, true);
+                        healed = true;
+                    }
+                }
+
+                Assert.False(creep.IsAlive);
+                Assert.All(soldiers, s => Assert.True(Vector2.Distance(s.transform.position, destination) < 3f, "a soldier stopped at " + s.transform.position));
+            }
+        }
+
+        [Fact]
         public void GuardPatrolsBetweenItsPostAndThePointAndShiftAddsAPoint()
         {
             using (var game = new SkirmishGame())

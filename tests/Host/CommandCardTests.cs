@@ -175,6 +175,10 @@ namespace Tests.Host
                 Assert.True(CardButton(FarmSlot).GetAction().CanUse);
                 Assert.False(NotClickable(FarmSlot));
                 Assert.DoesNotContain("Requires:", CardButton(FarmSlot).GetAction().GetDescription());
+
+                // A click on it is refused, as its hotkey is: nothing is armed to place.
+                game.Play(Cell(BarracksSlot));
+                Assert.Null(Object.FindObjectOfType<BuildingShadow>());
             }
         }
 
@@ -192,6 +196,8 @@ namespace Tests.Host
                 // The worker is inside, but its selector stays where it stood: the click takes the scaffold's far side.
                 Vector2 site = construction.transform.position;
                 Vector2 away = site + ((site - (Vector2)worker.transform.position).normalized * 0.8f);
+                // The pointer stays on the scaffold, on screen (its hover marks the selection for a clean click to drop).
+                UnitCommandTests.LookAt(game, site);
                 game.Play("click world " + Fmt(away));
                 Assert.Contains(construction.GetComponent<Selectable>(), SelectionManager.Default.CurrentSelection.GetSelected());
                 game.Play("key Escape");

@@ -264,6 +264,24 @@ namespace Tests.Host
             }
         }
 
+        // Job 6: the briefing's Main menu button goes back to the main menu; the level loading behind it never
+        // gets a frame.
+        [Fact]
+        public void BriefingMainMenuButtonGoesBackWithoutEnteringTheLevel()
+        {
+            using (var run = new MenuRun(prepare: _ => Profile("Ann", 2)))
+            {
+                run.Play("ui CampaignButton", "ui PlayButton#3");
+                run.WaitForScene(BriefingMenuScene.Name);
+                run.Frames(60);
+                run.Play("ui ToMainMenuButton");
+                Assert.Equal(SceneRegistry.MainMenu, run.Scene);
+                run.Frames(60);
+                Assert.Equal(SceneRegistry.MainMenu, run.Scene);
+                Assert.True(run.Shown("CampaignButton"));
+            }
+        }
+
         // Jobs 4 and 5: the first level plays the intro: its slides and subtitles in time, then the
         // briefing; Esc skips it; without a profile it ends at the main menu.
         [Fact]

@@ -368,7 +368,9 @@ namespace Tests.Host
                 Assert.False(Shown("UnitEditor"));
                 Assert.Equal(unit.name, Commands.FindUi("SelectedTitle").GetComponent<UnityEngine.UI.Text>().text);
 
-                // A right click ends the selection and brings the panels back.
+                // Another object selected meanwhile, a right click still ends the selection and brings the panels back.
+                editor.Play("click world 18 20");
+                Assert.True(Shown("SelectedEditor"));
                 editor.Play("rclick world 13 22");
                 Assert.True(Shown("UnitEditor"));
                 Assert.False(Shown("SelectedEditor"));

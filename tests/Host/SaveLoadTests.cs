@@ -28,6 +28,7 @@ namespace Tests.Host
                 CampaignSave.CreateNewSave("Tester");
                 var worker = game.Owned(game.Human).First(e => e.GetComponent<Entities.Components.Worker>() != null);
                 Vector2 start = worker.transform.position;
+                Services.GameEventsManager.Default.GetMatchStats("Player").ResourcesCollected.Gold = 140;
                 game.Play("key F5");
                 Assert.True(File.Exists(SaveFile(game, QuickSaveName)), game.Log.ToString());
                 Assert.Contains("Your game was saved!", Text("MessageText"));
@@ -44,6 +45,8 @@ namespace Tests.Host
                 game.Frames(60);
                 Assert.Equal(global::Host.Configs.GameConfigs.SkirmishMapName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
                 Assert.Equal(500, game.Human.GetResourceStat(EResourceType.Gold));
+                // The match statistics come back with the players' stats groups.
+                Assert.Equal(140, Services.GameEventsManager.Default.GetMatchStats("Player").ResourcesCollected.Gold);
                 var restored = game.Owned(game.Human).Where(e => e.GetComponent<Entities.Components.Worker>() != null).ToList();
                 Assert.Equal(workers, restored.Count);
                 Assert.Contains(restored, w => Vector2.Distance(w.transform.position, start) < 0.1f);

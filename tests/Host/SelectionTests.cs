@@ -111,6 +111,7 @@ namespace Tests.Host
                 var first = SelectionManager.Default.GetValidShorcutGroups()[KeyCode.Alpha1].First();
                 Assert.NotEqual(cameraBefore.y, Camera.main.transform.position.y);
                 Assert.Equal(first.transform.position.y, Camera.main.transform.position.y, 1);
+                Assert.Equal(Sorted(peasants.Take(2)), Sorted(Selected()));
 
                 game.Play("key 2");
                 Assert.Equal(new[] { Of(game, "MainBuilding") }, Selected());
@@ -175,7 +176,12 @@ namespace Tests.Host
                 NotificationCenter.Default.AddObserver(onChange, SelectionManager.SelectedGroupChangedNotification);
                 try
                 {
-                    game.Play("mouse 960 540", "wait 5", "drag world 10 16 16 20");
+                    // With nothing selected, Tab does nothing.
+                    game.Play("mouse 960 540", "wait 5", "key Tab");
+                    Assert.Empty(changes);
+                    Assert.DoesNotContain("[exception]", game.Log.ToString());
+
+                    game.Play("drag world 10 16 16 20");
                     Assert.Equal(7, Selected().Count);
                     Assert.Equal("Peasant", GroupName());
 

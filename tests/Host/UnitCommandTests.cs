@@ -111,6 +111,24 @@ namespace Tests.Host
             }
         }
 
+        [Fact]
+        public void AutoRepairTakesMechanicalUnitsAsTheOrderDoes()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var soldier = Place(game, Races.Soldier, game.Human, new Vector2(14, 21));
+                var machine = Place(game, Races.Soldier, game.Human, new Vector2(10, 21));
+                machine.NatureType = Assemblies.Common.Enums.UnitNatureType.Mechanical;
+                soldier.ChangeHp(-100);
+                machine.ChangeHp(-100);
+                game.Frames(900);
+
+                // The soldier only regenerates a few points; the machine is repaired whole.
+                Assert.True(soldier.GetComponent<Entities.Components.Bars.Healthy>().MissingHitpoints > 80, "the soldier was repaired");
+                Assert.Equal(0, machine.GetComponent<Entities.Components.Bars.Healthy>().MissingHitpoints);
+            }
+        }
+
         internal static List<Entity> Workers(SkirmishGame game) =>
             game.Owned(game.Human).Where(e => e.GetComponent<Worker>() != null).OrderBy(e => e.transform.position.y).ToList();
 

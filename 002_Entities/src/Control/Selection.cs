@@ -115,7 +115,7 @@ namespace Control
 
       if (_selectGroup == null)
       {
-        // Throws on an empty selection; SortByPower guards this by checking Count.
+        // Throws on an empty selection; SortByPower and the Tab key guard this by checking Count.
         _selectGroup = SelectGroupNamed(e.First());
       }
       else

@@ -104,7 +104,7 @@ namespace Control
         {
             _lastSelectionTime += Time.deltaTime;
 
-            if (InputManager.GetKeyUp(KeyCode.Tab))
+            if (InputManager.GetKeyUp(KeyCode.Tab) && CurrentSelection.Count > 0)
             {
                 // Shift while Tab is released steps to the previous group, otherwise to the next.
                 CurrentSelection.MoveToNextOrPreviousGroup(! InputManager.GetKey(KeyCode.LeftShift));
@@ -195,6 +195,8 @@ namespace Control
                     
                     if (Select(_shortcutGroups[key]))
                     {
+                        // A recall selects the group even when it is already selected.
+                        _selectMode = SelectMode.Clean;
                         Filter(false);
                     }
                 }
@@ -387,13 +389,15 @@ namespace Control
         }
 
         /// <summary>
-        /// Click with toggle: Clean replaces the selection with this one item, Shift toggles it in
-        /// or out. Always posts a notification, even when nothing changed.
+        /// Click with toggle: Clean (or the Subtractive a hover preview leaves) replaces the selection
+        /// with this one item, Shift toggles it in or out. Always posts a notification, even when
+        /// nothing changed.
         /// </summary>
         public void SwitchSingle(Selectable selectable)
         {
             switch (_selectMode)
             {
+                case SelectMode.Subtractive:
                 case SelectMode.Clean:
                     DeselectInner();
                     SelectSingleInner(selectable);

@@ -310,10 +310,12 @@ namespace MapEditor
       }
 
       // The currently visible panels are captured before ShowEditorsFromList replaces them, so the
-      // selected editor can remember them as the ones to restore.
+      // selected editor can remember them as the ones to restore; when it is already shown, its
+      // restore list stays.
       AMapEditorComponent[] visibleRoutes = this._componentContainer.GetComponentsInChildren<AMapEditorComponent>();
 
-      this.ShowEditorsFromList(new List<AMapEditorComponent> { this._selectedEditor });
+      if (!visibleRoutes.Contains(this._selectedEditor))
+        this.ShowEditorsFromList(new List<AMapEditorComponent> { this._selectedEditor });
 
       this._selectedEditor.SelectComponent(component, visibleRoutes);
     }

@@ -182,7 +182,7 @@ namespace UI.Elements
 
         private bool IsClickable()
         {
-            return _abilityGroup != null && _abilityGroup.IsClickable();
+            return _abilityGroup != null && _abilityGroup.CanUse && _abilityGroup.IsClickable();
         }
     }
 }

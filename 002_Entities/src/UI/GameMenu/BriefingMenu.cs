@@ -84,10 +84,11 @@ namespace UI.GameMenu
 		[UsedImplicitly]
 		public void OnClickToMainMenu() {
 			_playButton.interactable = false;
-			// Stops this menu's coroutines, including a running background load, before going back
-			// to the main menu.
+			// Stops this menu's coroutines, including a running background load, and releases the held
+			// level load, which would stall the queue; the main menu then replaces the level at once.
 			StopAllCoroutines();
-			SceneService.Default.LoadScene(this, "MainMenu", null, _progressBar);
+			if (_sceneLoadedOperation != null) _sceneLoadedOperation.allowSceneActivation = true;
+			UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
 		}
 
 		[UsedImplicitly]

@@ -41,6 +41,7 @@ namespace AI.Behaviors.Attack
         private float _timeSinceLastSwitchTargetLookup = 0f;
         private AttackMoveState _state = AttackMoveState.Undecided;
         private MoveCommand _moveCommand;
+        private Vector2 _anchorDestination;
 
         /// <summary>
         /// Priority 3 ranks attack-move above behaviors keeping the default 0.
@@ -197,6 +198,7 @@ namespace AI.Behaviors.Attack
                 if (anchor != null)
                 {
                     MoveCommand = new MoveCommand(this, anchor);
+                    _anchorDestination = anchor.Destination;
                     return;
                 }
             }
@@ -249,6 +251,10 @@ namespace AI.Behaviors.Attack
             // Never replaces a running child; an active attack or move keeps going.
             if (HasChild())
                 return;
+            // After a fight longer than the anchor's lifetime, the anchor is back in its pool: the
+            // walk goes on alone to its destination.
+            if (!string.IsNullOrEmpty(_formationAnchorUid) && FormationAnchorPool.Default.FindAnchorWithIdentifier(_formationAnchorUid) == null)
+                MoveCommand = new MoveCommand(this, new AreaConfig(_anchorDestination, 0));
             State = AttackMoveState.Moving;
             SetChild(MoveCommand);
         }

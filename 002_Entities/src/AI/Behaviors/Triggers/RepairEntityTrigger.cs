@@ -71,8 +71,8 @@ namespace AI.Behaviors.Triggers {
         
         var hitUnit = entity as Unit;
         
-        // Only organic units are repaired; other natures are skipped.
-        if (hitUnit != null && hitUnit.NatureType != UnitNatureType.Organic) {
+        // Only mechanical units are repaired, as by a manual repair; other natures are skipped.
+        if (hitUnit != null && hitUnit.NatureType != UnitNatureType.Mechanical) {
           continue;
         }
         
