@@ -68,14 +68,24 @@ namespace Host.Configs
             var map = new SkirmishMapConfig();
             map.Set("_name", SkirmishMapName).Set("_players", 2).Set("_title", "Skirmish 01").Set("_active", true);
             map.Preview = Blank.Sprite;
-            config.Maps = new List<SkirmishMapConfig> { map };
+            // The DotO hero arena, a map of the Skirmish screen too.
+            var dotO = new SkirmishMapConfig();
+            dotO.Set("_name", Scenes.DotOScene.Name).Set("_players", 2).Set("_title", "DotO Arena").Set("_active", true);
+            dotO.Preview = Blank.Sprite;
+            config.Maps = new List<SkirmishMapConfig> { map, dotO };
             return config;
         }
 
-        /// <summary>The scene each campaign level loads.</summary>
+        /// <summary>The first campaign level's scene.</summary>
         public const string CampaignLevelName = "OrderLevel01";
 
-        /// <summary>The Order campaign (8 levels, so that the Chaos campaign, 2 levels, starts at total index 8).</summary>
+        /// <summary>The scene of a campaign's level (numbered from 1): OrderLevel01 ... ChaosLevel06.</summary>
+        public static string CampaignLevelScene(string campaign, int number) => campaign + "Level" + number.ToString("00");
+
+        /// <summary>
+        /// The Order campaign (8 levels, so that the Chaos campaign starts at total index 8) and the Chaos campaign (6 levels,
+        /// the last the mission of the C02M06 tacticians); each level is a scene of its own.
+        /// </summary>
         private static CampaignsConfig MakeCampaigns()
         {
             var config = ConfigUtil.Asset<CampaignsConfig>("CampaignsConfig");
@@ -84,7 +94,7 @@ namespace Host.Configs
                 var campaign = new Campaign().Set("_name", name).Set("_description", "The " + name + " campaign.");
                 for (var i = 1; i <= levels; i++)
                 {
-                    campaign.CampaignLevels.Add(new CampaignLevel().Set("_name", name + " level " + i).Set("_scene", CampaignLevelName)
+                    campaign.CampaignLevels.Add(new CampaignLevel().Set("_name", name + " level " + i).Set("_scene", CampaignLevelScene(name, i))
                         .Set("_description", name + " mission " + i + ".").Set("_active", true));
                 }
 
@@ -92,7 +102,7 @@ namespace Host.Configs
             }
 
             config.Campaigns.Add(MakeCampaign("Order", 8));
-            config.Campaigns.Add(MakeCampaign("Chaos", 2));
+            config.Campaigns.Add(MakeCampaign("Chaos", 6));
             return config;
         }
 

@@ -26,15 +26,16 @@ using UnityEngine.UI;
 namespace Host.Scenes
 {
     /// <summary>
-    /// A small campaign level, built in code (startup.md §4(b)): the shared in-game set of the skirmish map, two
-    /// authored players (the human "Player" and the scripted "Enemy", a bot with a mission tactician), the level's
+    /// A small campaign level, built in code (startup.md §4(b)): the shared in-game set of the skirmish map, the
+    /// authored players (the human "Player" and the scripted "Enemy", a bot), the level's
     /// objectives (defeat the enemy's guards; keep the captain alive), LevelEvents with an intro cut-scene and its dialogue,
     /// a timed reinforcement flow, a scout trigger with its flow, a hint, and the level's dialog config; the player's
     /// campaign hero, carried between levels; the enemy's barracks and squad point. The Chaos campaign's levels have
     /// other objectives (destroy the enemy and hold out, keep your base).
-    /// Every level of GameConfigs.Campaigns names this scene: its level number is the one the menu context enters.
+    /// Each level of GameConfigs.Campaigns has a scene of its own built here for its number: its mission's tacticians
+    /// and, in one level, the mission's events and helpers (CampaignLevelScene.Missions.cs).
     /// </summary>
-    public static class CampaignLevelScene
+    public static partial class CampaignLevelScene
     {
         public static readonly Vector2 PlayerBase = new Vector2(12, 12);
         public static readonly Vector2 EnemyBase = new Vector2(40, 40);
@@ -49,9 +50,10 @@ namespace Host.Scenes
 
         public static LevelDialogConfig Dialogs => _dialogs ? _dialogs : (_dialogs = MakeDialogs());
 
-        public static void Build()
+        /// <summary>Builds the level of this number (from 1, counted across the campaigns).</summary>
+        public static void Build(int level)
         {
-            var level = UI.GameMenu.Components.MenuContext.Default != null ? UI.GameMenu.Components.MenuContext.Default.CampaignLevelIndex + 1 : 1;
+            var scene = GameConfigs.Campaigns.GetCampaignLevelFromTotalIndex(level - 1).Scene;
             GameConfigs.NameLayers();
             Races.Build();
             SkirmishMapScene.SetExecutionOrder();
@@ -70,13 +72,18 @@ namespace Host.Scenes
             players.ColorConfig = GameConfigs.Colors;
             var human = MakePlayer(players, "Player", "Red", true);
             var enemy = MakePlayer(players, "Enemy", "Blue", false);
-            players.PlayerRelations = new List<PlayerRelation>
+            var enemies = MakeMissionPlayers(scene, players, enemy);
+            var hostile = new List<Player>(enemies);
+            Player raiders = null, captives = null;
+            if (scene == EventsLevel)
             {
-                new PlayerRelation { PlayerA = human, PlayerB = human, Relation = Relation.Ally },
-                new PlayerRelation { PlayerA = enemy, PlayerB = enemy, Relation = Relation.Ally },
-                new PlayerRelation { PlayerA = human, PlayerB = enemy, Relation = Relation.Enemy },
-                new PlayerRelation { PlayerA = enemy, PlayerB = human, Relation = Relation.Enemy }
-            };
+                // The events level's raiders and the captives they hold: players without a bot.
+                raiders = MakePlayer(players, "Raiders", "Green", false, false);
+                captives = MakePlayer(players, "Captives", "Yellow", false, false);
+                hostile.Add(raiders);
+            }
+
+            players.PlayerRelations = captives != null ? Relations(human, hostile, captives) : Relations(human, hostile);
             SkirmishMapScene.MakeObject("GameAssetProvider", typeof(ZallaraGameAssetProvider)).GetComponent<ZallaraGameAssetProvider>()
                 .Set("_assets", GameConfigs.Assets);
             SkirmishMapScene.MakeControl(camera);
@@ -115,8 +122,12 @@ namespace Host.Scenes
             mine.name = "GoldMine";
             map.Place(mine.GetComponent<Placeable>(), PlayerBase + new Vector2(0, -8), false);
 
-            var context = UI.GameMenu.Components.MenuContext.Default;
-            if (context != null && GameConfigs.Campaigns.GetCampaignFromTotalIndex(context.CampaignLevelIndex).Name == "Chaos")
+            for (var i = 1; i < enemies.Count; i++)
+            {
+                MakeMissionBase(enemies[i], MissionBases[i - 1]);
+            }
+
+            if (GameConfigs.Campaigns.GetCampaignFromTotalIndex(level - 1).Name == "Chaos")
             {
                 MakeChaosObjectives(level, human, enemy);
             }
@@ -125,12 +136,17 @@ namespace Host.Scenes
                 MakeObjectives(level, guards, captain);
             }
 
-            MakeScript(human, captain);
+            var captainData = MakeScript(human, captain);
+            if (scene == EventsLevel)
+            {
+                MakeEvents(human, raiders, captives, captainData);
+            }
+
             SkirmishMapScene.MakeObject("EventSystem", typeof(EventSystem));
             SkirmishMapScene.MakeObject("GameManager", typeof(GameManager));
         }
 
-        private static Player MakePlayer(PlayerManager manager, string name, string color, bool active)
+        private static Player MakePlayer(PlayerManager manager, string name, string color, bool active, bool bot = true)
         {
             var go = new GameObject(name);
             go.transform.SetParent(manager.transform);
@@ -144,12 +160,11 @@ namespace Host.Scenes
             player.InitialGoldAmount = 500;
             player.InitialWoodAmount = 250;
             player.TechTreeConfig = Races.TechTree;
-            if (!active)
+            if (!active && bot)
             {
-                // The scripted enemy: a bot driven by its mission's tactician, not the skirmish agent.
+                // The scripted enemy: a bot, driven by its mission's tactician where it has one, not by the skirmish agent.
                 go.AddComponent<Bot>();
                 go.GetComponent<SkirmishAgent>().enabled = false;
-                go.AddComponent<Mission02ChaosTactician>().SquadSize = 3;
             }
 
             return player;
@@ -207,7 +222,7 @@ namespace Host.Scenes
         }
 
         /// <summary>The level's events, flows and cut-scene.</summary>
-        private static void MakeScript(Player human, Entity captain)
+        private static UnitFlowData MakeScript(Player human, Entity captain)
         {
             var script = new GameObject("LevelScript");
             script.AddComponent<LevelEvents>();
@@ -268,6 +283,7 @@ namespace Host.Scenes
             hintArea.isTrigger = true;
             hint.Set("_hint", "Workers gather gold at the mine.");
             hint.Trigger = new UnityEngine.Events.UnityEvent();
+            return captainData;
         }
 
         private static LevelDialogConfig MakeDialogs()
@@ -276,7 +292,8 @@ namespace Host.Scenes
             config.Dialogs = new List<LevelDialog>
             {
                 new LevelDialog { Key = "Intro", Text = "The enemy camps to the north-east. Destroy them!", Clip = Blank.Clip("Intro") },
-                new LevelDialog { Key = "Scout", Text = "The pass is clear.", Clip = Blank.Clip("Scout") }
+                new LevelDialog { Key = "Scout", Text = "The pass is clear.", Clip = Blank.Clip("Scout") },
+                new LevelDialog { Key = "Freed", Text = "The captives are free!", Clip = Blank.Clip("Freed") }
             };
             return config;
         }

@@ -34,7 +34,17 @@ namespace Host.Scenes
             SceneManager.RegisterScene(IntroScene.Name, IntroScene.Build);
             SceneManager.RegisterScene(BriefingMenuScene.Name, BriefingMenuScene.Build);
             SceneManager.RegisterScene(CreditsScene.Name, CreditsScene.Build);
-            SceneManager.RegisterScene(Configs.GameConfigs.CampaignLevelName, CampaignLevelScene.Build);
+            // Each campaign level's scene, built for its level (numbered from 1 across the campaigns).
+            var level = 0;
+            foreach (var campaign in Configs.GameConfigs.Campaigns.Campaigns)
+            {
+                foreach (var campaignLevel in campaign.CampaignLevels)
+                {
+                    var number = ++level;
+                    SceneManager.RegisterScene(campaignLevel.Scene, () => CampaignLevelScene.Build(number));
+                }
+            }
+
             SceneManager.RegisterScene(GsScene.Name, GsScene.Build);
             SceneManager.RegisterScene(DotOScene.Name, DotOScene.Build);
         }

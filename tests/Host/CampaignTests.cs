@@ -254,31 +254,42 @@ namespace Tests.Host
             }
         }
 
-        // Job 31: the mission's tactician pushes its attack order to the bot when it falls due (3 to 5 minutes into the
-        // mission); the bot's squad, the guards, then marches on the player's town hall.
+        // Job 31, level by level: each mission's tacticians sit on bot players of their own ("Enemy" takes the first). An
+        // attack order not yet due sends nobody; once due (its time drawn from the tactician's range), each squad takes
+        // the attack on the player's town hall and marches off. Mandor (Order 8) queues no attack at all.
         [Fact]
-        public void MissionTacticianSendsTheEnemySquadAtThePlayersBase()
+        public void EachMissionsTacticiansSendTheirSquadsWhenTheirAttacksFallDue()
         {
-            using (var game = new CampaignGame())
+            foreach (var mission in CampaignLevelScene.Tacticians)
             {
-                game.Frames(200);
-                var guards = game.Owned(game.Enemy).Where(e => e.name == "EnemySoldier").ToList();
-                var army = game.Enemy.GetComponent<Bot>().GetArmyAgent();
-                Assert.Equal(3, army.UnitCollection.Count());
-                var townHall = game.Named(game.Human, "TownHall").transform.position;
-                // The player's units stand still (their fights don't matter here).
-                foreach (var attacker in game.Owned(game.Human).Select(e => e.GetComponent<Attacker>()).Where(a => a != null)) attacker.Hold = true;
-                var tactician = game.Enemy.GetComponent<Level.Order.Mission02ChaosTactician>();
-                game.Frames(60);
-                Assert.False(army.SquadCollection.Any(s => s.HasRequest()));
+                var index = GameConfigs.Campaigns.GetCampaignLevelIndexTotalIndex(GameConfigs.Campaigns.GetCampaignLevelFromSceneName(mission.Key));
+                using (var game = new CampaignGame(level: index))
+                {
+                    Assert.Equal(mission.Key, SceneManager.GetActiveScene().name);
+                    game.Frames(150);
+                    var tacticians = mission.Value.Select((type, i) =>
+                        (Tactician)PlayerManager.Default.GetPlayerByName(i == 0 ? "Enemy" : CampaignLevelScene.TacticianPlayerName(type)).GetComponent(type)).ToList();
+                    Assert.All(tacticians, t => Assert.NotNull(t));
+                    Assert.All(tacticians, t => Assert.Equal(t is Level.Order.Mission08MandorTactician, t.PendingOrders.Count == 0));
+                    foreach (var attacker in game.Owned(game.Human).Select(e => e.GetComponent<Attacker>()).Where(a => a != null)) attacker.Hold = true;
+                    var hall = (Vector2)game.Named(game.Human, "TownHall").transform.position;
+                    Func<Tactician, AI.Bot.Squads.Squad> attacking = t =>
+                        (AI.Bot.Squads.Squad)t.Bot.GetArmyAgent().SquadCollection.FirstOrDefault(s => s.HasRequest())?.Value;
 
-                // Five minutes on, the attack is due.
-                tactician.InternalTime = 280f;
-                var squad = army.SquadCollection.Single(s => s.Count() > 0);
-                for (var i = 0; i < 300 && !squad.HasRequest(); i++) game.Frames(1);
-                Assert.True(squad.HasRequest(), "the squad has no attack order");
-                for (var i = 0; i < 1500 && guards.Any(g => Vector2.Distance(g.transform.position, townHall) > 12); i++) game.Frames(1);
-                Assert.All(guards, g => Assert.True(Vector2.Distance(g.transform.position, townHall) <= 12, "a guard is still at " + (Vector2)g.transform.position));
+                    var ordered = tacticians.Where(t => t.PendingOrders.Count > 0).ToList();
+                    foreach (var tactician in ordered) tactician.InternalTime = tactician.PendingOrders[0].ProcessTime - 1;
+                    game.Frames(30);
+                    Assert.All(tacticians, t => Assert.Null(attacking(t)));
+
+                    foreach (var tactician in ordered) tactician.InternalTime = tactician.PendingOrders[0].ProcessTime;
+                    for (var i = 0; i < 300 && ordered.Any(t => attacking(t) == null); i++) game.Frames(1);
+                    var squads = ordered.Select(attacking).ToList();
+                    Assert.All(squads, s => Assert.True(s != null && Vector2.Distance(s.Destination, hall) < 3, mission.Key + ": a squad has no attack on the hall"));
+                    var before = squads.Select(s => Vector2.Distance(s.Position, hall)).ToList();
+                    game.Frames(300);
+                    Assert.All(squads.Select((s, i) => before[i] - Vector2.Distance(s.Position, hall)), closer => Assert.True(closer > 5, mission.Key + ": a squad stays"));
+                    Assert.All(tacticians.Except(ordered), t => Assert.Null(attacking(t)));
+                }
             }
         }
 
@@ -315,7 +326,7 @@ namespace Tests.Host
                 game.WaitForScene(BriefingMenuScene.Name);
                 for (var i = 0; i < 60 && !Commands.FindUi("PlayButton").GetComponent<Button>().IsInteractable(); i++) game.Frames(1);
                 game.Play("ui PlayButton");
-                game.WaitForScene(GameConfigs.CampaignLevelName);
+                game.WaitForScene(GameConfigs.CampaignLevelScene("Order", 3));
                 game.Frames(5);
                 Assert.Equal(3, ConfigUtil.Get(ObjectiveManager.Default, "_campaignLevel"));
 
@@ -331,8 +342,9 @@ namespace Tests.Host
     }
 
     /// <summary>
-    /// The campaign level scene (Host/Scenes/CampaignLevelScene.cs), entered as the briefing enters it: a profile
-    /// whose last played level is the level, and a MenuContext made from it. Input goes through the Host's commands.
+    /// A campaign level's scene (Host/Scenes/CampaignLevelScene.cs), entered as the briefing enters it: a profile
+    /// whose last played level is the level (its total index, from 0), a MenuContext made from it, and the level's
+    /// scene. Input goes through the Host's commands.
     /// </summary>
     public sealed class CampaignGame : IDisposable
     {
@@ -365,7 +377,7 @@ namespace Tests.Host
         public void Enter()
         {
             UnityEngine.Object.DontDestroyOnLoad(MenuContext.Create(CampaignSave.LoadCurrent()));
-            Program.Start(DataPath, GameConfigs.CampaignLevelName, Log, Seed);
+            Program.Start(DataPath, GameConfigs.Campaigns.GetCampaignLevelFromTotalIndex(CampaignSave.LoadCurrent().LastPlayedLevel).Scene, Log, Seed);
         }
 
         public static T Find<T>(string name) where T : Component =>

@@ -260,7 +260,7 @@ namespace Tests.Host
                 Assert.Equal(BriefingMenuScene.Name, run.Scene);
                 Assert.True(run.Ui("PlayButton").GetComponent<Button>().IsInteractable());
                 run.Play("ui PlayButton");
-                run.WaitForScene(GameConfigs.CampaignLevelName);
+                run.WaitForScene(GameConfigs.CampaignLevelScene("Order", 3));
             }
         }
 
@@ -491,7 +491,7 @@ namespace Tests.Host
                 run.WaitForScene(BriefingMenuScene.Name);
                 for (var i = 0; i < 60 && !run.Ui("PlayButton").GetComponent<Button>().IsInteractable(); i++) run.Frames(1);
                 run.Play("ui PlayButton");
-                run.WaitForScene(GameConfigs.CampaignLevelName);
+                run.WaitForScene(GameConfigs.CampaignLevelScene("Order", 3));
                 run.Frames(5);
                 Player().AddResource(Supplies.EResourceType.Gold, 700, out _);
                 Captain().ChangeHp(-7);
@@ -506,9 +506,9 @@ namespace Tests.Host
                 Assert.Equal(new[] { "Mission" }, SaveNames());
                 run.Play("ui SavedGameCell#1", "ui LoadGameButton");
                 Assert.False(run.Ui("LoadGameButton").GetComponent<Button>().IsInteractable());
-                run.WaitForScene(GameConfigs.CampaignLevelName, 120);
+                run.WaitForScene(GameConfigs.CampaignLevelScene("Order", 3), 120);
                 Assert.Equal(2, MenuContext.Default.CampaignLevelIndex);
-                Assert.Equal(new[] { BriefingMenuScene.Name, GameConfigs.CampaignLevelName }, run.Loaded);
+                Assert.Equal(new[] { BriefingMenuScene.Name, GameConfigs.CampaignLevelScene("Order", 3) }, run.Loaded);
                 run.Frames(5);
                 Assert.Equal(1200, Player().GetResourceStat(Supplies.EResourceType.Gold));
                 // Restored units are named by their product: the wounded captain is the one swordsman short of full health.

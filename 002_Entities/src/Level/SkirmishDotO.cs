@@ -71,7 +71,7 @@ namespace Level
 			{
 				foreach (Player player in Services.PlayerManager.Default.GetAllPlayers())
 				{
-					if (player.PlayerName != MenuContext.Default.SkirmishActivePlayerName)
+					if (player.PlayerName != MenuContext.Default?.SkirmishActivePlayerName)
 					{
 						DotOHeroAgent component = player.GetComponent<DotOHeroAgent>();
 						if (component != null)
