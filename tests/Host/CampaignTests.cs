@@ -293,6 +293,83 @@ namespace Tests.Host
             }
         }
 
+        // Job 27 in the events level (Order 5): the captain wounded below his mark is healed by his flow; a guard killed at
+        // the enemy's post leaves the corpse that starts the flow bringing a knight; the two jailers killed, their flow's
+        // line comes over the captain.
+        [Fact]
+        public void HpKillAndDestructionEventsStartTheirFlows()
+        {
+            using (var game = new CampaignGame(level: 4))
+            {
+                game.Frames(90);
+                Func<string, FlowState> state = name => CampaignGame.Find<Flow>(name).State;
+                Assert.All(new[] { "CaptainWoundedFlow", "GuardKilledFlow", "CaptivesFreedFlow" }, f => Assert.Equal(FlowState.None, state(f)));
+                var captain = game.Named(game.Human, "Captain");
+                captain.ChangeHp(-(420 - CampaignLevelScene.CaptainWoundedBelow) + 1);
+                game.Frames(10);
+                Assert.Equal(FlowState.None, state("CaptainWoundedFlow"));
+                captain.ChangeHp(-2);
+                game.Frames(10);
+                Assert.Equal(FlowState.Done, state("CaptainWoundedFlow"));
+                Assert.Equal(420, captain.GetComponent<Entities.Components.Bars.Healthy>().CurrentHitpoints);
+
+                Func<int> knights = () => game.Owned(game.Human).Count(e => e.Name == Races.Veteran.Label);
+                game.Owned(game.Enemy).First(e => e.name == "EnemySoldier").ChangeHp(-100000);
+                for (var i = 0; i < 120 && state("GuardKilledFlow") != FlowState.Done; i++) game.Frames(1);
+                Assert.Equal(FlowState.Done, state("GuardKilledFlow"));
+                Assert.Equal(1, knights());
+
+                var jailers = UnityEngine.Object.FindObjectsOfType<Entity>().Where(e => e.name == "Jailer").ToList();
+                jailers[0].ChangeHp(-100000);
+                game.Frames(120);
+                Assert.Equal(FlowState.None, state("CaptivesFreedFlow"));
+                jailers[1].ChangeHp(-100000);
+                string bubble = null;
+                for (var i = 0; i < 120 && bubble == null; i++)
+                {
+                    game.Frames(1);
+                    bubble = UnityEngine.Object.FindObjectsOfType<UnitTextBubble>().Select(b => b.GetComponentInChildren<Text>().text).FirstOrDefault(t => t != "\u2026");
+                }
+
+                Assert.Equal(Line("Freed"), bubble);
+            }
+        }
+
+        // Job 32 in the events level: the spawner's raider comes every 20 s and marches on the player's base; the raid
+        // party, idle, is sent at the player's town hall; the captives' claimer, woken when their jailers fall, hands them
+        // to the player; Jokes has slowed the chopping.
+        [Fact]
+        public void SpawnerRaidersClaimerAndJokesActInTheEventsLevel()
+        {
+            using (var game = new CampaignGame(level: 4))
+            {
+                game.Frames(60);
+                Assert.Equal(0.33f, AI.Commands.Extractive.ChopCommand.ChopSpeed);
+                var raiders = PlayerManager.Default.GetPlayerByName("Raiders");
+                var hall = (Vector2)game.Named(game.Human, "TownHall").transform.position;
+                var party = game.Owned(raiders).Where(e => e.name == "Raider").ToList();
+                Assert.All(party, r => Assert.Equal("AttackMoveBehavior", r.GetComponent<Entities.Components.Control.Commanded>().GetProcessingTask()?.Behavior.GetType().Name));
+                var distance = party.Select(r => Vector2.Distance(r.transform.position, hall)).ToList();
+
+                var captives = UnityEngine.Object.FindObjectsOfType<Entity>().Where(e => e.name == "Captive").ToList();
+                game.Frames(120);
+                Assert.All(captives, c => Assert.NotSame(game.Human, c.GetComponent<Loyal>().Player));
+                foreach (var jailer in UnityEngine.Object.FindObjectsOfType<Entity>().Where(e => e.name == "Jailer").ToList()) jailer.ChangeHp(-100000);
+                for (var i = 0; i < 240 && captives.Any(c => c.GetComponent<Loyal>().Player != game.Human); i++) game.Frames(1);
+                Assert.All(captives, c => Assert.Same(game.Human, c.GetComponent<Loyal>().Player));
+                Assert.All(party.Select((r, i) => distance[i] - Vector2.Distance(r.transform.position, hall)), closer => Assert.True(closer > 5, "a raider stays"));
+
+                Func<List<Entity>> wave = () => game.Owned(raiders).Where(e => e.name != "Raider" && e.name != "Jailer").ToList();
+                Assert.Empty(wave());
+                for (var i = 0; i < CampaignLevelScene.WavePause * 60 && wave().Count == 0; i++) game.Frames(1);
+                var first = Assert.Single(wave());
+                Assert.True(Vector2.Distance(first.transform.position, CampaignLevelScene.SpawnPoint) < 2);
+                game.Frames(CampaignLevelScene.WavePause * 60);
+                Assert.Equal(2, wave().Count);
+                Assert.True(Vector2.Distance(first.transform.position, CampaignLevelScene.SpawnPoint) > 10, "the wave did not march");
+            }
+        }
+
         // Job 33: the hero's experience, skill points and attributes won in a level come back in the next one, entered
         // from the victory screen's Continue through the briefing.
         [Fact]
@@ -406,6 +483,9 @@ namespace Tests.Host
         public void Dispose()
         {
             PlayerLoop.Reset();
+            // The events level's Jokes change the chop speed for the whole process.
+            AI.Commands.Extractive.ChopCommand.ChopSpeed = 1f;
+            AI.Commands.Extractive.ChopCommand.CollectionSpeedMultiplayer = 1f;
             try
             {
                 Directory.Delete(DataPath, true);

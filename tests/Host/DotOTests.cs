@@ -50,72 +50,66 @@ namespace Tests.Host
             Assert.True(done(), "not within " + frames + " frames");
         }
 
+        // Job 20: DotO Arena, picked on the Skirmish screen, starts through SkirmishLoader with the menu's slots; the slots'
+        // barracks fill their squads; a kill pays the killer's slot gold and wood under a floating text; a fallen hero is
+        // trained again at no cost.
         [Fact]
-        public void KillsPayTheSlotsAndAFallenHeroComesBackFree()
+        public void FromTheSkirmishScreenKillsPayTheSlotsAndAFallenHeroComesBackFree()
         {
-            var dataPath = Path.Combine(Path.GetTempPath(), "doto-" + Guid.NewGuid().ToString("N"));
-            var log = new StringWriter();
-            PlayerLoop.Reset();
-            Tests.Game.DataFolder.ForgetSettingsAndSaves();
-            try
+            using (var run = new MainMenuTests.MenuRun(prepare: _ => Serialization.CampaignSave.CreateNewSave("Tester")))
             {
-                var input = new Commands(log);
-                var players = new List<SkirmishPlayer>
-                {
-                    new SkirmishPlayer { Intelligence = 0, ColorName = "Red", Race = Race.Order, Team = 0 },
-                    new SkirmishPlayer { Intelligence = 1, ColorName = "Blue", Race = Race.Order, Team = 1 }
-                };
-                UnityEngine.Object.DontDestroyOnLoad(MenuContext.Create(DotOScene.Name, players));
-                Program.Start(dataPath, DotOScene.Name, log, 1);
-                input.Execute("wait 5");
-
-                // The menu's slots: the first is the human, the other gets the hero agent; both at tier 3 with the hero.
-                Player human = Slot(0), enemy = Slot(1);
-                Assert.True(human.Active);
-                Assert.False(enemy.Active);
-                Assert.Equal("Blue", enemy.Color);
-                Assert.False(human.GetComponent<DotOHeroAgent>().enabled);
-                Assert.True(enemy.GetComponent<DotOHeroAgent>().enabled);
-                Assert.Equal(3, human.Tier);
-                Assert.Equal(Races.Hero, human.AllowdHeroes.First());
-
-                // The human's hero pulls down the enemy's farm: the basic and the building reward.
-                var hero = Hero(human);
-                var farm = UnityEngine.Object.FindObjectsOfType<Entities.Buildings.Building>()
-                    .Single(b => b.name == "Farm" && b.GetComponent<Loyal>().Player == enemy);
-                farm.GetComponent<Healthy>().ChangeHitpoints(1, true);
-                var before = Resources(human);
-                input.Execute("click world 32 28");
-                input.Execute("rclick world 36 32");
-                Until(input, () => !farm.IsAlive, 1200);
-                Assert.Equal(Sum(before, DotOScene.BasicReward, DotOScene.BuildingReward), Resources(human));
-
-                // An enemy soldier fells the hero: the enemy earns the hero's bounty, and the human's altar trains the
-                // hero again at no cost.
-                hero.GetComponent<Attacker>().Hold = true;
-                hero.GetComponent<Healthy>().ChangeHitpoints(1, true);
-                var soldier = UnityEngine.Object.Instantiate(Races.Soldier.Prefab);
-                soldier.GetComponent<Loyal>().Set("_player", enemy);
-                Map.Default.Place(soldier.GetComponent<Placeable>(), (Vector2)hero.transform.position + new Vector2(1, 0), false);
-                before = Resources(human);
-                var enemyBefore = Resources(enemy);
-                Until(input, () => !hero.IsAlive, 600);
-                Assert.Equal(Sum(enemyBefore, DotOScene.BasicReward, DotOScene.HeroReward), Resources(enemy));
-                Assert.Equal(before, Resources(human));
-                Until(input, () => Hero(human) != null, 6000);
-                Assert.Equal(before, Resources(human));
-            }
-            finally
-            {
-                _output.WriteLine(log.ToString());
-                PlayerLoop.Reset();
-                Tests.Game.DataFolder.ForgetSettingsAndSaves();
                 try
                 {
-                    Directory.Delete(dataPath, true);
+                    run.Play("ui SkirmishButton", "ui SceneName#2");
+                    Assert.Equal("DotO Arena", run.Text("MapName"));
+                    run.Play("select PlayerDropdown#2 1", "ui StartButton");
+                    run.WaitForScene(DotOScene.Name);
+                    Assert.Equal(new[] { SceneRegistry.MainMenu, SceneRegistry.SkirmishLoader, DotOScene.Name }, run.Loaded);
+                    var input = run.Input;
+                    input.Execute("wait 5");
+
+                    // The menu's slots: the first is the human, the other gets the hero agent; both at tier 3 with the hero.
+                    Player human = Slot(0), enemy = Slot(1);
+                    Assert.True(human.Active);
+                    Assert.False(enemy.Active);
+                    Assert.Equal("Blue", enemy.Color);
+                    Assert.False(human.GetComponent<DotOHeroAgent>().enabled);
+                    Assert.True(enemy.GetComponent<DotOHeroAgent>().enabled);
+                    Assert.Equal(3, human.Tier);
+                    Assert.Equal(Races.Hero, human.AllowdHeroes.First());
+
+                    // The human's hero pulls down the enemy's middle farm: the basic and the building reward, shown over it.
+                    var hero = Hero(human);
+                    var farm = UnityEngine.Object.FindObjectsOfType<Entities.Buildings.Building>()
+                        .Single(b => b.name == "Farm" && (Vector2)b.transform.position == DotOScene.Farms[1]);
+                    farm.GetComponent<Healthy>().ChangeHitpoints(1, true);
+                    var before = Resources(human);
+                    input.Execute("click world 32 28");
+                    input.Execute("rclick world 36 32");
+                    Until(input, () => !farm.IsAlive, 1200);
+                    var reward = Sum(DotOScene.BasicReward, DotOScene.BuildingReward);
+                    Assert.Equal(Sum(before, reward), Resources(human));
+                    Assert.Contains(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>(), t => t.text == "+" + reward[0] + " gold +" + reward[1] + " wood");
+
+                    // The enemy's hero fells ours: the enemy earns the hero's bounty, and the human's altar trains the hero
+                    // again, its cost paid back.
+                    hero.GetComponent<Attacker>().Hold = true;
+                    hero.GetComponent<Healthy>().ChangeHitpoints(1, true);
+                    before = Resources(human);
+                    var enemyBefore = Resources(enemy);
+                    Until(input, () => !hero.IsAlive, 1200);
+                    Assert.Equal(Sum(enemyBefore, DotOScene.BasicReward, DotOScene.HeroReward), Resources(enemy));
+                    Assert.Equal(before, Resources(human));
+                    Until(input, () => Hero(human) != null, 6000);
+
+                    // Meanwhile the human's barracks filled his squad, handed to the agent that sends it down the lane (the
+                    // enemy's, one farm short, has no room for a second swordsman beside its hero).
+                    var lane = UnityEngine.Object.FindObjectsOfType<EventManagement.Data.UnitCollectionFlowData>().Single(c => c.name == "Lane0");
+                    Assert.True(lane.GetUnits().Count >= DotOScene.SquadSize, "no squad went down the lane");
                 }
-                catch (IOException)
+                finally
                 {
+                    _output.WriteLine(run.Log.ToString());
                 }
             }
         }
