@@ -81,17 +81,21 @@ namespace Host.Scenes
             return enemies;
         }
 
+        /// <summary>The player a tactician drives: its class name without the mission prefix and "Tactician".</summary>
         public static string TacticianPlayerName(System.Type tactician)
         {
             var name = tactician.Name.Replace("Tactician", "");
             return name.Substring(name.StartsWith("Mission") ? 9 : 6);
         }
 
-        /// <summary>Each player an ally of itself; the human and the hostile players enemies; the hostile players allies.</summary>
-        private static List<PlayerRelation> Relations(Player human, List<Player> hostile, params Player[] others)
+        /// <summary>
+        /// Each player an ally of itself; the human and the hostile players enemies; the hostile players allies; the
+        /// neutral ones (left out) neutral to all others.
+        /// </summary>
+        private static List<PlayerRelation> Relations(Player human, List<Player> hostile, List<Player> neutral)
         {
             var relations = new List<PlayerRelation> { new PlayerRelation { PlayerA = human, PlayerB = human, Relation = Relation.Ally } };
-            foreach (var player in others)
+            foreach (var player in neutral)
             {
                 relations.Add(new PlayerRelation { PlayerA = player, PlayerB = player, Relation = Relation.Ally });
             }

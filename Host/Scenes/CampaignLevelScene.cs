@@ -74,6 +74,7 @@ namespace Host.Scenes
             var enemy = MakePlayer(players, "Enemy", "Blue", false);
             var enemies = MakeMissionPlayers(scene, players, enemy);
             var hostile = new List<Player>(enemies);
+            var neutral = new List<Player>();
             Player raiders = null, captives = null;
             if (scene == EventsLevel)
             {
@@ -81,9 +82,10 @@ namespace Host.Scenes
                 raiders = MakePlayer(players, "Raiders", "Green", false, false);
                 captives = MakePlayer(players, "Captives", "Yellow", false, false);
                 hostile.Add(raiders);
+                neutral.Add(captives);
             }
 
-            players.PlayerRelations = captives != null ? Relations(human, hostile, captives) : Relations(human, hostile);
+            players.PlayerRelations = Relations(human, hostile, neutral);
             SkirmishMapScene.MakeObject("GameAssetProvider", typeof(ZallaraGameAssetProvider)).GetComponent<ZallaraGameAssetProvider>()
                 .Set("_assets", GameConfigs.Assets);
             SkirmishMapScene.MakeControl(camera);

@@ -289,6 +289,9 @@ namespace Tests.Host
                     game.Frames(300);
                     Assert.All(squads.Select((s, i) => before[i] - Vector2.Distance(s.Position, hall)), closer => Assert.True(closer > 5, mission.Key + ": a squad stays"));
                     Assert.All(tacticians.Except(ordered), t => Assert.Null(attacking(t)));
+                    // Their bots meanwhile train at their halls (a worker, who is to build).
+                    Assert.All(tacticians, t => Assert.True(t.Player.GetLoyals<Entities.Components.Production>().Any(p => p.IsProcessingTask())
+                        || t.Player.GetLoyals<Entities.Units.Unit>().Any(u => u.Name == Races.Worker.Label), t.Player.PlayerName + " trains nothing"));
                 }
             }
         }
