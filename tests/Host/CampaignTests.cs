@@ -367,7 +367,8 @@ namespace Tests.Host
                 for (var i = 0; i < CampaignLevelScene.WavePause * 60 && wave().Count == 0; i++) game.Frames(1);
                 var first = Assert.Single(wave());
                 Assert.True(Vector2.Distance(first.transform.position, CampaignLevelScene.SpawnPoint) < 2);
-                game.Frames(CampaignLevelScene.WavePause * 60);
+                // The next wave comes after the pause and a jitter of up to half a second.
+                game.Frames((CampaignLevelScene.WavePause + 1) * 60);
                 Assert.Equal(2, wave().Count);
                 Assert.True(Vector2.Distance(first.transform.position, CampaignLevelScene.SpawnPoint) > 10, "the wave did not march");
             }
