@@ -7,8 +7,9 @@ using UnityEngine.SceneManagement;
 namespace Host
 {
     /// <summary>
-    /// `dotnet run --project Host -- [--data DIR] [--seed N] [scene] [input file]`: starts the game at the scene
-    /// (MainMenu when none is named) and plays the commands of the input file, or of standard input.
+    /// `dotnet run --project Host -- [--data DIR] [--seed N] [--console] [--cinematic] [scene] [input file]`: starts the
+    /// game at the scene (MainMenu when none is named) and plays the commands of the input file, or of standard input.
+    /// `--console` and `--cinematic` switch on the build's console commands and cinematic mode, as a build of the game would.
     /// </summary>
     public static class Program
     {
@@ -39,6 +40,14 @@ namespace Host
                     // The workshop server's address (README: --workshop URL), by default the one the game names.
                     MapEditor.Publishing.CustomMapPublisher.ServerBaseUrl = args[++i].TrimEnd('/');
                 }
+                else if (args[i] == "--console")
+                {
+                    Configs.GameConfigs.Build.SetConsoleEnabled(true);
+                }
+                else if (args[i] == "--cinematic")
+                {
+                    Configs.GameConfigs.Build.SetCinematicModeEnabled(true);
+                }
                 else if (scene == null)
                 {
                     scene = args[i];
@@ -49,7 +58,7 @@ namespace Host
                 }
                 else
                 {
-                    System.Console.Error.WriteLine("usage: Host [--data DIR] [--seed N] [scene] [input file]");
+                    System.Console.Error.WriteLine("usage: Host [--data DIR] [--seed N] [--console] [--cinematic] [scene] [input file]");
                     return 2;
                 }
             }

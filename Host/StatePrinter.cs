@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Control;
 using Entities;
 using Entities.Components;
@@ -16,7 +17,8 @@ namespace Host
 {
     /// <summary>
     /// Prints what the screen would show: the active scene, the players' resources, every entity,
-    /// the selection and the texts of the visible panels.
+    /// the selection and its command card, the sounds playing, the cursor, whether health bars and
+    /// the UI show, and the texts of the visible panels.
     /// </summary>
     public static class StatePrinter
     {
@@ -53,10 +55,26 @@ namespace Host
             {
                 var selected = selectionManager.CurrentSelection.GetSelected().Where(s => s != null).Select(s => Label(s.GetComponent<Entity>(), s.gameObject));
                 output.WriteLine("selection: " + string.Join(", ", selected));
+                var card = Object.FindObjectsOfType<UI.Elements.ActionButton>().Select(b => b.GetAction()).Where(a => a != null).OrderBy(a => a.Position);
+                output.WriteLine("command card: " + string.Join(", ", card.Select(Describe)));
+            }
+
+            var sounds = Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying && a.clip != null).Select(a => a.gameObject.name + " " + a.clip.name);
+            output.WriteLine("sounds playing: " + string.Join(", ", sounds));
+            output.WriteLine("cursor: " + (Cursor.CurrentTexture != null ? Cursor.CurrentTexture.name : "system"));
+            var bars = Object.FindObjectsOfType<Healthy>().Where(h => h.Bar != null).ToList();
+            if (bars.Count > 0)
+            {
+                output.WriteLine("health bars: " + (bars.Any(h => h.Bar.gameObject.activeSelf) ? "shown" : "hidden"));
+            }
+
+            var overlay = Object.FindObjectOfType<UIOverlay>();
+            if (overlay != null)
+            {
+                output.WriteLine("ui: " + (overlay.IsUserInterfaceHidden() ? "hidden" : "shown"));
             }
 
             output.WriteLine("texts:");
-            var overlay = Object.FindObjectOfType<UIOverlay>();
             var texts = overlay != null ? overlay.GetComponentsInChildren<Text>() : Object.FindObjectsOfType<Text>();
             foreach (var text in texts.Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)))
             {
@@ -77,6 +95,13 @@ namespace Host
             var task = commanded != null ? commanded.GetProcessingTask() : null;
             var taskName = task != null && task.Behavior != null ? task.Behavior.GetType().Name : "-";
             return owner + " " + Label(entity, entity.gameObject) + " at (" + Number(position.x) + ", " + Number(position.y) + ") hp " + hp + " task " + taskName;
+        }
+
+        /// <summary>A command-card button: its label (without its rich-text tags), whether it can be used, and its autocast if it has one.</summary>
+        private static string Describe(Abilities.AbilityGroup action)
+        {
+            var autocast = action.CanAutoCast() ? (action.IsAutoCastEnabled() ? ", autocast on" : ", autocast off") : "";
+            return Regex.Replace(action.GetLabel(), "<[^>]*>", "") + " (" + (action.CanUse ? "usable" : "not usable") + autocast + ")";
         }
 
         private static string Label(Entity entity, GameObject gameObject)

@@ -153,7 +153,19 @@ namespace Host.Configs
             }
 
             config.Set("_music", music);
-            config.Set("_sfx", new List<GlobalAudioSfxRecord>());
+            // One blank clip of a second for every sound and race (alerts, ready, level up, victory...), named after both.
+            var sfx = new List<GlobalAudioSfxRecord>();
+            foreach (var race in new[] { Race.Neutral, Race.Order, Race.Chaos })
+            {
+                foreach (GlobalAudioSfxId id in System.Enum.GetValues(typeof(GlobalAudioSfxId)))
+                {
+                    var clip = Blank.Clip(id.ToString() + race);
+                    clip.length = 1;
+                    sfx.Add(new GlobalAudioSfxRecord { SfxId = id, Race = race, Clip = new List<AudioClip> { clip } });
+                }
+            }
+
+            config.Set("_sfx", sfx);
             return config;
         }
 

@@ -34,6 +34,7 @@ namespace Host.Configs
         private static AssetData _assetData;
         private static DefaultBehaviorGroupConfig _defaultOrders;
         private static Effects.EffectConfig _collapse;
+        private static Effects.EffectConfig _fire;
 
         public static UnitProduct Worker { get; private set; }
         public static UnitProduct Soldier { get; private set; }
@@ -522,6 +523,28 @@ namespace Host.Configs
             return _collapse;
         }
 
+        /// <summary>The buildings' fire: a blank sprite effect looping its "Effect" clip (two frames of a quarter second), one shared asset.</summary>
+        private static Effects.EffectConfig FireEffect()
+        {
+            if (_fire == null)
+            {
+                var fire = ConfigUtil.Asset<Effects.SpriteEffectConfig>("Fire");
+                fire.RenderConfig = Rendered("Fire").DefaultConfig;
+                fire.Continous = true;
+                var set = ConfigUtil.Asset<AnimationSet>("FireSet");
+                set.Name = "Effect";
+                var clip = ConfigUtil.Asset<Animations.AnimationClip>("Effect");
+                clip.Direction = Direction.DownRight;
+                clip.Group = "Effect";
+                clip.Frames = new List<Frame> { new Frame(Blank.Sprite, 0.25f), new Frame(Blank.Sprite, 0.25f) };
+                set.AddClip(Direction.DownRight, clip);
+                fire.RenderConfig.AnimationCollection.AddAnimationSet("Default", set);
+                _fire = fire;
+            }
+
+            return _fire;
+        }
+
         private static BuildingProduct Building(string className, string label, int gold, int wood, float buildTime, int hp, int size,
             System.Action<BuildingConfig> setup)
         {
@@ -535,6 +558,8 @@ namespace Host.Configs
             config.RenderedCollectionConfig.DefaultConfig.AddSprite("Build", Direction.DownRight, "Build", Blank.Sprite);
             // A dying building (and a cancelled scaffold, which copies it) plays this effect and leaves the map.
             config.CollapseConfig = CollapseEffect();
+            // ... and one burning below two thirds of its hit points shows this fire until it is mended.
+            config.FireConfig = FireEffect();
             setup(config);
 
             var product = Product<BuildingProduct>(className, label, gold, wood, buildTime);

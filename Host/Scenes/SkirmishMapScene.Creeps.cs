@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Assemblies.Common;
 using Assemblies.Common.Enums;
 using Configuration.Product;
@@ -20,7 +21,8 @@ namespace Host.Scenes
     /// <summary>
     /// The neutral creeps of the skirmish map: a "Creeps" player (SkirmishManager makes it every player's enemy) and one
     /// camp in the corner between the bases, off the way from one base to the other, as the map editor builds a camp (MapEditorUtils.PlaceCreepCampDataData): a
-    /// CampSpawner with one UnitFlowData child per creep, a drop list, and a TimerEvent for the respawn.
+    /// CampSpawner with one UnitFlowData child per creep, a drop list, and a TimerEvent for the respawn; and the
+    /// SkirmishGraph that shows the skirmish AI the camp's creeps.
     /// </summary>
     public static partial class SkirmishMapScene
     {
@@ -60,6 +62,14 @@ namespace Host.Scenes
             spawner.SetDirection(Direction.Down);
             spawner.SetFormation(CampSpawnerFormation.Square);
             spawner.SetDistance(0.5f);
+
+            // The AI's neutral spot (SkirmishGraph): a weak creep group at the camp, given the camp's creeps when they spawn.
+            var group = new GameObject("CreepGroup").AddComponent<Skirmish.CreepGroup>();
+            group.transform.position = Camp;
+            var onSpawn = new UnityEngine.Events.UnityEvent();
+            onSpawn.AddListener(() => group.Units = spawner.Spawns.Select(spawn => spawn.GetUnitOrNull()).ToList());
+            spawner.Set("_onSpawnEvent", onSpawn);
+            new GameObject("SkirmishGraph").AddComponent<Skirmish.SkirmishGraph>().Groups.Add(group);
         }
 
         /// <summary>The camp's creep: the soldier with a Creep component that drops a trophy when it dies.</summary>

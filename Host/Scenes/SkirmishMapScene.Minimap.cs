@@ -9,7 +9,8 @@ namespace Host.Scenes
 {
     /// <summary>
     /// The minimap at the bottom left of the screen ("MiniMap", 200 x 200 px from (10, 10)): its layers, the
-    /// camera's frame, the markers' prefab and the event-trigger entries (pointer down and drag); the overlay's
+    /// camera's frame, the allied-colour and background toggles, the markers' prefab and the event-trigger entries
+    /// (pointer down and drag); the overlay's
     /// canvas scaler it reads the screen ratio from; the minimap camera's control.
     /// </summary>
     public static partial class SkirmishMapScene
@@ -37,6 +38,13 @@ namespace Host.Scenes
             Set(minimap, "_cameraRect", (RectTransform)frame.transform);
             Set(minimap, "_coloredModeImage", Image("ColoredMode", root.transform, 110f, 80f, 20f, 20f));
             Set(minimap, "_backgroundModeImage", Image("BackgroundMode", root.transform, 110f, 50f, 20f, 20f));
+            // The two switches beside them: allied colours (off) and the ground background (on).
+            var allied = Toggle("AlliedModeToggle", root.transform, 135f, 80f);
+            allied.isOn = false;
+            allied.onValueChanged.AddListener(minimap.OnAlliedModeChange);
+            var background = Toggle("BackgroundModeToggle", root.transform, 135f, 50f);
+            background.isOn = true;
+            background.onValueChanged.AddListener(minimap.OnBacgroundModeChange);
             Set(minimap, "_minimapMarkerPrefab", GameObject.CreatePrefab("MiniMapMarker", prefab =>
             {
                 var rect = prefab.AddComponent<RectTransform>();

@@ -30,6 +30,8 @@ namespace Host.Scenes
                 .Set("_settingsMenu", SettingsMenu(root))
                 .Set("_objectivesMenu", ObjectivesMenu(root));
             MakeResourceBar(component);
+            MakeMessages(component);
+            MakeMenuButton(component);
             MakeClickMarker();
             MakeBubbles(component);
             // Cinematic mode is entered by enabling the component (Right Shift + H, when the build allows it).
@@ -214,6 +216,38 @@ namespace Host.Scenes
             return menu;
         }
 
+        /// <summary>
+        /// The bottom panel's messages (UI.BottomPanel.MessagesPanel: ability and production errors), its cells: the
+        /// author's icon, the text, the author, and the sound a message without a sound of its own plays.
+        /// </summary>
+        private static void MakeMessages(UI.UIOverlay component)
+        {
+            var bottom = (GameObject)ConfigUtil.Get(component, "_bottomPanel");
+            var root = Ui("MessageContainer", bottom.transform, 0f, 130f, 400f, 40f);
+            var icon = Image("Icon", root.transform, -180f, 0f, 32f, 32f);
+            icon.material = new Material(Shader.Find("UI/Default"));
+            var sound = root.AddComponent<AudioSource>();
+            sound.playOnAwake = false;
+            sound.clip = Blank.Clip("Message");
+            sound.clip.length = 1f;
+            var panel = root.AddComponent<UI.BottomPanel.MessagesPanel.MessagesPanel>();
+            Set(panel, "_icon", icon);
+            Set(panel, "_text", Label("Text", root.transform, "", 20f, -10f));
+            Set(panel, "_author", Label("Author", root.transform, "", 20f, 10f));
+            Set(panel, "_audioSource", sound);
+            Set(panel, "_defaultSprite", Races.BlankIcon);
+        }
+
+        /// <summary>The menu button at the top right; its click entry opens the pause menu (leaves a test play).</summary>
+        private static void MakeMenuButton(UI.UIOverlay component)
+        {
+            var button = (GameObject)ConfigUtil.Get(component, "_menuButton");
+            ((RectTransform)button.transform).sizeDelta = new Vector2(100f, 30f);
+            button.transform.position = new Vector3(Screen.width - 60f, Screen.height - 25f, 0f);
+            button.AddComponent<Image>();
+            button.AddComponent<Button>().onClick.AddListener(component.ToggleInGameMenu);
+        }
+
         /// <summary>The click marker's clip (the pool made in MakeServices): three blank frames of a fifth of a second.</summary>
         private static void MakeClickMarker()
         {
@@ -241,6 +275,18 @@ namespace Host.Scenes
                 var bubble = prefab.AddComponent<UnitTextBubble>();
                 Set(bubble, "_text", Label("BubbleText", prefab.transform));
                 Set(bubble, "_rectTransform", rect);
+            }));
+            // The text rising over a point of the map (a deposit's resources, a promotion, a miss).
+            component.Set("_worldFlashTextPrefab", GameObject.CreatePrefab("WorldFlashText", prefab =>
+            {
+                var rect = prefab.AddComponent<RectTransform>();
+                rect.anchorMin = rect.anchorMax = Vector2.zero;
+                rect.sizeDelta = new Vector2(200f, 30f);
+                var label = prefab.AddComponent<Text>();
+                label.raycastTarget = false;
+                var text = prefab.AddComponent<WorldFlashText>();
+                Set(text, "_text", label);
+                Set(text, "_rectTransform", rect);
             }));
             component.Set("_unitIconBubblePrefab", GameObject.CreatePrefab("UnitIconBubble", prefab =>
             {
@@ -280,6 +326,7 @@ namespace Host.Scenes
             Set(console, "_rectTransform", (RectTransform)root.transform);
             Set(console, "_input", input);
             Set(console, "_outputText", Label("ConsoleOutput", root.transform, "", 0f, 0f));
+            Set(console, "_fps", Label("ConsoleFps", root.transform, "", 300f, 80f));
             Set(console, "_sceneDebugTransform", (RectTransform)debug.transform);
             Set(console, "_openY", 0f);
             SpeedPresets(debug.transform, panel);

@@ -53,11 +53,6 @@ namespace Host.Scenes
             var map = MakeMap();
             MakeObject("AstarPath", typeof(AstarPath));
             MakePlayers(!customMap);
-            if (!customMap)
-            {
-                MakeBots();
-            }
-
             var objectives = MakeObject("ObjectiveManager", typeof(ObjectiveManager));
             objectives.GetComponent<ObjectiveManager>().Set("_campaignLevel", -1);
             MakeSkirmishManager();
@@ -68,6 +63,7 @@ namespace Host.Scenes
             if (!customMap)
             {
                 MakeResources(map);
+                MakeBots();
                 MakeCreeps(map);
                 MakeObjects(map);
                 MakeShop(map);

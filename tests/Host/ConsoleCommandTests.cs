@@ -39,6 +39,47 @@ namespace Tests.Host
         }
 
         [Fact]
+        public void TheHostsConsoleAndCinematicOptionsSwitchThemOnAsABuildWould()
+        {
+            var dataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "options-" + System.Guid.NewGuid().ToString("N"));
+            var input = dataPath + ".txt";
+            // MainMenu: a profile, the Skirmish screen, slot 2 an AI, Start; then the console's help and Right-Shift+H.
+            System.IO.File.WriteAllLines(input, new[]
+            {
+                "ui SkirmishButton", "ui ProfileNameInput", "type Player", "ui CreateButton", "ui ProfileBackButton", "ui SkirmishButton",
+                "select PlayerDropdown#2 1", "ui StartButton", "wait 60",
+                "key down LeftShift", "key BackQuote", "key up LeftShift", "type help", "key Return", "wait 10",
+                "key down RightShift", "key H", "key up RightShift", "state"
+            });
+            var output = new System.IO.StringWriter();
+            var standardOutput = System.Console.Out;
+            try
+            {
+                PlayerLoop.Reset();
+                Tests.Game.DataFolder.ForgetSettingsAndSaves();
+                System.Console.SetOut(output);
+                Assert.Equal(0, global::Host.Program.Main(new[] { "--data", dataPath, "--seed", "1", "--console", "--cinematic", "MainMenu", input }));
+                var printed = output.ToString();
+                Assert.Contains("[scene] Skirmish01 loaded", printed);
+                Assert.Contains("ConsoleOutput: Available commands: animate, attack, bot,", printed);
+                Assert.Contains("ui: hidden", printed);
+            }
+            finally
+            {
+                System.Console.SetOut(standardOutput);
+                GameConfigs.Build.SetConsoleEnabled(false);
+                GameConfigs.Build.SetCinematicModeEnabled(false);
+                PlayerLoop.Reset();
+                Tests.Game.DataFolder.ForgetSettingsAndSaves();
+                System.IO.File.Delete(input);
+                if (System.IO.Directory.Exists(dataPath))
+                {
+                    System.IO.Directory.Delete(dataPath, true);
+                }
+            }
+        }
+
+        [Fact]
         public void SelectionCommandsChangeTheSelectedUnits()
         {
             using (var game = new SkirmishGame())
@@ -61,10 +102,16 @@ namespace Tests.Host
                     game.Frames(5);
                     Assert.True(worker == null || worker.GetComponent<Healthy>().CurrentHitpoints <= 0);
 
-                    var other = workers[1];
-                    Select(game, other);
+                    // player: every selected unit goes to the named player; a name no player has is refused.
+                    game.Play("drag world 8 15 16 21");
+                    var selected = SelectionManager.Default.CurrentSelection.GetSelected().Select(u => u.GetComponent<Loyal>()).ToList();
+                    Assert.Equal(workers.Count - 1, selected.Count);
+                    Console(game, "player Nobody");
+                    Assert.All(selected, loyal => Assert.Same(game.Human, loyal.Player));
+                    // The refusal is thrown mid-submit and leaves the console's field focused until it closes: a pause before the next.
+                    game.Frames(10);
                     Console(game, "player Player1");
-                    Assert.Equal("Player1", other.GetComponent<Loyal>().Player.PlayerName);
+                    Assert.All(selected, loyal => Assert.Equal("Player1", loyal.Player.PlayerName));
                 }
                 finally
                 {
@@ -72,6 +119,31 @@ namespace Tests.Host
                 }
             }
         }
+
+        [Fact]
+        public void TrainHasTheAisBotTrainFourSoldiers()
+        {
+            using (var game = new SkirmishGame())
+            {
+                GameConfigs.Build.SetConsoleEnabled(true);
+                try
+                {
+                    // The human (slot 1) has a switched-off bot; the AI's is the one that trains.
+                    var bot = Object.FindObjectsOfType<AI.Bot.Bot>().Single(b => b.enabled);
+                    var before = Trains(bot);
+                    Assert.Equal("done\n", Console(game, "train"));
+                    Assert.Equal(before + 4, Trains(bot));
+                }
+                finally
+                {
+                    GameConfigs.Build.SetConsoleEnabled(false);
+                }
+            }
+        }
+
+        private static int Trains(AI.Bot.Bot bot) =>
+            bot.GetRequests<AI.Bot.Packets.Requests.TrainSoldierRequest>().Cast<AI.Bot.Packets.Requests.TrainSoldierRequest>()
+                .Count(r => r.GetProduct() == Races.Soldier);
 
         [Fact]
         public void KillallOnTheOwnBaseLosesTheSkirmish()
@@ -210,6 +282,9 @@ namespace Tests.Host
                     Assert.Equal(-10f, panel.anchoredPosition.y);
                     Console(game, "dbg");
                     Assert.Equal(closed, panel.anchoredPosition.y);
+
+                    // The console shows the frame time.
+                    Assert.EndsWith("fps)", Text("ConsoleFps"));
 
                     // bot opens the bot debug panel on the first bot, with its stats.
                     Console(game, "bot");

@@ -49,9 +49,9 @@ namespace Console.Commands
 
             public override string Execute(string[] parameters)
             {
-                // Picks the first player that has a Bot, and the first soldier node of that
+                // Picks the first player whose Bot is enabled, and the first soldier node of that
                 // player's tech tree.
-                var player = PlayerManager.Default.GetAllPlayers().First(x => x.GetComponent<Bot>() != null);
+                var player = PlayerManager.Default.GetAllPlayers().First(x => x.GetComponent<Bot>() != null && x.GetComponent<Bot>().enabled);
                 var node = player.TechTree.GetNodes(DependencyTag.Soldier).First();
 
                 var bot = player.GetComponent<Bot>();

@@ -459,7 +459,7 @@ namespace Console.Commands
                 throw new Exception($"There is no player named {name}");
             }
             
-            foreach (var selected in SelectionManager.Default.CurrentSelection.GetSelected())
+            foreach (var selected in SelectionManager.Default.CurrentSelection.GetSelected().ToList())
             {
                 // Throws for selected objects without Loyal.
                 selected.GetComponent<Loyal>().SetPlayer(player);
