@@ -11,9 +11,9 @@ namespace Host.Scenes
     /// <summary>
     /// What the scene's players hold for their bots: each Bot's squad position (a SquadPosition general placeholder at its
     /// placement's squad point), from which the ArmyAgent forms its squads, as the map editor's players get it
-    /// (CustomMap), and the size at which its squads go to attack; each SkirmishTactician's opening (a farm, a barracks, then a swordsman), after which the
-    /// SkirmishAgent takes over; and the WaypointGraph's nodes the tactician routes its attacks over: the two squad
-    /// points, the map's centre between them and the creep camp, each squad point linked both ways to the other two.
+    /// (CustomMap), and the size at which a squad is ready to attack; each SkirmishTactician's opening (a farm, a barracks,
+    /// then a swordsman), after which the SkirmishAgent takes over; and the WaypointGraph's nodes the tactician routes
+    /// its attacks over: the two squad points, each linked both ways to the map's centre and to the creep camp.
     /// </summary>
     public static partial class SkirmishMapScene
     {

@@ -10,8 +10,7 @@ namespace Host.Scenes
     /// <summary>
     /// The minimap at the bottom left of the screen ("MiniMap", 200 x 200 px from (10, 10)): its layers, the
     /// camera's frame, the allied-colour and background toggles, the markers' prefab and the event-trigger entries
-    /// (pointer down and drag); the overlay's
-    /// canvas scaler it reads the screen ratio from; the minimap camera's control.
+    /// (pointer down and drag); the overlay's canvas scaler it reads the screen ratio from; the minimap camera's control.
     /// </summary>
     public static partial class SkirmishMapScene
     {

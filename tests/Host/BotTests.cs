@@ -33,8 +33,9 @@ namespace Tests.Host
                 var soldiers = SquadOfFour(game, ai);
                 var army = bot.GetArmyAgent();
 
+                // The squad goes over the scene's waypoints, by the map's centre.
                 bot.AddRequest(new AttackRequest(bot, game.Human));
-                game.Frames(1200);
+                game.Frames(1500);
 
                 var squad = army.SquadCollection.Single(s => s.Count() > 0);
                 Assert.True(squad.Value.Sealed && squad.HasRequest(), "the squad is not on the attack");
@@ -202,53 +203,43 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void SkirmishTacticianRunsItsQueuesThenHandsOverToTheSkirmishAgent()
+        public void SkirmishTacticianRunsItsOpeningThenHandsOverToTheSkirmishAgent()
         {
-            var dataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "skirmish-" + System.Guid.NewGuid().ToString("N"));
-            try
+            using (var game = new SkirmishGame())
             {
-                // The bot's scripted opening, as a tactician's prefab holds it: a farm at 2 s, then a worker at 4 s.
-                var ai = StartSkirmish(dataPath, player =>
-                {
-                    var tactician = player.GetComponent<SkirmishTactician>();
-                    tactician.BuildQueue.Add(new BuildQueueItem { Product = Races.Farm, Time = 2 });
-                    tactician.TrainQueue.Add(new TrainQueueItem { Product = Races.Worker, Time = 4 });
-                });
+                // The scene's opening: a farm at 2 s, a barracks at 10 s, a swordsman at 20 s.
+                var ai = PlayerManager.Default.GetAllPlayers().Single(p => p.PlayerName == "Player1");
                 var tactician = ai.GetComponent<SkirmishTactician>();
                 var bot = ai.GetComponent<Bot>();
                 var agent = ai.GetComponent<SkirmishAgent>();
-                Assert.Equal(2, tactician.PendingOrders.Count);
-                PlayerLoop.Step();
+                Assert.Equal(new[] { "buildBuilding1", "buildBuilding2", "trainSoldier3" }, tactician.PendingOrders.Select(o => o.Id).OrderBy(id => id));
                 Assert.False(agent.enabled);
                 var farms = Farms(ai);
-                var workers = ai.GetLoyals<Worker>().Count();
 
                 // Nothing is asked before its time; the farm falls due first and leaves the plan, the agent still off.
                 StepUntil(() => tactician.InternalTime > 1.9f);
                 Assert.Empty(bot.GetRequests<BuildRequest>());
-                Assert.Equal(2, tactician.PendingOrders.Count);
                 StepUntil(() => tactician.InternalTime > 2.1f);
-                Assert.Equal("trainSoldier2", tactician.PendingOrders.Single().Id);
+                Assert.Equal(2, tactician.PendingOrders.Count);
+                StepUntil(() => tactician.InternalTime > 10.1f);
+                Assert.Equal("trainSoldier3", tactician.PendingOrders.Single().Id);
                 Assert.False(agent.enabled);
-                StepUntil(() => tactician.InternalTime > 4.1f);
+                StepUntil(() => tactician.InternalTime > 20.1f);
                 Assert.Empty(tactician.PendingOrders);
 
-                // With the plan done the skirmish agent takes over; both orders come true.
+                // With the plan done the skirmish agent takes over; the farm comes true.
                 Frames(5);
                 Assert.True(agent.enabled);
-                var done = false;
-                for (var i = 0; i < 40 && !done; i++)
+                for (var i = 0; i < 40 && Farms(ai) == farms; i++)
                 {
                     Frames(100);
-                    done = Farms(ai) > farms && ai.GetLoyals<Worker>().Count() > workers;
                 }
 
-                Assert.True(done, "the farm or the worker never came");
-            }
-            finally
-            {
-                PlayerLoop.Reset();
-                Tests.Game.DataFolder.ForgetSettingsAndSaves();
+                Assert.True(Farms(ai) > farms, "the farm never came");
+
+                // Its far attacks go over the scene's waypoints: from its squad point by the map's centre to the human's.
+                var route = (System.Collections.Generic.List<Vector2>)ConfigUtil.Get(tactician.GetWaypointGuide(new Vector2(12, 12), new Vector2(46, 46)), "_route");
+                Assert.Equal(new[] { new Vector2(46, 46), global::Host.Scenes.SkirmishMapScene.Centre, new Vector2(18, 18), new Vector2(12, 12) }, route);
             }
         }
 
@@ -288,37 +279,6 @@ namespace Tests.Host
 
         private static System.Collections.Generic.IEnumerable<float> Gaps(System.Collections.Generic.List<float> times) =>
             times.Zip(times.Skip(1), (a, b) => b - a);
-
-        /// <summary>
-        /// Enters the skirmish as SkirmishGame does, letting <paramref name="setUp"/> shape the AI player (slot 2) as its
-        /// prefab would before the scene's first frame.
-        /// </summary>
-        private static Player StartSkirmish(string dataPath, System.Action<Player> setUp)
-        {
-            PlayerLoop.Reset();
-            Tests.Game.DataFolder.ForgetSettingsAndSaves();
-            var players = new System.Collections.Generic.List<UI.GameMenu.Components.SkirmishPlayer>
-            {
-                new UI.GameMenu.Components.SkirmishPlayer { Intelligence = 0, ColorName = "Red", Race = Race.Order, Team = 0 },
-                new UI.GameMenu.Components.SkirmishPlayer { Intelligence = 1, ColorName = "Blue", Race = Race.Order, Team = 1 }
-            };
-            Object.DontDestroyOnLoad(UI.GameMenu.Components.MenuContext.Create(GameConfigs.SkirmishMapName, players));
-            UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> loaded =
-                (scene, mode) => setUp(GameObject.Find("Player1").GetComponent<Player>());
-            UnityEngine.SceneManagement.SceneManager.sceneLoaded += loaded;
-            try
-            {
-                global::Host.Program.Start(dataPath, GameConfigs.SkirmishMapName, new System.IO.StringWriter(), SkirmishGame.Seed);
-            }
-            finally
-            {
-                UnityEngine.SceneManagement.SceneManager.sceneLoaded -= loaded;
-            }
-
-            var ai = GameObject.Find("Player1").GetComponent<Player>();
-            PlayerLoop.Step();
-            return ai;
-        }
 
         /// <summary>An agent that only notes when the scheduler gives its bot a turn.</summary>
         public class TurnProbe : Agent

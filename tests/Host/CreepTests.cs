@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Assemblies.Common.Enums;
 using Entities;
+using Entities.Components.Bars;
 using Entities.Units;
+using Host.Configs;
 using Host.Scenes;
 using Placeables.Components;
 using Services;
@@ -65,6 +67,36 @@ namespace Tests.Host
 
                 game.Frames(60);
                 Assert.Equal(2, Loot("Chest"));
+            }
+        }
+
+        [Fact]
+        public void TheSkirmishAiTakesItsFirstSquadToTheCamp()
+        {
+            using (var game = new SkirmishGame())
+            {
+                GameConfigs.Build.SetConsoleEnabled(true);
+                try
+                {
+                    // Watched at the debug panel's ten-fold speed.
+                    ConsoleCommandTests.Console(game, "dbg");
+                    game.Play("ui Speed10Toggle");
+                    var creeps = Alive(game, PlayerManager.Default.GetPlayerByName(SkirmishMapScene.CreepsPlayerName));
+                    var fought = false;
+                    for (var i = 0; i < 60 && !fought; i++)
+                    {
+                        game.Frames(60);
+                        fought = creeps.Any(c => c == null || c.GetComponent<Healthy>().CurrentHitpoints < c.GetComponent<Healthy>().MaxHitpoints);
+                    }
+
+                    Assert.True(fought, "the camp was never attacked");
+                    Assert.Contains(game.Owned(UnitCommandTests.Ai()), e => e is Unit && Vector2.Distance(e.transform.position, SkirmishMapScene.Camp) < 6);
+                }
+                finally
+                {
+                    Time.fixedDeltaTime = 0.02f;
+                    GameConfigs.Build.SetConsoleEnabled(false);
+                }
             }
         }
 

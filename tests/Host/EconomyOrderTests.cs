@@ -30,7 +30,16 @@ namespace Tests.Host
 
                     Order(game, workers[0], new Vector2(11.5f, 3.5f));
                     Order(game, workers[1], new Vector2(19, 12));
-                    game.Frames(1500);
+                    // The first load shows its amount rising over the worker.
+                    var frames = 0;
+                    for (; frames < 1500 && deposits.Count == 0; frames++)
+                    {
+                        game.Frames(1);
+                    }
+
+                    var flash = Assert.Single(UnityEngine.Object.FindObjectsOfType<UI.Elements.WorldFlashText>());
+                    Assert.Matches("^(Gold|Wood) \\+10$", flash.GetComponent<UnityEngine.UI.Text>().text);
+                    game.Frames(1500 - frames);
 
                     var mine = deposits.Where(d => d.Player == game.Human && d.Amount > 0).ToList();
                     var now = game.Human.GetResources();

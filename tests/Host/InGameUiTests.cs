@@ -32,7 +32,134 @@ namespace Tests.Host
                 Assert.False(Active("InGameMenu"));
                 Assert.Equal(SettingsManager.Default.GameSpeed, Time.timeScale);
                 Assert.False(InputManager.InputBlocked);
+
+                // The Menu button at the top right opens it too.
+                game.Play("click " + At(FindUi("MenuButton")));
+                Assert.True(Active("InGameMenu"));
             }
+        }
+
+        [Fact]
+        public void ABuildingBelowTwoThirdsOfItsHitPointsBurnsUntilMended()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var hall = game.Owned(game.Human).Single(e => e is Entities.Buildings.Building);
+                GameConfigs.Build.SetConsoleEnabled(true);
+                try
+                {
+                    game.Play("click world 12 12");
+                    ConsoleCommandTests.Console(game, "hp -600");
+                    var fire = hall.GetComponentInChildren<Effects.SpriteEffect>();
+                    Assert.Equal("Fire", fire.name);
+                    game.Frames(60);
+                    // Still burning a second later: the effect's clip loops.
+                    Assert.True(fire.gameObject.activeInHierarchy);
+                    Assert.Equal("Effect", fire.GetComponent<Animated>().GetClipGroup());
+                    Assert.DoesNotContain("[exception]", game.Log.ToString());
+
+                    ConsoleCommandTests.Console(game, "hp 600");
+                    game.Frames(2);
+                    Assert.Null(hall.GetComponentInChildren<Effects.SpriteEffect>());
+                }
+                finally
+                {
+                    GameConfigs.Build.SetConsoleEnabled(false);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheStateShowsTheSoundsTheCommandCardTheCursorTheHealthBarsAndAHiddenUi()
+        {
+            using (var game = new SkirmishGame())
+            {
+                Tests.Game.DataFolder.ForgetSettingsAndSaves();
+                GameConfigs.Build.SetCinematicModeEnabled(true);
+                try
+                {
+                    // A peasant trained at the hall: its "ready" alert plays over the music.
+                    game.Play("click world 12 12", CommandCardTests.Cell(0));
+                    var workers = Object.FindObjectsOfType<Worker>().Length;
+                    for (var i = 0; i < 900 && Object.FindObjectsOfType<Worker>().Length == workers; i++)
+                    {
+                        game.Frames(1);
+                    }
+
+                    var sounds = State(game).Split('\n').Single(l => l.StartsWith("sounds playing: "));
+                    Assert.Contains("MusicControl MusicOrder", sounds);
+                    Assert.Contains("GlobalAudio WorkerReadyOrder", sounds);
+
+                    // A worker's card, its Repair autocast switched off then on again by right clicks.
+                    var worker = game.Owned(game.Human).First(e => e.GetComponent<Worker>() != null);
+                    game.Play("click world " + CommandCardTests.Fmt(worker.transform.position));
+                    var repair = global::Host.Scenes.SkirmishMapScene.CardSlot(9);
+                    game.Play("rclick " + Fmt(repair.x, repair.y));
+                    Assert.Contains("Repair (usable, autocast off)", State(game));
+                    game.Play("rclick " + Fmt(repair.x, repair.y));
+                    var card = State(game).Split('\n').Single(l => l.StartsWith("command card: "));
+                    Assert.StartsWith("command card: Attack Move (usable), Stop", card);
+                    Assert.EndsWith("Repair (usable, autocast on)", card);
+
+                    // The cursor over an enemy in sight.
+                    var enemy = UnitCommandTests.Place(game, Races.Soldier, UnitCommandTests.Ai(), (Vector2)worker.transform.position + new Vector2(3, 0));
+                    game.Play("mouse " + SkirmishGame.Screen(enemy.transform.position), "wait 20");
+                    Assert.Contains("cursor: Attack", State(game));
+
+                    // Health bars switched off in the settings show while Left Alt is held.
+                    game.Play("key F10", "ui SettingsButton", "ui HealthBarsToggle", "ui SettingsMenu/CloseButton", "key Escape");
+                    Assert.Contains("health bars: hidden", State(game));
+                    game.Play("key down LeftAlt");
+                    Assert.Contains("health bars: shown", State(game));
+                    game.Play("key up LeftAlt");
+
+                    // Right-Shift+H hides the UI.
+                    Assert.Contains("ui: shown", State(game));
+                    game.Play("key down RightShift", "key H", "key up RightShift");
+                    Assert.Contains("ui: hidden", State(game));
+                }
+                finally
+                {
+                    GameConfigs.Build.SetCinematicModeEnabled(false);
+                    Tests.Game.DataFolder.ForgetSettingsAndSaves();
+                }
+            }
+        }
+
+        [Fact]
+        public void TheMinimapTogglesSwitchToAlliedColoursAndHideTheGround()
+        {
+            using (var game = new SkirmishGame())
+            {
+                game.Frames(2);
+                var own = MinimapIcon(game.Owned(game.Human).First());
+                var enemy = MinimapIcon(game.Owned(UnitCommandTests.Ai()).First());
+                Assert.Equal(Color.red, own.color);
+                Assert.Equal(Color.blue, enemy.color);
+
+                game.Play("ui AlliedModeToggle");
+                Assert.NotEqual(Color.red, own.color);
+                Assert.NotEqual(Color.blue, enemy.color);
+                Assert.NotEqual(own.color, enemy.color);
+                game.Play("ui AlliedModeToggle");
+                Assert.Equal(Color.red, own.color);
+
+                var ground = FindUi("MiniMap/Container/Ground").GetComponent<RawImage>();
+                Assert.True(ground.enabled);
+                game.Play("ui BackgroundModeToggle");
+                Assert.False(ground.enabled);
+            }
+        }
+
+        private static SpriteRenderer MinimapIcon(Entities.Entity entity) =>
+            (SpriteRenderer)ConfigUtil.Get(entity.GetComponent<UI.BottomPanel.MiniMapPanel.Minimaped>(), "_spriteRenderer");
+
+        /// <summary>What the `state` command prints now.</summary>
+        private static string State(SkirmishGame game)
+        {
+            var start = game.Log.GetStringBuilder().Length;
+            game.Play("state");
+            return game.Log.ToString().Substring(start);
         }
 
         [Fact]

@@ -192,8 +192,10 @@ namespace Tests.Host
                 Assert.True(owner.Active);
                 Assert.Contains(UnityEngine.Object.FindObjectsOfType<Entities.Buildings.Building>(), b => b.GetComponent<Entities.Components.Loyal>().Player == owner);
 
-                // Leaving the test play returns to the editor, which rebuilds the map from the context it kept.
-                editor.Play("key F10", "wait 60");
+                // Leaving the test play (the menu button, marked X) returns to the editor, which rebuilds the map from the
+                // context it kept.
+                Assert.Equal("X", InGameUiTests.Text("MenuButton/Text"));
+                editor.Play("ui MenuButton", "wait 60");
                 Assert.Equal("MapEditor", SceneManager.GetActiveScene().name);
                 Assert.Null(MenuContext.Default);
                 building = Map.Default.GetComponentsInChildren<Entities.Buildings.Building>().Single();

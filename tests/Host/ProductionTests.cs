@@ -52,6 +52,7 @@ namespace Tests.Host
                     Assert.True(hall.IsProcessingTask());
                     Assert.Equal(5, hall.GetTasks().Count());
                     Assert.Equal(500 - 6 * 50, player.GetResourceStat(EResourceType.Gold));
+                    Assert.Equal("Queue is full", InGameUiTests.Text("MessageContainer/Text"));
 
                     // Escape with the hall selected cancels the peasant in progress and refunds it.
                     game.Play("key Escape");
@@ -252,6 +253,10 @@ namespace Tests.Host
                     game.Play(CommandCardTests.Cell(ProduceSlot));
 
                     Assert.Contains("Not enough food", messages);
+                    // The bottom panel shows it, with the hall's name, and the low-food sound plays.
+                    Assert.Equal("Not enough food", InGameUiTests.Text("MessageContainer/Text"));
+                    Assert.Equal("Town Hall", InGameUiTests.Text("MessageContainer/Author"));
+                    Assert.Equal("FoodIsLowOrder", Object.FindObjectOfType<GlobalAudio>().GenericSources.Single(a => a.isPlaying).clip.name);
                     Assert.False(hall.IsProcessingTask());
                     Assert.Empty(hall.GetTasks());
                     Assert.Equal(gold, player.GetResourceStat(EResourceType.Gold));
