@@ -53,7 +53,7 @@ namespace Tests.Host
                     var fire = hall.GetComponentInChildren<Effects.SpriteEffect>();
                     Assert.Equal("Fire", fire.name);
                     game.Frames(60);
-                    // Still burning a second later: the effect's clip loops.
+                    // Still burning a second later, its fire playing its clip.
                     Assert.True(fire.gameObject.activeInHierarchy);
                     Assert.Equal("Effect", fire.GetComponent<Animated>().GetClipGroup());
                     Assert.DoesNotContain("[exception]", game.Log.ToString());
