@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 namespace Host
 {
     /// <summary>
-    /// `dotnet run --project Host -- [--data DIR] [--seed N] [--console] [--cinematic] [scene] [input file]`: starts the
+    /// `dotnet run --project Host -- [--data DIR] [--seed N] [--workshop URL] [--console] [--cinematic] [scene] [input file]`: starts the
     /// game at the scene (MainMenu when none is named) and plays the commands of the input file, or of standard input.
     /// `--console` and `--cinematic` switch on the build's console commands and cinematic mode, as a build of the game would.
     /// </summary>
@@ -58,7 +58,7 @@ namespace Host
                 }
                 else
                 {
-                    System.Console.Error.WriteLine("usage: Host [--data DIR] [--seed N] [--console] [--cinematic] [scene] [input file]");
+                    System.Console.Error.WriteLine("usage: Host [--data DIR] [--seed N] [--workshop URL] [--console] [--cinematic] [scene] [input file]");
                     return 2;
                 }
             }
