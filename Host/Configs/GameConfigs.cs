@@ -120,12 +120,14 @@ namespace Host.Configs
             assets.ColorShiftMaterial = Races.ColorShiftMaterial;
             assets.IconConfigs = new List<IconConfig> { Races.Icon("CancelIcon"), Races.Icon("RallyPointIcon"), Races.BlankIcon };
             assets.UnitProducts = new List<UnitProduct> { Races.Worker, Races.Soldier };
-            assets.HeroProducts = new List<HeroProduct>();
-            assets.BuildingProducts = new List<BuildingProduct> { Races.MainBuilding, Races.Farm, Races.Barracks, Races.GoldMine };
+            assets.HeroProducts = new List<HeroProduct> { Races.Hero };
+            assets.BuildingProducts = new List<BuildingProduct> { Races.MainBuilding, Races.Farm, Races.Barracks, Races.Altar, Races.GoldMine };
             assets.UpgradeProducts = new List<UpgradeProduct>();
             assets.ModifierConfigs = new List<ModifierConfig> { Races.Leadership };
             assets.ItemConfigs = Scenes.SkirmishMapScene.LootConfigs();
-            assets.ItemProducts = new List<ItemProduct>();
+            assets.ItemConfigs.Add(Races.Potion);
+            assets.ItemConfigs.Add(Scenes.SkirmishMapScene.DoorKey);
+            assets.ItemProducts = new List<ItemProduct> { Races.PotionProduct };
             assets.DeadUnits = new List<DeadUnit>();
             assets.PlaceablePrefabs = new List<Placeable>();
             assets.EnvironmentConfigs = new List<EnvironmentConfig> { Environment };

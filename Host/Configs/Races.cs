@@ -111,21 +111,37 @@ namespace Host.Configs
             // behaviours, highest priority first.
             _defaultOrders = Behavior<DefaultBehaviorGroupConfig>("DefaultOrders", true, AbilityGroupable.All);
 
-            // Buildings first: the worker's build abilities name them.
+            // Buildings first: the worker's build abilities name them. XpValue: the experience a hero (or veteran) gets for
+            // the kill (a creep's doubles; a hero's own follows its level).
             MainBuilding = Building("MainBuilding", "Town Hall", 400, 200, 60, 1500, 4, config =>
             {
                 config.IsProduction = true;
                 config.IsDepository = true;
                 config.DepositResources = new List<EResourceType> { EResourceType.Gold, EResourceType.Wood };
                 config.Population = 10;
+                config.XpValue = 200;
             });
-            Farm = Building("Farm", "Farm", 80, 40, 20, 400, 2, config => config.Population = 8);
-            Barracks = Building("Barracks", "Barracks", 160, 80, 30, 800, 3, config => config.IsProduction = true);
-            // The hero altar (Entities.Buildings.Order.Altar): offers one produce button per allowed hero.
-            Altar = Building("Altar", "Altar", 180, 50, 30, 800, 3, config => config.IsProduction = true);
+            Farm = Building("Farm", "Farm", 80, 40, 20, 400, 2, config =>
+            {
+                config.Population = 8;
+                config.XpValue = 50;
+            });
+            Barracks = Building("Barracks", "Barracks", 160, 80, 30, 800, 3, config =>
+            {
+                config.IsProduction = true;
+                config.XpValue = 100;
+            });
+            // The hero altar (Entities.Buildings.Order.Altar): offers one produce button per allowed hero. It and the hero (325
+            // gold, 100 wood, as HeroProduct prices every hero) fit the 500 gold and 250 wood a player starts with.
+            Altar = Building("Altar", "Altar", 150, 50, 30, 800, 3, config =>
+            {
+                config.IsProduction = true;
+                config.XpValue = 100;
+            });
 
             var build = new List<BuildBehaviorConfig>();
-            foreach (var product in new[] { MainBuilding, Farm, Barracks })
+            // The worker's build page: Town Hall 0, Farm 1, Barracks 2, Altar 3.
+            foreach (var product in new[] { MainBuilding, Farm, Barracks, Altar })
             {
                 var buildConfig = ConfigUtil.Asset<BuildBehaviorConfig>("Build" + product.ID).Set("_abilityGroupable", AbilityGroupable.Group);
                 buildConfig.Product = product;
@@ -138,21 +154,35 @@ namespace Host.Configs
                 config.CanCollectResources = true;
                 config.ResourceConfigs = new List<ResourceConfig> { GoldResource, WoodResource };
                 config.Upkeep = 1;
+                config.XpValue = 40;
                 config.RenderedCollectionConfig.DefaultConfig.AnimationCollection.AddAnimationSet("Default", ChopSet());
             }, melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove, extractGold, extractWood, repair }, build);
-            Soldier = Unit("Swordsman", "Swordsman", 90, 20, 18, 420, config => config.Upkeep = 2,
+            Soldier = Unit("Swordsman", "Swordsman", 90, 20, 18, 420, config =>
+                {
+                    config.Upkeep = 2;
+                    config.XpValue = 120;
+                },
                 melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove, guard }, null);
 
-            // A hero: a swordsman-like unit made a HeroProduct, on a plain heroic base (three attributes, no spells).
+            // A hero: a swordsman-like unit made a HeroProduct, on a plain heroic base (three attributes, no spells), strong
+            // enough to clear the creep camp alone: 1000 hit points (25 a Constitution point), 1 attack a second (0.5 and
+            // 0.01 a Dexterity point) of a heavier blade, armour 3 (0.1 a Stamina point).
             var heroBase = ConfigUtil.Asset<HeroicConfig>("HeroBase");
-            heroBase.Constitution = 10;
-            heroBase.Dexterity = 10;
-            heroBase.Stamina = 10;
-            Hero = (HeroProduct)Unit("Cyran", "Cyran", 325, 100, 60, 600, config =>
+            heroBase.Constitution = 40;
+            heroBase.Dexterity = 50;
+            heroBase.Stamina = 30;
+            var blade = ConfigUtil.Asset<AttackMethodConfig>("HeroBlade");
+            blade.DamageMin = 30;
+            blade.DamageMax = 40;
+            blade.AttackType = AttackType.Slashing;
+            blade.AttackSpeed = 1f;
+            blade.RangeMax = 1.2f;
+            blade.AttackOn = new List<Layer> { Layer.Ground };
+            Hero = (HeroProduct)Unit("Cyran", "Cyran", 325, 100, 60, 1000, config =>
                 {
                     config.Upkeep = 5;
                     config.HasBackpack = true;
-                }, melee,
+                }, blade,
                 new BehavioralConfig[] { move, attack, autoAttack, attackMove, pickup, interact }, null, Product<HeroProduct>("Cyran", "Cyran", 325, 100, 60));
             Hero.Set("_base", heroBase);
             // Its one levelable spell, Toughness (passive, +2 armour a level), at the Q slot; the hero learns it from the
@@ -183,7 +213,11 @@ namespace Host.Configs
                 config.AddVeteranAbility(VeteranBonus("Seasoned"), 1);
             }, melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove }, null);
             // A transport (Entities.Units.Order.Gunship by its class name): carries units and drops them one by one.
-            Gunship = Unit("Gunship", "Gunship", 200, 50, 30, 500, config => config.Upkeep = 3, melee, new BehavioralConfig[] { move }, null);
+            Gunship = Unit("Gunship", "Gunship", 200, 50, 30, 500, config =>
+            {
+                config.Upkeep = 3;
+                config.XpValue = 100;
+            }, melee, new BehavioralConfig[] { move }, null);
             // A summoner (Entities.Units.Order.Cleric by its class name), 100 mana: Raise Dead at slot 1 calls a swordsman
             // from a corpse within 2 of the clicked point, for 25 mana, one at a time (a second one replaces the first).
             var raise = new Abilities.Spells.CastSummonAttributes().Set("SummonProducts", new List<Product> { Soldier })
@@ -196,6 +230,7 @@ namespace Host.Configs
             {
                 config.Upkeep = 2;
                 config.IsSummoner = true;
+                config.XpValue = 100;
                 config.Energy = new Energy(100, 100);
             }, melee, new BehavioralConfig[] { move, raiseDead }, null);
 
@@ -215,6 +250,7 @@ namespace Host.Configs
             Captain = Unit("Captain", "Captain", 120, 20, 20, 420, config =>
             {
                 config.Upkeep = 2;
+                config.XpValue = 120;
                 config.CommandedAbilities.Add(new AbilityMeta(leadershipAbility) { Position = 4, Display = DisplayGroup.Default, Source = AbilitySource.Action });
             }, melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove }, null);
             Captain.UnitConfig.CommandedAbilities.Find(a => a.GetAbility() == leadershipAbility).ResetLevel(1);
@@ -236,6 +272,7 @@ namespace Host.Configs
                 Node(MainBuilding, null, DependencyTag.Building, DependencyTag.MainBuilding, DependencyTag.GoldDepository, DependencyTag.WoodDepository),
                 Node(Farm, null, DependencyTag.Building, DependencyTag.PopulationBuilding),
                 Node(Barracks, null, DependencyTag.Building, DependencyTag.ProductionBuilding),
+                Node(Altar, null, DependencyTag.Building),
                 Node(Worker, MainBuilding, DependencyTag.Worker),
                 Node(Soldier, Barracks, DependencyTag.Soldier)
             };
@@ -271,13 +308,16 @@ namespace Host.Configs
         }
 
         /// <summary>
-        /// A neutral shop selling one potion (100 gold, 5 s cooldown a slot) to a hero that stands within 5 of it.
+        /// A neutral shop selling one potion (100 gold, 5 s cooldown a slot; it heals 200) to a hero that stands within 5
+        /// of it.
         /// </summary>
         private static void AddShop()
         {
             Potion = ConfigUtil.Asset<Inventory.Configs.ItemConsumableConfig>("Potion");
-            Potion.Set("_iconConfig", Icon("PotionIcon")).Set("_label", "Potion");
+            Potion.Set("_iconConfig", Icon("PotionIcon")).Set("_label", "Potion").Set("_description", "A healing draught.")
+                .Set("_hitPointsAbsolute", 200);
             Potion.Charges = 1;
+            Potion.ItemPrefab = ItemPrefab(Potion);
             PotionProduct = Product<ItemProduct>("Potion", "Potion", 100, 0, 0);
             PotionProduct.Item = Potion;
             var items = ConfigUtil.Asset<Configuration.Entities.ShopConfig>("ShopItems");
@@ -290,6 +330,21 @@ namespace Host.Configs
             var shop = Shop.Prefab.GetComponent<Entities.Buildings.Neutral.Shop>();
             shop.Inventory = items;
             shop.SelectedEffect = highlight;
+        }
+
+        /// <summary>An item as it lies on the ground (ItemConfig.ItemPrefab): a small circle on the Item layer that a hero picks up.</summary>
+        public static GameObject ItemPrefab(Inventory.Configs.ItemConfig config)
+        {
+            return GameObject.CreatePrefab(config.name, prefab =>
+            {
+                prefab.layer = 14;
+                prefab.AddComponent<SpriteRenderer>().sprite = Blank.Sprite;
+                prefab.AddComponent<Placeable>();
+                var collider = prefab.AddComponent<CircleCollider2D>();
+                collider.radius = 0.3f;
+                prefab.AddComponent<CircleBase>().Set("_baseCollider", collider).Set("_maskEnum", Utils.Mask.Item);
+                prefab.AddComponent<Placeables.Components.Pickable>().Ability = config;
+            });
         }
 
         /// <summary>
@@ -404,7 +459,7 @@ namespace Host.Configs
                 Race = race,
                 MainBuildingProduct = MainBuilding,
                 WorkerProduct = Worker,
-                AllowedHeroes = new List<HeroProduct>(),
+                AllowedHeroes = new List<HeroProduct> { Hero },
                 TechTreeConfig = TechTree,
                 AgentConfigs = new List<SkirmishAgentConfig> { Agent }
             };

@@ -10,11 +10,8 @@ using Host.Configs;
 using Inventory.Configs;
 using Maps;
 using Objects;
-using Placeables;
-using Placeables.Components;
 using Services;
 using UnityEngine;
-using Utils;
 
 namespace Host.Scenes
 {
@@ -80,8 +77,8 @@ namespace Host.Scenes
                 return _creep;
             }
 
-            _campLoot = Loot("Chest");
-            _creepLoot = Loot("Fang");
+            _campLoot = Loot("Chest", "A small chest of the brigands' plunder.");
+            _creepLoot = Loot("Fang", "A brigand's trophy.");
             _creep = ConfigUtil.Asset<UnitProduct>("Brigand");
             _creep.Set("_id", "Brigand").Set("_name", "Brigand").Set("_description", "Brigand")
                 .Set("_iconConfig", Races.Icon("BrigandIcon")).Set("_cost", Races.Soldier.Cost);
@@ -104,21 +101,12 @@ namespace Host.Scenes
         }
 
         /// <summary>An item lying on the ground, picked up as a one-charge consumable.</summary>
-        private static ItemConfig Loot(string name)
+        private static ItemConfig Loot(string name, string description)
         {
             var config = ConfigUtil.Asset<ItemConsumableConfig>(name);
-            config.Set("_iconConfig", Races.Icon(name + "Icon")).Set("_label", name);
+            config.Set("_iconConfig", Races.Icon(name + "Icon")).Set("_label", name).Set("_description", description);
             config.Charges = 1;
-            config.ItemPrefab = GameObject.CreatePrefab(name, prefab =>
-            {
-                prefab.layer = 14;
-                prefab.AddComponent<SpriteRenderer>().sprite = Blank.Sprite;
-                prefab.AddComponent<Placeable>();
-                var collider = prefab.AddComponent<CircleCollider2D>();
-                collider.radius = 0.3f;
-                prefab.AddComponent<CircleBase>().Set("_baseCollider", collider).Set("_maskEnum", Mask.Item);
-                prefab.AddComponent<Pickable>().Ability = config;
-            });
+            config.ItemPrefab = Races.ItemPrefab(config);
             return config;
         }
     }

@@ -28,14 +28,25 @@ namespace Host.Scenes
             MakeBackpack(overlay, component);
         }
 
+        public const float BackpackCellSize = 48f;
+
+        /// <summary>The screen centre of a backpack slot (0..5): two rows of three, between the middle panel and the command card.</summary>
+        public static Vector2 BackpackSlot(int slot)
+        {
+            return new Vector2(1380f + slot % 3 * 50f, 135f - slot / 3 * 50f);
+        }
+
         /// <summary>
-        /// The backpack panel: six item cells ("BackpackCell#1".."#6"), each an ActionButton whose shortcut (1–6) uses
-        /// its item; a cover hides them when the selection carries no backpack.
+        /// The backpack panel: six item cells ("BackpackCell#1".."#6"), each holding an ActionButton ("BackpackItem")
+        /// whose shortcut (1–6) uses its item, a click too, a right click drops it and a drag onto another cell swaps the
+        /// two; a cover hides them when the selection carries no backpack.
         /// </summary>
         private static void MakeBackpack(GameObject overlay, UI.UIOverlay component)
         {
-            var panel = Ui("BackpackPanel", overlay.transform, 400f, 40f, 3 * 50f, 2 * 50f);
+            var centre = BackpackSlot(1) + new Vector2(0f, -25f);
+            var panel = Ui("BackpackPanel", overlay.transform, centre.x, centre.y, 3 * 50f, 2 * 50f);
             var content = Ui("Content", panel.transform, 0f, 0f, 3 * 50f, 2 * 50f);
+            content.AddComponent<BackpackLayout>();
             var cover = Ui("Cover", panel.transform, 0f, 0f, 3 * 50f, 2 * 50f);
             panel.AddComponent<BackpackPanel>().Set("_cellPrefab", BackpackCellPrefab()).Set("_cover", cover).Set("_content", content)
                 .Set("_actionTooltip", ConfigUtil.Get(component, "_actionTooltip"));
@@ -45,14 +56,17 @@ namespace Host.Scenes
         {
             return GameObject.CreatePrefab("BackpackCell", cell =>
             {
-                var rect = cell.AddComponent<RectTransform>();
-                rect.sizeDelta = new Vector2(48f, 48f);
-                var button = cell.AddComponent<ActionButton>();
-                button.Set("_mainImage", cell.AddComponent<Image>()).Set("_coolDownImage", CellImage(cell, "CoolDown"))
-                    .Set("_borderImage", CellImage(cell, "Border")).Set("_autoCastImage", CellImage(cell, "AutoCast"))
-                    .Set("_notClickableImage", CellImage(cell, "NotClickable"));
-                cell.AddComponent<BackpackPanelCell>().Set("_actionButton", button).Set("_actionButtonRectTransform", rect)
+                cell.AddComponent<RectTransform>().sizeDelta = new Vector2(BackpackCellSize, BackpackCellSize);
+                // The button is a child: it hides while its item is dragged, and the cell still takes the drag's events.
+                var item = Ui("BackpackItem", cell.transform, 0f, 0f, BackpackCellSize, BackpackCellSize);
+                var button = item.AddComponent<ActionButton>();
+                button.Set("_mainImage", item.AddComponent<Image>()).Set("_coolDownImage", CellImage(item, "CoolDown"))
+                    .Set("_borderImage", CellImage(item, "Border")).Set("_autoCastImage", CellImage(item, "AutoCast"))
+                    .Set("_notClickableImage", CellImage(item, "NotClickable"));
+                item.AddComponent<BackpackItemEvents>();
+                cell.AddComponent<BackpackPanelCell>().Set("_actionButton", button).Set("_actionButtonRectTransform", item.transform)
                     .Set("_outline", cell.AddComponent<Outline>());
+                cell.AddComponent<BackpackCellEvents>();
             });
         }
 
@@ -84,6 +98,46 @@ namespace Host.Scenes
         public void OnPointerClick(PointerEventData eventData)
         {
             GetComponent<HeroesPanelCell>().OnClickHero(eventData);
+        }
+    }
+
+    /// <summary>The backpack button's event-trigger entry: a click (either button) calls ActionButton.OnClick.</summary>
+    public class BackpackItemEvents : MonoBehaviour, IPointerClickHandler
+    {
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            GetComponent<ActionButton>().OnClick(eventData);
+        }
+    }
+
+    /// <summary>
+    /// The backpack cell's event-trigger entries: hover enter/exit show and hide the item's tooltip; begin drag, drag and
+    /// end drag call BackpackPanelCell.BeginDrag, Drag and Drop (the drop is handled by the dragged cell).
+    /// </summary>
+    public class BackpackCellEvents : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
+    {
+        public void OnPointerEnter(PointerEventData eventData) => GetComponent<BackpackPanelCell>().OnHoverEnterEvent();
+
+        public void OnPointerExit(PointerEventData eventData) => GetComponent<BackpackPanelCell>().OnHoverExitEvent();
+
+        public void OnBeginDrag(PointerEventData eventData) => GetComponent<BackpackPanelCell>().BeginDrag(eventData);
+
+        public void OnDrag(PointerEventData eventData) => GetComponent<BackpackPanelCell>().Drag(eventData);
+
+        public void OnEndDrag(PointerEventData eventData) => GetComponent<BackpackPanelCell>().Drop(eventData);
+    }
+
+    /// <summary>The backpack's grid layout: places the six cells BackpackPanel made, slot by slot.</summary>
+    public class BackpackLayout : MonoBehaviour
+    {
+        private void Start()
+        {
+            for (var i = 0; i < transform.childCount; i++)
+            {
+                var cell = (RectTransform)transform.GetChild(i);
+                cell.sizeDelta = new Vector2(SkirmishMapScene.BackpackCellSize, SkirmishMapScene.BackpackCellSize);
+                cell.position = SkirmishMapScene.BackpackSlot(i);
+            }
         }
     }
 

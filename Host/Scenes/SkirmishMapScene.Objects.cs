@@ -12,13 +12,16 @@ namespace Host.Scenes
     /// <summary>
     /// Interactive objects of the skirmish map, between the human's base and the middle: a locked door that a key in the
     /// interactor's backpack opens (opening lights the torch beside it, closing quenches it, as a map wires the door's
-    /// Opened/Closed events), and a chest that drops the creeps' trophy when opened.
+    /// Opened/Closed events), and a chest that drops the creeps' trophy when opened; the door's key and a potion lie on
+    /// the ground on the way there.
     /// </summary>
     public static partial class SkirmishMapScene
     {
         public static readonly Vector2 Door = new Vector2(24, 28);
         public static readonly Vector2 Torch = new Vector2(24, 30);
         public static readonly Vector2 Chest = new Vector2(28, 28);
+        public static readonly Vector2 KeySite = new Vector2(18, 24);
+        public static readonly Vector2 PotionSite = new Vector2(20, 26);
 
         private static ItemKeyConfig _doorKey;
 
@@ -30,7 +33,9 @@ namespace Host.Scenes
                 if (_doorKey == null)
                 {
                     _doorKey = ConfigUtil.Asset<ItemKeyConfig>("DoorKey");
-                    _doorKey.Set("_label", "Door Key").Set("_iconConfig", Races.Icon("DoorKeyIcon"));
+                    _doorKey.Set("_label", "Door Key").Set("_iconConfig", Races.Icon("DoorKeyIcon"))
+                        .Set("_description", "Opens the locked door.");
+                    _doorKey.ItemPrefab = Races.ItemPrefab(_doorKey);
                 }
 
                 return _doorKey;
@@ -55,6 +60,13 @@ namespace Host.Scenes
             CreepProduct();
             chest.AddComponent<ItemContainer>().Content.Add(_creepLoot.ItemPrefab);
             map.Place(chest.GetComponent<Placeable>(), Chest, false);
+
+            foreach (var (item, site) in new[] { ((ItemConfig)DoorKey, KeySite), (Races.Potion, PotionSite) })
+            {
+                var lying = Object.Instantiate(item.ItemPrefab).GetComponent<Placeable>();
+                lying.name = item.ItemPrefab.name;
+                map.Place(lying, site, false);
+            }
         }
 
         /// <summary>A one-cell object that blocks the ground, with a sprite (its shape is the click area).</summary>

@@ -5,6 +5,7 @@ using Entities;
 using Entities.Components;
 using Entities.Components.Bars;
 using Host.Configs;
+using Host.Scenes;
 using Maps;
 using Services;
 using UI.BottomPanel.HeroesPanel;
@@ -13,54 +14,50 @@ using Xunit;
 
 namespace Tests.Host
 {
-    /// <summary>Job 79: heroes gain experience from kills and level up.</summary>
+    /// <summary>
+    /// Heroes as a skirmish player gets them: a worker builds an Altar from its build page, the Altar trains the hero
+    /// (job 72), the hero gains experience from kills and levels up (job 79), spends its points (jobs 80, 81).
+    /// </summary>
     [Collection("Engine")]
     public class HeroTests
     {
+        /// <summary>
+        /// Jobs 72 and 79: the Altar trains the hero for its price; at the creep camp its kills give it experience (a
+        /// brigand is worth twice a swordsman's 120, all of it to a hero fighting alone) up to level 2, with a skill
+        /// point and five attribute points, one of which the detail panel spends (job 80); when it falls, the Altar
+        /// revives it at its price, its level kept.
+        /// </summary>
         [Fact]
-        public void KillsShareExperienceAndALevelUpGrantsPoints()
+        public void TheAltarsHeroLevelsUpAtTheCreepCampAndIsRevivedAfterItFalls()
         {
             using (var game = new SkirmishGame())
             {
-                var enemy = PlayerManager.Default.GetAllPlayers().Single(p => p != game.Human && p.PlayerName == "Player1");
-                var hero = Spawn(game.Human, new Vector2(20, 18));
-                // The companion stands within the 12-unit share radius but holds, out of the fights, so the hero makes
-                // every kill.
-                var companion = Spawn(game.Human, new Vector2(20, 29));
-                companion.GetComponent<Attacker>().Hold = true;
-                game.Frames(5);
+                var player = game.Human;
+                var hero = TrainHero(game);
+                // 500 gold and 250 wood less the Altar (150, 50) and the hero (325, 100).
+                Assert.Equal(25, player.GetResourceStat(EResourceType.Gold));
+                Assert.Equal(100, player.GetResourceStat(EResourceType.Wood));
+                Assert.Equal(new[] { Races.Hero }, player.LivingHeroes);
+                Assert.Empty(player.ProducedHeroes);
                 var experienced = hero.GetComponent<Experienced>();
                 var heroic = hero.GetComponent<Heroic>();
                 Assert.Equal(1, experienced.CurrentLevel);
-                Assert.Equal(300, hero.XpValue);
-                Assert.Equal(1, heroic.SkillPoints);
-
-                // Level 1 starts at 600 points. A level-1 hero is worth 300: a third to the killer, the rest split among
-                // the killer's units near by.
                 Assert.Equal(600, experienced.ExperiencePoints);
-                var victim = Weakened(Spawn(enemy, new Vector2(21, 18)));
-                game.Frames(150);
-                Assert.False(victim.IsAlive, "the hero did not kill its foe\n" + game.Log);
-                Assert.Equal(800, experienced.ExperiencePoints);
-                Assert.Equal(700, companion.GetComponent<Experienced>().ExperiencePoints);
-
-                // Three more kills pass 1300 points: level 2, with a skill point and five attribute points.
+                Assert.Equal(300, hero.XpValue);
                 var attributePoints = heroic.AttributePoints;
+
                 var levelUps = 0;
                 UnityEngine.Events.UnityAction<Notification> onLevelUp = n => levelUps += n.Sender == (object)experienced ? 1 : 0;
                 NotificationCenter.Default.AddObserver(onLevelUp, Experienced.LevelUpNotification);
                 try
                 {
-                    foreach (var spot in new[] { new Vector2(21, 17), new Vector2(19, 17), new Vector2(19, 18) })
-                    {
-                        var next = Weakened(Spawn(enemy, spot));
-                        game.Frames(150);
-                        Assert.False(next.IsAlive);
-                    }
-
-                    Assert.Equal(2, experienced.CurrentLevel);
+                    var creep = game.Owned(CombatTests.Creeps()).First();
+                    game.Play("key F1");
+                    UnitCommandTests.LookAt(game, SkirmishMapScene.Camp);
+                    game.Play("rclick world " + CommandCardTests.Fmt(creep.transform.position));
+                    Assert.NotNull(CommandCardTests.WaitFor(game, 6000, () => experienced.CurrentLevel == 2 ? hero : null));
+                    Assert.Equal(600 + 3 * 240, experienced.ExperiencePoints);
                     Assert.Equal(1, levelUps);
-                    Assert.Equal(1, companion.GetComponent<Experienced>().CurrentLevel);
                     Assert.Equal(2, heroic.SkillPoints);
                     Assert.Equal(attributePoints + 5, heroic.AttributePoints);
                     Assert.Equal(600, hero.XpValue);
@@ -68,6 +65,35 @@ namespace Tests.Host
                 finally
                 {
                     NotificationCenter.Default.RemoveObserver(onLevelUp, Experienced.LevelUpNotification);
+                }
+
+                // A point of the level is spent from the detail panel (the hero is still selected; the panel reads it three
+                // times a second).
+                game.Frames(25);
+                game.Play("ui AddConstitutionButton");
+                Assert.Equal(attributePoints + 4, heroic.AttributePoints);
+
+                // It falls (as the camp's respawned creeps would see to, in time).
+                var level = experienced.CurrentLevel;
+                hero.ChangeHp(-100000);
+                Assert.NotNull(CommandCardTests.WaitFor(game, 600, () => player.LivingHeroes.Count == 0 ? player : null));
+                Assert.Equal(new[] { Races.Hero }, player.MaintainedHeroes);
+                ConsoleCommandTests.Console(game, "ineedgold");
+                using (QuickBuilds())
+                {
+                    UnitCommandTests.LookAt(game, AltarSite);
+                    game.Play("click world " + CommandCardTests.Fmt(AltarSite));
+                    Assert.True(CommandCardTests.CardButton(0).GetAction().CanUse);
+                    var gold = player.GetResourceStat(EResourceType.Gold);
+                    game.Play("key Q");
+                    Assert.Equal(gold - 325, player.GetResourceStat(EResourceType.Gold));
+                    // Queued once: a second Q pays nothing.
+                    Assert.False(CommandCardTests.CardButton(0).GetAction().CanUse);
+                    game.Play("key Q");
+                    Assert.Equal(gold - 325, player.GetResourceStat(EResourceType.Gold));
+                    var revived = CommandCardTests.WaitFor(game, 300, () => Hero(game));
+                    Assert.NotNull(revived);
+                    Assert.Equal(level, revived.GetComponent<Experienced>().CurrentLevel);
                 }
             }
         }
@@ -85,8 +111,7 @@ namespace Tests.Host
                 game.Play("key F1");
                 Assert.Equal(new[] { worker.GetComponent<Selectable>() }, SelectionManager.Default.CurrentSelection.GetSelected());
 
-                var hero = Spawn(game.Human, new Vector2(20, 18));
-                game.Frames(2);
+                var hero = TrainHero(game);
                 var cell = global::Host.Commands.FindUi("HeroCell").GetComponent<HeroesPanelCell>();
                 Assert.True(cell.HasHero);
                 Assert.Null(global::Host.Commands.FindUi("HeroCell#2"));
@@ -98,7 +123,10 @@ namespace Tests.Host
                 // F2 has no hero: the selection stays.
                 game.Play("key F2");
                 Assert.Equal(new[] { hero.GetComponent<Selectable>() }, SelectionManager.Default.CurrentSelection.GetSelected());
-                // The hero alone selected: F1 again centres the camera on it.
+                // The hero alone selected (walked out of the map's corner, where the camera cannot centre on it): F1
+                // again centres the camera on it.
+                game.Play("rclick world 21 20");
+                game.Frames(300);
                 Assert.NotEqual((Vector2)hero.transform.position, (Vector2)Camera.main.transform.position);
                 game.Play("key F1");
                 game.Frames(1);
@@ -120,8 +148,7 @@ namespace Tests.Host
         {
             using (var game = new SkirmishGame())
             {
-                var hero = Spawn(game.Human, new Vector2(20, 18));
-                game.Frames(2);
+                var hero = TrainHero(game);
                 var heroic = hero.GetComponent<Heroic>();
                 var armor = hero.Armor.GetModifiedValue();
                 game.Play("key F1");
@@ -220,13 +247,13 @@ namespace Tests.Host
         {
             using (var game = new SkirmishGame())
             {
-                var hero = Spawn(game.Human, new Vector2(20, 18));
-                game.Frames(2);
+                var hero = TrainHero(game);
                 var heroic = hero.GetComponent<Heroic>();
+                // Level 2 brings five points.
                 var experienced = hero.GetComponent<Experienced>();
                 experienced.AddExperiencePoints(1300 - experienced.ExperiencePoints);
                 var points = heroic.AttributePoints;
-                Assert.True(points >= 5);
+                Assert.Equal(5, points);
                 game.Play("key F1");
                 game.Frames(1);
                 Assert.Equal(points.ToString(), Text("AvailablePoints"));
@@ -261,7 +288,7 @@ namespace Tests.Host
                 var enemy = PlayerManager.Default.GetAllPlayers().Single(p => p != game.Human && p.PlayerName == "Player1");
                 // In the hero's sight (both holding, so they do not fight).
                 hero.GetComponent<Attacker>().Hold = true;
-                var foe = Spawn(enemy, new Vector2(23, 18));
+                var foe = Spawn(enemy, new Vector2(15, 21));
                 foe.GetComponent<Attacker>().Hold = true;
                 var foeExperienced = foe.GetComponent<Experienced>();
                 game.Frames(2);
@@ -275,145 +302,54 @@ namespace Tests.Host
             }
         }
 
+        // The worker's build page has the Altar at slot 3; a free site in the first view of the base.
+        private const int AltarSlot = 3;
+        internal static readonly Vector2 AltarSite = new Vector2(18, 17);
+
         /// <summary>
-        /// Job 72: an altar offers one button per allowed hero (Q for the first). Training pays the hero's price and
-        /// holds the button while the hero is queued or alive; a dead hero is revived there with its level kept.
+        /// A hero as a player gets one: a worker builds an Altar from its build page, the Altar's Q trains the hero (the
+        /// 500 gold a player starts with pay both).
         /// </summary>
-        [Fact]
-        public void TheAltarTrainsAnAllowedHeroAndRevivesItWithItsLevel()
+        internal static Entity TrainHero(SkirmishGame game)
+        {
+            using (QuickBuilds())
+            {
+                CommandCardTests.SelectWorker(game);
+                game.Play("key B", CommandCardTests.Cell(AltarSlot), "mouse world " + CommandCardTests.Fmt(AltarSite));
+                game.Play("click world " + CommandCardTests.Fmt(AltarSite));
+                Assert.NotNull(CommandCardTests.WaitFor(game, 900, () =>
+                    game.Owned(game.Human).FirstOrDefault(e => e.ID == Races.Altar.ID && !(e is Entities.Buildings.BuildingConstruction))));
+                game.Play("click world " + CommandCardTests.Fmt(AltarSite));
+                Assert.Equal("ProduceCyran", CommandCardTests.CardAbility(0));
+                game.Play("key Q");
+                var hero = CommandCardTests.WaitFor(game, 300, () => Hero(game));
+                Assert.NotNull(hero);
+                game.Frames(2);
+                return hero;
+            }
+        }
+
+        /// <summary>The player's living hero, or null.</summary>
+        internal static Entity Hero(SkirmishGame game) => game.Owned(game.Human).FirstOrDefault(e => e.GetComponent<Heroic>() != null && e.IsAlive);
+
+        /// <summary>The Altar and the hero built in a second while it lasts, as the other production tests shorten theirs.</summary>
+        private static System.IDisposable QuickBuilds()
         {
             Races.Build();
-            var buildTime = Races.Hero.BuildTime;
+            var times = (Races.Altar.BuildTime, Races.Hero.BuildTime);
+            Races.Altar.BuildTime = 1;
             Races.Hero.BuildTime = 1;
-            try
-            {
-                using (var game = new SkirmishGame())
-                {
-                    var player = game.Human;
-                    var altar = Object.Instantiate(Races.Altar.Prefab);
-                    Map.Default.Place(altar.GetComponent<global::Placeable>(), AltarSpot, true);
-                    altar.GetComponent<Loyal>().SetPlayer(player);
-                    game.Frames(2);
-                    game.Play("click world " + CommandCardTests.Fmt(AltarSpot));
-                    Assert.Equal(altar.GetComponent<Selectable>(), SelectionManager.Default.CurrentSelection.GetSelected().Single());
-                    // No hero allowed yet: no button.
-                    Assert.Null(CommandCardTests.CardAbility(0));
-
-                    // The altar's buttons show when it is selected anew (a click on the selected altar would deselect it).
-                    player.AddAllowedHero(Races.Hero);
-                    CommandCardTests.SelectWorker(game);
-                    game.Play("click world " + CommandCardTests.Fmt(AltarSpot));
-                    Assert.Equal("ProduceCyran", CommandCardTests.CardAbility(0));
-                    var gold = player.GetResourceStat(EResourceType.Gold);
-                    var wood = player.GetResourceStat(EResourceType.Wood);
-                    game.Play("key Q");
-                    Assert.Equal(gold - 325, player.GetResourceStat(EResourceType.Gold));
-                    Assert.Equal(wood - 100, player.GetResourceStat(EResourceType.Wood));
-                    Assert.Contains(Races.Hero, player.ProducedHeroes);
-                    // Queued once: a second Q pays nothing.
-                    Assert.False(CommandCardTests.CardButton(0).GetAction().CanUse);
-                    game.Play("key Q");
-                    Assert.Equal(gold - 325, player.GetResourceStat(EResourceType.Gold));
-
-                    var hero = CommandCardTests.WaitFor(game, 300, () => game.Owned(player).FirstOrDefault(e => e.GetComponent<Heroic>() != null));
-                    Assert.NotNull(hero);
-                    Assert.Empty(player.ProducedHeroes);
-                    Assert.Equal(new[] { Races.Hero }, player.LivingHeroes);
-                    // Alive: the altar (still selected) offers it no more.
-                    Assert.False(CommandCardTests.CardButton(0).GetAction().CanUse);
-
-                    var experienced = hero.GetComponent<Experienced>();
-                    experienced.AddExperiencePoints(1300 - experienced.ExperiencePoints);
-                    Assert.Equal(2, experienced.CurrentLevel);
-                    hero.Die();
-                    Assert.NotNull(CommandCardTests.WaitFor(game, 600, () => player.LivingHeroes.Count == 0 ? player : null));
-                    Assert.Equal(new[] { Races.Hero }, player.MaintainedHeroes);
-
-                    // Dead: the altar revives it at its price, back at level 2.
-                    CommandCardTests.SelectWorker(game);
-                    game.Play("click world " + CommandCardTests.Fmt(AltarSpot));
-                    Assert.True(CommandCardTests.CardButton(0).GetAction().CanUse);
-                    player.AddResource(EResourceType.Gold, 500, out _);
-                    gold = player.GetResourceStat(EResourceType.Gold);
-                    game.Play("key Q");
-                    Assert.Equal(gold - 325, player.GetResourceStat(EResourceType.Gold));
-                    var revived = CommandCardTests.WaitFor(game, 300, () => game.Owned(player).FirstOrDefault(e => e.GetComponent<Heroic>() != null && e.IsAlive));
-                    Assert.NotNull(revived);
-                    Assert.Equal(2, revived.GetComponent<Experienced>().CurrentLevel);
-                }
-            }
-            finally
-            {
-                Races.Hero.BuildTime = buildTime;
-            }
+            return new Restore(() => (Races.Altar.BuildTime, Races.Hero.BuildTime) = times);
         }
 
-        /// <summary>
-        /// Job 78: a selected hero uses its backpack items by the keys 1–6 (the slot's number): a consumable applies
-        /// its effect once a charge and leaves the backpack with its last charge; an empty slot's key does nothing.
-        /// </summary>
-        [Fact]
-        public void BackpackKeysUseAConsumableChargeByCharge()
+        private sealed class Restore : System.IDisposable
         {
-            using (var game = new SkirmishGame())
-            {
-                var hero = Spawn(game.Human, new Vector2(20, 18));
-                game.Frames(2);
-                var backpack = hero.GetComponent<Backpacker>();
-                var healthy = hero.GetComponent<Healthy>();
-                var draught = Draught();
-                backpack.Add(Token().CreateItem());
-                backpack.Add(draught.CreateItem());
-                healthy.ChangeHitpoints(100, true);
-                game.Play("key F1");
+            private readonly System.Action _undo;
 
-                // The draught sits in the second slot, after a token; key 3 is an empty slot's.
-                game.Play("key 3");
-                Assert.Equal(100, healthy.CurrentHitpoints);
-                game.Play("key 2");
-                Assert.Equal(150, healthy.CurrentHitpoints);
-                Assert.Equal(1, backpack.Items.Single(i => i.ItemConfig == draught).Charges);
-                game.Play("key 2");
-                Assert.Equal(200, healthy.CurrentHitpoints);
-                Assert.DoesNotContain(backpack.Items, i => i.ItemConfig == draught);
-                Assert.DoesNotContain(backpack.GetAbilities(), m => m.GetAbility() == (object)draught);
-                game.Play("key 2");
-                Assert.Equal(200, healthy.CurrentHitpoints);
-                Assert.Single(backpack.Items);
-            }
+            public Restore(System.Action undo) => _undo = undo;
+
+            public void Dispose() => _undo();
         }
-
-        private static Inventory.Configs.ItemConsumableConfig _draught;
-        private static Inventory.Configs.ItemConsumableConfig _token;
-
-        /// <summary>A one-charge consumable with no effect.</summary>
-        private static Inventory.Configs.ItemConsumableConfig Token()
-        {
-            if (_token == null)
-            {
-                _token = ConfigUtil.Asset<Inventory.Configs.ItemConsumableConfig>("Token");
-                _token.Set("_iconConfig", Races.Icon("TokenIcon")).Set("_label", "Token");
-                _token.Charges = 1;
-            }
-
-            return _token;
-        }
-
-        /// <summary>A two-charge consumable that heals 50.</summary>
-        private static Inventory.Configs.ItemConsumableConfig Draught()
-        {
-            if (_draught == null)
-            {
-                _draught = ConfigUtil.Asset<Inventory.Configs.ItemConsumableConfig>("Draught");
-                _draught.Set("_iconConfig", Races.Icon("DraughtIcon")).Set("_label", "Draught").Set("_hitPointsAbsolute", 50);
-                _draught.Charges = 2;
-            }
-
-            return _draught;
-        }
-
-        // Mid-screen: a click near the screen's edge would leave the mouse there to scroll the camera away.
-        private static readonly Vector2 AltarSpot = new Vector2(22, 15);
 
         private static string Text(string name) => global::Host.Commands.FindUi(name).GetComponent<UnityEngine.UI.Text>().text;
 

@@ -21,8 +21,7 @@ namespace Tests.Host
         {
             using (var game = new SkirmishGame())
             {
-                var hero = Place(game, Races.Hero, game.Human, new Vector2(20, 28));
-                LookAt(game, new Vector2(24, 28));
+                var hero = HeroTests.TrainHero(game);
                 var backpack = hero.GetComponent<Backpacker>();
                 var door = Object.FindObjectsOfType<Openable>().Single();
                 var torch = Object.FindObjectsOfType<Objects.Torch>().Single();
@@ -30,17 +29,22 @@ namespace Tests.Host
                 Assert.False(Burning(torch));
 
                 // Without a key the hero walks to the locked door and it stays shut.
-                Order(game, hero, SkirmishMapScene.Door);
+                game.Play("key F1");
+                LookAt(game, new Vector2(24, 28));
+                RightClick(game, SkirmishMapScene.Door);
                 Assert.IsType<InteractBehavior>(Task(hero));
                 game.Frames(300);
                 Assert.True(Vector2.Distance(hero.transform.position, SkirmishMapScene.Door) < 2.5f, "the hero is at " + hero.transform.position);
                 Assert.False(door.Opened);
                 Assert.True(doorBase.BaseCollider.enabled);
 
-                // With the key the door opens at once (the hero is in reach) (the key is used up), lets units through and lights the torch its event wires.
-                backpack.Add(SkirmishMapScene.DoorKey.CreateItem());
+                // With the key, picked up where it lies, the door opens (the key is used up), lets units through and lights
+                // the torch its event wires.
+                ItemTests.PickUp(game, hero, SkirmishMapScene.KeySite);
+                Assert.Equal("DoorKey", backpack.Items.Single().ItemConfig.name);
+                LookAt(game, new Vector2(24, 28));
                 RightClick(game, SkirmishMapScene.Door);
-                game.Frames(30);
+                game.Frames(300);
                 Assert.True(door.Opened);
                 Assert.Empty(backpack.Items);
                 Assert.False(doorBase.BaseCollider.enabled);
@@ -53,18 +57,20 @@ namespace Tests.Host
                 Assert.True(doorBase.BaseCollider.enabled);
                 Assert.False(Burning(torch));
 
-                // A chest drops its content beside it once; afterwards a right click on it is only a move.
-                Assert.Empty(Object.FindObjectsOfType<Pickable>());
+                // A chest drops its content beside it once, which the hero takes; afterwards a right click on it is only a
+                // move.
+                Assert.Null(ItemTests.Lying("Fang"));
                 RightClick(game, SkirmishMapScene.Chest);
                 Assert.IsType<InteractBehavior>(Task(hero));
                 game.Frames(300);
-                var loot = Object.FindObjectsOfType<Pickable>().Single();
-                Assert.Equal("Fang", loot.name);
+                var loot = ItemTests.Lying("Fang");
                 Assert.True(Vector2.Distance(loot.transform.position, SkirmishMapScene.Chest) < 1.5f, "the loot is at " + loot.transform.position);
+                ItemTests.PickUp(game, hero, loot.transform.position);
+                Assert.Equal("Fang", backpack.Items.Single().ItemConfig.name);
                 RightClick(game, SkirmishMapScene.Chest);
                 Assert.IsNotType<InteractBehavior>(Task(hero));
                 game.Frames(300);
-                Assert.Single(Object.FindObjectsOfType<Pickable>());
+                Assert.Null(ItemTests.Lying("Fang"));
             }
         }
 

@@ -481,7 +481,8 @@ namespace Tests.Host
         }
 
         // Job 11, a campaign save: Load goes through the briefing, which enters the saved level at once
-        // (no Play click), and the level starts from the save (the player's gold, a wounded unit).
+        // (no Play click), and the level starts from the save (the player's gold, a wounded unit, the hero with its
+        // experience).
         [Fact]
         public void LoadScreenEntersASavedMissionThroughTheBriefing()
         {
@@ -497,6 +498,8 @@ namespace Tests.Host
                 Captain().ChangeHp(-7);
                 var hp = Captain().GetComponent<Entities.Components.Bars.Healthy>().CurrentHitpoints;
                 var captainLabel = Captain().Name;
+                var experienced = Hero().GetComponent<Entities.Components.Experienced>();
+                experienced.AddExperiencePoints(1300 - experienced.ExperiencePoints);
                 GameSaveManager.Default.SaveGame("Mission", CampaignSave.LoadCurrent().Identifier);
                 SceneManager.LoadScene(SceneRegistry.MainMenu);
                 run.WaitForScene(SceneRegistry.MainMenu);
@@ -516,10 +519,15 @@ namespace Tests.Host
                     .Select(e => e.GetComponent<Entities.Components.Bars.Healthy>().CurrentHitpoints).ToList();
                 Assert.Equal(5, swordsmen.Count);
                 Assert.Single(swordsmen, h => h == hp);
+                Assert.Equal(1300, Hero().GetComponent<Entities.Components.Experienced>().ExperiencePoints);
+                Assert.DoesNotContain("[error]", run.Log.ToString());
             }
         }
 
         private static global::Player Player() => Services.PlayerManager.Default.GetPlayerByName("Player");
+
+        private static Entities.Entity Hero() =>
+            UnityEngine.Object.FindObjectsOfType<Entities.Entity>().Single(e => e.GetComponent<Entities.Components.Heroic>() != null);
 
         private static Entities.Entity Captain() => UnityEngine.Object.FindObjectsOfType<Entities.Entity>().Single(e => e.name == "Captain");
 
