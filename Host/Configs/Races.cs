@@ -23,8 +23,8 @@ using Layer = Maps.Layer;
 namespace Host.Configs
 {
     /// <summary>
-    /// The products of the skirmish races in their plainest working form: a worker, a soldier, a main building, a farm
-    /// and a barracks. Their prefabs are made by the project's own prototype path (Product.CreatePrefabPrototype, which
+    /// The products of the skirmish races in their plainest working form: a worker, a soldier, a main building, a farm,
+    /// a barracks, and an altar with the hero it trains. Their prefabs are made by the project's own prototype path (Product.CreatePrefabPrototype, which
     /// runs UnitConfig/BuildingConfig.OnCreate) and kept outside the scenes.
     /// Chaos uses the same products as Order (one plain set of configs).
     /// </summary>

@@ -23,7 +23,7 @@ namespace Tests.Host
     public class CommandCardTests
     {
         // The worker's card: Attack Move 3, Stop 7 [S], Build 8 [B], Repair 9; the build page: Town Hall 0,
-        // Farm 1, Barracks 2, Cancel 11 [Esc].
+        // Farm 1, Barracks 2, Altar 3, Cancel 11 [Esc].
         private const int StopSlot = 7;
         private const int BuildMenuSlot = 8;
         private const int RepairSlot = 9;

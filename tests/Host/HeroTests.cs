@@ -315,8 +315,8 @@ namespace Tests.Host
             using (QuickBuilds())
             {
                 CommandCardTests.SelectWorker(game);
-                game.Play("key B", CommandCardTests.Cell(AltarSlot), "mouse world " + CommandCardTests.Fmt(AltarSite));
-                game.Play("click world " + CommandCardTests.Fmt(AltarSite));
+                game.Play("key B", CommandCardTests.Cell(AltarSlot), "mouse world " + CommandCardTests.Fmt(AltarSite),
+                    "click world " + CommandCardTests.Fmt(AltarSite));
                 Assert.NotNull(CommandCardTests.WaitFor(game, 900, () =>
                     game.Owned(game.Human).FirstOrDefault(e => e.ID == Races.Altar.ID && !(e is Entities.Buildings.BuildingConstruction))));
                 game.Play("click world " + CommandCardTests.Fmt(AltarSite));

@@ -67,6 +67,7 @@ namespace Tests.Host
 
                 game.Play("drag " + Fmt(SkirmishMapScene.BackpackSlot(0)) + " " + Fmt(SkirmishMapScene.BackpackSlot(1)));
                 Assert.Equal(new[] { "Potion", "DoorKey" }, Cells());
+                Assert.DoesNotContain("[exception]", game.Log.ToString());
                 Assert.Equal(new[] { KeyCode.Alpha1, KeyCode.Alpha2 },
                     new[] { "Potion", "DoorKey" }.Select(name => hero.GetComponent<Backpacker>().GetAbilities().Single(m => m.GetAbility().Identifier == name).Shortcut));
 
