@@ -8,8 +8,8 @@ namespace Host.Scenes
     /// <summary>
     /// The CustomMap scene (startup.md §4(a), custom map): the skirmish scene's shared set, whose two players under
     /// PlayerManager become the map's two fixed slots (Neutral, Creeps), with no placements of its own, and CustomMap
-    /// (tree and player prefabs, camp container, BuildConfig), which builds the map from the CustomMapContext before
-    /// GameManager sets the skirmish up.
+    /// (tree and player prefabs, camp container, BuildConfig), which builds the map from the CustomMapContext before Map
+    /// restores a saved game over it and GameManager sets the skirmish up.
     /// </summary>
     public static class CustomMapScene
     {
@@ -21,8 +21,9 @@ namespace Host.Scenes
         {
             MapEditorScene.PrepareAssets();
             SkirmishMapScene.Build(true);
-            // CustomMap's Awake creates the players and placements that GameManager's Awake sets up.
-            PlayerLoop.SetExecutionOrder(typeof(CustomMap), 50);
+            // CustomMap's Awake builds the map and creates the players and placements before Map's Awake restores a save
+            // over them and GameManager's Awake sets the skirmish up.
+            PlayerLoop.SetExecutionOrder(typeof(CustomMap), -250);
 
             var players = Object.FindObjectOfType<PlayerManager>().transform;
             for (var i = 0; i < MapEditorScene.FixedPlayerNames.Length; i++)

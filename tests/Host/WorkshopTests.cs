@@ -150,6 +150,13 @@ namespace Tests.Host
             return data;
         }
 
+        /// <summary>Each living entity of the scene: its owner, label and cell.</summary>
+        private static List<string> Entities() =>
+            UnityEngine.Object.FindObjectsOfType<Entities.Entity>().Where(e => e.IsAlive)
+                .Select(e => e.GetComponent<Entities.Components.Loyal>()?.Player?.PlayerName + " " + e.Name + " "
+                             + Mathf.RoundToInt(e.transform.position.x) + "," + Mathf.RoundToInt(e.transform.position.y))
+                .OrderBy(e => e, StringComparer.Ordinal).ToList();
+
         private static Texture2D Preview() => new Texture2D(8, 6);
 
         private static Dropdown Dropdown(MenuRun run, string name) => run.Ui(name).GetComponent<Dropdown>();
@@ -214,8 +221,10 @@ namespace Tests.Host
             }
         }
 
-        // Jobs 9 and 10: Start on a community map downloads it to Workshop/{id}/ and plays it in CustomMap: the map's
-        // size and buildings, and the human on the locked slot's base.
+        // Jobs 9, 10 and 11: Start on a community map downloads it to Workshop/{id}/ and plays it in CustomMap: the map's
+        // size and buildings, and the human on the locked slot's base; a quicksave made there (a worker less) is loaded
+        // again from the main menu's Load screen: the human's slot and gold, the units and buildings (once), the bot on,
+        // the match stats, and the human's objective in progress.
         [Fact]
         public void StartDownloadsTheCommunityMapAndPlaysIt()
         {
@@ -236,6 +245,28 @@ namespace Tests.Host
                 var human = UnityEngine.Object.FindObjectsOfType<Player>().Single(p => p.Active);
                 Assert.Contains(buildings, b => b.GetComponent<Entities.Components.Loyal>().Player == human
                                                 && Vector2.Distance(b.transform.position, new Vector2(30, 26)) < 3f);
+
+                human.AddResource(Supplies.EResourceType.Gold, 700, out _);
+                Services.GameEventsManager.Default.GetMatchStats("Player").ResourcesCollected.Gold = 140;
+                UnityEngine.Object.FindObjectsOfType<Entities.Components.Worker>().First(w => w.GetComponent<Entities.Components.Loyal>().Player == human)
+                    .GetComponent<Entities.Entity>().ChangeHp(-1000);
+                run.Frames(5);
+                var gold = human.GetResourceStat(Supplies.EResourceType.Gold);
+                var entities = Entities();
+                run.Play("key F5");
+                UnityEngine.SceneManagement.SceneManager.LoadScene(SceneRegistry.MainMenu);
+                run.WaitForScene(SceneRegistry.MainMenu);
+                run.Play("ui LoadButton", "ui SavedGameCell#1", "ui LoadGameButton");
+                run.WaitForScene(CustomMapScene.Name, 300);
+                run.Frames(5);
+
+                human = UnityEngine.Object.FindObjectsOfType<Player>().Single(p => p.Active);
+                Assert.Equal(("Player1", gold), (human.PlayerName, human.GetResourceStat(Supplies.EResourceType.Gold)));
+                Assert.Equal(entities, Entities());
+                Assert.True(Services.PlayerManager.Default.GetPlayerByName("Player0").GetComponent<AI.Bot.Bot>().enabled);
+                Assert.Equal(140, Services.GameEventsManager.Default.GetMatchStats("Player").ResourcesCollected.Gold);
+                Assert.False(InGameUiTests.Active("SkirmishOverMenu"), run.Log.ToString());
+                Assert.Equal(Level.Objectives.Objective.State.InProgress, UnityEngine.Object.FindObjectOfType<Level.Objectives.SkirmishObjective>().ObjectiveState);
             }
         }
     }

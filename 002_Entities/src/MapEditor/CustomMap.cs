@@ -14,6 +14,7 @@ namespace MapEditor
     using Maps;
     using Maps.Components;
     using Pathfinding;
+    using UI.GameMenu.Components;
 
     /// <summary>
     /// Builds the loaded custom map in the scene: terrain, players with their buildings and units,
@@ -88,7 +89,7 @@ namespace MapEditor
                     skirmishPlayer.gameObject.name = String.Format("Player - Player{0}", playerIndex - 2);
                     skirmishPlayer.PlayerName = string.Format("Player{0}", playerIndex - 2);
                     // The player, its Bot and its SkirmishTactician are all left disabled here;
-                    // this method never turns them on.
+                    // only a saved game's state, applied below, turns them on.
                     skirmishPlayer.enabled = false;
                     if (skirmishPlayer.GetComponent<Bot>() == null)
                     {
@@ -114,6 +115,8 @@ namespace MapEditor
                     // Only bot players get a skirmish placement; the first two entries never add
                     // one.
                     Services.SkirmishManager.Default.Placements.Add(playerData.SkirmishPlacement);
+                    // The player was named after its Awake, so its saved state is applied here.
+                    if (MenuContext.Default != null && MenuContext.Default.HasGameSave) MenuContext.Default.PlayersSave.OnAwakeSetupPlayer(skirmishPlayer);
                 }
                 foreach (BuildingData buildingData in playerData.Buildings)
                 {
