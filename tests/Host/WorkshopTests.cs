@@ -254,7 +254,7 @@ namespace Tests.Host
                 var gold = human.GetResourceStat(Supplies.EResourceType.Gold);
                 var entities = Entities();
                 run.Play("key F5");
-                UnityEngine.SceneManagement.SceneManager.LoadScene(SceneRegistry.MainMenu);
+                run.Play("key F10", "ui ExitButton", "ui ConfirmButton");
                 run.WaitForScene(SceneRegistry.MainMenu);
                 run.Play("ui LoadButton", "ui SavedGameCell#1", "ui LoadGameButton");
                 run.WaitForScene(CustomMapScene.Name, 300);
@@ -266,6 +266,7 @@ namespace Tests.Host
                 Assert.True(Services.PlayerManager.Default.GetPlayerByName("Player0").GetComponent<AI.Bot.Bot>().enabled);
                 Assert.Equal(140, Services.GameEventsManager.Default.GetMatchStats("Player").ResourcesCollected.Gold);
                 Assert.False(InGameUiTests.Active("SkirmishOverMenu"), run.Log.ToString());
+                Assert.DoesNotContain("[exception]", run.Log.ToString());
                 Assert.Equal(Level.Objectives.Objective.State.InProgress, UnityEngine.Object.FindObjectOfType<Level.Objectives.SkirmishObjective>().ObjectiveState);
             }
         }
