@@ -131,6 +131,10 @@ namespace Host.Configs
             assets.DeadUnits = new List<DeadUnit>();
             assets.PlaceablePrefabs = new List<Placeable>();
             assets.EnvironmentConfigs = new List<EnvironmentConfig> { Environment };
+            // The casters and the other special units (Races.Spells.cs).
+            assets.UnitProducts.AddRange(Races.SpecialUnits);
+            assets.BuildingProducts.AddRange(Races.SpecialBuildings);
+            assets.ModifierConfigs.AddRange(Races.SpellModifiers);
             return assets;
         }
 

@@ -26,9 +26,10 @@ namespace Host.Configs
     /// The products of the skirmish races in their plainest working form: a worker, a soldier, a main building, a farm,
     /// a barracks, and an altar with the hero it trains. Their prefabs are made by the project's own prototype path (Product.CreatePrefabPrototype, which
     /// runs UnitConfig/BuildingConfig.OnCreate) and kept outside the scenes.
-    /// Chaos uses the same products as Order (one plain set of configs).
+    /// Chaos uses the same products as Order (one plain set of configs). The casters and the other special units are in
+    /// Races.Spells.cs.
     /// </summary>
-    public static class Races
+    public static partial class Races
     {
         private static bool _built;
         private static AssetData _assetData;
@@ -44,6 +45,7 @@ namespace Host.Configs
         public static Modifiers.ModifierConfig Leadership { get; private set; }
         public static UnitProduct Gunship { get; private set; }
         public static UnitProduct Summoner { get; private set; }
+        public static UnitProduct Skeleton { get; private set; }
         public static BuildingProduct MainBuilding { get; private set; }
         public static BuildingProduct Farm { get; private set; }
         public static BuildingProduct Barracks { get; private set; }
@@ -218,14 +220,21 @@ namespace Host.Configs
                 config.Upkeep = 3;
                 config.XpValue = 100;
             }, melee, new BehavioralConfig[] { move }, null);
-            // A summoner (Entities.Units.Order.Cleric by its class name), 100 mana: Raise Dead at slot 1 calls a swordsman
-            // from a corpse within 2 of the clicked point, for 25 mana, one at a time (a second one replaces the first).
-            var raise = new Abilities.Spells.CastSummonAttributes().Set("SummonProducts", new List<Product> { Soldier })
+            // A summoner (Entities.Units.Order.Cleric by its class name), 100 mana: Raise Dead at slot 1 calls a skeleton
+            // (Entities.Units.Neutral.SkeletonWarrior, of no race) from a corpse within 2 of the clicked point, for 25 mana,
+            // one at a time (a second one replaces the first); the AI's Clerics raise one where enemies are near a corpse.
+            Skeleton = Unit("SkeletonWarrior", "Skeleton", 0, 0, 0, 250, config =>
+            {
+                config.Race = Race.Neutral;
+                config.XpValue = 40;
+            }, melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove }, null);
+            var raise = new Abilities.Spells.CastSummonAttributes().Set("SummonProducts", new List<Product> { Skeleton })
                 .Set("MaximumSummons", 1).Set("RequiresCorpse", true);
             var raiseDead = ConfigUtil.Asset<Abilities.Spells.CastSummonAbility>("RaiseDead").Set("_label", "Raise Dead")
                 .Set("_abilityGroupable", AbilityGroupable.Group)
                 .Set("_iconConfig", Icon("RaiseDeadIcon")).Set("Range", 6f).Set("Radius", 2f).Set("ManaCost", 25)
-                .Set("_summonLevels", new List<Abilities.Spells.CastSummonAttributes> { raise });
+                .Set("_summonLevels", new List<Abilities.Spells.CastSummonAttributes> { raise })
+                .Set("Trigger", "SummonFromCorpseTrigger").Set("IsMicroTrigger", true);
             Summoner = Unit("Cleric", "Cleric", 150, 50, 25, 300, config =>
             {
                 config.Upkeep = 2;
@@ -291,6 +300,7 @@ namespace Host.Configs
                 new BuildingPreference { Product = Barracks, Preference = 1, Priority = 4 }
             };
 
+            AddCastersAndSpecialUnits(move, attack, autoAttack, attackMove, melee);
             foreach (var product in new Product[] { MainBuilding, Farm, Barracks, Altar, GoldMine })
             {
                 MakePrefab((BuildingProduct)product);
@@ -303,6 +313,7 @@ namespace Host.Configs
             MakePrefab(Captain);
             MakePrefab(Gunship);
             MakePrefab(Summoner);
+            MakePrefab(Skeleton);
             GoldMine.Prefab.tag = "Mine";
             AddShop();
         }
