@@ -135,7 +135,7 @@ namespace Host.Configs
                 .Set("_corpseEffect", SpellEffect("CorpseDrained"));
 
             var bloodToMana = Behavior<BloodToManaBehaviorConfig>("BloodToMana", false, AbilityGroupable.Group).Set("_label", "Blood to Mana")
-                .Set("_iconConfig", Icon("BloodToManaIcon")).Set("_range", 6f)
+                .Set("_iconConfig", Icon("BloodToManaIcon")).Set("_range", 6f).Set("_castEffect", new EffectSetup { Config = SpellEffect("BloodDrawn") })
                 .Set("_levels", new List<CastAbilityAttributes>
                 {
                     new CastAbilityAttributes().Set("ModifierConfig", SpellModifier("BloodToMana", 3, Modifiers.ModifierEffect.Positive).Set("_energyPerSecond", 10f))

@@ -105,11 +105,12 @@ namespace UnityEngine
 
         /// <summary>
         /// As the engine's serializer leaves them on a new component or asset: no serialized field of a
-        /// script type holds null for a string, a plain serializable class, a list or an array.
+        /// script type holds null for a string, a plain serializable class, a list or an array (nor any field of such a
+        /// class it makes, down to the serializer's depth).
         /// </summary>
-        public static void FillNullSerialized(object target)
+        public static void FillNullSerialized(object target, int depth = 0)
         {
-            if (target.GetType().Assembly == typeof(Object).Assembly) return;
+            if (target.GetType().Assembly == typeof(Object).Assembly || depth > MaxDepth) return;
             foreach (var field in SerializedFields(target.GetType()))
             {
                 if (field.GetValue(target) != null) continue;
@@ -117,7 +118,12 @@ namespace UnityEngine
                 if (type == typeof(string)) field.SetValue(target, "");
                 else if (type.IsArray) field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
                 else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) field.SetValue(target, Activator.CreateInstance(type));
-                else if (IsPlainClass(type)) field.SetValue(target, CreateInstance(type));
+                else if (IsPlainClass(type))
+                {
+                    var instance = CreateInstance(type);
+                    FillNullSerialized(instance, depth + 1);
+                    field.SetValue(target, instance);
+                }
             }
         }
 
