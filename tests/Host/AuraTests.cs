@@ -9,7 +9,10 @@ using static Tests.Host.UnitCommandTests;
 
 namespace Tests.Host
 {
-    /// <summary>Auras and modifiers (job 69): a captain's passive aura raises the armour of allied units near it.</summary>
+    /// <summary>
+    /// Auras and modifiers (job 69): the Captain, trained at the Barracks (slot 2), has a passive aura that raises the
+    /// armour of allied units near it.
+    /// </summary>
     [Collection("Engine")]
     public class AuraTests
     {
@@ -18,16 +21,16 @@ namespace Tests.Host
         {
             using (var game = new SkirmishGame())
             {
-                var captain = Place(game, Races.Captain, game.Human, new Vector2(20, 22));
-                var soldier = Place(game, Races.Soldier, game.Human, new Vector2(22, 22));
+                var captain = SpellTests.Train(game, SpellTests.Barracks(game), Races.Captain, 2, new Vector2(24, 28));
+                var soldier = Place(game, Races.Soldier, game.Human, new Vector2(26, 28));
                 // An enemy within the aura but out of reach; all hold their ground so no fight moves them.
-                var enemy = Place(game, Races.Soldier, CombatTests.Creeps(), new Vector2(20, 25.5f));
+                var enemy = Place(game, Races.Soldier, CombatTests.Creeps(), new Vector2(24, 31.5f));
                 foreach (var unit in new[] { captain, soldier, enemy })
                 {
                     unit.GetComponent<Attacker>().Hold = true;
                 }
 
-                LookAt(game, new Vector2(22, 22));
+                LookAt(game, new Vector2(26, 28));
                 var baseArmor = soldier.Armor.GetModifiedValue();
                 var enemyArmor = enemy.Armor.GetModifiedValue();
 
@@ -42,7 +45,7 @@ namespace Tests.Host
                 Assert.Equal(Races.Leadership.Identifier, cell.Modifier.Identifier);
 
                 // Out of range the modifier is no longer renewed and runs out.
-                game.Play("rclick world 34 22");
+                game.Play("rclick world 38 28");
                 Poll(game, () => soldier.Armor.GetModifiedValue() == baseArmor);
                 Assert.True(Vector2.Distance(soldier.transform.position, captain.transform.position) > 4f);
                 Assert.Equal(baseArmor + 3, captain.Armor.GetModifiedValue());

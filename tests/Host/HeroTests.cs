@@ -198,8 +198,8 @@ namespace Tests.Host
         }
 
         /// <summary>
-        /// Job 82: a veteran unit earns ranks from kills (one jump can pass two), each of the first two granting its
-        /// bonus on the card, with the rank's badge; rank 3 is the last.
+        /// Job 82: a veteran unit, the Knight trained at the Barracks (slot 1), earns ranks from kills (one jump can pass
+        /// two), each of the first two granting its bonus on the card, with the rank's badge; rank 3 is the last.
         /// </summary>
         [Fact]
         public void KillsPromoteAVeteranRankByRank()
@@ -207,9 +207,7 @@ namespace Tests.Host
             using (var game = new SkirmishGame())
             {
                 var enemy = PlayerManager.Default.GetAllPlayers().Single(p => p != game.Human && p.PlayerName == "Player1");
-                var knight = Races.Veteran.Create(game.Human);
-                Map.Default.Place(knight, new Vector2(20, 18), true);
-                game.Frames(2);
+                var knight = SpellTests.Train(game, SpellTests.Barracks(game), Races.Veteran, 1, new Vector2(20, 26));
                 var experienced = knight.GetComponent<Experienced>();
                 var badge = knight.transform.Find("Veteran").GetComponent<SpriteRenderer>();
                 var armor = knight.Armor.GetModifiedValue();
@@ -217,7 +215,7 @@ namespace Tests.Host
                 Assert.Null(badge.sprite);
 
                 // A level-1 hero is worth 300: the knight alone takes it all, past rank 1 (100) to rank 2 (300).
-                var victim = Weakened(Spawn(enemy, new Vector2(21, 18)));
+                var victim = Weakened(Spawn(enemy, new Vector2(21, 26)));
                 game.Frames(150);
                 Assert.False(victim.IsAlive, "the knight did not kill its foe\n" + game.Log);
                 Assert.Equal(2, experienced.CurrentLevel);
@@ -228,7 +226,7 @@ namespace Tests.Host
                 Assert.Equal("Seasoned", CommandCardTests.CardAbility(Entities.Components.Veteran.StartingPosition + 2));
 
                 // Rank 3 (600) is the last: its points stay there, and it has no bonus of its own.
-                victim = Weakened(Spawn(enemy, new Vector2(21, 17)));
+                victim = Weakened(Spawn(enemy, new Vector2(21, 25)));
                 game.Frames(150);
                 Assert.False(victim.IsAlive);
                 Assert.Equal(3, experienced.CurrentLevel);

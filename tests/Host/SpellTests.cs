@@ -6,6 +6,7 @@ using Entities;
 using Entities.Buildings;
 using Entities.Components;
 using Entities.Components.Bars;
+using Supplies;
 using Host.Configs;
 using Services;
 using UnityEngine;
@@ -24,8 +25,9 @@ namespace Tests.Host
     public class SpellTests
     {
         internal const int HallowBuildSlot = 4;
+        internal const int FarmBuildSlot = 1;
         internal const int BarracksBuildSlot = 2;
-        internal static readonly Vector2 Site = new Vector2(18, 22);
+        internal static readonly Vector2 Site = new Vector2(16, 22);
         internal static readonly Vector2 Rally = new Vector2(20, 26);
 
         [Fact]
@@ -135,6 +137,13 @@ namespace Tests.Host
             }
         }
 
+        /// <summary>A worker builds a Farm, then a Barracks (which needs the Farm) at the site; returns the Barracks.</summary>
+        internal static Entity Barracks(SkirmishGame game)
+        {
+            Build(game, Races.Farm, FarmBuildSlot, new Vector2(8, 21));
+            return Build(game, Races.Barracks, BarracksBuildSlot, Site);
+        }
+
         /// <summary>Arms the spell at the slot and clicks the point.</summary>
         internal static void Cast(SkirmishGame game, int slot, Vector2 at)
         {
@@ -160,8 +169,9 @@ namespace Tests.Host
         }
 
         /// <summary>
-        /// A worker builds the product from its build page at the site; returns the finished building. Its build time
-        /// is a second meanwhile, to keep the test short.
+        /// An idle worker builds the product from its build page at the site (in sight: the shadow does not follow the
+        /// pointer into the fog); returns the finished building. Its build time is a second meanwhile, to keep the test
+        /// short.
         /// </summary>
         internal static Entity Build(SkirmishGame game, BuildingProduct product, int slot, Vector2 site)
         {
@@ -169,8 +179,11 @@ namespace Tests.Host
             product.BuildTime = 1;
             try
             {
+                var worker = game.Owned(game.Human).Where(e => e.GetComponent<Worker>() != null && Task(e) == null)
+                    .OrderBy(e => Vector2.Distance(e.transform.position, new Vector2(12, 18))).First();
+                LookAt(game, worker.transform.position);
+                Select(game, worker);
                 LookAt(game, site);
-                CommandCardTests.SelectWorker(game);
                 game.Play("key B", CommandCardTests.Cell(slot), "mouse world " + Fmt(site), "click world " + Fmt(site));
                 var building = CommandCardTests.WaitFor(game, 900, () => game.Owned(game.Human).FirstOrDefault(e => e.ID == product.ID && !(e is BuildingConstruction)));
                 Assert.True(building != null, "no " + product.ID + "\n" + game.Log);
