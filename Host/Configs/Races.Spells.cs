@@ -76,6 +76,7 @@ namespace Host.Configs
             var boulder = Ranged("Boulder", 25, 35, 8, true);
             boulder.RangeMin = 2;
             boulder.Radius = 1.5f;
+            boulder.Distribution = AttackDamageDistribution.Splash;
             boulder.AttackSpeed = 3;
             var shoot = Behavior<ShootBehaviorConfig>("Shoot", false, AbilityGroupable.Group).Set("_label", "Shoot").Set("_iconConfig", Icon("ShootIcon"));
             Catapult = Unit("Catapult", "Catapult", 180, 120, 30, 350, config => config.Upkeep = 3, boulder,

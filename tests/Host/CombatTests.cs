@@ -193,6 +193,54 @@ namespace Tests.Host
             }
         }
 
+        /// <summary>
+        /// Job 51: the Catapult, trained at the Barracks (slot 6), shoots the ground its Shoot order (slot 4) names, over
+        /// and over: the enemy beside the point is hit by the splash.
+        /// </summary>
+        [Fact]
+        public void TheCatapultShootsTheGroundItIsToldTo()
+        {
+            using (var game = new SkirmishGame())
+            {
+                ConsoleCommandTests.Console(game, "ineedgold");
+                var catapult = SpellTests.Train(game, SpellTests.Barracks(game), Races.Catapult, 6, SpellTests.Rally);
+                var point = new Vector2(27, 30);
+                var enemy = Place(game, Races.Soldier, Ai(), point + new Vector2(0.8f, 0));
+                enemy.GetComponent<Attacker>().Hold = true;
+                var healthy = enemy.GetComponent<Healthy>();
+                LookAt(game, point);
+                Select(game, catapult);
+                Assert.Equal("Shoot", CommandCardTests.CardAbility(ShootSlot));
+
+                game.Play(CommandCardTests.Cell(ShootSlot), "click world " + Fmt(point));
+                game.Frames(2);
+                Assert.IsType<ShootBehavior>(Task(catapult));
+                game.Frames(600);
+                Assert.True(healthy.MaxHitpoints - healthy.CurrentHitpoints >= 40, $"the enemy lost {healthy.MaxHitpoints - healthy.CurrentHitpoints} HP\n{game.Log}");
+                Assert.IsType<ShootBehavior>(Task(catapult));
+            }
+        }
+
+        /// <summary>Job 51: the Tower a worker builds (build page slot 5) shoots an enemy within its range, not one beyond.</summary>
+        [Fact]
+        public void TheTowerShootsAnEnemyInItsRange()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var tower = SpellTests.Build(game, Races.Tower, 5, new Vector2(17, 23));
+                var near = Place(game, Races.Soldier, Ai(), new Vector2(21, 24));
+                var far = Place(game, Races.Soldier, Ai(), new Vector2(17, 33));
+                near.GetComponent<Attacker>().Hold = true;
+                far.GetComponent<Attacker>().Hold = true;
+                game.Frames(300);
+
+                Assert.True(near.GetComponent<Healthy>().CurrentHitpoints < near.GetComponent<Healthy>().MaxHitpoints, "the tower did not shoot\n" + game.Log);
+                Assert.Equal(far.GetComponent<Healthy>().MaxHitpoints, far.GetComponent<Healthy>().CurrentHitpoints);
+                Assert.True(Vector2.Distance(tower.transform.position, new Vector2(17, 23)) < 1f);
+            }
+        }
+
+        private const int ShootSlot = 4;
         private const int AttackMoveSlot = 3;
         private const int GuardSlot = 4;
 

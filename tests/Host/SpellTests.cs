@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Configuration.Product;
+using Control;
 using Entities;
 using Entities.Buildings;
 using Entities.Components;
@@ -201,7 +202,13 @@ namespace Tests.Host
         /// </summary>
         internal static Entity Train(SkirmishGame game, Entity building, UnitProduct product, int slot, Vector2 rally)
         {
-            Select(game, building);
+            LookAt(game, building.transform.position);
+            // A click on the building already selected alone would take it out of the selection.
+            if (!SelectionManager.Default.CurrentSelection.GetSelected().SequenceEqual(new[] { building.GetComponent<Selectable>() }))
+            {
+                Select(game, building);
+            }
+
             game.Play("key Y", "click world " + Fmt(rally));
             var buildTime = product.BuildTime;
             product.BuildTime = 1;
