@@ -33,7 +33,8 @@ namespace Host.Scenes
     /// campaign hero, carried between levels; the enemy's barracks and squad point. The Chaos campaign's levels have
     /// other objectives (destroy the enemy and hold out, keep your base).
     /// Each level of GameConfigs.Campaigns has a scene of its own built here for its number: its mission's tacticians
-    /// and, in one level, the mission's events and helpers (CampaignLevelScene.Missions.cs).
+    /// and, in one level, the mission's events and helpers (CampaignLevelScene.Missions.cs); in another, a transport
+    /// drop (CampaignLevelScene.Drop.cs).
     /// </summary>
     public static partial class CampaignLevelScene
     {
@@ -142,6 +143,11 @@ namespace Host.Scenes
             if (scene == EventsLevel)
             {
                 MakeEvents(human, raiders, captives, captainData);
+            }
+
+            if (scene == DropLevel)
+            {
+                MakeDrop(human, captainData.transform.parent.gameObject);
             }
 
             SkirmishMapScene.MakeObject("EventSystem", typeof(EventSystem));
