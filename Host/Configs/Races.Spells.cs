@@ -115,9 +115,9 @@ namespace Host.Configs
         }
 
         /// <summary>
-        /// The Cleric's corpse spells beside its Raise Dead: Corpse Explosion (slot 2) blasts a corpse, hurting all near it
-        /// (its own side a third) and leaving them rotting; Drain Blood (3) and Blood to Mana (4) consume a corpse to heal
-        /// it or refill its mana over a few seconds; Dark Ritual (5) takes the curses off an own or allied unit, or the
+        /// The Cleric's corpse spells beside its Raise Dead: Corpse Explosion (slot 5) blasts a corpse, hurting all near it
+        /// (its own side a third) and leaving them rotting; Drain Blood (6) and Blood to Mana (7) consume a corpse to heal
+        /// it or refill its mana over a few seconds; Dark Ritual (8) takes the curses off an own or allied unit, or the
         /// blessings off an enemy, and gives the Cleric health and mana for each.
         /// </summary>
         private static void AddCorpseSpells()
@@ -146,10 +146,10 @@ namespace Host.Configs
                 .Set("_iconConfig", Icon("DarkRitualIcon")).Set("_range", 5f).Set("_manaCost", 20).Set("_cooldown", 10)
                 .Set("_hitPointsPerDispell", 40).Set("_energyPointsPerDispell", 30);
 
-            AddAbility(Summoner.UnitConfig, explosion, 2);
-            AddAbility(Summoner.UnitConfig, drain, 3);
-            AddAbility(Summoner.UnitConfig, bloodToMana, 4);
-            AddAbility(Summoner.UnitConfig, ritual, 5);
+            AddAbility(Summoner.UnitConfig, explosion, 5);
+            AddAbility(Summoner.UnitConfig, drain, 6);
+            AddAbility(Summoner.UnitConfig, bloodToMana, 7);
+            AddAbility(Summoner.UnitConfig, ritual, 8);
         }
 
         /// <summary>

@@ -220,7 +220,7 @@ namespace Host.Configs
                 config.Upkeep = 3;
                 config.XpValue = 100;
             }, melee, new BehavioralConfig[] { move }, null);
-            // A summoner (Entities.Units.Order.Cleric by its class name), 100 mana: Raise Dead at slot 1 calls a skeleton
+            // A summoner (Entities.Units.Order.Cleric by its class name), 100 mana: Raise Dead at slot 4 calls a skeleton
             // (Entities.Units.Neutral.SkeletonWarrior, of no race) from a corpse within 2 of the clicked point, for 25 mana,
             // one at a time (a second one replaces the first); the AI's Clerics raise one where enemies are near a corpse.
             Skeleton = Unit("SkeletonWarrior", "Skeleton", 0, 0, 0, 250, config =>
@@ -241,7 +241,7 @@ namespace Host.Configs
                 config.IsSummoner = true;
                 config.XpValue = 100;
                 config.Energy = new Energy(100, 100);
-            }, melee, new BehavioralConfig[] { move, raiseDead }, null);
+            }, melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove, raiseDead }, null);
 
             // A captain: a swordsman whose passive aura (level 1) gives its own and allied units within 4 cells +3 armour,
             // renewed each second and lasting 2 s (so it fades once they leave); the modifier shows the Leadership icon.

@@ -145,6 +145,37 @@ namespace Tests.Host
             return Build(game, Races.Barracks, BarracksBuildSlot, Site);
         }
 
+        /// <summary>
+        /// Job 68: the AI builds a Magic Hallow and trains casters; when the player's soldiers come at its first one and one
+        /// of them falls, the caster casts on its own (its Micro trigger picks the spell and the target), paying mana.
+        /// </summary>
+        [Fact]
+        public void TheAisCasterCastsOnItsOwnInAFight()
+        {
+            using (var game = new SkirmishGame())
+            {
+                var ai = Ai();
+                Entity caster = null;
+                for (var i = 0; i < 9000 && caster == null; i += 60)
+                {
+                    game.Frames(60);
+                    caster = game.Owned(ai).FirstOrDefault(e => e.GetComponent<Energized>() != null);
+                }
+
+                Assert.True(caster != null, "the AI trained no caster\n" + game.Log);
+                game.Frames(120);
+                var energy = caster.GetComponent<Energized>();
+                var soldiers = Enumerable.Range(0, 4).Select(i => Place(game, Races.Soldier, game.Human, (Vector2)caster.transform.position + new Vector2(-4 + i, -3))).ToList();
+                soldiers[0].ChangeHp(-100000);
+                for (var i = 0; i < 1800 && energy.CurrentEnergy == energy.MaxEnergy; i += 10)
+                {
+                    game.Frames(10);
+                }
+
+                Assert.True(energy.CurrentEnergy < energy.MaxEnergy, $"the AI's {caster.ID} cast nothing");
+            }
+        }
+
         /// <summary>Arms the spell at the slot and clicks the point.</summary>
         internal static void Cast(SkirmishGame game, int slot, Vector2 at)
         {

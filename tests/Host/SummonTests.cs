@@ -23,11 +23,11 @@ namespace Tests.Host
     [Collection("Engine")]
     public class SummonTests
     {
-        private const int RaiseDeadSlot = 1;
-        private const int ExplosionSlot = 2;
-        private const int DrainSlot = 3;
-        private const int BloodToManaSlot = 4;
-        private const int RitualSlot = 5;
+        private const int RaiseDeadSlot = 4;
+        private const int ExplosionSlot = 5;
+        private const int DrainSlot = 6;
+        private const int BloodToManaSlot = 7;
+        private const int RitualSlot = 8;
 
         private static Corpse[] Corpses() => Object.FindObjectsOfType<Corpse>().Where(c => c.gameObject.activeInHierarchy).ToArray();
 
@@ -120,7 +120,7 @@ namespace Tests.Host
                 game.Play("rclick " + CommandCardTests.Fmt(SkirmishMapScene.CardSlot(DrainSlot)),
                     "rclick " + CommandCardTests.Fmt(SkirmishMapScene.CardSlot(RitualSlot)));
 
-                // Corpse Explosion (slot 2) away from any corpse: refused.
+                // Corpse Explosion (slot 5) away from any corpse: refused.
                 Cast(game, ExplosionSlot, new Vector2(12, 33));
                 Assert.Contains("Invalid target", messages);
                 game.Play("key Escape");
@@ -137,7 +137,7 @@ namespace Tests.Host
                 Assert.True(own.GetComponent<Modifiable>().HasModifier("Rot"));
                 Assert.True(enemies[0].GetComponent<Modifiable>().HasModifier("Rot"));
 
-                // Dark Ritual (slot 5) on a rotting enemy, which has no blessing to take: refused.
+                // Dark Ritual (slot 8) on a rotting enemy, which has no blessing to take: refused.
                 Cast(game, RitualSlot, enemies[0].transform.position);
                 Assert.Equal(2, messages.Count(m => m == "Invalid target"));
                 game.Play("key Escape");
@@ -148,7 +148,7 @@ namespace Tests.Host
                 Assert.False(own.GetComponent<Modifiable>().HasModifier("Rot"));
                 Assert.InRange(energy.CurrentEnergy - mana, 9, 12);
 
-                // Drain Blood (slot 3) on a corpse: 20 mana, the corpse gone, 10 HP a second for 5 s.
+                // Drain Blood (slot 6) on a corpse: 20 mana, the corpse gone, 10 HP a second for 5 s.
                 cleric.ChangeHp(-100);
                 hp = Hp(cleric);
                 var corpses = Corpses().Length;
@@ -159,7 +159,7 @@ namespace Tests.Host
                 Assert.InRange(mana - energy.CurrentEnergy, 18, 20);
                 Assert.Equal(corpses - 1, Corpses().Length);
 
-                // Blood to Mana (slot 4) on the last: 10 mana a second for 3 s.
+                // Blood to Mana (slot 7) on the last: 10 mana a second for 3 s.
                 mana = energy.CurrentEnergy;
                 Cast(game, BloodToManaSlot, new Vector2(18, 32));
                 game.Frames(300);
