@@ -44,10 +44,12 @@ namespace Host.Configs
         /// <summary>The modifiers the spells give (the asset provider lists them, as a save names them).</summary>
         public static List<Modifiers.ModifierConfig> SpellModifiers { get; } = new List<Modifiers.ModifierConfig>();
 
-        /// <summary>The units and buildings of this file and the Barracks' units of Races.cs, for the asset provider.</summary>
+        /// <summary>The units of this file and the ones of Races.cs it trains or summons, for the asset provider.</summary>
         public static IEnumerable<UnitProduct> SpecialUnits => new[] { Skeleton, Summoner, Mage, Priestess, Veteran, Captain, Ranger, Hippogriff, Phoenix, Catapult, Gunship };
 
         public static IEnumerable<BuildingProduct> SpecialBuildings => new[] { MagicHallow, Tower };
+
+        private static Services.AoeIndicator _areaIndicator;
 
         private static void AddCastersAndSpecialUnits(BehavioralConfig move, BehavioralConfig attack, BehavioralConfig autoAttack,
             BehavioralConfig attackMove, AttackMethodConfig melee)
@@ -129,6 +131,7 @@ namespace Host.Configs
                     new CorpseExplosionBehaviorAttributes { Radius = 2.5f }.Set("Damage", 60).Set("ModifierConfig", rot)
                 });
             explosion.TargetValidator = Targets(LoyalityAffect.All, true);
+            explosion.Set("AoeIndicatorPrefab", AreaIndicator());
 
             var drain = Behavior<DrainBloodBehaviorConfig>("DrainBlood", false, AbilityGroupable.Group).Set("_label", "Drain Blood")
                 .Set("_iconConfig", Icon("DrainBloodIcon")).Set("_range", 6f).Set("_manaCost", 20)
@@ -156,7 +159,8 @@ namespace Host.Configs
         /// The Mage, 200 mana, casts at a point: Shockwave (slot 4) strikes the enemies in a band before it; Energy Orb (5)
         /// grows an orb while it channels mana (up to 4 times its damage) that bursts on all around; Void Lightning (6) strikes
         /// a random enemy near the point twice a second for 3 s; Ghost Storm (7) sends ghosts that way for 3 s, each bursting
-        /// on the first enemy it meets. The channelled spells play its Cast clip, each loop a Perform.
+        /// on the first enemy it meets. The channelled spells play its Cast clip, each loop a Perform; the area spells show
+        /// their circle under the pointer while they are aimed.
         /// </summary>
         private static void AddMage(BehavioralConfig move, BehavioralConfig attack, BehavioralConfig autoAttack, BehavioralConfig attackMove)
         {
@@ -167,11 +171,13 @@ namespace Host.Configs
             var orb = Spell<EnergyOrbBehaviorConfig>("EnergyOrb", "Energy Orb", 10, 10, 6f).Set("Channeled", true).Set("Animation", "Cast")
                 .Set("_energyOrbLevels", new List<EnergyOrbBehaviorAttributes> { new EnergyOrbBehaviorAttributes { Radius = 2.5f, Damage = 20 } });
             orb.Effect = new EffectSetup { Config = SpellEffect("EnergyOrb") };
+            orb.Set("AoeIndicatorPrefab", AreaIndicator());
 
             var lightning = Spell<VoidLightingBehaviorConfig>("VoidLightning", "Void Lightning", 50, 12, 6f).Set("Radius", 3f)
                 .Set("Channeled", true).Set("EndAfterTime", 3f).Set("Animation", "Cast").Set("_levels", Damage(15))
                 .Set("Trigger", "VoidLightningTrigger").Set("IsMicroTrigger", true);
             lightning.TargetValidator = Targets(LoyalityAffect.Enemies, true);
+            lightning.Set("AoeIndicatorPrefab", AreaIndicator());
 
             var ghost = ConfigUtil.Asset<PhysicsMissileConfig>("Ghost");
             ghost.RenderConfig = Rendered("Ghost").DefaultConfig;
@@ -203,6 +209,7 @@ namespace Host.Configs
             var strike = Spell<ShadowStrikeBehaviorConfig>("ShadowStrike", "Shadow Strike", 40, 10, 8f).Set("Radius", 2f).Set("_levels", Damage(40))
                 .Set("Trigger", "ShadowStrikeTrigger").Set("IsMicroTrigger", true);
             strike.TargetValidator = Targets(LoyalityAffect.Enemies, true);
+            strike.Set("AoeIndicatorPrefab", AreaIndicator());
 
             Priestess = Unit("Priestess", "Priestess", 140, 40, 25, 260, config =>
             {
@@ -363,6 +370,21 @@ namespace Host.Configs
             modifier.IconConfig = Icon(name + "Icon");
             SpellModifiers.Add(modifier);
             return modifier;
+        }
+
+        /// <summary>The circle under the pointer while an area spell is aimed (the spell sizes it to its radius); one prefab.</summary>
+        private static Services.AoeIndicator AreaIndicator()
+        {
+            if (_areaIndicator == null)
+            {
+                _areaIndicator = GameObject.CreatePrefab("AoeIndicator", prefab =>
+                {
+                    prefab.AddComponent<SpriteRenderer>().sprite = Blank.Sprite;
+                    prefab.AddComponent<Services.AoeIndicator>().Set("_aoeTexture", new Texture2D(4, 4));
+                }).GetComponent<Services.AoeIndicator>();
+            }
+
+            return _areaIndicator;
         }
 
         /// <summary>A spell's blank effect: its Effect clip plays once, then it goes back to the pool.</summary>

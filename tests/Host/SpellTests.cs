@@ -59,10 +59,15 @@ namespace Tests.Host
                 game.Play(CommandCardTests.Cell(4));
                 Assert.Contains("Not cooled down yet", messages);
 
-                // Energy Orb (slot 5): channels 10 mana a second up to 80 damage, then bursts on all around.
+                // Energy Orb (slot 5): aimed, its circle (radius 2.5) follows the pointer; it channels 10 mana a second up to
+                // 80 damage, then bursts on all around.
                 hp = Hp(enemies);
                 var before = mana.CurrentEnergy;
-                Cast(game, 5, point);
+                game.Play(CommandCardTests.Cell(5), "mouse world " + Fmt(point), "wait 2");
+                var circle = UnityEngine.Object.FindObjectsOfType<AoeIndicator>().Single(a => a.gameObject.activeInHierarchy);
+                Assert.True(Vector2.Distance(circle.transform.position, point) < 0.1f, "the circle is at " + circle.transform.position);
+                Assert.Equal(5f, circle.transform.localScale.x, 2);
+                game.Play("click world " + Fmt(point));
                 game.Frames(420);
                 Assert.True(hp - Hp(enemies) > 60, $"the orb took {hp - Hp(enemies)} HP");
                 Assert.InRange(before - mana.CurrentEnergy, 30, 45);
