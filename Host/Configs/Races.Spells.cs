@@ -54,13 +54,18 @@ namespace Host.Configs
         private static void AddCastersAndSpecialUnits(BehavioralConfig move, BehavioralConfig attack, BehavioralConfig autoAttack,
             BehavioralConfig attackMove, AttackMethodConfig melee)
         {
-            MagicHallow = Building("MagicHallow", "Magic Hallow", 150, 100, 30, 700, 3, config => config.IsProduction = true);
+            MagicHallow = Building("MagicHallow", "Magic Hallow", 150, 100, 30, 700, 3, config =>
+            {
+                config.IsProduction = true;
+                config.XpValue = 100;
+            });
             Tower = Building("Tower", "Tower", 120, 80, 25, 600, 2, config =>
             {
                 // The static attack: it never turns (its skin has the one direction) and never moves.
                 var arrow = Ranged("TowerArrow", 8, 12, 6, false);
                 arrow.RotateTowardsTarget = false;
                 config.AttackMethods = new List<AttackMethodConfig> { arrow };
+                config.XpValue = 100;
             });
             var staticAttack = Behavior<StaticAttackTargetBehaviorConfig>("StaticAttack", true, AbilityGroupable.All);
             AddAbility(Tower.BuildingConfig, staticAttack, -1);
@@ -81,7 +86,11 @@ namespace Host.Configs
             boulder.Distribution = AttackDamageDistribution.Splash;
             boulder.AttackSpeed = 3;
             var shoot = Behavior<ShootBehaviorConfig>("Shoot", false, AbilityGroupable.Group).Set("_label", "Shoot").Set("_iconConfig", Icon("ShootIcon"));
-            Catapult = Unit("Catapult", "Catapult", 180, 120, 30, 350, config => config.Upkeep = 3, boulder,
+            Catapult = Unit("Catapult", "Catapult", 180, 120, 30, 350, config =>
+            {
+                config.Upkeep = 3;
+                config.XpValue = 100;
+            }, boulder,
                 new BehavioralConfig[] { move, attack, autoAttack, attackMove, shoot }, null);
 
             var produced = new List<(UnitProduct Unit, BuildingProduct At, int Slot)>
@@ -190,6 +199,7 @@ namespace Host.Configs
             Mage = Unit("Mage", "Mage", 160, 60, 25, 280, config =>
             {
                 config.Upkeep = 2;
+                config.XpValue = 100;
                 config.Energy = new Energy(200, 200);
                 config.RenderedCollectionConfig.DefaultConfig.AnimationCollection.AddAnimationSet("Default", ClipSet("Cast", UnitDirections, "Perform"));
             }, Ranged("MageBolt", 8, 12, 5, false), new BehavioralConfig[] { move, attack, autoAttack, attackMove, shockwave, orb, lightning, storm }, null);
@@ -214,6 +224,7 @@ namespace Host.Configs
             Priestess = Unit("Priestess", "Priestess", 140, 40, 25, 260, config =>
             {
                 config.Upkeep = 2;
+                config.XpValue = 100;
                 config.Energy = new Energy(150, 150);
             }, melee, new BehavioralConfig[] { move, attack, autoAttack, attackMove, seduction, strike }, null);
         }
@@ -226,7 +237,11 @@ namespace Host.Configs
         private static void AddRiders(BehavioralConfig move, BehavioralConfig attack, BehavioralConfig autoAttack, BehavioralConfig attackMove,
             AttackMethodConfig melee)
         {
-            Ranger = Unit("Ranger", "Ranger", 100, 30, 20, 300, config => config.Upkeep = 2, Ranged("Arrow", 6, 10, 6, false),
+            Ranger = Unit("Ranger", "Ranger", 100, 30, 20, 300, config =>
+            {
+                config.Upkeep = 2;
+                config.XpValue = 50;
+            }, Ranged("Arrow", 6, 10, 6, false),
                 new BehavioralConfig[] { move, attack, autoAttack, attackMove }, null);
 
             var mount = ConfigUtil.Asset<Abilities.Mount.MountAbility>("Mount").Set("_label", "Mount").Set("_iconConfig", Icon("MountIcon"))
@@ -236,6 +251,7 @@ namespace Host.Configs
             Hippogriff = Unit("Hippogriff", "Hippogriff", 150, 50, 25, 450, config =>
             {
                 config.Upkeep = 3;
+                config.XpValue = 100;
                 config.Mount = true;
                 config.AttackMethods.Add(Ranged("RiderArrow", 6, 10, 6, false));
                 foreach (var direction in UnitDirections)
@@ -267,6 +283,7 @@ namespace Host.Configs
             Phoenix = Unit("Phoenix", "Phoenix", 220, 80, 30, 400, config =>
             {
                 config.Upkeep = 3;
+                config.XpValue = 120;
                 config.AttackMethods.Add(frostClaw);
                 config.AttackMethods.Add(melee);
                 config.MorphForm = "Flame";
