@@ -31,6 +31,7 @@ namespace Host.Scenes
                 var player = players.GetChild(i).GetComponent<Player>();
                 player.name = MapEditorScene.FixedPlayerNames[i];
                 player.PlayerName = MapEditorScene.FixedPlayerNames[i];
+                player.Race = Assemblies.Common.Enums.Race.Neutral;
             }
 
             Object.FindObjectOfType<SkirmishManager>().Placements.Clear();

@@ -40,6 +40,7 @@ namespace Host.Scenes
             player.PlayerName = CreepsPlayerName;
             player.ColorConfig = GameConfigs.Colors;
             player.Color = "Yellow";
+            player.Race = Race.Neutral;
 
             var camp = new GameObject("Camp");
             camp.transform.position = Camp;

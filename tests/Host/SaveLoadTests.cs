@@ -47,6 +47,8 @@ namespace Tests.Host
                 Assert.Equal(500, game.Human.GetResourceStat(EResourceType.Gold));
                 // The match statistics come back with the players' stats groups.
                 Assert.Equal(140, Services.GameEventsManager.Default.GetMatchStats("Player").ResourcesCollected.Gold);
+                // The neutral creeps have no row of their own, as before the save.
+                Assert.Null(Services.GameEventsManager.Default.GetMatchStats("Yellow"));
                 var restored = game.Owned(game.Human).Where(e => e.GetComponent<Entities.Components.Worker>() != null).ToList();
                 Assert.Equal(workers, restored.Count);
                 Assert.Contains(restored, w => Vector2.Distance(w.transform.position, start) < 0.1f);
