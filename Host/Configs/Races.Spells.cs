@@ -273,13 +273,7 @@ namespace Host.Configs
             var toFlame = Transform("Flame");
             var toBio = Transform("Bio");
             var flameBolt = Ranged("FlameBolt", 10, 14, 5, false);
-            var frostClaw = ConfigUtil.Asset<AttackMethodConfig>("FrostClaw");
-            frostClaw.DamageMin = 12;
-            frostClaw.DamageMax = 16;
-            frostClaw.AttackType = AttackType.Slashing;
-            frostClaw.AttackSpeed = 1.5f;
-            frostClaw.RangeMax = 1.2f;
-            frostClaw.AttackOn = new List<Layer> { Layer.Ground };
+            var frostClaw = Melee("FrostClaw", 12, 16, 1.5f);
             Phoenix = Unit("Phoenix", "Phoenix", 220, 80, 30, 400, config =>
             {
                 config.Upkeep = 3;
@@ -347,9 +341,7 @@ namespace Host.Configs
 
         private static void AddBuildButton(BuildingProduct product, int position)
         {
-            var build = ConfigUtil.Asset<BuildBehaviorConfig>("Build" + product.ID).Set("_abilityGroupable", AbilityGroupable.Group);
-            build.Product = product;
-            AddAbility(Worker.UnitConfig, build, position, DisplayGroup.Build);
+            AddAbility(Worker.UnitConfig, Build(product), position, DisplayGroup.Build);
         }
 
         /// <summary>A spell cast from the command card (armed, then aimed with a click).</summary>

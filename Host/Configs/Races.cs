@@ -88,13 +88,7 @@ namespace Host.Configs
             // ChopCommand plays this clip on the worker and takes wood on its "Perform" trigger.
             WoodResource.Animation = "Chop";
 
-            var melee = ConfigUtil.Asset<AttackMethodConfig>("Melee");
-            melee.DamageMin = 6;
-            melee.DamageMax = 9;
-            melee.AttackType = AttackType.Slashing;
-            melee.AttackSpeed = 1.5f;
-            melee.RangeMax = 1.2f;
-            melee.AttackOn = new List<Layer> { Layer.Ground };
+            var melee = Melee("Melee", 6, 9, 1.5f);
 
             var move = Behavior<MoveBehaviorConfig>("Move", true, AbilityGroupable.All);
             var attack = Behavior<AttackTargetBehaviorConfig>("Attack", true, AbilityGroupable.All);
@@ -145,9 +139,7 @@ namespace Host.Configs
             // The worker's build page: Town Hall 0, Farm 1, Barracks 2, Altar 3.
             foreach (var product in new[] { MainBuilding, Farm, Barracks, Altar })
             {
-                var buildConfig = ConfigUtil.Asset<BuildBehaviorConfig>("Build" + product.ID).Set("_abilityGroupable", AbilityGroupable.Group);
-                buildConfig.Product = product;
-                build.Add(buildConfig);
+                build.Add(Build(product));
             }
 
             Worker = Unit("Peasant", "Peasant", 50, 0, 12, 220, config =>
@@ -173,13 +165,7 @@ namespace Host.Configs
             heroBase.Constitution = 40;
             heroBase.Dexterity = 50;
             heroBase.Stamina = 30;
-            var blade = ConfigUtil.Asset<AttackMethodConfig>("HeroBlade");
-            blade.DamageMin = 30;
-            blade.DamageMax = 40;
-            blade.AttackType = AttackType.Slashing;
-            blade.AttackSpeed = 1f;
-            blade.RangeMax = 1.2f;
-            blade.AttackOn = new List<Layer> { Layer.Ground };
+            var blade = Melee("HeroBlade", 30, 40, 1f);
             Hero = (HeroProduct)Unit("Cyran", "Cyran", 325, 100, 60, 1000, config =>
                 {
                     config.Upkeep = 5;
@@ -639,6 +625,27 @@ namespace Host.Configs
             product.BuildingConfig = config;
             product.DefaultBuildingConfig = config;
             return product;
+        }
+
+        /// <summary>A slashing blow on the ground layer, within reach (1.2).</summary>
+        private static AttackMethodConfig Melee(string name, int damageMin, int damageMax, float attackSpeed)
+        {
+            var method = ConfigUtil.Asset<AttackMethodConfig>(name);
+            method.DamageMin = damageMin;
+            method.DamageMax = damageMax;
+            method.AttackType = AttackType.Slashing;
+            method.AttackSpeed = attackSpeed;
+            method.RangeMax = 1.2f;
+            method.AttackOn = new List<Layer> { Layer.Ground };
+            return method;
+        }
+
+        /// <summary>The worker's build button of a building (its own sub-group's, on the build page).</summary>
+        private static BuildBehaviorConfig Build(BuildingProduct product)
+        {
+            var build = ConfigUtil.Asset<BuildBehaviorConfig>("Build" + product.ID).Set("_abilityGroupable", AbilityGroupable.Group);
+            build.Product = product;
+            return build;
         }
 
         private static UnitProduct Unit(string className, string label, int gold, int wood, float buildTime, int hp,
