@@ -164,19 +164,20 @@ namespace Host
             }
 
             var point = new Vector2(Float(words[index]), Float(words[index + 1]));
-            if (!world)
+            if (world)
             {
-                return point;
+                var camera = Camera.main;
+                if (camera == null)
+                {
+                    throw new FormatException();
+                }
+
+                var screen = camera.WorldToScreenPoint(new Vector3(point.x, point.y, 0f));
+                point = new Vector2(screen.x, screen.y);
             }
 
-            var camera = Camera.main;
-            if (camera == null)
-            {
-                throw new FormatException();
-            }
-
-            var screen = camera.WorldToScreenPoint(new Vector3(point.x, point.y, 0f));
-            return new Vector2(screen.x, screen.y);
+            // A player's pointer stays on the screen: a point beyond it stops at its edge.
+            return new Vector2(Mathf.Clamp(point.x, 0f, Screen.width - 1), Mathf.Clamp(point.y, 0f, Screen.height - 1));
         }
 
         private static void MoveMouse(Vector2 point)
@@ -244,7 +245,7 @@ namespace Host
         }
 
         /// <summary>What a player can see: no disabled canvas and no transparent canvas group above it.</summary>
-        private static bool Visible(GameObject gameObject)
+        internal static bool Visible(GameObject gameObject)
         {
             for (var t = gameObject.transform; t != null; t = t.parent)
             {

@@ -76,7 +76,7 @@ namespace Host
 
             output.WriteLine("texts:");
             var texts = overlay != null ? overlay.GetComponentsInChildren<Text>() : Object.FindObjectsOfType<Text>();
-            foreach (var text in texts.Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)))
+            foreach (var text in texts.Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text) && Commands.Visible(t.gameObject)))
             {
                 output.WriteLine("  " + Path(text.transform) + ": " + text.text.Replace("\n", " | "));
             }

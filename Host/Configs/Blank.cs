@@ -9,7 +9,8 @@ namespace Host.Configs
 
         public static Sprite Sprite => _sprite ? _sprite : (_sprite = MakeSprite());
 
-        public static AudioClip Clip(string name) => AudioClip.Create(name, 1, 1, 44100, false);
+        /// <summary>A silent clip a quarter of a second long, so that it is heard (playing) for a few frames.</summary>
+        public static AudioClip Clip(string name) => AudioClip.Create(name, 44100 / 4, 1, 44100, false);
 
         private static Sprite MakeSprite()
         {

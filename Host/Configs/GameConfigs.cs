@@ -121,9 +121,10 @@ namespace Host.Configs
             assets.IconConfigs = new List<IconConfig> { Races.Icon("CancelIcon"), Races.Icon("RallyPointIcon"), Races.BlankIcon };
             assets.UnitProducts = new List<UnitProduct> { Races.Worker, Races.Soldier };
             assets.HeroProducts = new List<HeroProduct> { Races.Hero };
-            assets.BuildingProducts = new List<BuildingProduct> { Races.MainBuilding, Races.Farm, Races.Barracks, Races.Altar, Races.GoldMine };
-            assets.UpgradeProducts = new List<UpgradeProduct>();
-            assets.ModifierConfigs = new List<ModifierConfig> { Races.Leadership };
+            assets.BuildingProducts = new List<BuildingProduct> { Races.MainBuilding, Races.Farm, Races.Barracks, Races.Altar, Races.GoldMine, Races.Shop };
+            assets.UpgradeProducts = new List<UpgradeProduct> { Races.ArmorUpgrade, Races.TierUpgrade };
+            // Every modifier config the Races make: a save names the modifiers on a unit by their identifiers.
+            assets.ModifierConfigs = new List<ModifierConfig>(Races.ModifierConfigs);
             assets.ItemConfigs = Scenes.SkirmishMapScene.LootConfigs();
             assets.ItemConfigs.Add(Races.Potion);
             assets.ItemConfigs.Add(Scenes.SkirmishMapScene.DoorKey);
@@ -134,7 +135,6 @@ namespace Host.Configs
             // The casters and the other special units (Races.Spells.cs).
             assets.UnitProducts.AddRange(Races.SpecialUnits);
             assets.BuildingProducts.AddRange(Races.SpecialBuildings);
-            assets.ModifierConfigs.AddRange(Races.SpellModifiers);
             return assets;
         }
 

@@ -41,8 +41,8 @@ namespace Host.Configs
         public static BuildingProduct MagicHallow { get; private set; }
         public static BuildingProduct Tower { get; private set; }
 
-        /// <summary>The modifiers the spells give (the asset provider lists them, as a save names them).</summary>
-        public static List<Modifiers.ModifierConfig> SpellModifiers { get; } = new List<Modifiers.ModifierConfig>();
+        /// <summary>Every modifier config the Races make: the spells', auras', ranks' and skills' (the asset provider lists them, as a save names them).</summary>
+        public static List<Modifiers.ModifierConfig> ModifierConfigs { get; } = new List<Modifiers.ModifierConfig>();
 
         /// <summary>The units of this file and the ones of Races.cs it trains or summons, for the asset provider.</summary>
         public static IEnumerable<UnitProduct> SpecialUnits => new[] { Skeleton, Summoner, Mage, Priestess, Veteran, Captain, Ranger, Hippogriff, Phoenix, Catapult, Gunship };
@@ -327,6 +327,7 @@ namespace Host.Configs
         {
             var missile = ConfigUtil.Asset<MissileConfig>(name + "Missile");
             missile.RenderConfig = Rendered(name + "Missile").DefaultConfig;
+            missile.AudioConfig = Sounds();
             var method = ConfigUtil.Asset<RangedMethodConfig>(name);
             method.DamageMin = damageMin;
             method.DamageMax = damageMax;
@@ -377,7 +378,6 @@ namespace Host.Configs
             var modifier = AuraModifier(name, 0).Set("AlignmentType", alignment).Set("Dispellable", true);
             modifier.Expiration = seconds;
             modifier.IconConfig = Icon(name + "Icon");
-            SpellModifiers.Add(modifier);
             return modifier;
         }
 

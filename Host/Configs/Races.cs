@@ -36,6 +36,7 @@ namespace Host.Configs
         private static DefaultBehaviorGroupConfig _defaultOrders;
         private static Effects.EffectConfig _collapse;
         private static Effects.EffectConfig _fire;
+        private static AudioConfig _sounds;
 
         public static UnitProduct Worker { get; private set; }
         public static UnitProduct Soldier { get; private set; }
@@ -90,7 +91,7 @@ namespace Host.Configs
 
             var melee = Melee("Melee", 6, 9, 1.5f);
 
-            var move = Behavior<MoveBehaviorConfig>("Move", true, AbilityGroupable.All);
+            var move = Behavior<MoveBehaviorConfig>("Move", true, AbilityGroupable.All).Set("_voiceResponse", Abilities.VoiceResponse.Command);
             var attack = Behavior<AttackTargetBehaviorConfig>("Attack", true, AbilityGroupable.All);
             var autoAttack = Behavior<AutoAttackBehaviorConfig>("AutoAttack", true, AbilityGroupable.All);
             var attackMove = Behavior<AttackMoveBehaviorConfig>("AttackMove", false, AbilityGroupable.All);
@@ -402,6 +403,7 @@ namespace Host.Configs
             trait.Armor = new AbsoluteRelativeFloat(armor, 0);
             var modifier = ConfigUtil.Asset<Modifiers.Config.UnitModifierConfig>(name).Set("AffectingType", Modifiers.ModifierAffect.All);
             modifier.UnitModifierTrait = trait;
+            ModifierConfigs.Add(modifier);
             return modifier;
         }
 
@@ -418,6 +420,7 @@ namespace Host.Configs
                 }
             }
 
+            ModifierConfigs.Add(modifier);
             return modifier.Set("_armor", new AbsoluteRelativeFloat(armor, 0));
         }
 
@@ -597,6 +600,35 @@ namespace Host.Configs
             return _fire;
         }
 
+        /// <summary>
+        /// The units', buildings' and missiles' sounds, blank, one shared asset: the voice's answers to a select, an order
+        /// and an attack order, a death (cry and grunt) or a building's collapse, a missile's impact.
+        /// </summary>
+        private static AudioConfig Sounds()
+        {
+            if (_sounds == null)
+            {
+                _sounds = ConfigUtil.Asset<AudioConfig>("Sounds");
+                _sounds.AddSet(SoundSet("Voice", "V", "Select", "Command", "Attack"));
+                _sounds.AddSet(SoundSet("Die", "I", "Death", "Grunt", "Collapse"));
+                _sounds.AddSet(SoundSet("Attack", "I", "Impact"));
+            }
+
+            return _sounds;
+        }
+
+        private static Utils.Audio.AudioSet SoundSet(string name, string source, params string[] triggers)
+        {
+            var set = new Utils.Audio.AudioSet { Name = name };
+            foreach (var trigger in triggers)
+            {
+                var clip = new Utils.Audio.AudioClipItem { Name = trigger, Clip = Blank.Clip(trigger) };
+                set.Events.Add(new Utils.Audio.AudioEvent { Name = trigger, Source = source, Clips = { clip } });
+            }
+
+            return set;
+        }
+
         private static BuildingProduct Building(string className, string label, int gold, int wood, float buildTime, int hp, int size,
             System.Action<BuildingConfig> setup)
         {
@@ -612,6 +644,7 @@ namespace Host.Configs
             config.CollapseConfig = CollapseEffect();
             // ... and one burning below two thirds of its hit points shows this fire until it is mended.
             config.FireConfig = FireEffect();
+            config.AudioConfig = Sounds();
             setup(config);
 
             var product = Product<BuildingProduct>(className, label, gold, wood, buildTime);
@@ -669,6 +702,7 @@ namespace Host.Configs
             // building); the default (Selectable) only meets the selectors, which ring every building.
             config.ColliderMask = Utils.Mask.GroundAny;
             config.AttackMethods = new List<AttackMethodConfig> { attack };
+            config.AudioConfig = Sounds();
             setup(config);
             // Listed first, so it is the selection's default group; position -1 keeps it off the card and its orders unforced.
             AddAbility(config, _defaultOrders, -1);

@@ -29,7 +29,7 @@ namespace Host.Scenes
     /// A small campaign level, built in code (startup.md §4(b)): the shared in-game set of the skirmish map, the
     /// authored players (the human "Player" and the scripted "Enemy", a bot), the level's
     /// objectives (defeat the enemy's guards; keep the captain alive), LevelEvents with an intro cut-scene and its dialogue,
-    /// a timed reinforcement flow, a scout trigger with its flow, a hint, and the level's dialog config; the player's
+    /// a timed reinforcement cut-scene, a scout trigger with its flow, a hint, and the level's dialog config; the player's
     /// campaign hero, carried between levels; the enemy's barracks and squad point. The Chaos campaign's levels have
     /// other objectives (destroy the enemy and hold out, keep your base).
     /// Each level of GameConfigs.Campaigns has a scene of its own built here for its number: its mission's tacticians
@@ -72,6 +72,8 @@ namespace Host.Scenes
             var players = new GameObject("PlayerManager").AddComponent<PlayerManager>();
             players.ColorConfig = GameConfigs.Colors;
             var human = MakePlayer(players, "Player", "Red", true);
+            // The level's player is of its campaign's race.
+            human.Race = scene.StartsWith(Race.Chaos.ToString()) ? Race.Chaos : Race.Order;
             var enemy = MakePlayer(players, "Enemy", "Blue", false);
             var enemies = MakeMissionPlayers(scene, players, enemy);
             var hostile = new List<Player>(enemies);
@@ -251,17 +253,25 @@ namespace Host.Scenes
             cutScene.Trigger = CutSceneTrigger.LevelStart;
             cutScene.Flows.Add(intro);
 
-            // Reinforcements after a while: a timer starts a flow through its UnityEvent.
+            // Reinforcements after a while: a timer starts a cut-scene through its UnityEvent; its flow places them and the
+            // captain announces them in the cut-scene panel.
             var reinforce = Child<Flow>(script, "ReinforcementFlow");
             reinforce.DialogConfig = Dialogs;
             var point = Child<FlowPlaceholder>(script, "ReinforcementPoint");
             point.transform.position = ReinforcementPoint;
             reinforce.gameObject.AddComponent<PlaceUnitProductFlowUnit>().Set("UnitTrigger", FlowUnitTrigger.FlowStart)
                 .Set("_unitProduct", Races.Soldier).Set("_player", human).Set("_placeholder", point);
+            var reinforceTalk = reinforce.gameObject.AddComponent<TalkFlowUnit>();
+            reinforceTalk.UnitTrigger = FlowUnitTrigger.FlowStart;
+            reinforceTalk.DialogKey = "Reinforcements";
+            reinforceTalk.UnitData = captainData;
+            var reinforceScene = Child<CutScene>(script, "ReinforcementCutScene");
+            reinforceScene.FadeFromBlack = false;
+            reinforceScene.Flows.Add(reinforce);
             var timer = Child<TimerEvent>(script, "ReinforcementTimer");
             timer.TriggerTime = ReinforcementTime;
             timer.Trigger = new UnityEngine.Events.UnityEvent();
-            timer.Trigger.AddListener(reinforce.OnStart);
+            timer.Trigger.AddListener(reinforceScene.OnStart);
 
             // A scout reaching the pass: a trigger area whose notice starts the flow waiting on it; the captain speaks in
             // a bubble.
@@ -301,6 +311,7 @@ namespace Host.Scenes
             {
                 new LevelDialog { Key = "Intro", Text = "The enemy camps to the north-east. Destroy them!", Clip = Blank.Clip("Intro") },
                 new LevelDialog { Key = "Scout", Text = "The pass is clear.", Clip = Blank.Clip("Scout") },
+                new LevelDialog { Key = "Reinforcements", Text = "Reinforcements have arrived.", Clip = Blank.Clip("Reinforcements") },
                 new LevelDialog { Key = "Freed", Text = "The captives are free!", Clip = Blank.Clip("Freed") }
             };
             return config;

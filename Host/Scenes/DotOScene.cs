@@ -108,7 +108,7 @@ namespace Host.Scenes
             var keep = Child<EntitySurvivalObjective>(objectives, "KeepAltar");
             keep.Title = "Your altar must stand";
             keep.IsMandatory = true;
-            keep.Set("_state", Objective.State.InProgress);
+            keep.Set("_state", Objective.State.InProgress).Set("_dependsOnObjectives", new List<Objective> { kill });
 
             var slots = new List<UnitFlowData>();
             for (var i = 0; i < players.Length; i++)

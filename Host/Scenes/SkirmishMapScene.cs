@@ -212,6 +212,8 @@ namespace Host.Scenes
         internal static void MakeControl(Camera camera)
         {
             MakeObject("SelectionManager", typeof(SelectionManager));
+            // The selection's and orders' voice answers.
+            MakeObject("AudioManager", typeof(AudioManager));
             MakeObject("SelectionTaskQueue", typeof(SelectionTaskQueue));
             MakeObject("SelectionSquare", typeof(SelectionSquare)).GetComponent<SelectionSquare>().Set("_lineSprite", Blank.Sprite);
             var minimap = new GameObject("MinimapCamera");
@@ -233,6 +235,7 @@ namespace Host.Scenes
             bottom.AddComponent<UnityEngine.UI.Image>();
             var idle = UiChild(go, "IdleWorkerButton");
             var idleImage = idle.AddComponent<UnityEngine.UI.Image>();
+            idle.AddComponent<IdleWorkerEvents>();
             idleImage.material = new Material(Shader.Find("UI/Default"));
             var idleCount = UiChild(idle, "IdleWorkerCount").AddComponent<UnityEngine.UI.Text>();
             var idleIcon = ConfigUtil.Asset<IconConfigCollection>("IdleWorkerIcon");
@@ -350,6 +353,15 @@ namespace Host.Scenes
                     }
                 }
             }
+        }
+    }
+
+    /// <summary>The idle-worker button's event-trigger entry: a click calls UIOverlay.OnIdleWorkerClick.</summary>
+    public class IdleWorkerEvents : MonoBehaviour, IPointerClickHandler
+    {
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            GetComponentInParent<UI.UIOverlay>().OnIdleWorkerClick(eventData);
         }
     }
 }

@@ -132,11 +132,49 @@ namespace Tests.Host
                 var message = CampaignGame.Find<Text>("MessageText");
                 Assert.DoesNotContain("Tip:", message.text);
 
-                // The timer fires 5 s into the level; the peasant reaches the hint on the way.
-                game.Frames(240);
+                // The timer fires 5 s into the level and starts the reinforcements' cut-scene: input is blocked while the
+                // captain announces them, and given back after; the peasant reaches the hint on the way.
+                var cutScene = CampaignGame.Find<CutScene>("ReinforcementCutScene");
+                var lines = new List<string>();
+                for (var i = 0; i < 300 && cutScene.State != CutSceneState.Done; i++)
+                {
+                    game.Frames(1);
+                    Assert.Equal(cutScene.State == CutSceneState.Processing, InputManager.InputBlocked);
+                    lines.AddRange(CampaignGame.Find<CutScenePanel>("CutSceneDialog").GetComponentsInChildren<Text>()
+                        .Where(t => t.isActiveAndEnabled).Select(t => t.text));
+                }
+
+                Assert.Contains(Line("Reinforcements"), lines);
+                Assert.False(InputManager.InputBlocked);
+                game.Frames(30);
                 Assert.Equal(1, reinforcements());
                 Assert.Contains("Tip:</color> Workers gather gold at the mine.", message.text);
                 Assert.True(CampaignGame.Find<EventManagement.Events.HintEvent>("MineHint").Triggered);
+            }
+        }
+
+        /// <summary>Job 106: the console's `cutscene` starts a cut-scene by name before the event that would.</summary>
+        [Fact]
+        public void TheConsoleStartsACutSceneBeforeItsEvent()
+        {
+            using (var game = new CampaignGame())
+            {
+                GameConfigs.Build.SetConsoleEnabled(true);
+                try
+                {
+                    game.Frames(100);
+                    game.Play("key down LeftShift", "key BackQuote", "key up LeftShift", "type cutscene ReinforcementCutScene", "key Return");
+                    var cutScene = CampaignGame.Find<CutScene>("ReinforcementCutScene");
+                    Assert.Equal(CutSceneState.Processing, cutScene.State);
+                    Assert.True(InputManager.InputBlocked);
+                    for (var i = 0; i < 300 && cutScene.State != CutSceneState.Done; i++) game.Frames(1);
+                    Assert.False(InputManager.InputBlocked);
+                    game.Play("key down LeftShift", "key BackQuote", "key up LeftShift");
+                }
+                finally
+                {
+                    GameConfigs.Build.SetConsoleEnabled(false);
+                }
             }
         }
 
@@ -208,6 +246,8 @@ namespace Tests.Host
                 using (var game = new CampaignGame(level: 8))
                 {
                     game.Frames(30);
+                    // The Chaos campaign's player is of its race.
+                    Assert.Equal(Assemblies.Common.Enums.Race.Chaos, game.Human.Race);
                     var both = CampaignGame.Find<CompositeObjective>("DestroyAndHold");
                     var eliminate = CampaignGame.Find<EliminatePlayerObjective>("DestroyEnemy");
                     var hold = CampaignGame.Find<TimedObjective>("HoldOut");
@@ -304,7 +344,8 @@ namespace Tests.Host
         {
             using (var game = new CampaignGame(level: 4))
             {
-                game.Frames(90);
+                // Past the reinforcements' cut-scene, which would take the lines into its panel.
+                for (var i = 0; i < 600 && CampaignGame.Find<CutScene>("ReinforcementCutScene").State != CutSceneState.Done; i++) game.Frames(1);
                 Func<string, FlowState> state = name => CampaignGame.Find<Flow>(name).State;
                 Assert.All(new[] { "CaptainWoundedFlow", "GuardKilledFlow", "CaptivesFreedFlow" }, f => Assert.Equal(FlowState.None, state(f)));
                 var captain = game.Named(game.Human, "Captain");

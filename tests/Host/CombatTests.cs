@@ -26,8 +26,13 @@ namespace Tests.Host
                 var healthy = target.GetComponent<Healthy>();
                 game.Frames(30);
 
+                // Job 95: the unit's voice answers the select and the attack order.
+                var voice = soldier.GetComponent<Entities.Units.UnitAudible>().AudioSources[Configuration.Entities.AudioSourceType.Voice];
                 Select(game, soldier);
+                Assert.Equal("Select", voice.isPlaying ? voice.clip.name : null);
+                game.Frames(20);
                 game.Play("rclick world " + Fmt(target.transform.position));
+                Assert.Equal("Attack", voice.isPlaying ? voice.clip.name : null);
                 game.Frames(2);
                 Assert.IsType<AttackTargetBehavior>(Task(soldier));
                 game.Frames(300);

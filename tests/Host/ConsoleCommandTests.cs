@@ -48,7 +48,7 @@ namespace Tests.Host
             {
                 "ui SkirmishButton", "ui ProfileNameInput", "type Player", "ui CreateButton", "ui ProfileBackButton", "ui SkirmishButton",
                 "select PlayerDropdown#2 1", "ui StartButton", "wait 60",
-                "key down LeftShift", "key BackQuote", "key up LeftShift", "type help", "key Return", "wait 10",
+                "key down LeftShift", "key BackQuote", "key up LeftShift", "type help", "key Return", "wait 10", "state",
                 "key down RightShift", "key H", "key up RightShift", "state"
             });
             var output = new System.IO.StringWriter();

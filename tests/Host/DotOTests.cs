@@ -106,6 +106,15 @@ namespace Tests.Host
                     // enemy's, one farm short, has no room for a second swordsman beside its hero).
                     var lane = UnityEngine.Object.FindObjectsOfType<EventManagement.Data.UnitCollectionFlowData>().Single(c => c.name == "Lane0");
                     Assert.True(lane.GetUnits().Count >= DotOScene.SquadSize, "no squad went down the lane");
+
+                    // The altar objective waits on the enemy's altar; losing one's own altar loses the arena.
+                    var keep = UnityEngine.Object.FindObjectsOfType<Level.Objectives.EntitySurvivalObjective>().Single();
+                    Assert.Equal(Level.Objectives.Objective.State.InProgress, keep.ObjectiveState);
+                    UnityEngine.Object.FindObjectsOfType<Entities.Buildings.Order.HeroProduction>().Single(a => human.IsOwned(a.GetComponent<Loyal>()))
+                        .ChangeHp(-100000);
+                    input.Execute("wait 60");
+                    Assert.True(keep.IsFailed());
+                    Assert.Equal("Defeat!", run.Text("TitleText"));
                 }
                 finally
                 {

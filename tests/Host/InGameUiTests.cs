@@ -186,7 +186,7 @@ namespace Tests.Host
         }
 
         [Fact]
-        public void F8SelectsTheIdleWorkersInTurn()
+        public void F8AndTheIdleWorkerButtonSelectTheIdleWorkersInTurn()
         {
             using (var game = new SkirmishGame())
             {
@@ -200,7 +200,8 @@ namespace Tests.Host
                 Assert.Equal(first.transform.position.y, Camera.main.transform.position.y, 1);
                 Assert.InRange(Camera.main.transform.position.x, first.transform.position.x, 20f);
 
-                game.Play("key F8");
+                // The button does as F8 does.
+                game.Play("ui IdleWorkerButton");
                 var second = SelectionManager.Default.CurrentSelection.GetSelected().Single();
                 Assert.NotSame(first, second);
                 Assert.NotNull(second.GetComponent<Worker>());
@@ -364,6 +365,9 @@ namespace Tests.Host
             {
                 var map = global::Host.Scenes.SkirmishMapScene.MinimapRect;
                 game.Frames(2);
+                // A worker selected at the base, in view.
+                var worker = game.Owned(game.Human).First(e => e.GetComponent<Worker>() != null);
+                game.Play("click world " + CommandCardTests.Fmt(worker.transform.position));
                 // A quarter across, three quarters up: the camera centres there, as far as the map's edge lets it.
                 game.Play("click " + Fmt(map.x + map.width * 0.25f, map.y + map.height * 0.75f));
                 var expected = MainCamera.Default.Restrain(new Vector3(0.25f * Maps.Map.Default.Columns, 0.75f * Maps.Map.Default.Rows));
@@ -371,10 +375,8 @@ namespace Tests.Host
                 Assert.Equal(expected.y, Camera.main.transform.position.y, 1);
                 Assert.True(expected.y > 40f);
 
-                // With a worker selected, a right click on the minimap sends it to that point of the map.
-                var worker = game.Owned(game.Human).First(e => e.GetComponent<Worker>() != null);
+                // With the worker selected, a right click on the minimap sends it to that point of the map.
                 var target = new Vector2(0.5f * Maps.Map.Default.Columns, 0.5f * Maps.Map.Default.Rows);
-                game.Play("click world " + CommandCardTests.Fmt(worker.transform.position));
                 var camera = Camera.main.transform.position;
                 var start = Vector2.Distance(worker.transform.position, target);
                 game.Play("rclick " + Fmt(map.center.x, map.center.y));

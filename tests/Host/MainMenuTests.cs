@@ -132,9 +132,9 @@ namespace Tests.Host
                 Assert.Equal(0.2f, Music.volume, 3);
 
                 run.Play("mouse " + MenuRun.Point(run.Ui("SettingsButton")));
-                Assert.Equal("ButtonHighlight", Effects.clip?.name);
+                Assert.Equal("ButtonHighlight", Effects.isPlaying ? Effects.clip.name : null);
                 run.Play("click " + MenuRun.Point(run.Ui("SettingsButton")));
-                Assert.Equal("ButtonClick", Effects.clip?.name);
+                Assert.Equal("ButtonClick", Effects.isPlaying ? Effects.clip.name : null);
                 Assert.True(run.Shown("SettingsCloseButton"));
 
                 // A button that cannot be used stays silent.

@@ -296,6 +296,14 @@ namespace Tests.Host
                 Assert.Equal("Winter", saved.GroundData.Environment);
                 Assert.Single(saved.GroundData.Trees);
                 Assert.Equal(painted.Count, saved.GroundData.Tiles.Count(t => t.Type == 1));
+
+                // Resumed, the dropdown reads the map's Winter; picking Summer makes the map Summer.
+                using (var resumed = new Editor(_output, editor.DataPath))
+                {
+                    Assert.Equal(1, FindDropdown("EnvironmentDropdown").value);
+                    resumed.Play("select EnvironmentDropdown 0");
+                    Assert.NotEqual("Winter", Map.Default.GroundMutableMap.EnvironmentConfig.name);
+                }
             }
         }
 

@@ -2,6 +2,13 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Entities;
+using Entities.Components;
+using Host.Configs;
+using Host.Scenes;
+using Maps;
+using Modifiers;
+using Placeables;
 using Serialization;
 using Supplies;
 using UnityEngine;
@@ -53,6 +60,56 @@ namespace Tests.Host
                 Assert.Equal(workers, restored.Count);
                 Assert.Contains(restored, w => Vector2.Distance(w.transform.position, start) < 0.1f);
                 Assert.Equal(1f, Time.timeScale);
+            }
+        }
+
+        /// <summary>
+        /// Jobs 91 and 92: a save keeps the neutral Shop with its wares, the buildings, a ranked Knight with its rank
+        /// bonuses, a caster under a spell and the research; the quickload brings each of them back, with no error.
+        /// </summary>
+        [Fact]
+        public void AQuickloadBringsBackTheShopTheArmyItsRanksAndSpellsAndTheResearch()
+        {
+            using (var game = new SkirmishGame())
+            {
+                CampaignSave.CreateNewSave("Tester");
+                var human = game.Human;
+                foreach (var (product, at) in new[] { (Races.Barracks, new Vector2(16, 22)), (Races.MagicHallow, new Vector2(20, 18)) })
+                {
+                    var building = Object.Instantiate(product.Prefab);
+                    Map.Default.Place(building.GetComponent<Placeable>(), at, true);
+                    building.GetComponent<Loyal>().SetPlayer(human);
+                }
+
+                UnitCommandTests.Place(game, Races.Veteran, human, new Vector2(20, 26)).GetComponent<Experienced>().AddExperiencePoints(300);
+                var spell = Races.ModifierConfigs.Single(m => m.name == "BloodToMana");
+                UnitCommandTests.Place(game, Races.Mage, human, new Vector2(22, 26)).GetComponent<Modifiable>().AddModifier(spell);
+                GameConfigs.Build.SetConsoleEnabled(true);
+                try
+                {
+                    ConsoleCommandTests.Console(game, "upgradeall");
+                }
+                finally
+                {
+                    GameConfigs.Build.SetConsoleEnabled(false);
+                }
+
+                game.Frames(10);
+                game.Play("key F5", "key F9", "ui ConfirmButton");
+                game.Frames(60);
+
+                var shop = Object.FindObjectsOfType<Entities.Buildings.Neutral.Shop>().Single();
+                Assert.True(Vector2.Distance(SkirmishMapScene.ShopSite, shop.transform.position) < 1f);
+                UnitCommandTests.LookAt(game, SkirmishMapScene.ShopSite);
+                game.Play("click world " + Fmt(SkirmishMapScene.ShopSite));
+                Assert.Equal("ProducePotion", CommandCardTests.CardAbility(0));
+                Assert.Equal(new[] { "Barracks", "MagicHallow" }, game.Owned(game.Human).Select(e => e.ID).Where(id => id == "Barracks" || id == "MagicHallow").OrderBy(id => id));
+                var knight = game.Owned(game.Human).Single(e => e.ID == Races.Veteran.ID);
+                Assert.Equal(2, knight.GetComponent<Experienced>().CurrentLevel);
+                Assert.True(knight.GetComponent<Modifiable>().HasModifier("Hardened") && knight.GetComponent<Modifiable>().HasModifier("Seasoned"));
+                Assert.True(game.Owned(game.Human).Single(e => e.ID == Races.Mage.ID).GetComponent<Modifiable>().HasModifier(spell));
+                Assert.True(Races.ArmorUpgrade.IsProduced(game.Human));
+                Assert.DoesNotContain("[error]", game.Log.ToString());
             }
         }
 

@@ -157,8 +157,11 @@ namespace Tests.Host
                 var speed = SettingsManager.Default.CustomizedScrollSpeed;
                 Assert.Equal(afterKey.y + speed * 31 / 60f, afterEdge.y, 0);
 
-                // Far to the left it stops at the map's edge (a view and a third of a half-width in).
-                game.Play("mouse 2 540", "wait 600", "mouse 960 540");
+                // Far to the left it stops at the map's edge (a view and a third of a half-width in); a pointer sent
+                // beyond the screen stops at its edge.
+                game.Play("mouse -500 540");
+                Assert.Equal(0f, Input.mousePosition.x);
+                game.Play("wait 600", "mouse 960 540");
                 var halfWidth = SettingsManager.Default.ViewSize / 2f;
                 Assert.Equal(halfWidth * 1.3f, Camera.main.transform.position.x, 1);
             }

@@ -26,6 +26,7 @@ namespace Tests.Host
             using (var game = new SkirmishGame())
             {
                 var workers = Workers(game);
+                LookAt(game, new Vector2(16, 20));
                 game.Play("drag world 10 16 14 20");
                 Assert.Equal(5, SelectionManager.Default.CurrentSelection.GetSelected().Count());
 
@@ -142,10 +143,11 @@ namespace Tests.Host
             return unit;
         }
 
-        /// <summary>Click-selects the unit, then right-clicks the point.</summary>
+        /// <summary>Click-selects the unit, then right-clicks the point (each brought into view first).</summary>
         internal static void Order(SkirmishGame game, Entity unit, Vector2 at)
         {
             Select(game, unit);
+            LookAt(game, at);
             game.Play("rclick world " + Fmt(at));
             game.Frames(2);
         }
@@ -154,6 +156,13 @@ namespace Tests.Host
         {
             // Apart from any earlier click, so it is no double click (which selects the type).
             game.Frames(60);
+            // Brought into view (above the bottom panel) first, as a player scrolls to it.
+            var screen = Camera.main.WorldToScreenPoint(unit.transform.position);
+            if (screen.x < 0 || screen.x >= Screen.width || screen.y < 200 || screen.y >= Screen.height)
+            {
+                LookAt(game, unit.transform.position);
+            }
+
             game.Play("click world " + Fmt(unit.transform.position));
             Assert.Equal(new[] { unit.GetComponent<Selectable>() }, SelectionManager.Default.CurrentSelection.GetSelected().ToArray());
         }

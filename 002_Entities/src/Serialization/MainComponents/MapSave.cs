@@ -76,8 +76,8 @@ namespace Serialization.MainComponents
             {
                 Buildings.Add(new BuildingsSave(player, allBuildings.Where(b => b.IsAlive && player.IsOwned(b.GetComponent<Loyal>()))));
             }
-            // Buildings -- gold mine section
-            Buildings.Add(new BuildingsSave(null, allBuildings.Where(b => b.IsAlive && b is GoldMine)));
+            // Buildings -- the unowned section: gold mines and shops (the buildings that have no Loyal)
+            Buildings.Add(new BuildingsSave(null, allBuildings.Where(b => b.IsAlive && (b is GoldMine || b is Shop))));
 
             // Pickables
             foreach (Pickable pickable in map.transform.GetComponentsInChildren<Pickable>(true))

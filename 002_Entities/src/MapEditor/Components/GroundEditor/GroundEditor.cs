@@ -77,6 +77,8 @@ namespace MapEditor.Components.GroundEditor
       // Dropdown option i maps to _environments[i]; OnEnvironmentChange relies on this order
       // staying the same.
       _environmentDropdown.AddOptions(_environments.Select(e => e.name).ToList());
+      // It shows the map's environment, as the fields above show its size.
+      _environmentDropdown.SetValueWithoutNotify(_environments.IndexOf(Map.Default.GroundMutableMap.EnvironmentConfig));
 
       // Tiles must be rebuilt before InitTools, because the tools are built from the ground map's
       // current environment.
