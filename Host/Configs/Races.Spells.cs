@@ -313,7 +313,7 @@ namespace Host.Configs
         {
             var skin = ConfigUtil.Asset<RenderedConfig>("Phoenix" + form + "Skin");
             skin.AnimationCollection = ConfigUtil.Asset<AnimationCollection>("Phoenix" + form + "Animations");
-            skin.AnimationCollection.AddAnimationSet("Default", ClipSet("Transform", UnitDirections, null));
+            skin.AnimationCollection.AddAnimationSet("Default", ClipSet("Transform", UnitDirections));
             foreach (var direction in UnitDirections)
             {
                 skin.AddSprite("Default", direction, "Idle", Blank.Sprite);
@@ -401,13 +401,13 @@ namespace Host.Configs
         {
             var effect = ConfigUtil.Asset<SpriteEffectConfig>(name);
             effect.RenderConfig = Rendered(name).DefaultConfig;
-            effect.RenderConfig.AnimationCollection.AddAnimationSet("Default", ClipSet("Effect", new[] { Direction.DownRight }, null));
+            effect.RenderConfig.AnimationCollection.AddAnimationSet("Default", ClipSet("Effect", new[] { Direction.DownRight }));
             effect.AutoReturn = true;
             return effect;
         }
 
-        /// <summary>A blank clip of two frames of a quarter second for each direction given, with a trigger on the second.</summary>
-        private static AnimationSet ClipSet(string name, IEnumerable<Direction> directions, string trigger)
+        /// <summary>A blank clip of two frames of a quarter second for each direction given, with the triggers given on the second.</summary>
+        private static AnimationSet ClipSet(string name, IEnumerable<Direction> directions, params string[] triggers)
         {
             var set = ConfigUtil.Asset<AnimationSet>(name + "Set");
             set.Name = name;
@@ -417,7 +417,7 @@ namespace Host.Configs
                 clip.Direction = direction;
                 clip.Group = name;
                 clip.Frames = new List<Frame> { new Frame(Blank.Sprite, 0.25f), new Frame(Blank.Sprite, 0.25f) };
-                if (trigger != null)
+                foreach (var trigger in triggers)
                 {
                     clip.Triggers.Add(new AnimationClipTrigger(clip, trigger, 1));
                 }

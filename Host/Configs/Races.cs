@@ -565,13 +565,18 @@ namespace Host.Configs
             config.RenderedCollectionConfig = Rendered(config.name);
         }
 
-        /// <summary>The buildings' collapse: a blank sprite effect, one shared asset.</summary>
+        /// <summary>
+        /// The buildings' collapse, one shared asset: a particle effect whose BuildingCollapse shakes and sinks the building,
+        /// then removes it from the map; the effect goes back to the pool after two seconds, once that is done.
+        /// </summary>
         private static Effects.EffectConfig CollapseEffect()
         {
             if (_collapse == null)
             {
-                var collapse = ConfigUtil.Asset<Effects.SpriteEffectConfig>("Collapse");
-                collapse.RenderConfig = Rendered("Collapse").DefaultConfig;
+                var collapse = ConfigUtil.Asset<Effects.ParticleEffectConfig>("Collapse");
+                collapse.Prefab = GameObject.CreatePrefab("Collapse", typeof(ParticleSystem), typeof(Effects.ParticleEffect),
+                    typeof(Entities.Buildings.BuildingCollapse));
+                collapse.AutoReturnTime = 2f;
                 _collapse = collapse;
             }
 
@@ -696,6 +701,8 @@ namespace Host.Configs
                 }
             }
 
+            // A dying unit's corpse plays its "Die" clip, which sounds the death's cry and grunt.
+            config.RenderedCollectionConfig.DefaultConfig.AnimationCollection.AddAnimationSet("Default", ClipSet("Die", UnitDirections, "Death", "Grunt"));
             config.SetOut = new SetOut();
             config.ColliderRadius = 0.4f;
             // What the unit's base collides with when it looks for a free spot (hugging a depository, leaving a

@@ -22,6 +22,7 @@ using Services;
 using UI.GameMenu.Components;
 using UI.InGame;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Utils;
 using Supplies;
@@ -286,8 +287,13 @@ namespace Host.Scenes
             var root = Ui("EditorMiniMap", canvas, -800f, -380f, 256f, 256f);
             var containerObject = Ui("Container", root.transform, 0f, 0f, 256f, 256f);
             var miniMap = root.AddComponent<EditorMiniMap>();
+            root.AddComponent<Image>();
+            root.AddComponent<EditorMiniMapEvents>();
+            // The canvas is laid out at the screen's size: the minimap reads the screen ratio from its scaler.
+            var scaler = canvas.GetComponent<CanvasScaler>();
+            scaler.referenceResolution = new Vector2(Screen.width, Screen.height);
             miniMap.Set("_minimapCamera", minimapCamera)
-                .Set("_canvasScaler", canvas.GetComponent<CanvasScaler>())
+                .Set("_canvasScaler", scaler)
                 .Set("_mask", containerObject.AddComponent<RectMask2D>())
                 .Set("_containerRect", (RectTransform)containerObject.transform)
                 .Set("_groundLayer", Ui("Ground", containerObject.transform, 0f, 0f, 256f, 256f).AddComponent<RawImage>())
@@ -641,6 +647,20 @@ namespace Host.Scenes
         private void Click(string child, UnityEngine.Events.UnityAction action)
         {
             transform.Find(child).GetComponent<Button>().onClick.AddListener(action);
+        }
+    }
+
+    /// <summary>The editor minimap's event-trigger entries: pointer down and drag move the camera.</summary>
+    public class EditorMiniMapEvents : MonoBehaviour, IPointerDownHandler, IDragHandler
+    {
+        public void OnPointerDown(PointerEventData eventData)
+        {
+            GetComponent<EditorMiniMap>().OnPointerDown(eventData);
+        }
+
+        public void OnDrag(PointerEventData eventData)
+        {
+            GetComponent<EditorMiniMap>().OnDrag(eventData);
         }
     }
 }

@@ -16,6 +16,34 @@ namespace Tests.Host
     [Collection("Engine")]
     public class CombatTests
     {
+        /// <summary>
+        /// Job 95: a dead unit's corpse plays its Die clip, which cries Death and Grunt; a destroyed building (the Shop)
+        /// plays Collapse, shakes and sinks, then leaves the map.
+        /// </summary>
+        [Fact]
+        public void ADeadUnitCriesAndADestroyedBuildingCollapsesBeforeLeavingTheMap()
+        {
+            using (var game = new SkirmishGame())
+            {
+                List<string> Playing() => Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying).Select(s => s.clip.name).ToList();
+                var soldier = Place(game, Races.Soldier, game.Human, new Vector2(16, 24));
+                game.Frames(2);
+                soldier.ChangeHp(-100000);
+                for (var i = 0; i < 90 && !Playing().Contains("Death"); i++) game.Frames(1);
+                Assert.Contains("Grunt", Playing());
+
+                var shop = Object.FindObjectOfType<Entities.Buildings.Neutral.Shop>();
+                var origin = shop.transform.position;
+                shop.ChangeHp(-100000);
+                game.Frames(1);
+                Assert.Contains("Collapse", Playing());
+                game.Frames(40);
+                Assert.True(shop != null && shop.transform.position.y < origin.y);
+                game.Frames(60);
+                Assert.True(shop == null);
+            }
+        }
+
         [Fact]
         public void AnOrderedAttackChasesTheTargetAndDamagesIt()
         {

@@ -201,7 +201,8 @@ namespace Tests.Host
                 game.Play("click world " + Fmt(away));
                 Assert.Contains(construction.GetComponent<Selectable>(), SelectionManager.Default.CurrentSelection.GetSelected());
                 game.Play("key Escape");
-                game.Frames(5);
+                // The scaffold collapses (it shakes and sinks for about a second), then leaves the map.
+                game.Frames(90);
                 Assert.True(construction == null);
                 Assert.Equal(500, player.GetResourceStat(EResourceType.Gold));
                 Assert.Equal(250, player.GetResourceStat(EResourceType.Wood));

@@ -142,6 +142,21 @@ namespace Tests.Host
             }
         }
 
+        /// <summary>The editor's minimap (256 px from the screen's bottom left, 32 px in): a click moves the camera there, a drag along it.</summary>
+        [Fact]
+        public void TheMinimapMovesTheCameraOnAClickAndAlongADrag()
+        {
+            using (var editor = new Editor(_output))
+            {
+                var camera = MapEditor.EditorCamera.Default.transform;
+                Assert.Equal(new Vector2(20, 20), (Vector2)camera.position);
+                editor.Play("click 280 280");
+                Assert.True(camera.position.x > 26 && camera.position.y > 26, camera.position.ToString());
+                editor.Play("drag 280 280 60 60");
+                Assert.True(camera.position.x < 14 && camera.position.y < 14, camera.position.ToString());
+            }
+        }
+
         [Fact]
         public void WaypointsAreAddedAndRemovedAndSaved()
         {
