@@ -168,6 +168,7 @@ namespace AI.Behaviors.Attack
             var attackMethod = GetAttackMethod();
             if (attackMethod == null)
             {
+                Deactivate(DeactivationReason.Success);
                 return;
             }
 
