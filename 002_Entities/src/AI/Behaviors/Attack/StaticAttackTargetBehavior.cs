@@ -46,8 +46,8 @@ namespace AI.Behaviors.Attack
                     continue;
                 }
                 var targetHideable = targetLoyal.GetComponent<HideAble>();
-                if (targetHideable != null 
-                    && !targetHideable.IsHidden(0) 
+                if ((targetHideable == null 
+                    || !targetHideable.IsHidden(0)) 
                     && targetLoyal.GetComponent<Entities.Components.Bars.Healthy>() != null)
                 {
                     return new ParameterBag { TargetObject = targetLoyal.GetEntity() };
