@@ -168,8 +168,14 @@ namespace AI.Behaviors
 
 		private void NextStep()
 		{
-			// Checked before ToBeDeactivated, so a target that died or became fully healed ends
-			// the behaviour as Fail even when a stop is already pending.
+			// A target left fully healed by the repair command ends the behaviour as Success.
+			if (_state == RepairState.Repairing && _targetEntity != null && _targetEntity.IsAlive && _targetEntity.GetComponent<Healthy>().MissingHitpoints <= 0)
+			{
+				EndRepair();
+				return;
+			}
+			// Checked before ToBeDeactivated, so a target that died, or became fully healed before
+			// repairing, ends the behaviour as Fail even when a stop is already pending.
 			if (!EnsureValidDestination())
 			{
 				Deactivate(DeactivationReason.Fail);
