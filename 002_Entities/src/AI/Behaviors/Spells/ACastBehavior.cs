@@ -302,6 +302,7 @@ namespace AI.Behaviors.Spells
             if (AoeIndicator != null)
             {
                 AoeIndicator.Deactivate();
+                AoeIndicator = null;
             }
 
             OnDoCastSpellEffect();
@@ -752,7 +753,7 @@ namespace AI.Behaviors.Spells
 
         /// <summary>
         /// All per-cast state is cleared so that the pooled behaviour starts fresh on the next
-        /// activation. AoeIndicator is only dropped here; OnChannelingStop does not release it.
+        /// activation. AoeIndicator is released here; OnChannelingStop does not release it.
         /// </summary>
         protected override void OnDeactivated(DeactivationReason reason)
         {
@@ -761,6 +762,10 @@ namespace AI.Behaviors.Spells
             Position = Vector2.zero;
             _effector = null;
             Channeling = false;
+            if (AoeIndicator != null)
+            {
+                AoeIndicator.Deactivate();
+            }
             AoeIndicator = null;
             _recastCount = 0;
             _casting = false;
@@ -902,7 +907,7 @@ namespace AI.Behaviors.Spells
             if (RequiresCorpse)
             {
                 Corpse corpse = parameterBag == null ? null:parameterBag.Corpse;
-                return corpse == null || (!corpse.gameObject.activeInHierarchy && Corpse.IsNotClaimed) ? new BehaviorValidation(Assemblies.Common.Enums.Error.InvalidTarget, false) : new BehaviorValidation(Assemblies.Common.Enums.Error.None, false);
+                return corpse == null || !corpse.gameObject.activeInHierarchy || !corpse.IsNotClaimed ? new BehaviorValidation(Assemblies.Common.Enums.Error.InvalidTarget, false) : new BehaviorValidation(Assemblies.Common.Enums.Error.None, false);
             }
 
             return new BehaviorValidation(Assemblies.Common.Enums.Error.None, false);
@@ -941,9 +946,10 @@ namespace AI.Behaviors.Spells
         private IEnumerator SummonDelayed()
         {
             // The half-second delay lets the target effect play before the unit appears.
+            Vector2 spawnPosition = GetSpawnPosition();
             yield return new WaitForSeconds(0.5f);
             Unit summon = (ChooseProduct() as UnitProduct).Create(GetComponent<Loyal>().Player);
-            Map.Default.Place(summon, GetSpawnPosition());
+            Map.Default.Place(summon, spawnPosition);
             GetComponent<Summoner>().AddSummon(summon, SummonExpirationTime);
             if (Corpse != null)
             {
