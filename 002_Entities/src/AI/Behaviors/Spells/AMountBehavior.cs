@@ -47,8 +47,9 @@ namespace AI.Behaviors.Spells
         {
             if (hitCount > 0)
             {
-                foreach (var hit2D in hits)
+                for (var i = 0; i < hitCount && i < hits.Length; i++)
                 {
+                    var hit2D = hits[i];
                     if (hit2D.collider == null) continue;
 
                     var target = hit2D.collider.GetComponent<Entity>();
