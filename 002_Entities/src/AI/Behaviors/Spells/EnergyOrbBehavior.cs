@@ -67,9 +67,9 @@ namespace AI.Behaviors.Spells {
 		private IEnumerator Channel () {
 			float effectStartSize = 0.1f;
 			float effectGrowSize = 0.35f;
-			// Integer division, so a Damage below ManaCost gives zero damage per mana (for example
-			// 30 / 40 = 0), and a ManaCost of zero throws.
-			int damagePerManaSpend = Damage / ManaCost;
+			// Float division, so a Damage below ManaCost still gives a fraction of damage per mana
+			// (for example 30 / 40 = 0.75); a ManaCost of zero gives zero damage per mana.
+			float damagePerManaSpend = ManaCost != 0 ? ( float ) Damage / ManaCost : 0f;
 
 			OnDoTargetSpellEffect ( Position );
 
