@@ -44,7 +44,7 @@ namespace AI.Behaviors.Spells.Micro
 			
 			var nearbyCollider = Physics2D.OverlapCircleAll(Commanded.transform.position, range, 1 << LayerMaskUtils.CorpseLayer());
 			// Takes the oldest unclaimed corpse by InitTime.
-			var target = nearbyCollider.Select(x => x.GetComponent<Services.Corpse>()).Where(c => c.IsNotClaimed).OrderBy(x => x.InitTime).FirstOrDefault();
+			var target = nearbyCollider.Select(x => x.GetComponent<Services.Corpse>()).Where(c => c != null && c.IsNotClaimed).OrderBy(x => x.InitTime).FirstOrDefault();
 
 			if (target != null)
 			{
