@@ -36,7 +36,7 @@ namespace AI.Behaviors.Spells
             // along the cast direction.
             float angle = Vector2.SignedAngle(Vector2.up, GetTargetPosition() - (Vector2) GetCommanded().transform.position);
             entities.AddRange(Physics2D
-                .OverlapCapsuleAll(impactPosition, new Vector2(7, 2.5f), CapsuleDirection2D.Vertical, angle,
+                .OverlapCapsuleAll(impactPosition, new Vector2(2.5f, 7), CapsuleDirection2D.Vertical, angle,
                     Utils.MaskExtensions.GetMask(Utils.Mask.Selectable))
                 .Select(GetHitSelectableComponent<Entity>).Where(e => e != null).ToList());
 
