@@ -187,7 +187,7 @@ namespace AI.Bot.Agents {
       // With more than one squad open for requests, the one with fewest members is removed, so
       // squads consolidate one per pass.
       if (MergeSquads && SquadCollection.GetOpenForRequest().Count() > 1) {
-        var mergableSquad = SquadCollection.First();
+        var mergableSquad = SquadCollection.GetOpenForRequest().First();
         foreach (var candidate in SquadCollection.GetOpenForRequest()) {
           if (candidate.Count() < mergableSquad.Count()) {
             mergableSquad = candidate;
@@ -229,10 +229,11 @@ namespace AI.Bot.Agents {
           foreach (var unitResource in UnitCollection.GetOpenResources()) {
             unitResource.Squad = squadResource;
             unitResource.Priority = 5;
-            // The unit is still assigned after sealing; the loop goes on over the remaining open
-            // units.
+            // The unit is still assigned when it triggers sealing; no further open units are
+            // assigned to this squad.
             if ((squadResource.Value as Squad).UpKeep > SquadUpKeep) {
               squadResource.Value.Seal();
+              break;
             }
           }
         }
