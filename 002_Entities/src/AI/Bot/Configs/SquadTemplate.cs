@@ -25,6 +25,10 @@ namespace AI.Bot.Configs {
             get {
                 var cost = new InGameResources();
                 foreach (var member in Composition) {
+                    if (member.UnitProduct == null) {
+                        continue;
+                    }
+
                     cost += member.UnitProduct.Cost * member.Count;
                 }
 
@@ -36,7 +40,7 @@ namespace AI.Bot.Configs {
         /// Sum of per-unit upkeep times count, so members with a count of zero add nothing.
         /// </summary>
         public int Upkeep {
-            get { return Composition.Sum(member => member.UnitProduct.Upkeep * member.Count); }
+            get { return Composition.Sum(member => member.UnitProduct == null ? 0 : member.UnitProduct.Upkeep * member.Count); }
         }
 
         public List<SquadMember> Composition = new List<SquadMember>();
@@ -83,9 +87,9 @@ namespace AI.Bot.Configs {
         public static SquadTemplate operator -(SquadTemplate a, SquadTemplate b) {
             var diff = new SquadTemplate();
             foreach (var squadMember in a) {
-                // Looks b up by the product's id, which adds a zero-count entry to b when it is
+                // Looks b up by the member's id, which adds a zero-count entry to b when it is
                 // missing.
-                diff.Composition.Add(squadMember - b.GetMember(squadMember.UnitProduct));
+                diff.Composition.Add(squadMember - b.GetMember(squadMember.ID));
             }
 
             return diff;
