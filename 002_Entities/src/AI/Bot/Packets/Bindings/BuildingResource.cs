@@ -11,13 +11,13 @@ namespace AI.Bot.Packets.Bindings {
 
         /// <summary>
         /// Setting a slot binds this building into it. Setting null empties the old slot's
-        /// Building, whichever building that slot holds.
+        /// Building only while that slot still holds this building.
         /// </summary>
         public BuildingPlaceholderResource Placeholder {
             set {
                 if (value == null && _placeholder != null && _placeholder.Building == this) {
                     _placeholder.Building = null;
-                } else if (value == null && _placeholder != null) {
+                } else if (value == null && _placeholder != null && _placeholder.Building == null) {
                     _placeholder.Building = null;
                 } else if (value != null) {
                     value.Building = this;
@@ -28,9 +28,10 @@ namespace AI.Bot.Packets.Bindings {
         }
 
         public override void Open() {
-            // Frees the slot, but _placeholder itself stays set, so IsFree keeps returning false.
+            // Frees the slot and drops the reference to it, so IsFree returns true again.
             if (_placeholder != null) {
                 _placeholder.Open();
+                _placeholder = null;
             }
 
         }
