@@ -115,11 +115,11 @@ namespace AI.Bot.Packets {
         }
 
         /// <summary>
-        /// Returns only 0 or 1, never negative, and returns 0 when this request has the higher
-        /// priority.
+        /// Orders by descending priority: negative when this request has the higher priority,
+        /// 0 when equal, positive when lower.
         /// </summary>
         public int CompareTo(Request other) {
-            return Priority > other.Priority ? 0 : 1;
+            return other.Priority.CompareTo(Priority);
         }
 
         /// <summary>
