@@ -133,7 +133,7 @@ namespace AI.Bot.Packets.Requests
 		/// </summary>
 		public override bool Compare(Request request)
 		{
-			var buildRequest = (BuildRequest) request;
+			var buildRequest = request as BuildRequest;
 			return buildRequest != null && buildRequest.BuildingProduct == BuildingProduct;
 		}
 
@@ -183,7 +183,7 @@ namespace AI.Bot.Packets.Requests
 		/// </summary>
 		public override bool Compare(Request request)
 		{
-			var buildRequest = (BuildGoldDepositoryRequest) request;
+			var buildRequest = request as BuildGoldDepositoryRequest;
 			return buildRequest != null && buildRequest.GoldMine == GoldMine;
 		}
 	}
