@@ -75,7 +75,7 @@ namespace AI.Bot.Packets.Requests
 		/// </summary>
 		public override bool Compare(RequestBag bag)
 		{
-			return bag.Placeholder == GetRequestBag().Placeholder;
+			return bag.Placeholder == UnitPlaceholder.Value;
 		}
 
 		public override bool Compare(Request request)
