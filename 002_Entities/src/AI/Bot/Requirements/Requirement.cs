@@ -203,11 +203,10 @@ namespace AI.Bot.Requirements {
         /// <param name="bot">The bot for which to remove the requirements.</param>
         /// <param name="request">The request for which to remove the requirements.</param>
         public void RemoveAll(Bot bot, Request request) {
-            // This reaches only direct children; grandchildren are not removed. It calls Remove
-            // rather than RemoveAll on each child.
+            // The parent is removed before its children, recursively.
             Remove(bot, request);
             foreach (Requirement requirement in Requirements) {
-                requirement.Remove(bot, request);
+                requirement.RemoveAll(bot, request);
             }
         }
 
