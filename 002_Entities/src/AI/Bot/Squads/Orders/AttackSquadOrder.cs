@@ -73,8 +73,8 @@ namespace AI.Bot.Squads.Orders {
         /// <param name="manager">The manager of the new member.</param>
         public override void HandleNewMember(MicroManager manager) {
             // A new member restarts movement for the whole squad with a new anchor. The guide
-            // advances again through Next.
-            OnStart();
+            // keeps its current waypoint.
+            _moveTo(GetDestination());
         }
 
         /// <summary>
