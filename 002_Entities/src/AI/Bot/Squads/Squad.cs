@@ -23,6 +23,7 @@ namespace AI.Bot.Squads
 
         private string _uid;
         public readonly List<MicroManager> Managers = new List<MicroManager>();
+        private readonly Dictionary<MicroManager, int> _unitPower = new Dictionary<MicroManager, int>();
         public Vector2 RegroupPosition;
         public int Strength;
 
@@ -124,9 +125,10 @@ namespace AI.Bot.Squads
         {
             MicroManager unitManager = unit.GetComponent<MicroManager>();
             AddUnit(unitManager);
-            // The MicroManager overload changes only the list; Strength is kept only through the
-            // Unit overloads.
+            // The MicroManager overload changes only the list; Strength is kept through the
+            // Unit overloads and the removal of destroyed members.
             Strength += unit.Power;
+            _unitPower[unitManager] = unit.Power;
             // A new unit with no order and no Busy flag sends the whole squad to RegroupPosition;
             // otherwise the current order decides how to place it.
             if (SquadOrder == null)
@@ -143,6 +145,7 @@ namespace AI.Bot.Squads
         public void RemoveUnit(Unit unit)
         {
             Strength -= unit.Power;
+            _unitPower.Remove(unit.GetComponent<MicroManager>());
             RemoveUnit(unit.GetComponent<MicroManager>());
         }
 
@@ -162,6 +165,12 @@ namespace AI.Bot.Squads
             // cannot change while being enumerated.
             foreach (var manager in Managers.Where(manager => manager == null).ToList())
             {
+                int power;
+                if (_unitPower.TryGetValue(manager, out power))
+                {
+                    Strength -= power;
+                    _unitPower.Remove(manager);
+                }
                 RemoveUnit(manager);
             }
 
@@ -271,13 +280,13 @@ namespace AI.Bot.Squads
             {
                 DestroyedDelegates();
             }
+            Reset();
             Cleanup();
         }
 
         protected void Cleanup()
         {
-            // Clears the field directly, without End, so the order's observer stays until the
-            // finalizer removes it.
+            // Clears the field; the order has already been ended by its caller.
             _squadOrder = null;
         }
 
