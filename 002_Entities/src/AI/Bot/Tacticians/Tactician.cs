@@ -24,8 +24,7 @@ namespace AI.Bot.Tacticians
         public Player Player;
 
         /// <summary>
-        /// New orders are inserted at the front; orders that finish but may run again are appended
-        /// at the back.
+        /// New orders are inserted at the front; repeating orders stay where they are.
         /// </summary>
         public readonly List<BuildOrderItem> PendingOrders = new List<BuildOrderItem>();
         protected readonly List<BuildOrderItem> ProcessingOrders = new List<BuildOrderItem>();
@@ -111,17 +110,18 @@ namespace AI.Bot.Tacticians
             // and become due again.
             if (order.CanRemove(InternalTime))
                 OrdersToRemove.Add(order);
+            order.OrderEnded -= _orderEnded;
             order.OrderEnded += _orderEnded;
         }
 
         /// <summary>
-        /// An order that ended and cannot be removed goes back into PendingOrders, the list where
-        /// it already is for repeating orders.
+        /// An order that ended and cannot be removed stays in PendingOrders; it is added back only
+        /// when it is not already there.
         /// </summary>
         private void _orderEnded(BuildOrderItem item, bool success)
         {
             ProcessingOrders.Remove(item);
-            if (!item.CanRemove(InternalTime)) PendingOrders.Add(item);
+            if (!item.CanRemove(InternalTime) && !PendingOrders.Contains(item)) PendingOrders.Add(item);
         }
 
         private void _processBuildOrders()
