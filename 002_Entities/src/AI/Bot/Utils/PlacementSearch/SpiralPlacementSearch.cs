@@ -30,7 +30,7 @@ namespace AI.Bot.Utils.PlacementSearch
         public override Node Search(Vector2 around, BuildingProduct buildingProduct)
         {
             var candidates = _getCandidates(around, buildingProduct);
-            if (candidates.Count > 0)
+            if (candidates != null && candidates.Count > 0)
             {
                 // Picks one candidate at random, so repeated calls spread the buildings out.
                 return candidates[Random.Range(0, candidates.Count)].Node;
@@ -46,7 +46,7 @@ namespace AI.Bot.Utils.PlacementSearch
             var forestMap = Map.Default.GetComponent<ForestationMap>();
             var bestPosition = forestMap.BestPositionFrom(around);
             var result = _getCandidates(bestPosition, buildingProduct)
-                .OrderBy(node => Vector2.Distance(node.Node.Position, bestPosition)).ToList().FirstOrDefault();
+                ?.OrderBy(node => Vector2.Distance(node.Node.Position, bestPosition)).ToList().FirstOrDefault();
             if (result != null) return result.Node;
             return null;
         }
@@ -57,15 +57,14 @@ namespace AI.Bot.Utils.PlacementSearch
             // A tight search by mines: rings from 7 to 9, one step apart, so the depository sits
             // close to the gold.
             var result = _getCandidates(goldmine.transform.position, buildingProduct, 10, 1, 7)
-                .OrderBy(node => Vector2.Distance(node.Node.Position, goldmine.transform.position)).ToList()
+                ?.OrderBy(node => Vector2.Distance(node.Node.Position, goldmine.transform.position)).ToList()
                 .FirstOrDefault();
             if (result != null) return result.Node;
             return null;
         }
 
         /// <summary>
-        /// Gives null when the player has no Bot component; the public callers do not check for
-        /// that.
+        /// Gives null when the player has no Bot component; every caller checks for that.
         /// </summary>
         private List<PlacementNode> _getCandidates(Vector2 around, BuildingProduct buildingProduct,
             int distance = 30, int step = 3, int startDistance = 4)
