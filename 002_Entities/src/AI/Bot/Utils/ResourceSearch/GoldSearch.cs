@@ -27,6 +27,8 @@ namespace AI.Bot.Utils.ResourceSearch
             {
                 var mine =
                     Physics2D.OverlapCircle(mainBuilding.transform.position, 12, Mask.GoldMine.GetMask());
+                if (mine == null)
+                    continue;
                 // Adding a second main building under the same depository key would throw.
                 PossesedExtractives.Add(mainBuilding.GetComponent<Depository>(),
                     mine.GetComponent<Extractive>());
