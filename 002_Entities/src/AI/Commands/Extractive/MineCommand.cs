@@ -127,7 +127,7 @@ namespace AI.Commands.Extractive
         /// </summary>
         protected override void OnDeactivated(DeactivationReason reason)
         {
-            if (_enteredMine) {
+            if (_enteredMine && Extractive != null) {
                 // Exits toward the depository so the worker comes out facing the return trip.
                 BuildingUtils.ExitBuildingTowards(Extractive.GetComponent<Building>(), RequireComponent<Unit>(), _depositoryPosition);
             }
