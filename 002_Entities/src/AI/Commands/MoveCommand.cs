@@ -71,9 +71,10 @@ namespace AI.Commands
                     ((IRouteMovementAgent) Agent).Init(Route);
                     Agent.Activate();
                 } else {
-                    // Deactivation happens before the subscription below, so the agent must not be
+                    // The command ends without subscribing to the agent, which must not be
                     // null here.
                     Deactivate(DeactivationReason.Fail);
+                    return;
                 }
             }
 
@@ -103,6 +104,8 @@ namespace AI.Commands
 
         protected override void OnDeactivated(DeactivationReason reason)
         {
+            Agent.MovementFinished -= Finished;
+
             // A forced stop only finishes the agent and keeps the anchor membership.
             if (reason == DeactivationReason.Forced) {
                 Agent.Finish(false);
