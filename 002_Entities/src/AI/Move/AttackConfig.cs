@@ -34,8 +34,7 @@ namespace AI.Move
             LastPosition = HugObject.Position;
 
             var evaluator = new ObjectHugEvaluator(movable.GetComponent<Base>());
-            var point = movable.GetComponent<Base>().FindHugPosition(HugObject, Distance, true, evaluator) +
-                        _method.AttackOffset;
+            var point = movable.GetComponent<Base>().FindHugPosition(HugObject, Distance, true, evaluator);
 
             // A zero hug point for an air unit means no point was found; flying units then head
             // straight to the target.
@@ -43,7 +42,7 @@ namespace AI.Move
             {
                 return LastPosition;
             }
-            return point;
+            return point + _method.AttackOffset;
         }
 
         /// <summary>
