@@ -294,9 +294,9 @@ namespace Abilities.Spells
                 return;
             }
 
-            // Adds the aura when none exists yet. This add does not set this level's Modifier on
-            // it.
+            // Adds the aura when none exists yet, then sets this level's Modifier on it.
             emittingComponent.AddAura(abilityConfig.AuraConfig);
+            emittingComponent.GetAura(abilityConfig.AuraConfig).ReplaceModifier(Modifier);
         }
 
         public string GetDescription()
