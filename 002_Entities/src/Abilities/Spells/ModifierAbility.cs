@@ -122,12 +122,16 @@ namespace Abilities.Spells
 
         public void OnAttached(AbilityCollector owner, AbilityMeta meta)
         {
-            // At level 0 nothing is applied. ApplyLevel would also index level -1.
+            // At level 0 nothing is applied.
             if (meta.Level < 1)
             {
                 return;
             }
-            ApplyLevel(meta);
+            List<ILevelableAttributes> levels = GetLevels();
+            for (int i = 0; i < meta.Level; i++)
+            {
+                levels[i].Apply(meta);
+            }
         }
 
         /// <summary>
