@@ -34,18 +34,18 @@ namespace Assets.Scripts.AI.Move
             // Worked example: distance 3 and current gap 1 give a factor of 2.5.
             var distanceDifference = _distance - currentDistance + 0.5f; // extend path by 0.5 due to inaccuracies
 
-            var path = _fleeFrom.transform.position - movable.transform.position;
+            var path = (_fleeFrom.transform.position - movable.transform.position).normalized;
 
-            // Goes opposite the threat, scaled by the unnormalised offset vector, so the step
-            // grows with the current gap.
+            // Goes opposite the threat along the unit direction, so the step covers the
+            // remaining distance.
             var rawPos = movable.transform.position - path*distanceDifference;
 
             if (Map.Default.Bounds.Contains(rawPos))
             {
                 return rawPos;
             }
-            // Outside the map the threat's own position is returned.
-            return _lastPosition;
+            // Outside the map the unit's own position is returned.
+            return movable.transform.position;
         }
 
         public override Vector2 AlternatePosition(Placeables.Base movable)
