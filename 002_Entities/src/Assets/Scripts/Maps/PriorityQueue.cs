@@ -55,11 +55,16 @@ namespace Assets.Scripts.Maps
         #endregion
 
         /// <summary>
-        /// This removes the item without restoring heap order, so later Dequeue results may come
-        /// out of order.
+        /// This removes the item and rebuilds the heap, so later Dequeue results stay in order.
         /// </summary>
         public void Remove(T x) {
-            list.Remove(x);
+            if (list.Remove(x)) {
+                T[] items = list.ToArray();
+                list.Clear();
+                foreach (T item in items) {
+                    Enqueue(item);
+                }
+            }
         }
 
         public void Enqueue(T x) {
