@@ -88,7 +88,7 @@ namespace Configuration
 
             // Picks a random clip from the record; the int Range upper bound is exclusive, so
             // every index is reachable.
-            return record == null ? null : record.Clip[UnityEngine.Random.Range(0, record.Clip.Count)];
+            return record == null || record.Clip.Count == 0 ? null : record.Clip[UnityEngine.Random.Range(0, record.Clip.Count)];
         }
 
         /// <summary>
