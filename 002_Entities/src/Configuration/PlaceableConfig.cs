@@ -33,7 +33,8 @@ namespace Configuration
         protected override void OnCreate(GameObject go, Configuration defaultConfiguration, AssetData assetData)
         {
             // Reuses a Placeable already on the object instead of adding a second one.
-            var placeable = go.GetComponent<Placeable>() ?? go.AddComponent<Placeable>();
+            var placeable = go.GetComponent<Placeable>();
+            if (placeable == null) placeable = go.AddComponent<Placeable>();
 
             // A zero size means the object takes no grid cells, so no GridConfined is added.
             if (GridConfinedSize != GridConfinedSize.Zero)
