@@ -198,8 +198,9 @@ namespace Configuration.Product
             
             // An existing Heroic is reused; otherwise one is added with the hero type and the
             // shared hero assets.
-            var heroic = unit.GetComponent<Heroic>() ??
-                         global::Entities.Components.Heroic.AddTo(unit.gameObject, _heroicType, assetData.HeroSelectSprite,
+            var heroic = unit.GetComponent<Heroic>();
+            if (heroic == null)
+                heroic = global::Entities.Components.Heroic.AddTo(unit.gameObject, _heroicType, assetData.HeroSelectSprite,
                              assetData.HeroLevelUpEffect, assetData.GameItems);
 
             // Heroic attributes are built from the totals (own plus base), not from own points
@@ -215,6 +216,7 @@ namespace Configuration.Product
             unit.GetComponent<Selectable>().SetHeroic(assetData.HeroSelectSprite);
             unit.GetComponentInChildren<UI.BottomPanel.MiniMapPanel.Minimaped>().SetHeroic(assetData.MinimapHeroSprite);
             
+            if (_base != null)
             foreach (var ability in _base.GetHeroAbilities())
             {
                 var meta = new AbilityMeta(ability.GetAbility())
