@@ -76,7 +76,7 @@ namespace Control
       var parameters = notification.UserInfo as AbilityGroupManager.AbilityPerformedParameters;
       // With a null parameter object this yields null and returns below; GetSelectGroup may itself
       // return null for a mixed selection without a group.
-      Entities.Components.Selectable selectable = parameters != null ? parameters.Selected.GetSelectGroup().Get().FirstOrDefault() : null;
+      Entities.Components.Selectable selectable = parameters != null && parameters.Selected.GetSelectGroup() != null ? parameters.Selected.GetSelectGroup().Get().FirstOrDefault() : null;
       if ((selectable == null) && parameters != null)
       {
         selectable = parameters.Selected.GetSelected().FirstOrDefault();
