@@ -198,9 +198,9 @@ public class CursorControl : MonoBehaviour, ICursorOperator
 
 	private void FixedUpdate()
 	{
-		if (Cursor.lockState != CursorLockMode.Locked)
+		if (Cursor.lockState != CursorLockMode.Confined)
 		{
-			Cursor.lockState = CursorLockMode.Locked;
+			Cursor.lockState = CursorLockMode.Confined;
 		}
 
 		// State is reset every step, so SetState calls only last for the step they are made in.
