@@ -202,6 +202,7 @@ public class ES2Storable<T> : ES2Type where T : class
     public override object Read(ES2Reader reader)
     {
         T result;
+        string typeName = reader.Read<string>();
         if (type.GetMember("CreateTemplateStatic", MemberTypes.Method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Length > 0)
         {
             result = (T)type.InvokeMember("CreateTemplateStatic", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, null, null, null);
@@ -214,7 +215,6 @@ public class ES2Storable<T> : ES2Type where T : class
         }
         else
         {
-            string typeName = reader.Read<string>();
             var objectType = System.Type.GetType(typeName);            
             if (objectType == null)
             {
