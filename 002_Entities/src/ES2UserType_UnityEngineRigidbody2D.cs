@@ -43,7 +43,7 @@ public class ES2UserType_UnityEngineRigidbody2D : ES2Type
 	}
 
 	/// <summary>
-	/// Assignment order follows Write. Some of these properties affect each other in Unity, so
+	/// Read order follows Write; bodyType is assigned after isKinematic. Some of these properties affect each other in Unity, so
 	/// reordering can change the restored state.
 	/// </summary>
 	public override void Read(ES2Reader reader, object c)
@@ -61,9 +61,10 @@ public class ES2UserType_UnityEngineRigidbody2D : ES2Type
 			pc.drag = reader.Read<float>();
 			pc.angularDrag = reader.Read<float>();
 			pc.gravityScale = reader.Read<float>();
-			pc.bodyType = reader.Read<RigidbodyType2D>();
+			var bodyType = reader.Read<RigidbodyType2D>();
 			pc.useFullKinematicContacts = reader.Read<bool>();
 			pc.isKinematic = reader.Read<bool>();
+			pc.bodyType = bodyType;
 			pc.freezeRotation = reader.Read<bool>();
 			pc.constraints = reader.Read<RigidbodyConstraints2D>();
 			pc.simulated = reader.Read<bool>();
