@@ -35,9 +35,9 @@ namespace Entities.Attributes.Heroic
         {
             float modifiedValue = this.GetModifiedValue();
             this.AddModifier(modifier);
-            // The delta is truncated to int before scaling, so fractional changes such as +0.5
-            // from a relative modifier add no HP.
-            int change = ((int) (this.GetModifiedValue() - modifiedValue)) * HitPointsPerPoint();
+            // Whole points before and after are compared, so HP follows the same truncation
+            // as initialization.
+            int change = ((int) this.GetModifiedValue() - (int) modifiedValue) * HitPointsPerPoint();
             this.ApplyHealthChange(change);
             this._healthy.ChangeHitpoints(change, false);
         }
@@ -74,7 +74,7 @@ namespace Entities.Attributes.Heroic
         {
             float modifiedValue = this.GetModifiedValue();
             this.RemoveModifier(modifier);
-            int change = ((int) (this.GetModifiedValue() - modifiedValue)) * HitPointsPerPoint();
+            int change = ((int) this.GetModifiedValue() - (int) modifiedValue) * HitPointsPerPoint();
             this.ApplyHealthChange(change);
             this._healthy.ChangeHitpoints(change, false);
         }
