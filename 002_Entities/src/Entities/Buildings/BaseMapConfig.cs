@@ -28,9 +28,8 @@ namespace Entities.Buildings
             {
                 for (int j = 0; j < num; j++)
                 {
-                    // The index i × width + j is only correct when the footprint is square,
-                    // because j is bounded by the row count.
-                    BuildableOn wantOn = this.Grid[(i * width) + j];
+                    // Each i block holds num cells, so the index is i × num + j.
+                    BuildableOn wantOn = this.Grid[(i * num) + j];
                     Node node = map.GetNode(i + onNode.X, j + onNode.Y);
                     // Cells that fall off the map are not reported as conflicts.
                     if (node != null)
