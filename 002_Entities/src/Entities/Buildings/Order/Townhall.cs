@@ -47,6 +47,7 @@ namespace Entities.Buildings.Order
                 // A null tier counts as the base Townhall, so a new building shows the default
                 // state.
                 case null:
+                    animated.ResetGroup();
                     animated.ResetToDefaultState();
                     Name = "Townhall";
                     break;
