@@ -154,7 +154,8 @@ namespace Entities.Components.Attack
             if (SecondaryAttack != null)
                 SecondaryAttack.Attack(target);
 
-            DistributeDamageToEntities(GetAffectedEntities(target, Vector3.zero), Vector3.zero);
+            var impactPosition = target != null ? target.transform.position : Vector3.zero;
+            DistributeDamageToEntities(GetAffectedEntities(target, impactPosition), impactPosition);
         }
 
         public virtual void Attack(Vector3 position)
