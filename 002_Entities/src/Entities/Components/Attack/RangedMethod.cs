@@ -74,7 +74,11 @@ namespace Entities.Components.Attack
                                      (Vector3)GetDirection(towards) * MissileDistance + (Vector3)MissileOffset;
             
             if (RandomSpeedVariance)
-                missile.AdjustedSpeed = 1f / (1 / missile.AdjustedSpeed + UnityEngine.Random.Range(-2f, 2f));
+            {
+                var inverseSpeed = 1 / missile.AdjustedSpeed + UnityEngine.Random.Range(-2f, 2f);
+                if (inverseSpeed > 0f)
+                    missile.AdjustedSpeed = 1f / inverseSpeed;
+            }
 
             return missile;
         }
