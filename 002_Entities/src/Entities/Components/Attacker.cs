@@ -77,9 +77,7 @@ namespace Entities.Components
             foreach (var config in _attackMethodConfigs) {
                 var method = config.ConfigureMethod(GetEntity());
                 AddAttackMethod(method);
-                // OnStart runs here for methods built from configs, and Start calls it again for
-                // every method in the list.
-                method.OnStart();
+                // OnStart runs once in Start for every method in the list.
             }
         }
 
@@ -336,7 +334,7 @@ namespace Entities.Components
                 while (rootWorkflow != null) {
                     var attackTargetBehavior = rootWorkflow as AttackTargetBehavior;
                     if (attackTargetBehavior != null && !attackTargetBehavior.ToBeDeactivated()) {
-                        var alliedUnloyal = attackTargetBehavior.Target.GetComponent<Loyal>();
+                        var alliedUnloyal = attackTargetBehavior.Target != null ? attackTargetBehavior.Target.GetComponent<Loyal>() : null;
                         if (alliedUnloyal != null && _loyal.IsHostile(alliedUnloyal)) {
                             targetsToBeAttacked.Add(alliedUnloyal.GetEntity());
                         }
@@ -344,7 +342,7 @@ namespace Entities.Components
                     }
                     var staticAttackTargetBehavior = rootWorkflow as StaticAttackTargetBehavior;
                     if (staticAttackTargetBehavior != null && !staticAttackTargetBehavior.ToBeDeactivated()) {
-                        var  alliedUnloyal = staticAttackTargetBehavior.Target.GetComponent<Loyal>();
+                        var  alliedUnloyal = staticAttackTargetBehavior.Target != null ? staticAttackTargetBehavior.Target.GetComponent<Loyal>() : null;
                         if (alliedUnloyal != null && _loyal.IsHostile(alliedUnloyal)) {
                             targetsToBeAttacked.Add(alliedUnloyal.GetEntity());
                         }
@@ -387,9 +385,8 @@ namespace Entities.Components
                     if (alliedUnloyal != null && _loyal.IsHostile(alliedUnloyal)) {
                         var thisMethod = GetMethod(alliedUnloyal.GetEntity());
                         var alliedMethod = alliedEntity.GetComponent<Attacker>().GetMethod(alliedUnloyal.GetEntity());
-                        // Assumes the ally has an active method for its own target; a null
-                        // alliedMethod would throw here.
-                        if (thisMethod != null &&
+                        // Skipped when the ally has no active method for its own target.
+                        if (thisMethod != null && alliedMethod != null &&
                             thisMethod.RangeMax >= alliedMethod.RangeMax) {
                             alliesAttackQueueTargets.Add(alliedUnloyal.GetEntity());
                         }
