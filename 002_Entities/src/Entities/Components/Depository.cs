@@ -40,6 +40,10 @@ namespace Entities.Components
         public void Deposit(IResourceCollector collector) 
         {
             var loyal = GetEntity().GetComponent<Loyal>();
+            if (loyal == null)
+            {
+                return;
+            }
             var resourceText = string.Empty;
             var textColor = Player.NoUpkeepColor;
             foreach (var resourceType in GetDepositableResources())
@@ -68,8 +72,7 @@ namespace Entities.Components
                 // Posted for each type, zero amounts included.
                 NotificationCenter.Default.PostNotification(ResourceDepositedNotification, this, new ResourcesDepositedParameters(loyal.Player, resourceType, (amount - upkeepFrag)));
             }
-            // The null check comes after loyal.Player has already been used in the loop, so a
-            // Depository with no Loyal fails earlier.
+            // A Depository with no Loyal has already returned before the loop.
             if(loyal == null || !loyal.Player.Active)
             {
                 return;
