@@ -28,6 +28,7 @@ namespace Entities.Components
         /// and every query and message handler ignores them meanwhile.
         /// </summary>
         private readonly List<string> _toBeRemovedModifiers = new List<string>();
+        private readonly List<ExpiringModifier> _toBeRemovedEntries = new List<ExpiringModifier>();
         public const string ModifiableChangedNotification = "Modifiable.ChangedNotification";
 
         public ReadOnlyCollection<ExpiringModifier> GetExpiringModifiers()
@@ -62,38 +63,37 @@ namespace Entities.Components
         /// </summary>
         private void Update()
         {
-            // RemoveModifier does not touch _expiringModifiers, so calling it inside this loop
+            // QueueRemoval does not touch _expiringModifiers, so calling it inside this loop
             // leaves the enumeration intact.
             foreach (var expiringModifier in _expiringModifiers)
             {
                 expiringModifier.ExpirationTime -= Time.deltaTime;
                 if (expiringModifier.ExpirationTime <= 0f || !expiringModifier.Modifier.IsValid())
                 {
-                    RemoveModifier(expiringModifier.Identifier);
+                    QueueRemoval(expiringModifier);
                 }
             }
-            // Only timed-out entries leave the expiring list. One dropped because IsValid failed
-            // keeps its positive time and stays listed.
+            // Only timed-out entries leave the expiring list here. One dropped because IsValid failed
+            // keeps its positive time and stays listed until the removals below.
             _expiringModifiers.RemoveAll(x => x.ExpirationTime <= 0f);
             if (_toBeRemovedModifiers.Count > 0) /* Removals */
             {
                 var removed = false;
-                foreach (var identifier in _toBeRemovedModifiers)
+                foreach (var entry in _toBeRemovedEntries)
                 {
-                    // Only the first entry with a matching identifier is taken out, so if an
-                    // identifier was added several times, each queued removal drops one instance.
-                    var oldest = _modifiers.FirstOrDefault(m => m.Identifier == identifier);
-                    if (oldest != null)
+                    // Each queued entry is taken out, together with its timer.
+                    if (_modifiers.Remove(entry))
                     {
-                        _modifiers.Remove(oldest);
                         removed = true;
                     }
+                    _expiringModifiers.Remove(entry);
                 }
                 if (removed)
                 {
                     NotificationCenter.Default.PostNotification(ModifiableChangedNotification, this);
                 }
                 _toBeRemovedModifiers.Clear();
+                _toBeRemovedEntries.Clear();
                 // Overhead effects are spread again so the remaining icons close the gap.
                 AlignEffects();
             }
@@ -222,7 +222,7 @@ namespace Entities.Components
             string toBeRemoved = string.Empty;
             foreach (var m in _modifiers)
             {
-                if (m.Identifier == identifier)
+                if (m.Identifier == identifier && !_toBeRemovedEntries.Contains(m))
                 {
                     modifier = m;
                 }
@@ -304,12 +304,22 @@ namespace Entities.Components
         /// </summary>
         private void RemoveModifier(string identifier)
         {
-            var item = _modifiers.FirstOrDefault(x => x.Identifier == identifier);
-            if (item == null || _toBeRemovedModifiers.Contains(identifier))
+            var item = _modifiers.FirstOrDefault(x => x.Identifier == identifier && !_toBeRemovedEntries.Contains(x));
+            if (item == null)
             {
                 return;
             }
-            _toBeRemovedModifiers.Add(identifier);
+            QueueRemoval(item);
+        }
+
+        private void QueueRemoval(ExpiringModifier item)
+        {
+            if (!_modifiers.Contains(item) || _toBeRemovedEntries.Contains(item))
+            {
+                return;
+            }
+            _toBeRemovedEntries.Add(item);
+            _toBeRemovedModifiers.Add(item.Identifier);
             item.Modifier.RemovedModifier(this);
         }
 
