@@ -36,6 +36,7 @@ namespace Entities.Components {
         public MovementAgent MovementAgent;
         private float _time;
         private float _collisionFree;
+        private float _collisionFreeBefore;
         [HideInInspector]
         public bool IncludeCollision;
         /// <summary>
@@ -153,8 +154,8 @@ namespace Entities.Components {
 
         public bool HasCollisionHard() {
             // A collision counts as hard only once the unit had been collision-free for more than
-            // 1.5 seconds before it; _collisionFree resets to 0 on every new collision.
-            return (Collisions.Count > 0) && _collisionFree > 1.5f;
+            // 1.5 seconds before it; AddCollision keeps that time in _collisionFreeBefore.
+            return (Collisions.Count > 0) && _collisionFreeBefore > 1.5f;
         }
 
         public int CountCollisions() {
@@ -166,6 +167,7 @@ namespace Entities.Components {
         }
 
         public void AddCollision(Collision collision) {
+            _collisionFreeBefore = _collisionFree;
             _collisionFree = 0;
             Collisions.Add(collision);
             SetDiscreteMask();
