@@ -114,13 +114,14 @@ namespace Entities.Components {
 
         /// <summary>
         /// The product is paid for before being queued; a full queue returns without paying.
-        /// Clearing dismisses queued tasks without refunding them, and leaves the current task
+        /// Clearing dismisses and refunds queued tasks, and leaves the current task
         /// alone.
         /// </summary>
         public void QueueTask(ProductionTask productionTask, bool clearQueue = false) {
             if (clearQueue) {
                 foreach (ProductionTask item in _taskQueue) {
                     item.Dismiss(this);
+                    item.Product.Refund(this);
                 }
                 _taskQueue.Clear();
             }
@@ -247,14 +248,15 @@ namespace Entities.Components {
                 Map.Default.Place(unit, unit.GetComponent<Base>().FindHugPosition(productionBase, 0, false, null), true);
                 NotificationCenter.Default.PostNotification("UnitProduct.UnitCreatedNotification", this, unit);
 
+                bool clearUnitQueue = true;
                 foreach (RallyPointContainer rallyPoint in RallyPoints) {
                     BehaviorTask task = rallyPoint.GetTask(unit);
                     if (task == null) {
                         continue;
                     }
-                    // Each rally task clears the unit's queue, so with several rally points only
-                    // the last one that returns a task stays.
-                    unit.GetComponent<Commanded>().QueueTask(task, true);
+                    // The first rally task clears the unit's queue; later ones are appended after it.
+                    unit.GetComponent<Commanded>().QueueTask(task, clearUnitQueue);
+                    clearUnitQueue = false;
                 }
             }
 
