@@ -120,8 +120,12 @@ namespace Entities.Components.Rally
 
         public override Base GetRallyBase()
         {
-            // Only reached through the container when Active is true. With only a hero ID set and
-            // FollowEntity null, this dereferences null.
+            // Only reached through the container when Active is true. With only a hero ID set,
+            // FollowEntity may be null and no base is returned.
+            if (FollowEntity == null)
+            {
+                return null;
+            }
             return FollowEntity.GetComponent<Base>();
         }
 
