@@ -8,10 +8,10 @@ namespace Entities.Units.Order
 	public class Warden : Unit
 	{
 		/// <summary>
-		/// This is declared virtual, not override, so it hides the base property instead of
-		/// overriding it; a call through a Unit reference never reaches it.
+		/// This overrides the base property, so a call through a Unit reference
+		/// reaches it.
 		/// </summary>
-		public virtual FormationType FormationType
+		public override FormationType FormationType
 		{
 			get { return FormationType.Tank; }
 		}
