@@ -44,20 +44,21 @@ namespace EventManagement
 
 		private void EventWatcher(Notification notification)
 		{
-			// Level start and level end scenes respond to any event when Event is unset, and
+			// Event scenes respond to any event when Event is unset, and
 			// otherwise only to that one event.
-			if (Trigger != CutSceneTrigger.LevelStart && Trigger != CutSceneTrigger.LevelEnd)
+			if (Trigger != CutSceneTrigger.Event)
 				return;
 
-			if (Event == null || (Events.Event) notification.Sender == Event)
+			var sender = notification.Sender as Events.Event;
+			if (sender != null && (Event == null || sender == Event))
 				OnStart();
 		}
 
 		private void LevelEventWatcher(Notification notification)
 		{
-			// Because the name is compared with the trigger's own enum name, only a notification
-			// called "Event" starts a scene of this kind.
-			if (Trigger == CutSceneTrigger.Event && notification.Name == Trigger.ToString())
+			// Level start and level end scenes start on the notification named after their trigger.
+			if ((Trigger == CutSceneTrigger.LevelStart || Trigger == CutSceneTrigger.LevelEnd) &&
+				notification.Name == Trigger.ToString())
 				OnStart();
 		}
 
