@@ -26,7 +26,16 @@ namespace EventManagement.Events
 			if (UnitFlowData == null)
 				return;
 
-			if (UnitFlowData.GetUnit().GetComponent<Healthy>().CurrentHitpoints < BelowHp)
+			// Without an owned unit GetUnit returns the product's prefab, whose hitpoints are not checked.
+			var unit = UnitFlowData.GetUnit();
+			if (unit == null || (UnitFlowData.UnitProduct != null && unit.gameObject == UnitFlowData.UnitProduct.Prefab))
+				return;
+
+			var healthy = unit.GetComponent<Healthy>();
+			if (healthy == null)
+				return;
+
+			if (healthy.CurrentHitpoints < BelowHp)
 				TriggerUnityEvent();
 		}
 	}
