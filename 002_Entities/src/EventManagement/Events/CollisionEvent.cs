@@ -30,9 +30,9 @@ namespace EventManagement.Events
 				TriggerUnityEvent();
 			}
 
-			// This check runs even when the Player check already fired, so one entry can send the
-			// notification twice.
-			if (UnitFlowData != null && other.GetComponent<Unit>() == UnitFlowData.GetUnit())
+			// This check is skipped when the Player check already fired, so one entry sends the
+			// notification once.
+			else if (UnitFlowData != null && other.GetComponent<Unit>() == UnitFlowData.GetUnit())
 			{
 				Services.NotificationCenter.Event.PostNotification(Key, this);
 				TriggerUnityEvent();
