@@ -15,8 +15,10 @@ namespace EventManagement.Flows.Behavioral
         protected override void OnExecute()
         {
             Started();
-            // GetUnit(false) may return null for a missing unit, which is not checked here.
-            UnitData.GetUnit(false).GetComponent<global::Entities.Components.Control.Commanded>().ClearTasks(true);
+            // GetUnit(false) may return null for a missing unit; then there are no tasks to clear.
+            var unit = UnitData.GetUnit(false);
+            if (unit != null)
+                unit.GetComponent<global::Entities.Components.Control.Commanded>().ClearTasks(true);
             Ended();
         }
 
