@@ -28,8 +28,12 @@ namespace EventManagement.Flows
             MainCamera.Default.ResetAutoCamera();
             if (UnitData != null)
             {
-                MainCamera.Default.SetOnPosition(UnitData.GetUnit(false).transform.position, false);
-                MainCamera.Default.SetFollowingObject(UnitData.GetUnit(false));
+                var unit = UnitData.GetUnit(false);
+                if (unit != null)
+                {
+                    MainCamera.Default.SetOnPosition(unit.transform.position, false);
+                    MainCamera.Default.SetFollowingObject(unit);
+                }
             }
             if (Placeholder != null)
             {
