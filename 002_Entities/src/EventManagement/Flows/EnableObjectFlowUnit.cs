@@ -54,7 +54,11 @@ namespace EventManagement.Flows
             {
                 foreach (var unit in UnitCollectionData.GetUnits())
                 {
-                    // Unlike the single unit, null entries in the collection are not skipped here.
+                    // As with the single unit, null entries in the collection are skipped.
+                    if (unit == null)
+                    {
+                        continue;
+                    }
                     unit.gameObject.SetActive(Enable);
                     _disabledObjects.Add(unit.gameObject);
                 }
