@@ -41,10 +41,15 @@ namespace EventManagement.Flows.Expressive
                 // A looping clip never finishes, so the unit ends right after starting it.
                 if (Loop)
                 {
-                    // With no Animated component, Started and Ended are never called and the unit
-                    // never becomes done.
                     Ended();
                 }
+            }
+            else
+            {
+                // With no Animated component, the unit starts and ends at once so it still
+                // becomes done.
+                Started();
+                Ended();
             }
         }
 
