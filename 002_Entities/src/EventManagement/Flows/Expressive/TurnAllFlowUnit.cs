@@ -32,7 +32,8 @@ namespace EventManagement.Flows.Expressive
 		{
 			var units = new List<Animated>();
 			// The target unit is kept out of the list so it is not turned toward itself.
-			var turnToAnimated = _turnToUnitData != null ? _turnToUnitData.GetUnit().GetComponent<Animated>() : null;
+			var turnToUnit = _turnToUnitData != null ? _turnToUnitData.GetUnit() : null;
+			var turnToAnimated = turnToUnit != null ? turnToUnit.GetComponent<Animated>() : null;
 			if (_raycastOrigin != null && _raycastRadius > 0) {
 				foreach (var col in Physics2D.OverlapCircleAll(_raycastOrigin.transform.position, _raycastRadius, Mask.GroundOrAirUnit.GetMask())) {
 					var anim = col.GetComponent<Animated>();
@@ -50,9 +51,9 @@ namespace EventManagement.Flows.Expressive
 			
 			// Tasks are cleared first so queued orders do not turn the units again.
 			units.ForEach(x => x.GetComponent<Entities.Components.Control.Commanded>().ClearTasks());
-			if (_turnToUnitData != null || _turnToObject != null) {
+			if (turnToUnit != null || _turnToObject != null) {
 				// A target unit wins over a target object, and either wins over the direction.
-				var turnToObject = _turnToUnitData != null ? _turnToUnitData.GetUnit().gameObject : _turnToObject;
+				var turnToObject = turnToUnit != null ? turnToUnit.gameObject : _turnToObject;
 				units.ForEach(x => { x.SetDirectionTowards(turnToObject.transform.position); });
 			}
 			else {
