@@ -41,9 +41,9 @@ namespace EventManagement.Flows.Global
 		}
 		public override bool IsDone()
 		{
-			// Done once triggered in any way, including Waiting, so a delayed unit does not hold
-			// up the end of the flow.
-			return State != FlowUnitState.None;
+			// Done once triggered and no longer Waiting, so Cleanup cannot run before a delayed
+			// unit has executed.
+			return State != FlowUnitState.None && State != FlowUnitState.Waiting;
 		}
 	}
 
