@@ -38,6 +38,10 @@ namespace EventManagement.Flows.Management
 				// taken from the list.
 				while (backpacker.GetEmptySlotCount() < _items.Count )
 				{
+					if (!backpacker.Items.Any(i => i.ItemConfig.CanDrop))
+					{
+						break;
+					}
 					var usedPosition = DropItem(backpacker, circlePositions);
 					circlePositions.RemoveAll(p => p == usedPosition);
 				}
