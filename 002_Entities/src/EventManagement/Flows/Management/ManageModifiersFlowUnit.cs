@@ -191,9 +191,6 @@ namespace EventManagement.Flows.Management
 
         public override bool IsValid()
         {
-            if (_entities != null && _entities.Count > 0)
-                return false;
-
             // Valid only when at least one target source is set and there is at least one add or
             // remove operation.
             bool isSelectingUnits = (_unitCollectionData != null && _unitCollectionData.IsValid()) || (_unitDatas != null && _unitDatas.Count > 0) || (_entities != null && _entities.Count > 0);
