@@ -68,6 +68,10 @@ namespace EventManagement.Flows.Management
                             Map.Default.Place(placeable, position);
                             positionsOnCircle.RemoveAll(p => p == position);
                         }
+                        else
+                        {
+                            UnityEngine.Object.Destroy(placeable.gameObject);
+                        }
                     }
                 }
             }
