@@ -19,10 +19,10 @@ namespace EventManagement.Flows {
 
 		protected override void OnExecute() {
 			// An explicit Player wins. Otherwise the owner is read from the Unit field as
-			// assigned, before UnitData replaces it below.
+			// assigned, before UnitData replaces it below, or from UnitData's unit when it is unset.
 			Player player = this.Player;
 			if (player == null) {
-				player = Unit.GetComponent<Loyal>().Player;
+				player = (Unit != null ? Unit : UnitData.GetUnit()).GetComponent<Loyal>().Player;
 			}
 
 			if (UnitData != null) {
@@ -67,7 +67,7 @@ namespace EventManagement.Flows {
 
 
 		public override bool IsValid() {
-			if (Unit != null) {
+			if (Unit == null && UnitData == null) {
 				return false;
 			}
 			return base.IsValid() && ((UnitData != null || Unit != null) && (ReplaceWith != null || Product != null));
