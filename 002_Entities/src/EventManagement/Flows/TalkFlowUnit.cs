@@ -119,7 +119,7 @@ namespace EventManagement.Flows {
                 var unitAudible = _unit.GetComponent<AAudible>();
 
                 if (unitAudible != null) {
-                    unitAudible.SupressSounds(false);
+                    unitAudible.SupressSounds(true);
                 }
 
                 _didUnsupressUnitSounds = false;
