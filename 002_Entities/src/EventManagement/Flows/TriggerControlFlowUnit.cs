@@ -91,8 +91,8 @@ namespace EventManagement.Flows {
 
 
         public override bool IsValid() {
-            if (TriggerControls.Count > 0)
-                return false;
+            if (TriggerControls.Any(c => c != null))
+                return true;
 
             return (UnitCollectionData != null && UnitCollectionData.GetUnits().Any(u => u != null))
             || UnitData != null;
