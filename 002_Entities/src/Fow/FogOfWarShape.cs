@@ -16,7 +16,7 @@ namespace Fow
             get { return _radius;}
             private set {
                 // Grid side length, e.g. radius 8 gives a 17 x 17 grid of 289 cells.
-                _diameter = Mathf.RoundToInt(value * 2f) + 1;
+                _diameter = Mathf.RoundToInt(value) * 2 + 1;
                 _size = _diameter * _diameter;
                 _radius = value;
             }
