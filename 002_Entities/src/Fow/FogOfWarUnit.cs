@@ -33,6 +33,7 @@ namespace Fow
         private Elevated _elevated;
         readonly FogOfWarShape _shape = new FogOfWarShapeCircle(1);
         Vector2 _lastRaycastPosition = Vector2.zero;
+        private Coroutine _updateShapeCoroutine;
         /// <summary>
         /// Holds one blocking distance per ray; 61 slots match the 0..60 clamp in
         /// ProcessCollisions.
@@ -105,7 +106,8 @@ namespace Fow
             // Zero forces a recast on the next GetShape for any unit at least 0.2 from the world
             // origin.
             _lastRaycastPosition = Vector2.zero;
-            StopCoroutine(UpdateShapeSometimes());
+            if (_updateShapeCoroutine != null) StopCoroutine(_updateShapeCoroutine);
+            _updateShapeCoroutine = gameObject.activeInHierarchy ? StartCoroutine(UpdateShapeSometimes()) : null;
             _elevated = GetComponent<Elevated>();
         }
 
@@ -130,7 +132,8 @@ namespace Fow
 
         public void Deregister()
         {
-            StopCoroutine(UpdateShapeSometimes());
+            if (_updateShapeCoroutine != null) StopCoroutine(_updateShapeCoroutine);
+            _updateShapeCoroutine = null;
             if (FogOfWar.Default != null) FogOfWar.Default.DeregisterUnit(this);
         }
 
@@ -244,7 +247,7 @@ namespace Fow
             float angle = Vector2.Angle(from, to);
             // Vector2.Angle is unsigned 0..180; the sign comes from the dot test, giving
             // -180..180.
-            if (Vector2.Dot(from, new Vector2(to.y, to.x)) < 0) angle = -angle;
+            if (Vector2.Dot(from, new Vector2(-to.y, to.x)) < 0) angle = -angle;
             return angle;
         }
 
