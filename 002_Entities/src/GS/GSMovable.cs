@@ -80,6 +80,7 @@ namespace GS
         /// </summary>
         public void SetPath(HexPath hexPath)
         {
+            StopAllCoroutines();
             Path      = hexPath;
             PathIndex = 0;
 
