@@ -103,10 +103,15 @@ namespace GS
         }
 
         /// <summary>
-        /// The previous selection is not deselected here, so its selected flag stays set.
+        /// The previous selection is deselected before the new one is selected.
         /// </summary>
         public void Select(GSSelectable selectable)
         {
+            if (Selected != null && Selected != selectable)
+            {
+                Selected.Deselect();
+            }
+
             Selected = selectable;
             selectable.Select();
             SelectedChanged();
