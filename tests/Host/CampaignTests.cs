@@ -412,6 +412,11 @@ namespace Tests.Host
                 game.Frames((CampaignLevelScene.WavePause + 1) * 60);
                 Assert.Equal(2, wave().Count);
                 Assert.True(Vector2.Distance(first.transform.position, CampaignLevelScene.SpawnPoint) > 10, "the wave did not march");
+
+                // Leaving the level gives the chopping its speed back.
+                SceneManager.LoadScene(SceneRegistry.MainMenu);
+                game.WaitForScene(SceneRegistry.MainMenu);
+                Assert.Equal(1f, AI.Commands.Extractive.ChopCommand.ChopSpeed);
             }
         }
 
