@@ -96,14 +96,15 @@ namespace MapEditor.Components.ObjectsEditor
     protected override void OnItemActivated(int index)
     {
       UnitProduct prefab = _units[index];
+      int playerIndex = _playerDropdown.value;
       // Units without Loyal always go to player index 0, the neutral player.
       if (prefab.Prefab.GetComponent<Loyal>() == null)
       {
         // Units that could not be owned by any player would be placed with neutral player always
-        _playerDropdown.value = 0;
+        playerIndex = 0;
       }
 
-      Player player = MapEditor.Default.GetAllPlayers()[_playerDropdown.value];
+      Player player = MapEditor.Default.GetAllPlayers()[playerIndex];
       MapEditor.Default.SetTool(new PlaceUnitTool(prefab.Prefab, player), OnToolCancelled);
     }
   }
