@@ -10,8 +10,7 @@ namespace MapEditor.Components.SelectedEditor {
         protected string Name => _nameText.text;
 
         /// <summary>
-        /// Null or empty name hides the label; a null _nameText with an empty name would throw on
-        /// the hide line.
+        /// Null or empty name hides the label; a null _nameText is left untouched.
         /// </summary>
         public virtual void InitWithName(string newName,
             Action<ASelectedElement, object> valueChangedAction, params object[] args) {
@@ -19,7 +18,7 @@ namespace MapEditor.Components.SelectedEditor {
                 _nameText.text = newName;
             }
 
-            if (string.IsNullOrEmpty(newName)) {
+            if (_nameText != null && string.IsNullOrEmpty(newName)) {
                 _nameText.gameObject.SetActive(false);
             }
 
