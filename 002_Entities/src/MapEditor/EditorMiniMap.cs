@@ -44,6 +44,7 @@ namespace MapEditor
         
         private float _ratio = 0;
         private float _updateTime;
+        private Texture2D _groundTexture;
 
         private Vector2 _cameraViewPosition;
 
@@ -70,7 +71,7 @@ namespace MapEditor
             ResizeCameraRect();
             // Ground and render layers stay hidden while their textures are swapped.
             _groundLayer.enabled = false;
-            _groundLayer.texture = this.GetGroundTexture();
+            this.RefreshGroundTexture();
             _renderLayer.enabled = false;
             _renderLayer.texture = this.GetCameraTexture();
             _groundLayer.enabled = true;
@@ -96,6 +97,22 @@ namespace MapEditor
         {
             this._renderLayer.texture = null;
             StopAllCoroutines();
+            if (this._groundTexture != null)
+            {
+                Destroy(this._groundTexture);
+                this._groundTexture = null;
+            }
+        }
+
+        private void RefreshGroundTexture()
+        {
+            Texture2D oldGround = this._groundTexture;
+            this._groundTexture = this.GetGroundTexture();
+            _groundLayer.texture = this._groundTexture;
+            if (oldGround != null)
+            {
+                Destroy(oldGround);
+            }
         }
 
         private RenderTexture GetCameraTexture()
@@ -139,7 +156,7 @@ namespace MapEditor
             if (this._updateTime <= 0f)
             {
                 this._updateTime = GroundUpdateInterval;
-                _groundLayer.texture = this.GetGroundTexture();
+                this.RefreshGroundTexture();
             }
         }
 
