@@ -690,7 +690,7 @@ namespace MapEditor
 
       foreach (MapWaypoint mapWaypoint in CustomMapContext.Default.CustomMapData.BotWaypoints)
       {
-        waypoints[mapWaypoint].Connections.AddRange(mapWaypoint.Connections.Select(w => waypoints[CustomMapContext.Default.CustomMapData.BotWaypoints[w]]));
+        waypoints[mapWaypoint].Connections.AddRange(mapWaypoint.Connections.Where(w => w >= 0).Select(w => waypoints[CustomMapContext.Default.CustomMapData.BotWaypoints[w]]));
       }
 
       WaypointEditor.RedrawWaypointConnections(this._waypointContainer, this._linePrefab);
