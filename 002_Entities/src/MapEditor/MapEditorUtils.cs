@@ -44,9 +44,13 @@ namespace MapEditor
 
 		public static Entities.Buildings.Building PlaceBuildingData(Assemblies.Common.BuildingData buildingData, Player player, Map map)
 		{
-			// The lambda dereferences the product returned for the identifier, so an unknown
-			// identifier is not handled by the null check below.
-			Placeable placeable = PlacePlaceableData(buildingData.PlaceableData, map, data => Services.ZallaraGameAssetProvider.Default.GetBuildingProductWithIdentifier(data.Identifier).Prefab);
+			// The lambda yields no prefab for an unknown identifier, so the null check below
+			// handles it.
+			Placeable placeable = PlacePlaceableData(buildingData.PlaceableData, map, data =>
+			{
+				var product = Services.ZallaraGameAssetProvider.Default.GetBuildingProductWithIdentifier(data.Identifier);
+				return product == null ? null : product.Prefab;
+			});
 
 			if (placeable == null)
 			{
@@ -82,7 +86,11 @@ namespace MapEditor
 
 		public static Entities.Units.Unit PlaceUnitData(Assemblies.Common.UnitData unitData, Player player, Map map)
 		{
-			Placeable placeable = PlacePlaceableData(unitData.PlaceableData, map, data => Services.ZallaraGameAssetProvider.Default.GetUnitProductWithIdentifier(data.Identifier).Prefab);
+			Placeable placeable = PlacePlaceableData(unitData.PlaceableData, map, data =>
+			{
+				var product = Services.ZallaraGameAssetProvider.Default.GetUnitProductWithIdentifier(data.Identifier);
+				return product == null ? null : product.Prefab;
+			});
 
 			if (placeable == null)
 			{
@@ -250,7 +258,7 @@ namespace MapEditor
 			Assemblies.Common.CreepCampData creepCampData = new Assemblies.Common.CreepCampData
 			{
 				Position = campSpawner.transform.position,
-				PlayerObjectName = campSpawner.Spawns.Count > 0 ? campSpawner.Spawns.First(s => s.Player != null).Player.name : null,
+				PlayerObjectName = campSpawner.Spawns.Count > 0 ? campSpawner.Spawns.Where(s => s.Player != null).Select(s => s.Player.name).FirstOrDefault() : null,
 				Spawns = campSpawner.Spawns.Select(s => s.UnitProduct.ID).ToList(),
 				DropItems = campSpawner.DropList.Where(ic => Services.ZallaraGameAssetProvider.Default.GetItemConfigNamed(ic.name) != null).Select(d => d.name).ToList(),
 				RandomDropItems = campSpawner.DropListRandom.Where(ic => Services.ZallaraGameAssetProvider.Default.GetItemConfigNamed(ic.name) != null).Select(d => d.name).ToList(),
