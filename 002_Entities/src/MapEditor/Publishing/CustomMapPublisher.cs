@@ -100,13 +100,22 @@ namespace MapEditor.Publishing
 			{
 				UploadResultData result =
 					JsonUtility.FromJson<UploadResultData>(_uploadRequest.downloadHandler.text);
-				_progressUpdateAction("Item Created", 50);
+				if (result.HasError)
+				{
+					_progressUpdateAction(string.Format("Create Failure! {0}", result.message), 100);
+					_publishingFinishedAction(false);
+				}
+				else
+				{
+					_progressUpdateAction("Item Created", 50);
 
-				// The new identifier is written back and persisted, so the next publish takes the
-				// update path instead of creating again.
-				meta.CustomIdentifier = result.identifier;
-				_updateSerializedDataAction();
+					// The new identifier is written back and persisted, so the next publish takes the
+					// update path instead of creating again.
+					meta.CustomIdentifier = result.identifier;
+					_updateSerializedDataAction();
+				}
 			}
+			_uploadRequest = null;
 			doneCallback();
 		}
 
@@ -129,7 +138,10 @@ namespace MapEditor.Publishing
 			byte[] previewData = GetPreviewData(previewImagePath);
 
 			formData.Add(new MultipartFormFileSection("payload", zipData));
-			formData.Add(new MultipartFormFileSection("preview", previewData));
+			if (previewData != null)
+			{
+				formData.Add(new MultipartFormFileSection("preview", previewData));
+			}
 			
 			_uploadRequest = UnityWebRequest.Post(UpdateUrl, formData);
 			_uploadRequest.SetRequestHeader("Authorization", "JWT " + accessToken);
