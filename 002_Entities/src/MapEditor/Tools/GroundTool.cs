@@ -25,8 +25,7 @@ namespace MapEditor.Tools
 			_name = name;
 			this._tileType = tileType;
 			this._defaultTileType = defaultTileType;
-			// Without a sprite there is no cursor, and SetBrushSize would then fail on the null
-			// cursor.
+			// Without a sprite there is no cursor, and the cursor calls are then skipped.
 			if (cursorSprite != null)
 			{
 				_cursor = new SpriteEditorCursor(cursorSprite, scale);
@@ -53,7 +52,7 @@ namespace MapEditor.Tools
 			_pointCalculator.SetBrushSize(newBrushSize);
 			// Redraws the cursor at its last position so the new brush size shows without moving
 			// the mouse.
-			_cursor.OnMouseMove(_cursor.LastPosition);
+			_cursor?.OnMouseMove(_cursor.LastPosition);
 		}
 
 		public override void OnScroll(Vector2 scrollDelta)
