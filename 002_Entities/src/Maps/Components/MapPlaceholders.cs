@@ -122,9 +122,8 @@ namespace Maps.Components
         {
             _size = size;
 
-            // The constructor centres bounds on position, but the getter below treats position as
-            // a corner; the getter only resets bounds whose extents are zero.
-            _bounds = new Bounds(position, size);
+            // Position is the bottom-left corner, so bounds are centred half a size from it.
+            _bounds = new Bounds(position + size / 2, size);
         }
 
         public override Vector2 Size => _size;
@@ -133,9 +132,9 @@ namespace Maps.Components
         {
             get
             {
-                // Bounds not kept by serialization have zero extents; they are rebuilt from
-                // Position as bottom-left plus half of Size.
-                if (_bounds.extents == Vector3.zero)
+                // Bounds not kept by serialization have zero extents, and moved placeholders have a
+                // stale centre; they are rebuilt from Position as bottom-left plus half of Size.
+                if (_bounds.extents == Vector3.zero || (Vector2)_bounds.center != Position + Size / 2)
                 {
                     var newExtents = new Vector3(Size.x / 2, Size.y / 2, 0);
                     _bounds.extents = newExtents;
