@@ -160,11 +160,14 @@ namespace Maps
         }
 
         /// <summary>
-        /// Maps a building's Name to its counterpart in the other faction; an unlisted name throws,
-        /// so the null check in the caller never triggers.
+        /// Maps a building to its counterpart in the other faction, a tower or monolith by its type
+        /// and any other by its Name; an unlisted name throws, so the null check in the caller
+        /// never triggers.
         /// </summary>
         static System.Type GetBuildingReplacementType(Building sourceBuilding)
         {
+            if (sourceBuilding is Entities.Buildings.Order.Tower) return typeof(Entities.Buildings.Chaos.Monolith);
+            if (sourceBuilding is Entities.Buildings.Chaos.Monolith) return typeof(Entities.Buildings.Order.Tower);
             switch (sourceBuilding.Name)
             {
                 case "Townhall":
