@@ -34,8 +34,8 @@ namespace Maps
         public bool ElevationMap = false;
 
         /// <summary>
-        /// Cache keyed by corner index; it is never cleared here, so edits to Nodes do not change
-        /// entries already cached.
+        /// Cache keyed by corner index; it is cleared whenever this component edits Nodes,
+        /// suppression or the map size.
         /// </summary>
         Dictionary<int, MutableContexts.BuildableOn> _buildableOn = new Dictionary<int, MutableContexts.BuildableOn>();
 
@@ -71,6 +71,7 @@ namespace Maps
             // The lists are indexed by corner, so each one needs one more column and one more row
             // than the tile grid.
             var count = (GetMapLazy.Columns + 1) * (GetMapLazy.Rows + 1);
+            _buildableOn.Clear();
             if (Nodes.Count != count)
             {
                 if (Nodes.Count > count) Nodes.RemoveRange(count, Nodes.Count - count);
@@ -94,6 +95,7 @@ namespace Maps
 
         public void Remap()
         {
+            _buildableOn.Clear();
             for (var index = 0; index < Nodes.Count; index++)
             {
                 Nodes[index] = EnvironmentConfig.Remap(Nodes[index]);
@@ -103,6 +105,7 @@ namespace Maps
         public void Resize(Vector2 oldSize, Vector2 newSize)
         {
             Debug.LogFormat("Resising mutable map, from size:{0}, to size:{1}", oldSize, newSize);
+            _buildableOn.Clear();
 
             // Columns change first, using the old row width, and rows are added or removed
             // afterwards using the new width.
@@ -163,6 +166,7 @@ namespace Maps
             if (index != -1)
             {
                 Nodes[index] = value;
+                _buildableOn.Clear();
             }
         }
 
@@ -184,6 +188,7 @@ namespace Maps
         {
             var index = _vectorToIndex(position, GetMapLazy);
             SuppressObjects[index] = suppress;
+            _buildableOn.Clear();
         }
 
         public bool IsSuppress(Vector2 position)
@@ -315,8 +320,7 @@ namespace Maps
                 if (buildableOn != val.BuildableOn || !buildableOn.HasValue) buildableOn = BuildableOn.None;
             }
 
-            // The result is cached on first lookup, so later terrain edits at this node do not
-            // change it.
+            // The result is cached on first lookup, until this component next edits the terrain.
             _buildableOn.Add(index, buildableOn ?? BuildableOn.None);
 
             return _buildableOn[index];
@@ -459,6 +463,7 @@ namespace Maps
                     {
                         // A hole corner is forced to -1 here, so this check also changes the
                         // stored terrain.
+                        if (Nodes[i] != -1) _buildableOn.Clear();
                         Nodes[i] = -1;
                         continue;
                     }
