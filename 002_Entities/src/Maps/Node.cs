@@ -135,9 +135,8 @@ namespace Maps
                 SetLayer(layer);
             }
 
-            // A slot that is already taken keeps its first occupant; the new object is silently
-            // ignored.
-            if (Has(layer, level)) {
+            // A slot whose occupant still exists keeps it; the new object is silently ignored.
+            if (Has<Transform>(layer, level)) {
                 return;
             }
 
