@@ -54,12 +54,14 @@ public class MarkerPool : MonoBehaviour
     }
     
     /// <summary>
-    /// Requeuing a finished marker means it appears in the queue twice, since GetMarker never
-    /// removed it.
+    /// A finished marker is already in the queue, since GetMarker never removed it, so it is
+    /// not added again.
     /// </summary>
     private void Return(Marker marker)
     {
-        _markers.Enqueue(marker);
+        if (!_markers.Contains(marker)) {
+            _markers.Enqueue(marker);
+        }
     }
     
     public class Marker : MonoBehaviour
