@@ -100,6 +100,9 @@ namespace Modifiers
         {
             var oldModifierConfig = _modifierConfig;
             _modifierConfig = newModifierConfig;
+            if (_modifierConfig != null) {
+                _modifierConfig.Expiration = 2f;
+            }
 
             if (oldModifierConfig == null) {
                 return;
