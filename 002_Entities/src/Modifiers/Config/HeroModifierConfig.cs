@@ -61,12 +61,12 @@ namespace Modifiers.Config
 
         public override string GetDescription()
         {
-            // Unlike Create, this reads UnitModifierTrait and HeroModifierTrait without a null
-            // check, and the effect trait adds no text.
+            // Like Create, this skips a null UnitModifierTrait or HeroModifierTrait, and the
+            // effect trait adds no text.
             var r = string.Empty;
 
-            r += UnitModifierTrait.Description();
-            r += HeroModifierTrait.Description();
+            if (UnitModifierTrait != null) r += UnitModifierTrait.Description();
+            if (HeroModifierTrait != null) r += HeroModifierTrait.Description();
 
             foreach (var trait in AttackModifierTraits)
             {
