@@ -52,10 +52,13 @@ namespace Modifiers.Config
 
         public override string GetDescription()
         {
-            // UnitModifierTrait is read here without the null check Create uses.
+            // UnitModifierTrait is optional here, as in Create.
             var r = string.Empty;
 
-            r += UnitModifierTrait.Description();
+            if (UnitModifierTrait != null)
+            {
+                r += UnitModifierTrait.Description();
+            }
 
             foreach (var trait in AttackModifierTraits)
             {
