@@ -43,9 +43,9 @@ namespace Modifiers
 
         public override void ModifyHp(HPChange change)
         {
-            // An hp change that would take more than the current hitpoints is cancelled entirely,
+            // An hp change that would take all or more of the current hitpoints is cancelled entirely,
             // not trimmed.
-            if (change.Points * -1 > change.Entity.GetComponent<Healthy>().CurrentHitpoints)
+            if (change.Points * -1 >= change.Entity.GetComponent<Healthy>().CurrentHitpoints)
             {
                 change.Points = 0;
             }
