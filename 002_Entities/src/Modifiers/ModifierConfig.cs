@@ -14,9 +14,9 @@ namespace Modifiers
         public IconConfig IconConfig;
 
         /// <summary>
-        /// Application and AlignmentType both list the old serialized name "Effect".
+        /// AlignmentType lists the old serialized name "Effect".
         /// </summary>
-        [SerializeField, FormerlySerializedAs("Effect")]
+        [SerializeField]
         protected ModifierApplication Application;
 
         [SerializeField, FormerlySerializedAs("Effect")]
