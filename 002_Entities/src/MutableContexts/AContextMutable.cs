@@ -59,14 +59,13 @@ namespace MutableContexts {
 			// stack are removed.
 			var childCount = Mathf.Max(tileDatas.Count, 3);
 
-			for (var i = 0; i < childCount; i++) {
-				// The last entry is on the tile itself, so only Count-1 entries need children.
-				if (i < tileDatas.Count - 1) {
-					SetSubchild(i, tileDatas[i]);
-				}
-				else {
-					RemoveSubchild(i);
-				}
+			// The last entry is on the tile itself, so only Count-1 entries need children.
+			for (var i = 0; i < tileDatas.Count - 1; i++) {
+				SetSubchild(i, tileDatas[i]);
+			}
+
+			for (var i = childCount - 1; i >= Mathf.Max(tileDatas.Count - 1, 0); i--) {
+				RemoveSubchild(i);
 			}
 
 			if (decoration != null) {
@@ -148,9 +147,8 @@ namespace MutableContexts {
 				);
 			}
 
-			// Adds to the current position, so repeated calls on the same decoration build up
-			// offsets.
-			decoration.position += position;
+			// Sets the offset relative to the tile, replacing any previous one.
+			decoration.localPosition = position;
 			var sr = decoration.GetComponent<SpriteRenderer>();
 			sr.sortingLayerName = DecorationSortingLayerName;
 			sr.sprite = decorationSprite;
