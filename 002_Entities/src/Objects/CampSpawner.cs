@@ -71,6 +71,8 @@ namespace Objects
 
         private float _pauseTime = 0.5f;
 
+        private bool _lootDropped;
+
         private void Start()
         {
             if (_timerEvent == null || _timerEvent.Triggered)
@@ -111,6 +113,7 @@ namespace Objects
                     animated.SetDirectionTowards(transform.position);
             }
 
+            _lootDropped = false;
             _onSpawnEvent?.Invoke();
         }
 
@@ -186,10 +189,14 @@ namespace Objects
             if (_timerEvent != null && !_timerEvent.Triggered)
                 return;
 
+            if (_timerEvent == null && _lootDropped)
+                return;
+
             // Loot drops once per clearing: resetting Triggered to false below blocks the next
-            // drop until the timer fires and respawns the group. Without a timer it drops on every
-            // check.
+            // drop until the timer fires and respawns the group. Without a timer it drops once
+            // until the group is spawned again.
             DropItems();
+            _lootDropped = true;
 
             if (_timerEvent == null)
                 return;
