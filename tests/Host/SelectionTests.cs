@@ -125,7 +125,8 @@ namespace Tests.Host
             {
                 var peasant = Peasants(game)[0];
                 game.Play("mouse 960 540", "wait 5", "click world " + Fmt(peasant));
-                game.Play("rclick world 28 19", "key Return", "wait 300");
+                // Avoidance takes only free points, so it may first walk round the peasants by the town hall.
+                game.Play("rclick world 28 19", "key Return", "wait 360");
                 var unit = peasant.transform.position;
                 Assert.True(unit.x > 24, "the peasant did not walk: " + unit);
                 Assert.Equal(unit.y - 2, Camera.main.transform.position.y, 0);

@@ -447,13 +447,15 @@ namespace Pathfinding.Agents
             }
 
             // May be zero for first try
-            if (_repathTryCount * 0.25f > 0.1f)
+            if (_repathTryCount * 0.25f > 0.1f && _repathedWithNoWait)
             {
                 if(DoDebug) Debug.Log(" I am actually starting a wait for " + _repathTryCount * 0.25f) ;
                 _waitForTime(_repathTryCount * 0.25f);
+                _repathedWithNoWait = false;
                 return true;
             }
 
+            _repathedWithNoWait = true;
             Movable.ForceCollisionCheck = true;
             CalculatePath(GetPath(Route), _onPathStandardRepath);
             // The counter goes up only when a path request is actually sent, not when the call
@@ -778,18 +780,23 @@ namespace Pathfinding.Agents
             {
                 var avoidancePosition = obstacle.ProjectedPosition + (Vector2)(Quaternion.Euler(0,0,angleSimplified * sign * i) * _dirToActor(obstacle) * _avoidanceDistance(obstacle));
 
+                // If we would go to unwalkable node - we don't do this avoidance bullshit
+                if (!_checkWalkableNode(avoidancePosition))
+                {
+                    return false;
+                }
+
                 GridEntity gridEntity = null;
                 if(_hard) 
                 {
-                    gridEntity = SpatialGrid.Default.EMS.Fit(EntityId, Movable.ProjectedPosition, (Base.CollisionHardDistance()));
+                    gridEntity = SpatialGrid.Default.EMS.Fit(EntityId, avoidancePosition, (Base.CollisionHardDistance()));
                 }
                 else 
                 {
-                    gridEntity = SpatialGrid.Default.EMS.Fit(EntityId, Movable.ProjectedPosition, (Base.CollisionHardDistance()));
+                    gridEntity = SpatialGrid.Default.EMS.Fit(EntityId, avoidancePosition, (Base.CollisionHardDistance()));
                 }
 
-                // If we would go to unwalkable node - we don't do this avoidance bullshit
-                if (!_checkWalkableNode(avoidancePosition) || gridEntity != null)
+                if (gridEntity != null)
                 {
                     return false;
                 }
