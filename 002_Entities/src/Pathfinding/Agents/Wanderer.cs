@@ -169,9 +169,9 @@ namespace Pathfinding.Agents
                     }
                 }
                 // For performance - exit the loop when we found good position
-                if(!isBad) break;
+                if(!isBad) return nextPosition;
             }
-            return nextPosition;
+            return Vector2.zero;
         }
         
        private IEnumerator BreakMovementOnMaxRange()
