@@ -119,9 +119,11 @@ namespace Pathfinding
                     if (collision.Value.ExistingFor > 1.5f && collision.Value.Hard)
                     {
                         collision.Value.CheatResolve();
-                        // Reached only once per key per step, as each key is visited once and
-                        // _toRemove was cleared at the end of the last step.
-                        _toRemove.Add(collision.Key, collision.Value);
+                        // The key may already be queued through RemoveCollision, so only add it once.
+                        if (!_toRemove.ContainsKey(collision.Key))
+                        {
+                            _toRemove.Add(collision.Key, collision.Value);
+                        }
                     }
                     
                     continue;
