@@ -22,11 +22,11 @@ namespace Pathfinding
 
         /// <summary>
         /// Entities within radius of position, each with its distance. A mask of 0 matches any
-        /// layer. The number of cells searched around position is CeilToInt(GridSize / radius).
+        /// layer. The number of cells searched around position is CeilToInt(radius / GridSize).
         /// </summary>
         public List<EntityCollision> OverlapCircleAll(Vector2 position, float radius, int mask = 0) {
             var entities = new List<EntityCollision>();
-            var bounds = GetBounds(WorldToSpatial(position), Mathf.CeilToInt(GridSize / radius));
+            var bounds = GetBounds(WorldToSpatial(position), Mathf.CeilToInt(radius / GridSize));
             foreach (var bound in bounds) {
                 GetEntities(bound, entities, position, radius, mask);
             }
@@ -45,7 +45,7 @@ namespace Pathfinding
         
         public void OverlapCircleAllNonAlloc(List<EntityCollision> collisions, Vector2 position, float radius, int mask = 0) {
             collisions.Clear();
-            var bounds = GetBounds(WorldToSpatial(position), Mathf.CeilToInt(GridSize / radius));
+            var bounds = GetBounds(WorldToSpatial(position), Mathf.CeilToInt(radius / GridSize));
             foreach (var bound in bounds) {
                 GetEntities(bound, collisions, position, radius, mask);
             }
