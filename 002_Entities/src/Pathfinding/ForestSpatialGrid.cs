@@ -14,7 +14,7 @@ namespace Pathfinding
         /// </summary>
         public List<ResourceTreeCollision> OverlapCircleAll(Vector2 position, float radius) {
             TmpTrees.Clear();
-            var bounds = GetBounds(WorldToSpatial(position), Mathf.CeilToInt(GridSize / radius));
+            var bounds = GetBounds(WorldToSpatial(position), Mathf.CeilToInt(radius / GridSize));
             foreach (var bound in bounds) {
                 GetTrees(bound, TmpTrees, position, radius);
             }
