@@ -40,18 +40,19 @@ namespace Pathfinding.Formation
             get
             {
                 Vector2 position = Vector2.zero;
+                int count = 0;
 
                 foreach (var movable in Movables)
                 {
                     if (movable != null)
                     {
                         position += movable.Position;
+                        count++;
                     }
                 }
 
-                // Divides by at most 50 while summing every unit, so groups over 50 give a scaled
-                // point; an empty group divides by zero.
-                return position / Mathf.Clamp(Movables.Count, 0, 50);
+                // Averages the units that exist; an empty group yields the origin.
+                return count > 0 ? position / count : Vector2.zero;
             }
         }
 
