@@ -128,6 +128,7 @@ namespace Pathfinding.Hex {
 			start.F = 0;
 
 			Dictionary<HexNode, HexNode> dad = new Dictionary<HexNode, HexNode>();
+			Dictionary<SpriteRenderer, Color> tinted = new Dictionary<SpriteRenderer, Color>();
 			
 			int i = 0;
 			while ( openSet.Count > 0) {
@@ -174,7 +175,11 @@ namespace Pathfinding.Hex {
 					}
 
 					dad[node] = current;
-					dad[node].Tile.GetComponent<SpriteRenderer>().color = Color.green;
+					var tintRenderer = dad[node].Tile.GetComponent<SpriteRenderer>();
+					if (!tinted.ContainsKey(tintRenderer)) {
+						tinted[tintRenderer] = tintRenderer.color;
+					}
+					tintRenderer.color = Color.green;
 
 					node.G = tentative_g;
 					// F = G + Euclidean distance from this node to end.
@@ -182,6 +187,9 @@ namespace Pathfinding.Hex {
 				}
 			}
 			
+			foreach (var entry in tinted) {
+				entry.Key.color = entry.Value;
+			}
 			return p;
 		}
 
