@@ -74,6 +74,11 @@ namespace Pathfinding
                 // rebuilt by walking parents back to start.
                 if (current == end)
                 {
+                    if (!parents.ContainsKey(current))
+                    {
+                        break;
+                    }
+
                     while (parents.ContainsKey(current))
                     {
                         path.nodes.Insert(0, current);
