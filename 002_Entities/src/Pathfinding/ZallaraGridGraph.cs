@@ -182,7 +182,7 @@ namespace Pathfinding {
             var fromNode = this.GetNearest(transform.Transform(from2D), NNConstraint.None).node as GridNodeBase;
             var toNode = this.GetNearest(transform.Transform(to2D), NNConstraint.None).node as GridNodeBase;
 
-            if (!fromNode.Walkable) {
+            if (fromNode != null && !fromNode.Walkable) {
                 hit.node = fromNode;
                 hit.point = transform.Transform(from2D);
                 hit.tangentOrigin = hit.point;
