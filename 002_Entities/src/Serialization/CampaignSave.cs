@@ -147,7 +147,8 @@ public class CampaignSave : IStorable {
 				var save = ES2.Load<CampaignSave>(path);
 				return save;
 			}
-			catch (Exception) {
+			catch (Exception e) {
+				Debug.LogException(e);
 				ES2.Delete(path);
 			}
 		}
