@@ -224,6 +224,7 @@ namespace Serialization.MainComponents
         {
             AttackPlayer = request.AttackPlayer.PlayerName;
             Priority = request.GetPriority();
+            Uid = request.Uid;
             if (request.RequestBag.Squad != null)
             {
                 SquadUid = request.RequestBag.Squad.Value.Uid;
