@@ -181,14 +181,14 @@ namespace Serialization.MainComponents
             }
 
             // Interactives
-            Interactive[] mapInteractives = map.transform.GetComponentsInChildren<Interactive>();
+            Interactive[] mapInteractives = map.transform.GetComponentsInChildren<Interactive>(true);
             foreach (InteractiveSave interactiveSave in Interactives)
             {
                 interactiveSave.OnAwakeSetupInteractive(mapInteractives);
             }
 
             // Openables
-            Openable[] mapOpenables = map.transform.GetComponentsInChildren<Openable>();
+            Openable[] mapOpenables = map.transform.GetComponentsInChildren<Openable>(true);
             foreach (OpenableSave openableSave in Openables)
             {
                 openableSave.OnAwakeSetupOpenable(mapOpenables);
