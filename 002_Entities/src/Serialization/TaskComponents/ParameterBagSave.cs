@@ -126,7 +126,7 @@ namespace Serialization.TaskComponents
 			BaseIdentifier = ((parameterBag.BaseObject != null) ? parameterBag.BaseObject.ProjectedPosition.magnitude : -1f);
 			TargetObject = ((parameterBag.TargetObject != null) ? parameterBag.TargetObject.Uid : null);
 			// The corpse key uses transform.position while the base key uses ProjectedPosition,
-			// but loading compares every key with transform.position.
+			// and loading compares each key with the same kind of position it was saved from.
 			CorpseIdentifier = ((parameterBag.Corpse != null) ? parameterBag.Corpse.transform.position.magnitude : -1f);
 			ExtractiveIdentifier = ((parameterBag.Extractive != null) ? parameterBag.Extractive.transform.position.magnitude : -1f);
 			InteractiveIdentifier = ((parameterBag.InteractiveObject != null) ? parameterBag.InteractiveObject.transform.position.magnitude : -1f);
@@ -154,7 +154,7 @@ namespace Serialization.TaskComponents
 			{
 				// Lengths match within 0.0001. For example, a saved 12.34567 matches an object
 				// whose length is between 12.34557 and 12.34577.
-				parameterBag.BaseObject = map.GetComponentsInChildren<Base>().FirstOrDefault((Base b) => Math.Abs(b.transform.position.magnitude - BaseIdentifier) < 0.0001f);
+				parameterBag.BaseObject = map.GetComponentsInChildren<Base>().FirstOrDefault((Base b) => Math.Abs(b.ProjectedPosition.magnitude - BaseIdentifier) < 0.0001f);
 			}
 			if (!string.IsNullOrEmpty(TargetObject))
 			{
