@@ -139,6 +139,11 @@ namespace Tests.Host
                 game.Play("ui CloseButton");
                 Assert.False(Active("LoadGameMenu"));
                 Assert.True(Active("InGameMenu"));
+
+                // The same name saved in two profiles gives two files, so neither save overwrites the other.
+                Services.GameSaveManager.Default.SaveGame(name, "ProfileA");
+                Services.GameSaveManager.Default.SaveGame(name, "ProfileB");
+                Assert.Equal(2, Directory.GetFiles(game.DataPath, "ZallaraGameSave_*.lgs").Length);
             }
         }
 

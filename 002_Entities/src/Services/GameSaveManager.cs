@@ -125,9 +125,13 @@ namespace Services
                 DeleteSavedGame(existingMetadata);
             }
 
-            // The file name depends only on the save name, so equal names in different profiles
-            // map to the same file.
+            // The file name depends on the save name; if another profile's save already uses that
+            // file, this profile's save gets its own file so neither overwrites the other.
             var fileName = GetFileNameForName(name);
+            if (GameSaveList.Any(item => item.File == fileName))
+            {
+                fileName = GetFileNameForName(GetStringSha256Hash(profileIdentifier) + ":" + GetStringSha256Hash(name));
+            }
 
             if (ObjectiveManager.Default.IsSkirmish)
             {
