@@ -64,11 +64,11 @@ namespace Services
         {
             var mappedPlacements = new Dictionary<int,SkirmishPlayer>();
             // With fixed locations the human keeps the placement matching its list index. If no
-            // player has Intelligence 0, human is null and IndexOf gives -1, so a null entry is
-            // stored under key -1.
+            // player has Intelligence 0, no placement is reserved here.
             if (!randomizeLocations) {
                 var human = skirmishPlayers.FirstOrDefault(p => p.Intelligence == 0);
-                mappedPlacements.Add(skirmishPlayers.IndexOf(human), human);
+                if (skirmishPlayers.Any(p => p.Intelligence == 0))
+                    mappedPlacements.Add(skirmishPlayers.IndexOf(human), human);
             }
 
             int originIndex = 0;
@@ -76,7 +76,7 @@ namespace Services
             {
                 // Locked players keep the placement equal to their list index. Empty slots still
                 // advance the index so later indices stay aligned with the original list.
-                if ((!player.PositionLocked) || (player.Intelligence == -1))
+                if ((!player.PositionLocked) || (player.Intelligence == -1) || mappedPlacements.ContainsValue(player))
                 {
                     originIndex ++;
                     continue;
@@ -90,7 +90,7 @@ namespace Services
             // later IndexOf call.
             skirmishPlayers.RemoveAll(player => player.PositionLocked);
 
-            var sortedPlayers = skirmishPlayers.Where(player => player.Intelligence != -1).OrderBy(player => player.Team);
+            var sortedPlayers = skirmishPlayers.Where(player => player.Intelligence != -1 && !mappedPlacements.ContainsValue(player)).OrderBy(player => player.Team);
             foreach (var skirmishPlayer in sortedPlayers)
             {
                 if (mappedPlacements.Count == 0)
@@ -292,7 +292,7 @@ namespace Services
             // player; this runs once per inner pass and is harmless to repeat.
             foreach (var player in _playerMapping)
             {
-                foreach (var skirmishPlayer in skirmishPlayers)
+                foreach (var skirmishPlayer in _playerMapping.Keys)
                 {
                     if (!_playerMapping.ContainsKey(skirmishPlayer))
                         continue;
