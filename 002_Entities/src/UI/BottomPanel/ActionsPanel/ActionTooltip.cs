@@ -48,6 +48,7 @@ namespace UI.BottomPanel.ActionsPanel
                 return;
             }
 
+            _title.enabled = true;
             _title.text = abilityGroup.GetLabel();
             _description.text = abilityGroup.GetDescription();
 
