@@ -83,7 +83,7 @@ namespace UI.BottomPanel.HeroesPanel
             // Living heroes that are not in the allowed list; they fill cells that have no allowed
             // hero.
             var allAliveHeroes = player.GetLoyals<Heroic>()
-                                       .Where(heroic => heroes.All(hp => hp.ID != heroic.GetEntity().ID && heroic.GetEntity().IsAlive))
+                                       .Where(heroic => heroic.GetEntity().IsAlive && heroes.All(hp => hp.ID != heroic.GetEntity().ID))
                                        .ToList();
 
             var j = 0;
