@@ -73,7 +73,7 @@ namespace UI.BottomPanel.MiddlePanel
         {
             // Exactly one selected entity shows its details; zero or many show the grid, so an
             // empty selection gives an empty grid.
-            if (selection.GetSelected().Count() == 1) // one selected entity
+            if (selection != null && selection.GetSelected().Count() == 1) // one selected entity
             {
                 var entity = selection.GetSelected().First().GetEntity();
                 this.ActivateDetail(ActiveDetail.EntityDetail, entity);
