@@ -30,8 +30,7 @@ namespace UI.BottomPanel.ResourceBar
         [UsedImplicitly]
         void Awake()
         {
-            // Only the Player notifications are removed in OnDestroy; the production observer
-            // stays registered.
+            // Both the Player notifications and the production observer are removed in OnDestroy.
             NotificationCenter.Default.AddObserver(OnPlayerNotification, "Player.ResourcesChangedNotification");
             NotificationCenter.Default.AddObserver(OnPlayerNotification, "Player.LoyalAddedNotification");
             NotificationCenter.Default.AddObserver(OnPlayerNotification, "Player.LoyalRemovedNotification");
@@ -42,6 +41,7 @@ namespace UI.BottomPanel.ResourceBar
         void OnDestroy()
         {
             NotificationCenter.Default.RemoveObserver(OnPlayerNotification);
+            NotificationCenter.Default.RemoveObserver(OnProductionNotification);
         }
 
         private void OnPlayerNotification(Notification notification)
