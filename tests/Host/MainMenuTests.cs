@@ -510,7 +510,8 @@ namespace Tests.Host
                 run.Play("ui SavedGameCell#1", "ui LoadGameButton");
                 Assert.False(run.Ui("LoadGameButton").GetComponent<Button>().IsInteractable());
                 run.WaitForScene(GameConfigs.CampaignLevelScene("Order", 3), 120);
-                Assert.Equal(2, MenuContext.Default.CampaignLevelIndex);
+                // The level uses the loaded context once; no second one is left behind for a later level.
+                Assert.Null(MenuContext.Default);
                 Assert.Equal(new[] { BriefingMenuScene.Name, GameConfigs.CampaignLevelScene("Order", 3) }, run.Loaded);
                 run.Frames(5);
                 Assert.Equal(1200, Player().GetResourceStat(Supplies.EResourceType.Gold));

@@ -112,8 +112,6 @@ namespace UI.GameMenu
             {
                 var save = GameSaveManager.Default.LoadCampaignMissionSave(_selectedGameSaveMetadata);
 
-                DontDestroyOnLoad(MenuContext.Create(save));
-
                 if (IsBriefingIncluded())
                 {
                     _loadButton.interactable = _deleteButton.interactable = false;
