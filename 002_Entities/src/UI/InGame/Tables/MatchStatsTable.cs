@@ -32,8 +32,9 @@ namespace UI.InGame.Tables
 
 			// The active player's group goes in first so it is row 0, but only if that group has
 			// recorded stats.
-			var mystatsGroup = PlayerManager.Default.GetActive().StatsGroup;
-			if (GameEventsManager.Default.GetMatchStats(mystatsGroup) != null)
+			var activePlayer = PlayerManager.Default.GetActive();
+			var mystatsGroup = activePlayer != null ? activePlayer.StatsGroup : null;
+			if (activePlayer != null && GameEventsManager.Default.GetMatchStats(mystatsGroup) != null)
 			{
 				_groupNames.Add(mystatsGroup);
 			}
