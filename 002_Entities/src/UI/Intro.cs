@@ -42,6 +42,7 @@ namespace UI
 		private AudioSource _introAudioSource;
 		private int _currentSlideIndex;
 		private float _time;
+		private bool _over;
 
 		private void Awake()
 		{
@@ -86,14 +87,17 @@ namespace UI
 			}));
 		}
 
-		private void FixedUpdate()
+		private void Update()
 		{
-			// Escape skips only while the intro audio source is playing.
-			if (Input.GetKeyUp(KeyCode.Escape) && _introAudioSource.isPlaying)
+			// Escape skips the intro.
+			if (!_over && Input.GetKeyUp(KeyCode.Escape))
 			{
 				SkipIntro();
 			}
+		}
 
+		private void FixedUpdate()
+		{
 			// _time counts from scene start and is not reset between slides.
 			_time += Time.fixedDeltaTime;
 
@@ -142,6 +146,7 @@ namespace UI
 
 		private void PlayAudio()
 		{
+			if (_over) return;
 			// This stops every coroutine on this component, including a logo fade still running.
 			StopAllCoroutines();
 			_introAudioSource.clip = _slides[_currentSlideIndex].AudioClip;
@@ -158,6 +163,8 @@ namespace UI
 
 		private void IntroOver()
 		{
+			// Once over, neither Escape nor a slide stops the scene load that starts here.
+			_over = true;
 			// A current campaign save leads to the briefing. Without one the main menu opens.
 			var save = CampaignSave.LoadCurrent();
 			if (save != null)
