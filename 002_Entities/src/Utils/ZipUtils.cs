@@ -51,7 +51,7 @@ namespace Utils {
 
 		static bool DecompressFile(string destinationPath, GZipStream zipStream) {
 			byte[] intBytes = new byte[4];
-			var nBytes = zipStream.Read(intBytes, 0, 4);
+			var nBytes = ReadFully(zipStream, intBytes, 0, 4);
 			// Fewer than 4 bytes marks the end of the stream between records.
 			if (nBytes < 4) return false; // end of file
 
@@ -60,13 +60,13 @@ namespace Utils {
 			var charBytes = new byte[2];
 			var name = new StringBuilder();
 			for (int i = 0; i < nameLength; ++i) {
-				zipStream.Read(charBytes, 0, 2);
+				ReadFully(zipStream, charBytes, 0, 2);
 				name.Append(BitConverter.ToChar(charBytes, 0));
 			}
 			var filename = name.ToString();
 
 			intBytes = new byte[4];
-			zipStream.Read(intBytes, 0, 4);
+			ReadFully(zipStream, intBytes, 0, 4);
 			int dataLength = BitConverter.ToInt32(intBytes, 0);
 			if (dataLength < 0) throw new InvalidDataException("Invalid file length in archive.");
 
@@ -85,6 +85,16 @@ namespace Utils {
 				fileStream.Write(data, 0, dataLength);
 			}
 			return true;
+		}
+
+		private static int ReadFully(Stream stream, byte[] buffer, int offset, int count) {
+			var total = 0;
+			while (total < count) {
+				var read = stream.Read(buffer, offset + total, count - total);
+				if (read <= 0) break;
+				total += read;
+			}
+			return total;
 		}
 
 		private static string ResolveEntryPath(string destinationPath, string filename) {
