@@ -109,8 +109,8 @@ namespace Missiles
 
                 float sqrRemainingDistance = ((Vector2)transform.position - (Vector2)end).sqrMagnitude;
 
-                // Despite the name this is a per-second step scale: speed 15 moves 1/15 unit per
-                // second times the fixed step.
+                // Speed holds the inverse of the move speed (see MissileConfig), so this is the
+                // move speed per second times the fixed step.
                 var inverseMoveTime = 1 / AdjustedSpeed;
                 // A squared distance of 0.1 means arrival within about 0.32 units.
                 while (sqrRemainingDistance > 0.1) {

@@ -207,8 +207,8 @@ namespace Entities.Components
             }
 
             List<BehaviorTask> tasks = commanded.GetTasks().ToList();
-            // A single task that is already being processed yields no flags. Only a queue of two
-            // or more tasks, or one task not yet started, is shown.
+            // GetTasks leaves out the running task. A single queued task with none running is
+            // about to start and yields no flags; one queued behind a running task is shown.
             if (tasks.Count == 0
                 ||
                 (tasks.Count == 1 && !commanded.IsProcessingTask()))
