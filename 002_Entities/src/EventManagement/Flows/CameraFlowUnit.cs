@@ -70,7 +70,7 @@ namespace EventManagement.Flows
         {
             Started();
             MainCamera.Default.ResetAutoCamera();
-            if (UnitData != null)
+            if (UnitData != null && UnitData.GetUnit(false) != null)
             {
                 MainCamera.Default.SetOnPosition(UnitData.GetUnit(false).transform.position, true);
             }

@@ -43,6 +43,7 @@ namespace Entities.Buildings.Chaos {
             switch (CurrentTier) {
                 case "Citadel":
                 case null:
+                    animated.ResetGroup();
                     animated.ResetToDefaultState();
                     Name = "Citadel";
                     break;
