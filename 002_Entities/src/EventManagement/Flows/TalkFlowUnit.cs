@@ -34,7 +34,7 @@ namespace EventManagement.Flows {
 
             // Only the UnitData unit turns, and it faces the TurnToUnit's position at the moment
             // of the call.
-            if (TurnToUnit != null) {
+            if (TurnToUnit != null && TurnToUnit.GetUnit() != null) {
                 var target = TurnToUnit.GetUnit().gameObject;
                 UnitData.GetUnit().GetComponent<Entities.Components.Animated>().SetDirectionTowards(target.transform.position);
             }

@@ -29,9 +29,10 @@ namespace EventManagement.Flows.Expressive
 				return;
 			}
 			
-			if (TurnToUnitData != null || TurnToObject != null)
+			var turnToUnit = TurnToUnitData != null ? TurnToUnitData.GetUnit() : null;
+			if (turnToUnit != null || TurnToObject != null)
 			{
-				var turnToObject = TurnToUnitData != null ? TurnToUnitData.GetUnit().gameObject : TurnToObject;
+				var turnToObject = turnToUnit != null ? turnToUnit.gameObject : TurnToObject;
 				UnitData.GetUnit().GetComponent<Animated>().SetDirectionTowards(turnToObject.transform.position);
 			}
 			else
