@@ -266,6 +266,7 @@ namespace UI.BottomPanel.MiniMapPanel
             if (this._updateTime <= 0)
             {
                 this._updateTime = GroundUpdateInterval;
+                Destroy(this._groundLayer.texture);
                 this._groundLayer.texture = this.GetGroundTexture();
             }
         }
