@@ -145,9 +145,9 @@ namespace MapEditor
             }
             foreach (MapWaypoint waypoint in CustomMapContext.Default.CustomMapData.BotWaypoints)
             {
-                // Connections hold indices into BotWaypoints. An index out of range throws here
-                // and stops the rest of the setup.
-                waypoints[waypoint].Connections.AddRange(waypoint.Connections.Select(w => waypoints[CustomMapContext.Default.CustomMapData.BotWaypoints[w]]));
+                // Connections hold indices into BotWaypoints; -1 stands for a waypoint that was
+                // deleted and is skipped, as in the editor.
+                waypoints[waypoint].Connections.AddRange(waypoint.Connections.Where(w => w >= 0).Select(w => waypoints[CustomMapContext.Default.CustomMapData.BotWaypoints[w]]));
             }
             foreach (CreepCampData creepCampData in CustomMapContext.Default.CustomMapData.CreepCamps)
             {
