@@ -19,7 +19,7 @@ namespace Fow
 
             // The cell grid of the shape, laid out as the shape lays it out.
             int size = Mathf.RoundToInt(shape.Radius);
-            int diameter = Mathf.RoundToInt(shape.Radius * 2f) + 1;
+            int diameter = size * 2 + 1;
 
             Vector2 eye = (Vector2)shape.EyePosition + shape.Offset;
             int eyeX, eyeY;
