@@ -52,8 +52,7 @@ namespace GS.GSUI
         }
         
         protected void Awake() {
-            // Both observers are registered here, but OnDestroy only removes the selection
-            // observer.
+            // Both observers are registered here and removed in OnDestroy.
             NotificationCenter.Default.AddObserver(OnSelectionChanged, "SelectionManager.SelectionUpdated");
             NotificationCenter.Default.AddObserver(OnNewTurn, "TurnManager.TurnStartNotification");
             // Hidden until a selectable with production is chosen.
@@ -87,6 +86,7 @@ namespace GS.GSUI
 
         protected void OnDestroy() {
             NotificationCenter.Default.RemoveObserver(OnSelectionChanged, "SelectionManager.SelectionUpdated");
+            NotificationCenter.Default.RemoveObserver(OnNewTurn, "TurnManager.TurnStartNotification");
         }
         
         private void OnSelectionChanged(Notification notification) {
