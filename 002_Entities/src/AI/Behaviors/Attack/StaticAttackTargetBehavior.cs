@@ -121,6 +121,11 @@ namespace AI.Behaviors.Attack
             if (HasChild()) { return ; }
 			
             var attackMethod = RequireComponent<Attacker>().GetMethod(_target);
+            if (attackMethod == null)
+            {
+                Deactivate(DeactivationReason.Success);
+                return;
+            }
             var thisBase = GetComponent<Base>();
             var targetBase = _target.GetComponent<Base>();
 
