@@ -56,6 +56,7 @@ namespace AI.Behaviors.Spells {
 		protected override void OnDoSpell () {
 			if ( AoeIndicator != null ) {
 				AoeIndicator.Deactivate ();
+				AoeIndicator = null;
 			}
 
 			_finalDamage = 0;
