@@ -846,7 +846,7 @@ namespace AI.Behaviors.Spells
             results = Physics2D.OverlapCircleAll(position, Radius, 1 << LayerMaskUtils.CorpseLayer());
             // The nearest unclaimed corpse within Radius of the click is chosen. Claimed corpses
             // are skipped even when they are closer.
-            Collider2D nearest = results.OrderBy(x => Vector2.Distance(x.transform.position, position)).FirstOrDefault(c => c.GetComponent<Corpse>().IsNotClaimed);
+            Collider2D nearest = results.OrderBy(x => Vector2.Distance(x.transform.position, position)).FirstOrDefault(c => c.GetComponent<Corpse>() != null && c.GetComponent<Corpse>().IsNotClaimed);
             return nearest != null ? nearest.GetComponent<Corpse>() : null;
         }
 

@@ -68,7 +68,7 @@ namespace AI.Behaviors.Spells
             var hits = Physics2D.OverlapCircleAll(position, MissClickRadius, 1 << LayerMaskUtils.CorpseLayer());
             // Claimed corpses are skipped, so a claimed corpse nearer the click does not block a
             // free one farther away.
-            var closestHit = hits.OrderBy(x => Vector2.Distance(x.transform.position, position)).FirstOrDefault(o => o.GetComponent<Corpse>().IsNotClaimed);
+            var closestHit = hits.OrderBy(x => Vector2.Distance(x.transform.position, position)).FirstOrDefault(o => o.GetComponent<Corpse>() != null && o.GetComponent<Corpse>().IsNotClaimed);
             return closestHit != null
                 ? closestHit.GetComponent<Corpse>()
                 : null;

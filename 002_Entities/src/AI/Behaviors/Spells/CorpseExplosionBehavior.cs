@@ -92,7 +92,7 @@ namespace AI.Behaviors.Spells
             // Unlike the other corpse spells, the search radius is the explosion Radius and not a
             // fixed miss-click radius.
             var hits = Physics2D.OverlapCircleAll(position, Radius, 1 << LayerMaskUtils.CorpseLayer());
-            var closestHit = hits.OrderBy(x => Vector2.Distance(x.transform.position, position)).FirstOrDefault(o => o.GetComponent<Corpse>().IsNotClaimed);
+            var closestHit = hits.OrderBy(x => Vector2.Distance(x.transform.position, position)).FirstOrDefault(o => o.GetComponent<Corpse>() != null && o.GetComponent<Corpse>().IsNotClaimed);
             return closestHit != null
                 ? closestHit.GetComponent<Corpse>()
                 : null;

@@ -52,7 +52,7 @@ namespace AI.Behaviors.Spells
         private Services.Corpse GetClosestCorpse(Vector2 position)
         {
             var hits = Physics2D.OverlapCircleAll(position, MissClickRadius, 1 << LayerMaskUtils.CorpseLayer());
-            var closestHit = hits.OrderBy(x => Vector2.Distance(x.transform.position, position)).FirstOrDefault(o => o.GetComponent<Services.Corpse>().IsNotClaimed);
+            var closestHit = hits.OrderBy(x => Vector2.Distance(x.transform.position, position)).FirstOrDefault(o => o.GetComponent<Services.Corpse>() != null && o.GetComponent<Services.Corpse>().IsNotClaimed);
             return closestHit != null
                 ? closestHit.GetComponent<Services.Corpse>()
                 : null;

@@ -42,9 +42,9 @@ namespace AI.Behaviors.Spells.Micro {
 			}
 
 			var cols = Physics2D.OverlapCircleAll ( Commanded.transform.position, range, 1 << LayerMaskUtils.CorpseLayer () );
-			// Every collider on the corpse layer is assumed to have a Corpse component; a missing
-			// one would throw on IsNotClaimed. The lowest InitTime is picked first.
-			var corpse = (from c in ( from x in cols select x.GetComponent<Corpse> () ) where c.IsNotClaimed orderby c.InitTime select c).FirstOrDefault();
+			// Colliders on the corpse layer without a Corpse component are ignored. The lowest
+			// InitTime is picked first.
+			var corpse = (from c in ( from x in cols select x.GetComponent<Corpse> () ) where c != null && c.IsNotClaimed orderby c.InitTime select c).FirstOrDefault();
 			if ( corpse != null ) {
 				var param = new ParameterBag {
 					Corpse = corpse
