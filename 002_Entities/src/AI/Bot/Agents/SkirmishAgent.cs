@@ -141,7 +141,7 @@ namespace AI.Bot.Agents
 			// under three units, it is dissolved so its units can join other squads.
 			if (Bot.GetArmyAgent().SquadCollection.GetOpenForRequest().Count() > 1)
 			{
-				var small = Bot.GetArmyAgent().SquadCollection.First();
+				var small = Bot.GetArmyAgent().SquadCollection.GetOpenForRequest().First();
                               
 				foreach (var open in Bot.GetArmyAgent().SquadCollection.GetOpenForRequest())
 				{
