@@ -169,7 +169,8 @@ public class CursorControl : MonoBehaviour, ICursorOperator
 
 		for (var i = 0; i < hitCount; i++)
 		{
-			pickable = hits[i].collider.GetComponent<Pickable>() ?? hits[i].collider.GetComponentInParent<Pickable>();
+			pickable = hits[i].collider.GetComponent<Pickable>();
+			if (pickable == null) pickable = hits[i].collider.GetComponentInParent<Pickable>();
 			if (pickable != null)
 			{
 				break;

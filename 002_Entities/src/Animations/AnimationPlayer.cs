@@ -43,7 +43,8 @@ namespace Animations
                 {
                     return _spriteRenderer;
                 }
-                _spriteRenderer = gameObject.GetComponent<SpriteRenderer>() ?? gameObject.AddComponent<SpriteRenderer>();
+                _spriteRenderer = gameObject.GetComponent<SpriteRenderer>();
+                if (_spriteRenderer == null) _spriteRenderer = gameObject.AddComponent<SpriteRenderer>();
                 return _spriteRenderer;
             }
         }

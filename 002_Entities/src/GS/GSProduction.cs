@@ -92,10 +92,12 @@ namespace GS
 
             var squad = Instantiate(SquadPrefab, node.Position, Quaternion.identity);
 
-            var squadLoyal = squad.GetComponent<GSLoyal>() ?? squad.AddComponent<GSLoyal>();
+            var squadLoyal = squad.GetComponent<GSLoyal>();
+            if (squadLoyal == null) squadLoyal = squad.AddComponent<GSLoyal>();
             squadLoyal.SetPlayer(GetComponent<GSLoyal>().Player);
 
-            var squadPlaceable = squad.GetComponent<GSPlaceable>() ?? squad.AddComponent<GSPlaceable>();
+            var squadPlaceable = squad.GetComponent<GSPlaceable>();
+            if (squadPlaceable == null) squadPlaceable = squad.AddComponent<GSPlaceable>();
             HexMap.Default.Move(squadPlaceable, node);
 
             foreach (var product in buildOrder.QueuedUnits)

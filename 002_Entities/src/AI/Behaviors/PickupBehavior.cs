@@ -62,7 +62,8 @@ namespace AI.Behaviors
 			{
 				// A hit may land on a child collider, so the parent chain is searched too; the
 				// first hit with a Pickable wins, and null means no pickable was under the cursor.
-				var pickable = hits[i].collider.GetComponent<Pickable>() ?? hits[i].collider.GetComponentInParent<Pickable>();
+				var pickable = hits[i].collider.GetComponent<Pickable>();
+				if (pickable == null) pickable = hits[i].collider.GetComponentInParent<Pickable>();
 				if (pickable == null)
 				{
 					continue;
