@@ -38,9 +38,8 @@ namespace Entities.Attributes.Heroic
         {
             float modifiedValue = this.GetModifiedValue();
             this.AddModifier(modifier);
-            // The delta is truncated to int, so fractional changes are lost and no damage is added
-            // for them.
-            this.ApplyEnergyChange((int) (this.GetModifiedValue() - modifiedValue), heroic);
+            // Whole points before and after are compared, as at initialization.
+            this.ApplyEnergyChange((int) this.GetModifiedValue() - (int) modifiedValue, heroic);
         }
 
         public override string GetDescription()
@@ -66,7 +65,7 @@ namespace Entities.Attributes.Heroic
         {
             float modifiedValue = this.GetModifiedValue();
             this.RemoveModifier(modifier);
-            this.ApplyEnergyChange((int) (this.GetModifiedValue() - modifiedValue), heroic);
+            this.ApplyEnergyChange((int) this.GetModifiedValue() - (int) modifiedValue, heroic);
         }
 
         	

@@ -36,7 +36,7 @@ namespace Entities.Attributes.Heroic
         {
             float modifiedValue = this.GetModifiedValue();
             this.AddModifier(modifier);
-            this.ApplyStaminaChange((int) (this.GetModifiedValue() - modifiedValue), heroic);
+            this.ApplyStaminaChange((int) this.GetModifiedValue() - (int) modifiedValue, heroic);
         }
 
         public override string GetDescription()
@@ -61,7 +61,7 @@ namespace Entities.Attributes.Heroic
         {
             float modifiedValue = this.GetModifiedValue();
             this.RemoveModifier(modifier);
-            this.ApplyStaminaChange((int) (this.GetModifiedValue() - modifiedValue), heroic);
+            this.ApplyStaminaChange((int) this.GetModifiedValue() - (int) modifiedValue, heroic);
         }
 
         public static float RegenerationPerUnit()
