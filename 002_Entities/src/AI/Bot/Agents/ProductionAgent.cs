@@ -159,8 +159,8 @@ namespace AI.Bot.Agents
         }
 
         /// <summary>
-        /// Builds a temporary request only to look up a matching one already queued, so the result
-        /// may be null.
+        /// Builds a temporary request only to look up a matching one already queued; with none, the
+        /// temporary request itself is returned.
         /// </summary>
         public Request GetRequestOnProduct(Configuration.Product.Product product)
         {

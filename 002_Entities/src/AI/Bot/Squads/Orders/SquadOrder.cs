@@ -38,7 +38,7 @@ namespace AI.Bot.Squads.Orders
         }
 
         /// <summary>
-        /// Backstop for orders dropped without End, such as those cleared through Squad.Cleanup.
+        /// Backstop for orders dropped without End.
         /// </summary>
         ~SquadOrder()
         {
