@@ -26,7 +26,7 @@ using UnityEngine.UI;
 namespace Host.Scenes
 {
     /// <summary>
-    /// A small campaign level, built in code (startup.md §4(b)): the shared in-game set of the skirmish map, the
+    /// A small campaign level, built in code: the shared in-game set of the skirmish map, the
     /// authored players (the human "Player" and the scripted "Enemy", a bot), the level's
     /// objectives (defeat the enemy's guards; keep the captain alive), LevelEvents with an intro cut-scene and its dialogue,
     /// a timed reinforcement cut-scene, a scout trigger with its flow, a hint, and the level's dialog config; the player's

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace Host.Scenes
 {
     /// <summary>
-    /// The CustomMap scene (startup.md §4(a), custom map): the skirmish scene's shared set, whose two players under
+    /// The CustomMap scene: the skirmish scene's shared set, whose two players under
     /// PlayerManager become the map's two fixed slots (Neutral, Creeps), with no placements of its own, and CustomMap
     /// (tree and player prefabs, camp container, BuildConfig), which builds the map from the CustomMapContext before Map
     /// restores a saved game over it and GameManager sets the skirmish up.

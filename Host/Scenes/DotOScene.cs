@@ -18,7 +18,7 @@ using UnityEngine.EventSystems;
 namespace Host.Scenes
 {
     /// <summary>
-    /// The DotO hero-arena skirmish scene (startup.md §4(a) DotO), a map of the Skirmish screen, built in code from the
+    /// The DotO hero-arena skirmish scene, a map of the Skirmish screen, built in code from the
     /// skirmish map's shared pieces: two slots facing each other across the map, each with an altar (its hero production)
     /// at its end, a farm in the middle and one by the altar, and a hero; a barracks by the altar whose AutoProducer keeps
     /// the slot's squad of swordsmen filled, each full squad handed to a SimpleUnitsAgent that sends it down the lane at

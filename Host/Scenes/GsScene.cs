@@ -17,7 +17,7 @@ using static Host.Scenes.UiBuilder;
 namespace Host.Scenes
 {
     /// <summary>
-    /// The turn-based hex prototype (jobs.md N), built in code: a hex map of Columns x Rows tiles (rows shifted by half a
+    /// The turn-based hex prototype, built in code: a hex map of Columns x Rows tiles (rows shifted by half a
     /// tile, neighbours one unit apart) with a forest column, two players under a GSPlayerManager (the active "Blue", and
     /// "Red"), a turn manager, a Blue squad that moves, a Blue castle that trains squads of swordsmen, and the GS panels:
     /// turns (with the end-turn button), actions and production.

@@ -33,7 +33,7 @@ using static Host.Scenes.UiBuilder;
 namespace Host.Scenes
 {
     /// <summary>
-    /// The MapEditor scene (startup.md §4(c)): the map with its ground layer, the editor camera and input, the
+    /// The MapEditor scene: the map with its ground layer, the editor camera and input, the
     /// minimap, MapEditor with its containers, prefabs and panel sets (1: ground, players, general settings;
     /// 2: buildings, units, objects; 3: waypoints, camps), the selected-object editor, and MapEditorMenu with its
     /// save, load, publish and confirmation panels. Buttons and fields are named for the `ui` command.

@@ -23,7 +23,7 @@ namespace Host.Scenes
 {
     /// <summary>
     /// The skirmish map scene "Skirmish01", built in code: the objects, components and field values its scripts look up
-    /// (startup.md §4, shared set and Skirmish). A 64 x 64 map with two bases in opposite corners, a gold mine and a
+    /// (the shared set and Skirmish). A 64 x 64 map with two bases in opposite corners, a gold mine and a
     /// few trees near each.
     /// </summary>
     public static partial class SkirmishMapScene

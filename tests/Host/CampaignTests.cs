@@ -153,7 +153,7 @@ namespace Tests.Host
             }
         }
 
-        /// <summary>Job 106: the console's `cutscene` starts a cut-scene by name before the event that would.</summary>
+        /// <summary>The console's `cutscene` starts a cut-scene by name before the event that would.</summary>
         [Fact]
         public void TheConsoleStartsACutSceneBeforeItsEvent()
         {
@@ -232,7 +232,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 21 on a Chaos level: a composite objective starts its parts (eliminate the enemy's buildings, a timed
+        // On a Chaos level: a composite objective starts its parts (eliminate the enemy's buildings, a timed
         // hold-out with its timer bar) and completes with both; the base's survival, waiting on it, then wins the level.
         // Losing the last building fails the survival objective instead.
         [Fact]
@@ -294,7 +294,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 31, level by level: each mission's tacticians sit on bot players of their own ("Enemy" takes the first). An
+        // Level by level: each mission's tacticians sit on bot players of their own ("Enemy" takes the first). An
         // attack order not yet due sends nobody; once due (its time drawn from the tactician's range), each squad takes
         // the attack on the player's town hall and marches off. Mandor (Order 8) queues no attack at all.
         [Fact]
@@ -336,7 +336,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 27 in the events level (Order 5): the captain wounded below his mark is healed by his flow; a guard killed at
+        // In the events level (Order 5): the captain wounded below his mark is healed by his flow; a guard killed at
         // the enemy's post leaves the corpse that starts the flow bringing a knight; the two jailers killed, their flow's
         // line comes over the captain.
         [Fact]
@@ -379,7 +379,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 32 in the events level: the spawner's raider comes every 20 s and marches on the player's base; the raid
+        // In the events level: the spawner's raider comes every 20 s and marches on the player's base; the raid
         // party, idle, is sent at the player's town hall; the captives' claimer, woken when their jailers fall, hands them
         // to the player; Jokes has slowed the chopping.
         [Fact]
@@ -420,7 +420,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 33: the hero's experience, skill points and attributes won in a level come back in the next one, entered
+        // The hero's experience, skill points and attributes won in a level come back in the next one, entered
         // from the victory screen's Continue through the briefing.
         [Fact]
         public void AHeroCarriesHisExperienceSkillPointsAndAttributesIntoTheNextLevel()

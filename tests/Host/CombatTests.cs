@@ -17,7 +17,7 @@ namespace Tests.Host
     public class CombatTests
     {
         /// <summary>
-        /// Job 95: a dead unit's corpse plays its Die clip, which cries Death and Grunt; a destroyed building (the Shop)
+        /// A dead unit's corpse plays its Die clip, which cries Death and Grunt; a destroyed building (the Shop)
         /// plays Collapse, shakes and sinks, then leaves the map.
         /// </summary>
         [Fact]
@@ -54,7 +54,7 @@ namespace Tests.Host
                 var healthy = target.GetComponent<Healthy>();
                 game.Frames(30);
 
-                // Job 95: the unit's voice answers the select and the attack order.
+                // The unit's voice answers the select and the attack order.
                 var voice = soldier.GetComponent<Entities.Units.UnitAudible>().AudioSources[Configuration.Entities.AudioSourceType.Voice];
                 Select(game, soldier);
                 Assert.Equal("Select", voice.isPlaying ? voice.clip.name : null);
@@ -227,7 +227,7 @@ namespace Tests.Host
         }
 
         /// <summary>
-        /// Job 51: the Catapult, trained at the Barracks (slot 6), shoots the ground its Shoot order (slot 4) names, over
+        /// The Catapult, trained at the Barracks (slot 6), shoots the ground its Shoot order (slot 4) names, over
         /// and over: the enemy beside the point is hit by the splash.
         /// </summary>
         [Fact]
@@ -254,7 +254,7 @@ namespace Tests.Host
             }
         }
 
-        /// <summary>Job 51: the Tower a worker builds (build page slot 5) shoots an enemy within its range, not one beyond.</summary>
+        /// <summary>The Tower a worker builds (build page slot 5) shoots an enemy within its range, not one beyond.</summary>
         [Fact]
         public void TheTowerShootsAnEnemyInItsRange()
         {

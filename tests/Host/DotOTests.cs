@@ -50,7 +50,7 @@ namespace Tests.Host
             Assert.True(done(), "not within " + frames + " frames");
         }
 
-        // Job 20: DotO Arena, picked on the Skirmish screen, starts through SkirmishLoader with the menu's slots; the slots'
+        // DotO Arena, picked on the Skirmish screen, starts through SkirmishLoader with the menu's slots; the slots'
         // barracks fill their squads; a kill pays the killer's slot gold and wood under a floating text; a fallen hero is
         // trained again at no cost.
         [Fact]

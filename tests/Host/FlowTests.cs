@@ -101,7 +101,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 28, behavioural units, the flow started by the console's `flow <name>`: a walking peasant stopped, the
+        // Behavioural units, the flow started by the console's `flow <name>`: a walking peasant stopped, the
         // captain marched to a point, then (at the move's end) the soldier sent at an enemy until it falls.
         [Fact]
         public void ConsoleFlowCommandRunsBehaviouralUnitsStopMoveThenAttack()

@@ -22,7 +22,7 @@ namespace Tests.Host
     public class HeroTests
     {
         /// <summary>
-        /// Jobs 72 and 79: the Altar trains the hero for its price; at the creep camp its kills give it experience (a
+        /// The Altar trains the hero for its price; at the creep camp its kills give it experience (a
         /// brigand is worth twice a swordsman's 120, all of it to a hero fighting alone) up to level 2, with a skill
         /// point and five attribute points, one of which the detail panel spends (job 80); when it falls, the Altar
         /// revives it at its price, its level kept.
@@ -98,7 +98,7 @@ namespace Tests.Host
             }
         }
 
-        /// <summary>Job 40: the heroes panel shows the player's hero; F1 and a click on its cell select it, again centres on it.</summary>
+        /// <summary>The heroes panel shows the player's hero; F1 and a click on its cell select it, again centres on it.</summary>
         [Fact]
         public void HeroesPanelSelectsTheHeroAndThenCentresOnIt()
         {
@@ -140,7 +140,7 @@ namespace Tests.Host
         }
 
         /// <summary>
-        /// Job 81: a hero learns its spell from the skill page (opened while it has skill points), paying a point; a
+        /// A hero learns its spell from the skill page (opened while it has skill points), paying a point; a
         /// spell level n needs hero level 2n-1, and a fully learned spell leaves the page.
         /// </summary>
         [Fact]
@@ -198,7 +198,7 @@ namespace Tests.Host
         }
 
         /// <summary>
-        /// Job 82: a veteran unit, the Knight trained at the Barracks (slot 1), earns ranks from kills (one jump can pass
+        /// A veteran unit, the Knight trained at the Barracks (slot 1), earns ranks from kills (one jump can pass
         /// two), each of the first two granting its bonus on the card, with the rank's badge; rank 3 is the last.
         /// </summary>
         [Fact]
@@ -237,7 +237,7 @@ namespace Tests.Host
         }
 
         /// <summary>
-        /// Job 80: a selected own hero with attribute points spends them from the detail panel; a point on an attribute
+        /// A selected own hero with attribute points spends them from the detail panel; a point on an attribute
         /// the hero lacks is not spent; with none left, or for another player's hero, the buttons are gone.
         /// </summary>
         [Fact]

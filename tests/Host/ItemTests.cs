@@ -20,7 +20,7 @@ namespace Tests.Host
     public class ItemTests
     {
         /// <summary>
-        /// Job 58: the door's key and a potion lie on the map; a worker (no backpack) sent to one only walks there, the
+        /// The door's key and a potion lie on the map; a worker (no backpack) sent to one only walks there, the
         /// hero takes each into its backpack, in order.
         /// </summary>
         [Fact]
@@ -46,7 +46,7 @@ namespace Tests.Host
         }
 
         /// <summary>
-        /// Job 78: the backpack panel shows the hero's items; hovering one shows its tooltip, a drag onto another cell
+        /// The backpack panel shows the hero's items; hovering one shows its tooltip, a drag onto another cell
         /// swaps the two (and their keys), a click uses a potion (it heals, and its last charge leaves the backpack), a
         /// right click drops an item back on the ground.
         /// </summary>

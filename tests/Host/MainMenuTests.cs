@@ -113,7 +113,7 @@ namespace Tests.Host
 
         private static AudioSource Effects => UnityEngine.Object.FindObjectOfType<GameMenuSounds>().GetComponents<AudioSource>()[1];
 
-        // Jobs 1, 16, 15: the main menu shows the version, keeps the cursor confined, plays its music
+        // The main menu shows the version, keeps the cursor confined, plays its music
         // and the buttons' sounds (not for a button that cannot be used), and Quit quits.
         [Fact]
         public void MainMenuShowsVersionConfinesCursorPlaysSoundsAndQuits()
@@ -150,7 +150,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 2: without a profile, Campaign opens the profile screen; from the campaign screen the
+        // Without a profile, Campaign opens the profile screen; from the campaign screen the
         // profile screen lists the profiles, an empty name creates nothing, Delete removes the selected
         // profile, Continue makes the selected one current and opens the campaign.
         [Fact]
@@ -200,7 +200,7 @@ namespace Tests.Host
             return cells.FindIndex(c => c.GetComponentsInChildren<Text>().Any(t => t.text.StartsWith(name + " "))) + 1;
         }
 
-        // Job 3: the chapters listed follow the profile's progress, the Chaos campaign unlocks at
+        // The chapters listed follow the profile's progress, the Chaos campaign unlocks at
         // progress 8, and the difficulty toggles set GameDifficulty.
         [Fact]
         public void CampaignScreenListsChaptersUnlocksChaosAndSetsDifficulty()
@@ -243,7 +243,7 @@ namespace Tests.Host
                 .Select(c => c.transform.Find("ChapterName").GetComponent<Text>().text)
                 .ToList();
 
-        // Jobs 4 and 6: a later level goes to the briefing, which loads the level in the background and
+        // A later level goes to the briefing, which loads the level in the background and
         // enters it only on Play.
         [Fact]
         public void PlayingALevelShowsItsBriefingAndPlayEntersTheLevel()
@@ -264,7 +264,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 6: the briefing's Main menu button goes back to the main menu; the level loading behind it never
+        // The briefing's Main menu button goes back to the main menu; the level loading behind it never
         // gets a frame.
         [Fact]
         public void BriefingMainMenuButtonGoesBackWithoutEnteringTheLevel()
@@ -282,7 +282,7 @@ namespace Tests.Host
             }
         }
 
-        // Jobs 4 and 5: the first level plays the intro: its slides and subtitles in time, then the
+        // The first level plays the intro: its slides and subtitles in time, then the
         // briefing; Esc skips it; without a profile it ends at the main menu.
         [Fact]
         public void FirstLevelPlaysTheIntroWhichEndsInTheBriefingOrIsSkipped()
@@ -319,7 +319,7 @@ namespace Tests.Host
             }
         }
 
-        // Jobs 7 and 9: with one team the start is refused with a message that clears after 5 s; the
+        // With one team the start is refused with a message that clears after 5 s; the
         // slots' player type, race, colour (only free ones offered) and team go to the map.
         [Fact]
         public void SkirmishStartIsRefusedWithOneTeamAndCarriesTheSlotsChoices()
@@ -354,7 +354,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 12: the settings screen applies music on/off and volume to the menu music at once, and
+        // The settings screen applies music on/off and volume to the menu music at once, and
         // writes GameSettings.json only on close; the next start reads it (music stays off).
         [Fact]
         public void SettingsApplyToTheMusicAndAreWrittenOnClose()
@@ -398,7 +398,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 14: Credits scroll their content up and stop once it has left the view; Esc and Cancel go
+        // Credits scroll their content up and stop once it has left the view; Esc and Cancel go
         // back to the main menu.
         [Fact]
         public void CreditsScrollAndGoBackOnEscOrCancel()
@@ -427,7 +427,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 13: the Workshop screen (shown as the build config enables it) enters the map editor; its
+        // The Workshop screen (shown as the build config enables it) enters the map editor; its
         // button is locked while the editor loads.
         [Fact]
         public void WorkshopScreenEntersTheMapEditor()
@@ -444,7 +444,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 11: the Load screen lists the profile's saved games; Load and Delete wait for a row; Delete
+        // The Load screen lists the profile's saved games; Load and Delete wait for a row; Delete
         // removes the save, Load enters a skirmish save through SkirmishLoader with the save.
         [Fact]
         public void LoadScreenDeletesAndLoadsASavedSkirmish()
@@ -480,7 +480,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 11, a campaign save: Load goes through the briefing, which enters the saved level at once
+        // A campaign save: Load goes through the briefing, which enters the saved level at once
         // (no Play click), and the level starts from the save (the player's gold, a wounded unit, the hero with its
         // experience).
         [Fact]

@@ -414,7 +414,7 @@ namespace Tests.Host
             }
         }
 
-        /// <summary>Job 19: in a test play, the camp's creeps belong to the map's Creeps player, and a player's unit meets them.</summary>
+        /// <summary>In a test play, the camp's creeps belong to the map's Creeps player, and a player's unit meets them.</summary>
         [Fact]
         public void TestPlayedCampCreepsBelongToTheCreepsPlayer()
         {

@@ -64,7 +64,7 @@ namespace Tests.Host
         }
 
         /// <summary>
-        /// Jobs 91 and 92: a save keeps the neutral Shop with its wares, the buildings, a ranked Knight with its rank
+        /// A save keeps the neutral Shop with its wares, the buildings, a ranked Knight with its rank
         /// bonuses, a caster under a spell and the research; the quickload brings each of them back, with no error.
         /// </summary>
         [Fact]

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests.Host
 {
-    /// <summary>Jobs 34-38 and 42: the camera, selecting units, control groups, sub-groups and the cursor.</summary>
+    /// <summary>The camera, selecting units, control groups, sub-groups and the cursor.</summary>
     [Collection("Engine")]
     public class SelectionTests
     {

@@ -15,7 +15,7 @@ namespace Tests.Host
     public class ShopTests
     {
         /// <summary>
-        /// Job 77: the hero walks to the shop; its Potion's tooltip tells what it does; without 100 gold nothing is sold;
+        /// The hero walks to the shop; its Potion's tooltip tells what it does; without 100 gold nothing is sold;
         /// with it the potion goes into the backpack, once per cooldown; the hero drinks it with its key (1).
         /// </summary>
         [Fact]

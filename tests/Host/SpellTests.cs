@@ -151,7 +151,7 @@ namespace Tests.Host
         }
 
         /// <summary>
-        /// Job 68: the AI builds a Magic Hallow and trains casters; when the player's soldiers come at its first one and one
+        /// The AI builds a Magic Hallow and trains casters; when the player's soldiers come at its first one and one
         /// of them falls, the caster casts on its own (its Micro trigger picks the spell and the target), paying mana.
         /// </summary>
         [Fact]

@@ -161,7 +161,7 @@ namespace Tests.Host
 
         private static Dropdown Dropdown(MenuRun run, string name) => run.Ui(name).GetComponent<Dropdown>();
 
-        // Job 143: a map made in the editor (two players, the human's slot locked, a building) is published: with no
+        // A map made in the editor (two players, the human's slot locked, a building) is published: with no
         // server answering it ends in the game's "Access denied"; with the server it is created, its identifier is
         // written back and saved, and the server holds its content.
         [Fact]
@@ -197,7 +197,7 @@ namespace Tests.Host
             }
         }
 
-        // Job 8: the Skirmish screen's Workshop button lists the community maps with their names and previews;
+        // The Skirmish screen's Workshop button lists the community maps with their names and previews;
         // picking one shows its slots, the locked one holding the profile; Built-in lists the game's maps again.
         [Fact]
         public void WorkshopButtonListsCommunityMapsWithTheirLockedSlot()
@@ -221,7 +221,7 @@ namespace Tests.Host
             }
         }
 
-        // Jobs 9, 10 and 11: Start on a community map downloads it to Workshop/{id}/ and plays it in CustomMap: the map's
+        // Start on a community map downloads it to Workshop/{id}/ and plays it in CustomMap: the map's
         // size and buildings, and the human on the locked slot's base; a quicksave made there (a worker less) is loaded
         // again from the main menu's Load screen: the human's slot and gold, the units and buildings (once), the bot on,
         // the match stats, and the human's objective in progress.
