@@ -59,7 +59,7 @@ namespace UI.GameMenu.Tables
 		public float GetHeightForRowInTableView(TableView tableView, int row)
 		{
 			// Every row uses the prefab's height, so all rows are equally tall.
-			return (((Transform)_cellPrefab.transform) as RectTransform).rect.height;
+			return (_cellPrefab.transform as RectTransform).rect.height;
 		}
 
 		public TableViewCell GetCellForRowInTableView(TableView tableView, int row)

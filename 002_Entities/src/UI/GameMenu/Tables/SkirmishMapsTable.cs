@@ -32,7 +32,7 @@ namespace UI.GameMenu.Tables
 
 		public float GetHeightForRowInTableView(TableView tableView, int row)
 		{
-			return (((Transform)_cellPrefab.transform) as RectTransform).rect.height;
+			return (_cellPrefab.transform as RectTransform).rect.height;
 		}
 
 		public TableViewCell GetCellForRowInTableView(TableView tableView, int row)
