@@ -71,12 +71,7 @@ namespace Utils {
 			if (dataLength < 0) throw new InvalidDataException("Invalid file length in archive.");
 
 			var data = new byte[dataLength];
-			var totalRead = 0;
-			while (totalRead < data.Length) {
-				var read = zipStream.Read(data, totalRead, data.Length - totalRead);
-				if (read <= 0) break;
-				totalRead += read;
-			}
+			ReadFully(zipStream, data, 0, data.Length);
 
 			// Resolved before anything is created. Names that escape the destination throw.
 			var fullPath = ResolveEntryPath(destinationPath, filename);
