@@ -70,9 +70,10 @@ namespace EventManagement.Flows
         {
             Started();
             MainCamera.Default.ResetAutoCamera();
-            if (UnitData != null && UnitData.GetUnit(false) != null)
+            var unit = UnitData != null ? UnitData.GetUnit(false) : null;
+            if (unit != null)
             {
-                MainCamera.Default.SetOnPosition(UnitData.GetUnit(false).transform.position, true);
+                MainCamera.Default.SetOnPosition(unit.transform.position, true);
             }
             if (Placeholder != null)
             {

@@ -34,8 +34,8 @@ namespace EventManagement.Flows {
 
             // Only the UnitData unit turns, and it faces the TurnToUnit's position at the moment
             // of the call.
-            if (TurnToUnit != null && TurnToUnit.GetUnit() != null) {
-                var target = TurnToUnit.GetUnit().gameObject;
+            var target = TurnToUnit != null ? TurnToUnit.GetUnit() : null;
+            if (target != null) {
                 UnitData.GetUnit().GetComponent<Entities.Components.Animated>().SetDirectionTowards(target.transform.position);
             }
 
