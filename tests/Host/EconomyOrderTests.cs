@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using Entities;
+using Entities.Buildings;
 using Entities.Components;
 using Services;
 using Supplies;
@@ -48,6 +50,51 @@ namespace Tests.Host
                     Assert.Contains(mine, d => d.ResourceType == EResourceType.Wood && d.Amount == 10);
                     Assert.Equal(gold + mine.Where(d => d.ResourceType == EResourceType.Gold).Sum(d => d.Amount), now.Gold);
                     Assert.Equal(wood + mine.Where(d => d.ResourceType == EResourceType.Wood).Sum(d => d.Amount), now.Wood);
+                }
+                finally
+                {
+                    NotificationCenter.Default.RemoveObserver(onDeposit);
+                }
+            }
+        }
+
+        [Fact]
+        public void AWorkerCarryingGoldTakesItToTheDepositoryItIsOrderedTo()
+        {
+            using (var game = new SkirmishGame())
+            {
+                // A second Town Hall, farther from the worker than the first.
+                var hall = game.Owned(game.Human).Single(e => e.GetComponent<Depository>() != null);
+                var townHall = global::Host.Configs.Races.MainBuilding;
+                var buildTime = townHall.BuildTime;
+                Entity far;
+                try
+                {
+                    townHall.BuildTime = 1;
+                    SpellTests.Build(game, townHall, 0, SpellTests.Site);
+                    far = CommandCardTests.WaitFor(game, 900, () => game.Owned(game.Human)
+                        .FirstOrDefault(e => e != hall && e.GetComponent<Depository>() != null && !(e is BuildingConstruction)));
+                }
+                finally
+                {
+                    townHall.BuildTime = buildTime;
+                }
+
+                var worker = Workers(game).Where(w => Task(w) == null)
+                    .OrderBy(w => Vector2.Distance(w.transform.position, hall.transform.position)).First();
+                Assert.True(Vector2.Distance(worker.transform.position, hall.transform.position) < Vector2.Distance(worker.transform.position, far.transform.position));
+                worker.GetComponent<ResourceCollector>().AddResourceCarrying(EResourceType.Gold, 10);
+                var depositories = new List<object>();
+                UnityAction<Notification> onDeposit = n =>
+                {
+                    if (((ResourcesDepositedParameters)n.UserInfo).Player == game.Human) depositories.Add(n.Sender);
+                };
+                NotificationCenter.Default.AddObserver(onDeposit, Depository.ResourceDepositedNotification);
+                try
+                {
+                    Order(game, worker, far.transform.position);
+                    CommandCardTests.WaitFor(game, 1200, () => depositories.FirstOrDefault());
+                    Assert.Equal(new object[] { far.GetComponent<Depository>() }, depositories.Distinct());
                 }
                 finally
                 {

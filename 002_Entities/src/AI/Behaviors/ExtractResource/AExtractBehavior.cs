@@ -118,6 +118,9 @@ namespace AI.Behaviors.ExtractResource {
         }
 
         private void DepositOrExtract() {
+            // Cleared so that every trip from here looks up the depository closest to the
+            // worker's current position; an ordered depository is kept for the trip it starts.
+            Depository = null;
             if (Collector.HasReachedCapacity(GetResourceType())) {
                 MoveToDepository();
             }else {
@@ -182,9 +185,6 @@ namespace AI.Behaviors.ExtractResource {
         }
 
         protected void MoveToDepository() {
-            // Cleared on purpose so that every trip looks up the depository closest to the
-            // worker's current position.
-            Depository = null;
             if (!EnsureValidDepository()) return;
             State = ExtractingState.MovingToDepository;
            
