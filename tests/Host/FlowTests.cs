@@ -101,6 +101,34 @@ namespace Tests.Host
             }
         }
 
+        [Fact]
+        public void AnAnimationStartedAsTheLastOneEndsPlaysToItsEnd()
+        {
+            using (var game = new CampaignGame())
+            {
+                game.Frames(90);
+                var captain = (Unit)game.Named(game.Human, "Captain");
+                var go = new GameObject("AnimateFlow");
+                var flow = go.AddComponent<Flow>();
+                flow.StartOn = KeyCode.G;
+                // Two clips in a row: the second starts from the first one's end.
+                var first = Unit<AnimateFlowUnit>(go, FlowUnitTrigger.FlowStart);
+                var second = Unit<AnimateFlowUnit>(go, FlowUnitTrigger.FlowUnitEnd, first);
+                foreach (var animate in new[] { first, second })
+                {
+                    animate.UnitData = Data(captain);
+                    animate.Animation = "Die";
+                }
+
+                game.Frames(1);
+                game.Play("key G");
+                game.Frames(120);
+                Assert.True(first.IsDone());
+                Assert.True(second.IsDone());
+                Assert.Equal(FlowState.Done, flow.State);
+            }
+        }
+
         // Behavioural units, the flow started by the console's `flow <name>`: a walking peasant stopped, the
         // captain marched to a point, then (at the move's end) the soldier sent at an enemy until it falls.
         [Fact]

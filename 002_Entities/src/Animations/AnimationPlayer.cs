@@ -137,18 +137,18 @@ namespace Animations
 
             if(_deltaTime > _animationClip.GetFrameDuration(_index) / _speedModifier)
             {
-                // Frame one past the last: either finish the clip, calling the end callback and
-                // then resetting, or wrap to the start.
+                // Frame one past the last: either finish the clip, resetting it before the end
+                // callback so that a clip the callback sets is kept, or wrap to the start.
                 if (_index >= _animationClip.Frames.Count)
                 {
                     if (!_repeat)
                     {
                         gameObject.SendMessage("AnimationFinished", SendMessageOptions.DontRequireReceiver);
+                        ResetClip();
                         if (_endCallback != null)
                         {
                             _endCallback();
                         }
-                        ResetClip();
                         return;
                     }
                     _index = 0;
