@@ -96,6 +96,9 @@ namespace Tests.Host
                 game.Play("key down LeftControl", "key 1", "key up LeftControl");
                 game.Play("wait 30", "click world " + Fmt(peasants[1]));
                 game.Play("key down LeftShift", "key 1", "key up LeftShift");
+                // Added again, a member is not held twice.
+                game.Play("key down LeftShift", "key 1", "key up LeftShift");
+                Assert.Equal(2, SelectionManager.Default.GetValidShorcutGroups()[KeyCode.Alpha1].Count);
                 game.Play("wait 30", "click world " + Fmt(TownHall));
                 game.Play("key down LeftControl", "key 2", "key up LeftControl");
                 Assert.Equal(new[] { Of(game, "MainBuilding") }, Selected());

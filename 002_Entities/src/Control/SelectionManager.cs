@@ -148,8 +148,8 @@ namespace Control
                     {
                         foreach (Selectable selectable in CurrentSelection.GetSelected())
                         {
-                            // AddToShortcutGroup silently drops entries once the group holds the
-                            // unit limit (24).
+                            // AddToShortcutGroup silently drops members already held and entries
+                            // once the group holds the unit limit (24).
                             AddToShortcutGroup(selectable, key);
                         }
                         
@@ -223,8 +223,8 @@ namespace Control
                 _shortcutGroups.Add(groupKey, new List<Selectable>());
             }
 
-            // The unit limit applies whatever the selectable type is.
-            if (_shortcutGroups[groupKey].Count < SelectableLimit[SelectableType.LoyalUnit])
+            // The unit limit applies whatever the selectable type is; a member is held once.
+            if (_shortcutGroups[groupKey].Count < SelectableLimit[SelectableType.LoyalUnit] && !_shortcutGroups[groupKey].Contains(selectable))
             {
                 _shortcutGroups[groupKey].Add(selectable);
             }
