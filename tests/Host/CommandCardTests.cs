@@ -175,6 +175,9 @@ namespace Tests.Host
                 Assert.True(CardButton(FarmSlot).GetAction().CanUse);
                 Assert.False(NotClickable(FarmSlot));
                 Assert.DoesNotContain("Requires:", CardButton(FarmSlot).GetAction().GetDescription());
+                // Only the disabled button is dimmed.
+                Assert.Equal(0.35f, Opacity(BarracksSlot));
+                Assert.Equal(1f, Opacity(FarmSlot));
 
                 // A click on it is refused, as its hotkey is: nothing is armed to place.
                 game.Play(Cell(BarracksSlot));
@@ -213,6 +216,8 @@ namespace Tests.Host
         }
 
         private static bool NotClickable(int slot) => ((UnityEngine.UI.Image)ConfigUtil.Get(CardButton(slot), "_notClickableImage")).enabled;
+
+        private static float Opacity(int slot) => ((UnityEngine.UI.Image)ConfigUtil.Get(CardButton(slot), "_mainImage")).material.GetFloat("_Opacity");
 
         internal static Entity SelectWorker(SkirmishGame game)
         {

@@ -32,10 +32,7 @@ namespace UI.Elements
         {
             // A private material copy lets this button's tint and opacity differ from other
             // buttons using the same material.
-            if (_tint)
-            {
-                _mainImage.material = new Material(_mainImage.material); // makes the material unique
-            }
+            _mainImage.material = new Material(_mainImage.material); // makes the material unique
         }
         
         private void SetAutoCastAvailable()
@@ -85,8 +82,7 @@ namespace UI.Elements
             _mainImage.sprite = _abilityGroup.Icon.Sprite;
             _coolDownImage.fillAmount = _abilityGroup.IsCooledDown() ? 0f : _abilityGroup.GetCooldownPercentage();
 
-            // Unusable abilities are dimmed to 35% opacity through the material, which is shared
-            // unless _tint made a copy.
+            // Unusable abilities are dimmed to 35% opacity through the button's own material.
             if (!_abilityGroup.CanUse) { _mainImage.material.SetFloat("_Opacity", 0.35f); }
             else { _mainImage.material.SetFloat("_Opacity", 1f); }
 

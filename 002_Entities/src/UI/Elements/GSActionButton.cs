@@ -24,12 +24,9 @@ namespace UI.Elements
 
         private void Awake()
         {
-            // Gives this button its own copy of the material, so tinting one button does not
-            // change the shared material.
-            if (_tint)
-            {
-                _mainImage.material = new Material(_mainImage.material);
-            }
+            // Gives this button its own copy of the material, so tinting or dimming one button
+            // does not change the shared material.
+            _mainImage.material = new Material(_mainImage.material);
         }
 
         public GSAction GetAction()
