@@ -109,12 +109,13 @@ namespace GS.GSUI
         }
 
         private void OnNewTurn(Notification notification) {
-            UpdateData();
+            // Before any building with production is chosen there is nothing to refresh.
+            if (Production != null) UpdateData();
         }
 
         /// <summary>
         /// Clearing first keeps the preview order empty when the building has no order of its own.
-        /// It runs on each new turn as well.
+        /// It runs on each new turn as well, once a production is shown.
         /// </summary>
         private void UpdateData() {
             Products.Clear();
