@@ -27,13 +27,11 @@ namespace Entities.Components.Attack
         }
 
         /// <summary>
-        /// Each missile spawns aimed at the target but flies to its own scattered point.
+        /// Each missile spawns aimed at the target but flies to its own scattered point; the
+        /// secondary attack is left to RangedMethod.Attack, which fires it once.
         /// </summary>
         protected override void Fire(Entity target)
         {
-            if (SecondaryAttack != null)
-                SecondaryAttack.Attack(target);
-
             for (var i = 0; i < MissileCount.GetModifiedValue(); i++)
             {
                 var spawnedMissile = SpawnMissile(target.transform.position);
@@ -44,9 +42,6 @@ namespace Entities.Components.Attack
 
         protected override void Fire(Vector3 position)
         {
-            if (SecondaryAttack != null)
-                SecondaryAttack.Attack(position);
-
             for (var i = 0; i < MissileCount.GetModifiedValue(); i++)
             {
                 var spawnedMissile = SpawnMissile(position);
