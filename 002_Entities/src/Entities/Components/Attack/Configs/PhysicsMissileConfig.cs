@@ -28,6 +28,8 @@ namespace Entities.Components.Attack.Configs
             missile.Speed = 1f / _moveSpeed;
             missile.TrailEffect = TrailEffect;
             missile.DestructEffect = DestructEffect;
+
+            missile.Scale(_scale);
             
             CircleCollider2D collider = missile.gameObject.AddComponent<CircleCollider2D>();
             collider.radius = 0.6f;
