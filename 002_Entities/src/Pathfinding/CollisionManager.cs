@@ -11,9 +11,9 @@ namespace Pathfinding
     public class CollisionManager : MonoBehaviour
     {
         private bool _lockDictionary;
-        private readonly Dictionary<int, Collision> _collisions = new Dictionary<int, Collision>();
-        private readonly Dictionary<int, Collision> _buffer = new Dictionary<int, Collision>();
-        private readonly Dictionary<int, Collision> _toRemove = new Dictionary<int, Collision>();
+        private readonly Dictionary<long, Collision> _collisions = new Dictionary<long, Collision>();
+        private readonly Dictionary<long, Collision> _buffer = new Dictionary<long, Collision>();
+        private readonly Dictionary<long, Collision> _toRemove = new Dictionary<long, Collision>();
 
         private static CollisionManager _default;
         private float _toRemoveCounter = 0;
@@ -38,9 +38,9 @@ namespace Pathfinding
 
         public void AddCollision(Movable a, Movable b)
         {
-            // Keys are the sum of the two ids, so a+b and b+a give the same key, and the lookup
-            // also covers pending adds and removals.
-            int key = a.EntityId + b.EntityId;
+            // Keys are the pair of ids, lower first, so a+b and b+a give the same key, and the
+            // lookup also covers pending adds and removals.
+            long key = Key(a, b);
 
             if (_collisions.ContainsKey(key) || _buffer.ContainsKey(key) || _toRemove.ContainsKey(key))
             {
@@ -73,7 +73,7 @@ namespace Pathfinding
 
         public void RemoveCollision(Collision collision)
         {
-            var key = collision.Actor.EntityId + collision.Obstacle.EntityId;
+            var key = Key(collision.Actor, collision.Obstacle);
             
             // Only stored collisions are queued; removal is deferred to ProcessToRemove.
             if (!_collisions.ContainsKey(key))
@@ -87,7 +87,7 @@ namespace Pathfinding
             }
         }
 
-        public void RemoveCollision(int key)
+        public void RemoveCollision(long key)
         {
             if (_collisions.ContainsKey(key))
             {
@@ -96,6 +96,11 @@ namespace Pathfinding
             }
         }
         
+        private static long Key(Movable a, Movable b)
+        {
+            return ((long)Mathf.Min(a.EntityId, b.EntityId) << 32) | (uint)Mathf.Max(a.EntityId, b.EntityId);
+        }
+
         public void FixedUpdate()
         {
             // Order matters: process, then merge buffered adds, then removals, so a pair queued
