@@ -3,7 +3,8 @@ using AI.Bot.Squads.Orders;
 using UnityEngine;
 namespace AI.Bot.Packets.Requests.Army {
     /// <summary>
-    /// Moves a squad to a position. It does not seal the squad and does not unsubscribe from it.
+    /// Moves a squad to a position. It does not seal the squad, and it unsubscribes from it when
+    /// the squad is done or destroyed.
     /// </summary>
     public class MoveRequest : ArmyRequest {
         private Vector2 _position;
@@ -20,12 +21,21 @@ namespace AI.Bot.Packets.Requests.Army {
         }
 
         protected void SquadDone() {
+            Unsubscribe();
             Finish();
         }
 
         protected void SquadDestroyed() {
+            Unsubscribe();
             RequestBag.Squad.ResetPlaceholder();
             Fail();
+        }
+
+        protected void Unsubscribe() {
+            if (RequestBag.Squad.Value != null) {
+                RequestBag.Squad.Value.DoneDelegates -= SquadDone;
+                RequestBag.Squad.Value.DestroyedDelegates -= SquadDestroyed;
+            }
         }
 
         public override void Update() { }
