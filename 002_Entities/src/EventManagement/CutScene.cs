@@ -76,7 +76,7 @@ namespace EventManagement
 		[UsedImplicitly]
 		public void OnStart()
 		{
-			// The Init check keeps a scene from starting twice; the observers are taken off right
+			// The None check keeps a scene from starting twice; the observers are taken off right
 			// after for the same reason.
 			if (State != CutSceneState.None)
 				return;

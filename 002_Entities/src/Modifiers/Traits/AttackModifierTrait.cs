@@ -54,7 +54,8 @@ namespace Modifiers.Traits
         private static RaycastHit2D[] _colliderHits = new RaycastHit2D[16];
 
         /// <summary>
-        /// A method must pass all three filters; any filter left at All accepts every method.
+        /// A method must pass all three filters; any filter left at All (the type) or Any (the
+        /// layer and class) accepts every method.
         /// </summary>
         public bool ValidateMethod(AttackMethod method)
         {
@@ -78,7 +79,7 @@ namespace Modifiers.Traits
                 return true;
             }
 
-            // A layer value other than All, Air or Ground falls through to the default and accepts
+            // A layer value other than Any, Air or Ground falls through to the default and accepts
             // the method.
             switch (this.AttackLayer)
             {
@@ -200,7 +201,7 @@ namespace Modifiers.Traits
                 var direction = Vector2.Perpendicular(delta).normalized;
                 var areaCenter = (Vector2) targetPos + (direction * this.AttackAreaSize);
                 int hits = 0;
-                // Path sweeps across the attack line over twice the size, so the circle passes
+                // Cleave sweeps across the attack line over twice the size, so the circle passes
                 // through the target. Column sweeps along the attack direction from the offset
                 // centre.
                 if (this.AttackAreaType == AttackAreaType.Cleave)
